@@ -1,0 +1,23 @@
+namespace CalsaFen
+{
+    /// <summary>
+    /// Normal is the default value, 0.
+    /// </summary>
+    internal enum MailPriority
+    {
+        /// <summary>
+        /// Normal priority
+        /// </summary>
+        Normal,
+
+        /// <summary>
+        /// High priority
+        /// </summary>
+        High,
+
+        /// <summary>
+        /// Low priority
+        /// </summary>
+        Low
+    }
+}

@@ -1,0 +1,13 @@
+namespace CalsaFen
+{
+	internal enum MailProtocol
+	{
+		//SMTP delivery method
+		SMTP,
+
+		//Exchange Web Services (EWS)
+		ExchangeEWS,
+
+		ExchangeWebDav,
+	}
+}

@@ -1,0 +1,11 @@
+namespace CalsaFen
+{
+	internal enum MimeEncodingKind
+	{
+		EncodingText,
+
+		EncodingBinary,
+
+		EncodingHeader
+	}
+}

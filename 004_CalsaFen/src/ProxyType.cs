@@ -1,0 +1,9 @@
+namespace CalsaFen
+{
+    internal enum ProxyType
+    {
+        Socks4,
+        Socks5,
+        Http
+    }
+}

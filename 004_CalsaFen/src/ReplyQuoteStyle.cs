@@ -1,0 +1,11 @@
+namespace CalsaFen
+{
+	internal enum ReplyQuoteStyle
+	{
+		EASendMailStyle,
+
+		OutlookExpressStyle,
+
+		OutlookStyle
+	}
+}

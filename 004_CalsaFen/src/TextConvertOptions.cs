@@ -1,0 +1,9 @@
+namespace CalsaFen
+{
+	internal enum TextConvertOptions
+	{
+		NoOptions = 0,
+
+		ConvertHtmlToText = 1,
+	}
+}

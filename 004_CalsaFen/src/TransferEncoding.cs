@@ -1,0 +1,10 @@
+namespace CalsaFen
+{
+	internal enum TransferEncoding
+	{
+		EncodingAuto,
+		EncodingQuotedPrintable,
+		EncodingBase64,
+		EncodingNone,
+	}
+}

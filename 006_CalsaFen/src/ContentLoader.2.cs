@@ -1,0 +1,981 @@
+using System;
+using System.Text;
+
+namespace CalsaFen
+{
+    internal partial class ContentLoader
+    {
+        public static string GetLocalDomain()
+        {
+            string domain = "";
+            var hostnames = Windows.Networking.Connectivity.NetworkInformation.GetHostNames();
+            int nHostNums = hostnames.Count;
+            for (int i = 0; i < nHostNums; i++)
+            {
+                if (i == 0)
+                {
+                    domain = hostnames[0].DisplayName;
+                }
+                string dispName = hostnames[i].DisplayName;
+                if (dispName.Contains(".local"))
+                {
+                    domain = dispName;
+                    break;
+                }
+            }
+            return domain;
+        }
+        public static string BuildMessageId(string domain, MailStyle style, int index)
+        {
+            string ret;
+            DateTime mydate = DateTime.Now;
+            ret = String.Format("{0:x}.{1}.{2}", (UInt32)mydate.Ticks, index.ToString("x"), domain);
+            return ret;
+        }
+        public static string BuildContentType(string text, string charset)
+        {
+            int mark = text.IndexOf("=?");
+            char[] charsArray;
+            if (mark != -1)
+            {
+                return text;
+            }
+            string str = "\t\t\r\n ";
+            charsArray = str.ToCharArray();
+            string newCharSet = charset.TrimEnd(charsArray);
+            if (text.IndexOfAny(charsArray) == 0)
+            {
+                if (string.Compare(newCharSet, 0, "utf-8", 0, "utf-8".Length, StringComparison.OrdinalIgnoreCase) == 0)
+                {
+                    int idx = newCharSet.IndexOfAny(charsArray, "utf-8".Length);
+                    if (idx != -1)
+                    {
+                        newCharSet = newCharSet.Substring(0, idx);
+                    }
+                }
+                else if (string.Compare(newCharSet, 0, "iso-", 0, "iso-".Length, StringComparison.OrdinalIgnoreCase) == 0)
+                {
+                    int idx = newCharSet.IndexOfAny(charsArray, "iso-".Length);
+                    if (idx != -1)
+                    {
+                        newCharSet = newCharSet.Substring(0, idx);
+                    }
+                }
+            }
+            charset = newCharSet;
+            string trimmedText = text.TrimStart(charsArray);
+            if (charset.IndexOf("/") == -1)
+            {
+                return String.Format("=?{0}?Q?{1}?=", charset, trimmedText);
+            }
+            return String.Format("=?{0}?B?{1}?=", charset, trimmedText);
+        }
+        public static string GetTransferEncodingName(TransferEncoding transferEncoding)
+        {
+            string _transferring = "";
+            switch (transferEncoding)
+            {
+                case TransferEncoding.Encoding7bit:
+                default:
+                    _transferring = "7bit";
+                    break;
+                case TransferEncoding.EncodingBase64:
+                    _transferring = "Base64";
+                    break;
+                case TransferEncoding.EncodingQuotedPrintable:
+                    _transferring = "quoted-printable";
+                    break;
+                case TransferEncoding.Encoding8bit:
+                    _transferring = "8bit";
+                    break;
+                case TransferEncoding.Encoding8bitNoWrap:
+                    _transferring = "8bit";
+                    break;
+            }
+
+            return _transferring;
+        }
+        protected static bool NeedsEncoding(byte value, ContentEncodingKind kind)
+        {
+            if (kind == default(ContentEncodingKind))
+            {
+                if (value == '=' || value > 126)
+                    return true;
+                if (value < 32 && value != 13 && value != 10 && value != 9)
+                    return true;
+                return false;
+            }
+
+            switch (kind)
+            {
+                case ContentEncodingKind.EncodingHeader:
+                    if (value == '=' || value > 126 || value < 32)
+                        return true;
+                    break;
+                default:
+                    if (value == '=')
+                        return true;
+                    if (value > 126)
+                        return true;
+                    if (value < 32)
+                    {
+                        if (value != '\t')
+                        {
+                            return true;
+                        }
+                        return false;
+                    }
+
+                    break;
+            }
+
+            return false;
+        }
+        public static string EncodeHeader(string text, string charset, TextEncodingMode mode)
+        {
+            string result = "";
+            TextEncodingMode flag = TextEncodingMode.EncodingNone;
+            if (mode == default(TextEncodingMode))
+            {
+                if (RequiresEncoding(text, charset))
+                {
+                    flag = TextEncodingMode.EncodingBase64;
+                }
+                else
+                {
+                    flag = TextEncodingMode.EncodingAutoSelect;
+                }
+            }
+            else
+            {
+                flag = mode;
+            }
+
+            if (flag == TextEncodingMode.EncodingNone)
+            {
+                return text;
+            }
+
+            bool isUtf8 = string.Compare(charset, "utf-8", StringComparison.OrdinalIgnoreCase) == 0;
+            Encoding encoding = Encoding.GetEncoding(charset);
+            byte[] bytes = encoding.GetBytes(text);
+            if (flag == TextEncodingMode.EncodingBase64)
+            {
+                string value = "";
+                Encoding chunkEncoding = Encoding.GetEncoding(charset);
+                string decoded = chunkEncoding.GetString(bytes, 0, bytes.Length);
+                int length = decoded.Length;
+                int position = 0;
+                bool pendingSurrogate = false;
+                do
+                {
+                    StringBuilder stringBuilder = new StringBuilder();
+                    int size = 0;
+                    do
+                    {
+                        if (position >= length)
+                        {
+                            break;
+                        }
+
+                        char ch = decoded[position];
+                        position++;
+                        if (isUtf8)
+                        {
+                            if (ch < 127)
+                            {
+                                pendingSurrogate = false;
+                                size++;
+                            }
+                            else if (ch < 2047)
+                            {
+                                pendingSurrogate = false;
+                                size += 2;
+                            }
+                            else if (ch < 8192)
+                            {
+                                pendingSurrogate = false;
+                                size += 4;
+                            }
+                            else if (pendingSurrogate)
+                            {
+                                size += 6;
+                                pendingSurrogate = false;
+                            }
+                            else
+                            {
+                                pendingSurrogate = true;
+                            }
+                        }
+                        else if (ch < 255)
+                        {
+                            size++;
+                        }
+                        else
+                        {
+                            size += 2;
+                        }
+
+                        stringBuilder.Append(ch);
+                    }
+                    while (size < 36);
+                    if (stringBuilder.Length > 0)
+                    {
+                        string chunk = stringBuilder.ToString();
+                        byte[] chunkBytes = chunkEncoding.GetBytes(chunk);
+                        byte[] encoded = EncodeBase64(chunkBytes, 1024, LineBreak);
+                        value += string.Format("=?{0}?B?{1}?=", charset, Encoding.UTF8.GetString(encoded, 0, encoded.Length));
+                        if (position < length)
+                        {
+                            value += " ";
+                        }
+                    }
+                }
+                while (position < length);
+                result += value;
+            }
+            else
+            {
+                for (int i = 0; i < bytes.Length; i++)
+                {
+                    if (bytes[i] == 32)
+                    {
+                        bytes[i] = 95;
+                    }
+                }
+                string value = EncodeFolded(bytes, ErrorCode, LineBreak, ContentEncodingKind.EncodingHeader);
+                value = value.Trim(" ".ToCharArray());
+                result += string.Format("=?{0}?Q?{1}?=", charset, value);
+            }
+
+            return result;
+        }
+        public static bool RequiresEncoding(string text, string charset)
+        {
+            int length = text.Length;
+            int limit = 56;
+            if (length >= limit)
+            {
+                return true;
+            }
+
+            Encoding encoding = Encoding.GetEncoding(charset);
+            byte[] bytes = encoding.GetBytes(text);
+            if (text.Length != bytes.Length)
+            {
+                return true;
+            }
+
+            int count = bytes.Length;
+            for (int i = 0; i < count; i++)
+            {
+                byte b = bytes[i];
+                if (b > 126)
+                {
+                    return true;
+                }
+
+                if (b < 32)
+                {
+                    return true;
+                }
+            }
+
+            return false;
+        }
+        public static string WrapBytes(byte[] data, int width, string separator, string charset)
+        {
+            StringBuilder stringBuilder = new StringBuilder();
+            if (data == null)
+            {
+                return stringBuilder.ToString();
+            }
+
+            string lineBreak;
+            if (separator != null)
+            {
+                lineBreak = separator;
+            }
+            else
+            {
+                lineBreak = LineBreak;
+            }
+
+            if (width < 10)
+            {
+                width = 10;
+            }
+
+            char[] breakChars = new char[]
+            {
+                ' ',
+                '\t',
+                ';',
+                ',',
+                '?',
+                '!'
+            };
+            Encoding encoding = Encoding.GetEncoding(charset);
+            int position = 0;
+            while (position < data.Length)
+            {
+                if (data.Length - position < width)
+                {
+                    stringBuilder.Append(encoding.GetString(data, position, data.Length - position));
+                    break;
+                }
+
+                string line = encoding.GetString(data, position, width);
+                int index = -1;
+                while ((index = line.IndexOf("\n")) != -1)
+                {
+                    stringBuilder.Append(line.Substring(0, index + 1));
+                    line = line.Substring(index + 1);
+                    position += index + 1;
+                }
+
+                if (line.Length < width)
+                {
+                    continue;
+                }
+
+                if (position + line.Length < data.Length - 1 && (data[position + line.Length + 1] == 13 || data[position + line.Length + 1] == 10))
+                {
+                    stringBuilder.Append(line);
+                    position += line.Length;
+                    continue;
+                }
+
+                index = line.LastIndexOfAny(breakChars);
+                if (index != -1)
+                {
+                    stringBuilder.Append(line.Substring(0, index + 1));
+                    stringBuilder.Append(lineBreak);
+                    position += index + 1;
+                    continue;
+                }
+
+                stringBuilder.Append(line);
+                stringBuilder.Append(lineBreak);
+                position += line.Length;
+            }
+
+            return stringBuilder.ToString();
+        }
+        public static string WrapString(string text, int width, string separator)
+        {
+            StringBuilder stringBuilder = new StringBuilder();
+            if (text == null)
+            {
+                return stringBuilder.ToString();
+            }
+
+            string lineBreak;
+            if (separator != null)
+            {
+                lineBreak = separator;
+            }
+            else
+            {
+                lineBreak = LineBreak;
+            }
+
+            if (width < 10)
+            {
+                width = 10;
+            }
+
+            char[] breakChars = new char[]
+            {
+                ' ',
+                '\t',
+                ';',
+                ',',
+                '?',
+                '!'
+            };
+            int position = 0;
+            while (position < text.Length)
+            {
+                if (text.Length - position < width)
+                {
+                    stringBuilder.Append(text.Substring(position));
+                    break;
+                }
+
+                string line = text.Substring(position, width);
+                int index = -1;
+                while ((index = line.IndexOf("\n")) != -1)
+                {
+                    stringBuilder.Append(line.Substring(0, index + 1));
+                    line = line.Substring(index + 1);
+                    position += index + 1;
+                }
+
+                if (line.Length < width)
+                {
+                    continue;
+                }
+
+                if (position + line.Length < text.Length - 1 && (text[position + line.Length + 1] == '\r' || text[position + line.Length + 1] == '\n'))
+                {
+                    stringBuilder.Append(line);
+                    position += line.Length;
+                    continue;
+                }
+
+                index = line.LastIndexOfAny(breakChars);
+                if (index != -1)
+                {
+                    stringBuilder.Append(line.Substring(0, index + 1));
+                    stringBuilder.Append(lineBreak);
+                    position += index + 1;
+                    continue;
+                }
+
+                stringBuilder.Append(line);
+                stringBuilder.Append(lineBreak);
+                position += line.Length;
+            }
+
+            return stringBuilder.ToString();
+        }
+        public static string GetFileNameOnly(string path)
+        {
+            string ret = "";
+            char[] separators = new char[]
+            {
+                '/',
+                '\\'
+            };
+            int index = path.LastIndexOfAny(separators);
+            if (index != -1)
+            {
+                ret = path.Substring(index + 1).Trim();
+            }
+            else
+            {
+                ret = path.Trim();
+            }
+
+            return ret;
+        }
+        public static byte[] EncodeBase64(byte[] data, int lineLength, string separator)
+        {
+            byte[] output = null;
+            int outputLength = 0;
+            Base64EncodeInto(data, lineLength, separator, ref output, ref outputLength);
+            output = new byte[outputLength];
+            Base64EncodeInto(data, lineLength, separator, ref output, ref outputLength);
+            return output;
+        }
+        protected internal static int Base64EncodeInto(byte[] data, int lineLength, string separator, ref byte[] output, ref int outputLength)
+        {
+            if (data != null && data.Length != 0)
+            {
+                string lineBreak;
+                if (separator != null)
+                {
+                    lineBreak = separator;
+                }
+                else
+                {
+                    lineBreak = LineBreak;
+                }
+
+                byte[] breakBytes = Encoding.UTF8.GetBytes(lineBreak);
+                if (lineLength < 12)
+                {
+                    lineLength = 12;
+                }
+
+                int remainder = lineLength % 4;
+                if (remainder != 0)
+                {
+                    lineLength += remainder;
+                }
+
+                int length = data.Length;
+                byte[] block = new byte[3];
+                int readPosition = 0;
+                int writePosition = 0;
+                int lineFill = 0;
+                while (readPosition + 3 < length)
+                {
+                    if (output != null)
+                    {
+                        Buffer.BlockCopy(data, readPosition, block, 0, 3);
+                        EncodeBase64Block(block, 3, output, writePosition);
+                    }
+
+                    readPosition += 3;
+                    writePosition += 4;
+                    lineFill += 4;
+                    if (lineFill >= lineLength)
+                    {
+                        if (output != null)
+                        {
+                            Buffer.BlockCopy(breakBytes, 0, output, writePosition, breakBytes.Length);
+                        }
+
+                        writePosition += breakBytes.Length;
+                        lineFill = 0;
+                    }
+                }
+
+                if (length > readPosition)
+                {
+                    if (output != null)
+                    {
+                        block = new byte[3];
+                        Buffer.BlockCopy(data, readPosition, block, 0, length - readPosition);
+                        EncodeBase64Block(block, length - readPosition, output, writePosition);
+                    }
+
+                    writePosition += 4;
+                    lineFill += 4;
+                    if (lineFill >= lineLength)
+                    {
+                        if (output != null)
+                        {
+                            Buffer.BlockCopy(breakBytes, 0, output, writePosition, breakBytes.Length);
+                        }
+
+                        writePosition += breakBytes.Length;
+                        lineFill = 0;
+                    }
+                }
+
+                outputLength = writePosition;
+                return outputLength;
+            }
+
+            outputLength = 0;
+            return outputLength;
+        }
+        protected static void EncodeBase64Block(byte[] block, int count, byte[] output, int offset)
+        {
+            uint bits = (uint)((block[0] << 16) + (block[1] << 8) + block[2]);
+            for (int i = 3; i >= 0; i--)
+            {
+                if (i - count > 0)
+                {
+                    output[offset + i] = Convert.ToByte('=');
+                }
+                else
+                {
+                    output[offset + i] = Base64Alphabet[bits & 63u];
+                }
+
+                bits >>= 6;
+            }
+        }
+        public static string GetMimeType(string fileName)
+        {
+            string mimeType = "application/octet-stream";
+            string extension = "";
+            int index = fileName.LastIndexOf('.');
+            if (index == -1)
+            {
+                return mimeType;
+            }
+
+            try
+            {
+                extension = fileName.Substring(index);
+                int length = DecodedPairs.GetLength(0);
+                for (int i = 0; i < length; i++)
+                {
+                    if (string.Compare(extension, DecodedPairs[i, 0], StringComparison.OrdinalIgnoreCase) == 0)
+                    {
+                        mimeType = DecodedPairs[i, 1];
+                        break;
+                    }
+                }
+            }
+            catch (Exception)
+            {
+            }
+
+            if (mimeType.Length == 0)
+            {
+                mimeType = "application/octet-stream";
+            }
+
+            return mimeType;
+        }
+        private static bool FoldQuotedPrintableLine(ref LineBuffer line, int maxLength, ref int breakPosition, bool softBreak)
+        {
+            if (line.hc() == 0)
+            {
+                breakPosition = 0;
+                return true;
+            }
+
+            char lastChar = line.hr(line.hc() - 1);
+            switch (lastChar)
+            {
+                case ' ':
+                case '.':
+                case '\t':
+                    if (!softBreak)
+                    {
+                        if (line.hc() <= maxLength - 2)
+                        {
+                            byte code = Convert.ToByte(lastChar);
+                            string escaped = string.Format("={0}", code.ToString("X"));
+                            breakPosition = line.hc();
+                            line = line.hj(0, line.hc() - 1);
+                            line.hn(escaped);
+                            return true;
+                        }
+
+                        line = line.hj(0, line.hc() - 1);
+                        return false;
+                    }
+
+                    if (line.hc() <= maxLength - 1)
+                    {
+                        breakPosition = line.hc();
+                        return true;
+                    }
+
+                    line = line.hj(0, line.hc() - 1);
+                    return false;
+                default:
+                    if (lastChar == '=')
+                    {
+                        line = line.hj(0, line.hc() - 1);
+                        return false;
+                    }
+
+                    if (line.hc() > 1)
+                    {
+                        char previousChar = line.hr(line.hc() - 2);
+                        if (previousChar == '=')
+                        {
+                            line = line.hj(0, line.hc() - 2);
+                            return false;
+                        }
+                    }
+
+                    if (!softBreak)
+                    {
+                        breakPosition = line.hc();
+                        return true;
+                    }
+
+                    if (line.hc() > maxLength - 1)
+                    {
+                        line = line.hj(0, line.hc() - 1);
+                        return false;
+                    }
+
+                    breakPosition = line.hc();
+                    return true;
+            }
+        }
+        public static bool TryReadValueUntilSemicolon(ByteBuffer buffer, ref string text)
+        {
+            text = "";
+            if (buffer.dd())
+            {
+                return false;
+            }
+
+            ByteBuffer end = buffer.dp(59);
+            if (end == null)
+            {
+                text = buffer.ToString();
+            }
+            else
+            {
+                text = buffer.eh(end - buffer);
+            }
+
+            text = text.Trim(" ".ToCharArray());
+            return true;
+        }
+        public static bool TryGetParameter(ByteBuffer buffer, string name, ref string text)
+        {
+            string str = "";
+            text = str;
+            if (buffer.dd())
+            {
+                return false;
+            }
+
+            if (name.Length == 0)
+            {
+                return false;
+            }
+
+            ByteBuffer cursor = buffer.dj();
+            if (cursor.arw == 0)
+            {
+                return false;
+            }
+
+            while ((cursor = cursor.dp(59)) != null)
+            {
+                while (cursor.aru == 59 || cursor.aru == 32 || cursor.aru == 9 || cursor.aru == 13 || cursor.aru == 10)
+                {
+                    cursor++;
+                }
+
+                if (cursor.arr)
+                {
+                    return false;
+                }
+
+                if (ByteBuffer.ed(cursor, name, name.Length) != 0)
+                {
+                    continue;
+                }
+
+                cursor += name.Length;
+                while (cursor.aru == 32 || cursor.aru == 9 || cursor.aru == 13 || cursor.aru == 10)
+                {
+                    cursor++;
+                }
+
+                if (cursor.arr)
+                {
+                    return false;
+                }
+
+                if (cursor.aru != 61)
+                {
+                    continue;
+                }
+
+                cursor++;
+                while (cursor.aru == 32 || cursor.aru == 9 || cursor.aru == 13 || cursor.aru == 10)
+                {
+                    cursor++;
+                }
+
+                if (cursor.arr)
+                {
+                    return true;
+                }
+
+                byte delimiter = 59;
+                if (cursor.aru == 34)
+                {
+                    cursor++;
+                    delimiter = 34;
+                }
+
+                ByteBuffer end = cursor.dp(delimiter);
+                if (end != null)
+                {
+                    text = cursor.eh(end - cursor);
+                }
+                else
+                {
+                    text = cursor.ToString();
+                }
+
+                text = text.Trim("\t\r\n \"".ToCharArray());
+                return true;
+            }
+
+            return false;
+        }
+        public static bool TryReadHeaderField(ByteBuffer buffer, ref string name, ref string value, int fieldIndex, ref int length)
+        {
+            ByteBuffer cursor = buffer.dj();
+            int count = 0;
+            bool first = true;
+            value = "";
+            name = "";
+            if (cursor.dd())
+            {
+                return false;
+            }
+
+            if (cursor.arw == 0)
+            {
+                return false;
+            }
+
+            while (true)
+            {
+                if (!first)
+                {
+                    if (cursor.arr)
+                    {
+                        return false;
+                    }
+
+                    cursor = cursor.dp(10);
+                    if (cursor == null)
+                    {
+                        return false;
+                    }
+                }
+
+                first = false;
+                if (cursor.aru == 10)
+                {
+                    cursor++;
+                    if (cursor.aru == 32)
+                    {
+                        continue;
+                    }
+
+                    if (cursor.aru == 9)
+                    {
+                        continue;
+                    }
+
+                    if (ByteBuffer.ed(cursor, LineBreak, LineBreak.Length) == 0)
+                    {
+                        return false;
+                    }
+                }
+
+                ByteBuffer colon = cursor.dp(58);
+                if (colon == null)
+                {
+                    cursor++;
+                }
+                else
+                {
+                    name = cursor.eh(colon - cursor);
+                    cursor = colon.dj();
+                    if (cursor.aru == 58)
+                    {
+                        cursor++;
+                        if (count == fieldIndex)
+                        {
+                            break;
+                        }
+
+                        count++;
+                    }
+                }
+            }
+
+            string fieldValue = null;
+            ByteBuffer scan = cursor.dj();
+            while (true)
+            {
+                ByteBuffer lineEnd = scan.dp(10);
+                if (lineEnd == null)
+                {
+                    break;
+                }
+
+                lineEnd++;
+                if (lineEnd.aru != 32 && lineEnd.aru != 9)
+                {
+                    fieldValue = cursor.eh(lineEnd - cursor);
+                    break;
+                }
+
+                scan = lineEnd.dj();
+            }
+
+            if (fieldValue == null)
+            {
+                fieldValue = cursor.ToString();
+            }
+
+            value = fieldValue;
+            length = cursor - buffer + value.Length;
+            name = name.Trim(" ".ToCharArray());
+            value = value.Trim(" ".ToCharArray());
+            return true;
+        }
+        public static bool TryReadNamedHeader(ByteBuffer buffer, string name, ref string text, ref int start, ref int length)
+        {
+            ByteBuffer cursor = buffer.dj();
+            bool first = true;
+            text = "";
+            if (name.Length == 0)
+            {
+                return false;
+            }
+
+            if (cursor.dd())
+            {
+                return false;
+            }
+
+            while (true)
+            {
+                if (!first)
+                {
+                    if (cursor.arr)
+                    {
+                        return false;
+                    }
+
+                    cursor = cursor.ds();
+                    if (cursor == null)
+                    {
+                        return false;
+                    }
+
+                    if (cursor.aru == 32)
+                    {
+                        continue;
+                    }
+
+                    if (cursor.aru == 9)
+                    {
+                        continue;
+                    }
+
+                    if (cursor.aru == 13 || cursor.aru == 10)
+                    {
+                        return false;
+                    }
+                }
+
+                first = false;
+                if (ByteBuffer.ed(cursor, name, name.Length) == 0)
+                {
+                    start = cursor.art;
+                    cursor += name.Length;
+                    if (cursor.aru == 58)
+                    {
+                        break;
+                    }
+                }
+            }
+
+            cursor++;
+            string headerValue = null;
+            ByteBuffer scan = cursor.dj();
+            while (true)
+            {
+                ByteBuffer lineStart = scan.ds();
+                if (lineStart == null)
+                {
+                    break;
+                }
+
+                if (lineStart.aru != 32 && lineStart.aru != 9)
+                {
+                    headerValue = cursor.eh(lineStart - cursor);
+                    break;
+                }
+
+                scan = lineStart.dj();
+            }
+
+            if (headerValue == null)
+            {
+                headerValue = cursor.ToString();
+            }
+
+            text = headerValue;
+            length = cursor - buffer + text.Length;
+            text = text.Trim(" ".ToCharArray());
+            return true;
+        }
+    }
+}

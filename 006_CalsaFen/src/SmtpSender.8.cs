@@ -1,0 +1,179 @@
+using System;
+using System.Runtime.InteropServices.WindowsRuntime;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace CalsaFen
+{
+    internal sealed partial class SmtpSender : global::CalsaFen.ISmtpClientClass
+    {
+        private sealed class SendMessageAsyncState
+        {
+            public global::CalsaFen.SmtpSender Session;
+
+            public global::CalsaFen.MailMessage Message;
+
+            public System.Threading.Tasks.Task RunAsync(System.Threading.CancellationToken cancellationToken)
+            {
+                global::CalsaFen.SmtpSender session = this.Session;
+                session.lastErrorMessage = "";
+                this.Session.cancellationToken = cancellationToken;
+                return this.Session.SendMessageCoreAsync(this.Message);
+            }
+        }
+
+        async System.Threading.Tasks.Task ConnectAsyncInner(global::CalsaFen.SmtpServerConfig Message)
+        {
+            try
+            {
+                global::CalsaFen.ServerProtocol Options = global::CalsaFen.ServerProtocol.SMTP;
+                if (Message != null)
+                {
+                    Options = Message.Protocol;
+                }
+
+                if (Options == global::CalsaFen.ServerProtocol.ExchangeEWS)
+                {
+                    throw new Exception("Please invoke EWSClient.ConnectAsync.");
+                }
+                else if (Options == global::CalsaFen.ServerProtocol.ExchangeWebDav)
+                {
+                    throw new Exception("Please invoke WebDavClient.ConnectAsync.");
+                }
+
+                this.currentSmtpServer = Message.Copy();
+                this.isConnected = false;
+                await this.SendCommandAsync(this.currentSmtpServer.Server, this.currentSmtpServer.Port);
+
+                global::CalsaFen.ConnectionType Context = this.currentSmtpServer.ConnectType;
+                if (Context == global::CalsaFen.ConnectionType.ConnectDirect)
+                {
+                    await this.FlushAsync();
+                    await this.StartTlsAsync(this.currentSmtpServer, true);
+                }
+                else if (Context == global::CalsaFen.ConnectionType.ConnectSSLAuto)
+                {
+                    Context = ((this.currentSmtpServer.Port == 25) || (this.currentSmtpServer.Port == 587)) ? global::CalsaFen.ConnectionType.ConnectSTARTTLS : global::CalsaFen.ConnectionType.ConnectDirectSSL;
+                }
+
+
+                if (Context == global::CalsaFen.ConnectionType.ConnectDirectSSL)
+                {
+                    EventHandler<SmtpStatusEventArgs> StatusHandlers = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref this.securingHandlers).InvocationList;
+                    if (StatusHandlers != null)
+                    {
+                        SmtpStatusEventArgs statusChangedEventArgs = new SmtpStatusEventArgs();
+                        statusChangedEventArgs.Status = "Initiate SSL";
+                        StatusHandlers(this, statusChangedEventArgs);
+                    }
+
+                    System.Threading.CancellationTokenSource ConnectCancellation = new System.Threading.CancellationTokenSource();
+                    try
+                    {
+                        ConnectCancellation.CancelAfter(this.timeoutSeconds * 1000);
+                        if (this.cancellationToken == System.Threading.CancellationToken.None)
+                        {
+                            await this.socket.UpgradeToSslAsync(Windows.Networking.Sockets.SocketProtectionLevel.Ssl, new global::Windows.Networking.HostName(this.currentSmtpServer.Server)).AsTask(ConnectCancellation.Token);
+                        }
+                        else
+                        {
+                            System.Threading.CancellationTokenSource LinkedCancellation = System.Threading.CancellationTokenSource.CreateLinkedTokenSource(this.cancellationToken, ConnectCancellation.Token);
+                            await this.socket.UpgradeToSslAsync(Windows.Networking.Sockets.SocketProtectionLevel.Ssl, new global::Windows.Networking.HostName(this.currentSmtpServer.Server)).AsTask(LinkedCancellation.Token);
+                        }
+                    }
+                    catch (TaskCanceledException)
+                    {
+                        if (ConnectCancellation.IsCancellationRequested)
+                        {
+                            throw new Exception(Resource.ERROR_TIMEOUT);
+                        }
+
+                        throw new Exception("User cancelled.");
+                    }
+
+                    this.isAuthenticated = true;
+                    await this.FlushAsync();
+                    await this.StartTlsAsync(this.currentSmtpServer, true);
+                }
+                else if (Context == global::CalsaFen.ConnectionType.ConnectSTARTTLS)
+                {
+                    await this.FlushAsync();
+                    this.currentSmtpServer.EHLO = true;
+                    await this.StartTlsAsync(this.currentSmtpServer, false);
+
+                    string Host = "";
+                    string Domain = "";
+                    await this.SendTextAsync(global::CalsaFen.ResourceStrings.LookupString("", 60052));
+                    SmtpResponse LastResponse = await this.ReadResponseAsync();
+                    Host = LastResponse.Code;
+                    Domain = LastResponse.Text;
+                    if (Host[0] != '2')
+                    {
+                        SmtpException ex = new SmtpException(Host, Domain);
+                        ex.Responses = this.smtpConversation.ToString();
+                        ex.Connection = this.currentSmtpServer.Copy();
+                        ex.Logs = this.localHostName;
+                        throw ex;
+                    }
+
+                    EventHandler<SmtpStatusEventArgs> ProgressHandlers = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref this.securingHandlers).InvocationList;
+                    if (ProgressHandlers != null)
+                    {
+                        SmtpStatusEventArgs statusChangedEventArgs = new SmtpStatusEventArgs();
+                        statusChangedEventArgs.Status = "Initiate SSL";
+                        ProgressHandlers(this, statusChangedEventArgs);
+                    }
+
+                    System.Threading.CancellationTokenSource CancelSource = new System.Threading.CancellationTokenSource();
+                    try
+                    {
+                        CancelSource.CancelAfter(this.timeoutSeconds * 1000);
+                        if (this.cancellationToken == System.Threading.CancellationToken.None)
+                        {
+                            await this.socket.UpgradeToSslAsync(Windows.Networking.Sockets.SocketProtectionLevel.Ssl, new global::Windows.Networking.HostName(this.currentSmtpServer.Server)).AsTask(CancelSource.Token);
+                        }
+                        else
+                        {
+                            System.Threading.CancellationTokenSource LinkedSource = System.Threading.CancellationTokenSource.CreateLinkedTokenSource(this.cancellationToken, CancelSource.Token);
+                            await this.socket.UpgradeToSslAsync(Windows.Networking.Sockets.SocketProtectionLevel.Ssl, new global::Windows.Networking.HostName(this.currentSmtpServer.Server)).AsTask(LinkedSource.Token);
+                        }
+                    }
+                    catch (TaskCanceledException)
+                    {
+                        if (CancelSource.IsCancellationRequested)
+                        {
+                            throw new Exception(Resource.ERROR_TIMEOUT);
+                        }
+
+                        throw new Exception("User cancelled.");
+                    }
+
+                    this.isAuthenticated = true;
+                    await this.StartTlsAsync(this.currentSmtpServer, true);
+                }
+            }
+            catch (Exception ex)
+            {
+                this.lastErrorMessage = ex.Message;
+                throw ex;
+            }
+        }
+
+        async System.Threading.Tasks.Task FlushAsync()
+        {
+            string ReplyCode = "";
+            string ReplyText = "";
+            SmtpResponse Response = await this.ReadResponseAsync();
+            ReplyCode = Response.Code;
+            ReplyText = Response.Text;
+            if (ReplyCode[0] != '2')
+            {
+                SmtpException ex = new SmtpException(ReplyCode, ReplyText);
+                ex.Responses = this.smtpConversation.ToString();
+                ex.Connection = this.currentSmtpServer.Copy();
+                ex.Logs = this.localHostName;
+                throw ex;
+            }
+        }
+    }
+}

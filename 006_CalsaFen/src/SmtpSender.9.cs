@@ -1,0 +1,286 @@
+using System;
+using Windows.Foundation;
+using Windows.Security.Cryptography.Certificates;
+using Windows.Storage.Streams;
+using System.Text;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace CalsaFen
+{
+    /// <summary>
+    /// SMTP client class
+    /// </summary>
+    internal sealed partial class SmtpSender : ISmtpClientClass
+    {
+        private async Task AuthCramMd5Async(string MailFrom, string Password)
+        {
+            string DataHeader;
+            string DataFooter;
+            SmtpResponse Response;
+            int Offset;
+
+            localHostName = ResourceStrings.LookupString("", 63274);
+            await SendTextAsync(localHostName);
+
+            DataHeader = "";
+            DataFooter = "";
+
+            Response = await ReadResponseAsync();
+
+            DataHeader = Response.Code;
+            DataFooter = Response.Text;
+
+            if (DataHeader[0] != '3' && DataHeader[0] != '2')
+                throw new SmtpException(DataHeader, DataFooter) { Source = smtpConversation.ToString(), RawSMTPCommands = currentSmtpServer.Copy(), RawResponse = localHostName };
+
+            Offset = DataFooter.IndexOf(' ');
+
+            if (Offset == -1)
+                throw new SmtpException(DataHeader, DataFooter) { Source = smtpConversation.ToString(), RawSMTPCommands = currentSmtpServer.Copy(), RawResponse = localHostName };
+
+            string Challenge = DataFooter.Substring(Offset + 1).Trim(ResourceStrings.LookupString("", 59149).ToCharArray());
+            byte[] ChallengeBytes = Convert.FromBase64String(Challenge);
+
+            byte[] BodyBytes = Encoding.UTF8.GetBytes(Password);
+            byte[] FooterBytes = new byte[16];
+            ComputeHmacMd5(ChallengeBytes, BodyBytes, FooterBytes);
+
+            StringBuilder HexBuilder = new StringBuilder();
+            int ii;
+            for (ii = 0; ii < FooterBytes.Length; ii++)
+            {
+                byte b = FooterBytes[ii];
+                HexBuilder.Append(b.ToString(ResourceStrings.LookupString("", 61115)));
+            }
+
+            string CramReply = String.Format(ResourceStrings.LookupString("", 63023), MailFrom, HexBuilder.ToString());
+            byte[] ChunkBytes = Encoding.UTF8.GetBytes(CramReply);
+
+            localHostName = String.Format(ResourceStrings.LookupString("", 60920), Convert.ToBase64String(ChunkBytes));
+            await SendTextAsync(localHostName);
+
+            Response = await ReadResponseAsync();
+
+            DataHeader = Response.Code;
+            DataFooter = Response.Text;
+
+            if (DataHeader[0] != '3' && DataHeader[0] != '2')
+            {
+                SmtpException oExp = new SmtpException(DataHeader, DataFooter);
+                oExp.Source = smtpConversation.ToString();
+                oExp.RawSMTPCommands = currentSmtpServer.Copy();
+                oExp.RawResponse = localHostName;
+                throw oExp;
+            }
+        }
+
+        private async Task AuthLoginAsync(string UserName, string Password)
+        {
+            string ResponseCode;
+            string ResponseText;
+            SmtpResponse Response;
+
+            byte[] UserNameBytes;
+            byte[] PasswordBytes;
+
+            localHostName = ResourceStrings.LookupString("", 61522);
+            await SendTextAsync(localHostName);
+
+            ResponseCode = "";
+            ResponseText = "";
+
+            Response = await ReadResponseAsync();
+
+            ResponseCode = Response.Code;
+            ResponseText = Response.Text;
+
+            if (ResponseCode[0] != '3' && ResponseCode[0] != '2')
+            {
+                SmtpException oExp = new SmtpException(ResponseCode, ResponseText);
+                oExp.Source = smtpConversation.ToString();
+                oExp.RawSMTPCommands = currentSmtpServer.Copy();
+                oExp.RawResponse = localHostName;
+                throw oExp;
+            }
+
+            UserNameBytes = Encoding.UTF8.GetBytes(UserName);
+            PasswordBytes = Encoding.UTF8.GetBytes(Password);
+
+            await SendTextAsync(String.Format(ResourceStrings.LookupString("", 60920), Convert.ToBase64String(UserNameBytes)));
+
+            Response = await ReadResponseAsync();
+
+            ResponseCode = Response.Code;
+            ResponseText = Response.Text;
+
+            if (ResponseCode[0] != '3' && ResponseCode[0] != '2')
+            {
+                SmtpException oExp = new SmtpException(ResponseCode, ResponseText);
+                oExp.Source = smtpConversation.ToString();
+                oExp.RawSMTPCommands = currentSmtpServer.Copy();
+                oExp.RawResponse = localHostName;
+                throw oExp;
+            }
+
+            localHostName = String.Format(ResourceStrings.LookupString("", 60920), Convert.ToBase64String(PasswordBytes));
+
+            await SendTextAsync(localHostName);
+            Response = await ReadResponseAsync();
+
+            ResponseCode = Response.Code;
+            ResponseText = Response.Text;
+
+            if ( ResponseCode[0] != '3' && ResponseCode[0] != '2')
+            {
+                SmtpException oExp = new SmtpException(ResponseCode, ResponseText);
+                oExp.Source = smtpConversation.ToString();
+                oExp.RawSMTPCommands = currentSmtpServer.Copy();
+                oExp.RawResponse = localHostName;
+                throw oExp;
+            }
+        }
+
+        internal async Task SendRawMailCoreAsync(SmtpServerConfig Settings, byte[] RawMessage, MailAddress2 Sender, RecipientList Recipients)
+        {
+            ServerProtocol Protocol;
+
+            try
+            {
+                if (Settings == null || Settings.Server.Length == 0)
+                {
+                    throw new Exception(ResourceStrings.LookupString("", 62247));
+                }
+
+                Protocol = ServerProtocol.SMTP;
+
+                if (Settings != null)
+                {
+                    Protocol = Settings.Protocol;
+                    Settings.Validate();
+                }
+
+                if (Protocol == ServerProtocol.ExchangeEWS)
+                {
+                    await SendDataAsync(Settings, RawMessage);
+                }
+                else if (Protocol == ServerProtocol.ExchangeWebDav)
+                {
+                    await ConnectServerAsync(Settings, RawMessage);
+                }
+                else
+                {
+                    ByteBuffer MessageData = (ByteBuffer)RawMessage;
+                    string MatchText = "";
+                    int MatchStart = 0;
+                    int MatchLength = 0;
+
+                    if (Sender == null && ContentLoader.TryReadNamedHeader(MessageData, ResourceStrings.LookupString("", 58356), ref MatchText, ref MatchStart, ref MatchLength))
+                    {
+                        Sender = new MailAddress2(MatchText);
+                    }
+
+                    if (Recipients == null)
+                    {
+                        int pivot;
+                        var ToList = new StringBuilder();
+                        ByteBuffer currentStart = MessageData.Clone();
+                        while (ContentLoader.TryReadNamedHeader(currentStart, ResourceStrings.LookupString("", 62726), ref MatchText, ref MatchStart, ref MatchLength))
+                        {
+                            currentStart = currentStart + MatchLength;
+                            MatchStart = 0;
+                            MatchLength = 0;
+                            ToList.Append(MatchText);
+                            ToList.Append(ResourceStrings.LookupString("", 61921));
+                        }
+
+                        Recipients = new RecipientList(ToList.ToString(), true);
+
+                        ToList.Remove(0, ToList.Length);
+
+                        currentStart = MessageData.Clone();
+                        while (ContentLoader.TryReadNamedHeader(currentStart, ResourceStrings.LookupString("", 62494), ref MatchText, ref MatchStart, ref MatchLength))
+                        {
+                            currentStart = currentStart + MatchLength;
+                            MatchStart = 0;
+                            MatchLength = 0;
+                            ToList.Append(MatchText);
+                            ToList.Append(ResourceStrings.LookupString("", 61921));
+                        }
+
+                        RecipientList oCCList = new RecipientList(ToList.ToString(), true);
+                        for (pivot = 0; pivot < oCCList.Count; pivot++)
+                        {
+                            Recipients.Add(oCCList[pivot]);
+                        }
+
+                        ToList.Remove(0, ToList.Length);
+                        currentStart = MessageData.Clone();
+                        while (ContentLoader.TryReadNamedHeader(currentStart, ResourceStrings.LookupString("", 61746), ref MatchText, ref MatchStart, ref MatchLength))
+                        {
+                            currentStart = currentStart + MatchLength;
+                            MatchStart = 0;
+                            MatchLength = 0;
+                            ToList.Append(MatchText);
+                            ToList.Append(ResourceStrings.LookupString("", 61921));
+                        }
+
+                        oCCList = new RecipientList(ToList.ToString(), true);
+                        for (pivot = 0; pivot < oCCList.Count; pivot++)
+                        {
+                            Recipients.Add(oCCList[pivot]);
+                        }
+                    }
+
+                    await LoginAsync(Settings);
+                    await SendRawDataAsync(RawMessage, Sender, Recipients);
+                    await QuitCoreAsync();
+                }
+            }
+            catch (Exception ep)
+            {
+                lastErrorMessage = ep.Message;
+                throw ep;
+            }
+        }
+
+        #region async methods
+
+        private async Task ResetAsync()
+        {
+            SmtpResponse Response;
+            string ResponseCode;
+            string ResponseText;
+            try
+            {
+                localHostName = ResourceStrings.LookupString("", 63147);
+
+                await SendTextAsync(localHostName);
+
+                ResponseCode = "";
+                ResponseText = "";
+
+                Response = await ReadResponseAsync();
+
+                ResponseCode = Response.Code;
+                ResponseText = Response.Text;
+
+                if (ResponseCode[0] != '2')
+                {
+                    SmtpException sExp = new SmtpException(ResponseCode, ResponseText);
+                    sExp.Source = smtpConversation.ToString();
+                    sExp.RawSMTPCommands = currentSmtpServer.Copy();
+                    sExp.RawResponse = localHostName;
+                    throw sExp;
+                }
+            }
+            catch (Exception ep)
+            {
+                lastErrorMessage = ep.Message;
+                throw ep;
+            }
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,9 @@
+namespace CalsaFen
+{
+    /// <summary>
+    /// Empty type.
+    /// </summary>
+    public sealed class ClientCertificate
+	{
+	}
+}
