@@ -5,18 +5,26 @@ namespace CalsaFen
     public sealed partial class SimpleJsonParser
     {
         /// <summary>
-        /// Builds a new parser for each call, so there is no state between calls.
+        /// Static calls keep no state between calls; the work is done by SimpleJsonParser2.
         /// </summary>
         public static string GetJsonValue(string s, string key)
         {
-            SimpleJsonParser simpleJsonParser = new SimpleJsonParser(s);
-            return simpleJsonParser.Parse(key);
+            return SimpleJsonParser2.GetJsonValue(s, key);
         }
 
         public static string[] ParseArray(string s)
         {
-            SimpleJsonParser simpleJsonParser = new SimpleJsonParser(s);
-            return simpleJsonParser.ParseRoot();
+            return SimpleJsonParser2.ParseArray(s);
+        }
+
+        public string GetJsonValueEx(string s, string key)
+        {
+            return new SimpleJsonParser2().GetJsonValueEx(s, key);
+        }
+
+        public string[] ParseArrayEx(string s)
+        {
+            return new SimpleJsonParser2().ParseArrayEx(s);
         }
     }
 }

@@ -1,4 +1,3 @@
-using EASendMailHelperRT;
 
 namespace CalsaFen
 {

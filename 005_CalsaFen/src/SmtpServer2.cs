@@ -1,4 +1,3 @@
-using EASendMailHelperRT;
 using System;
 using System.Runtime.InteropServices;
 using System.Text;

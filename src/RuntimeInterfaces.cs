@@ -1,0 +1,10 @@
+// The Windows Runtime class interfaces that the implementation classes declare and that no
+// projection file holds. They carry no members the code calls.
+namespace CalsaFen
+{
+    internal interface ISmtpStatusEventArgsClass { }
+
+    internal interface ISmtpDataStreamEventArgsClass { }
+
+    internal interface ISmtpRcptErrorEventArgsClass { }
+}
