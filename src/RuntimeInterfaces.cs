@@ -7,4 +7,12 @@ namespace CalsaFen
     internal interface ISmtpDataStreamEventArgsClass { }
 
     internal interface ISmtpRcptErrorEventArgsClass { }
+
+    internal interface IAddressCollectionClass { }
+
+    internal interface IAddressCollectionFactory { }
+
+    internal interface IHeaderCollectionClass { }
+
+    internal interface ICertificateClass { }
 }

@@ -56,23 +56,15 @@ namespace CalsaFen
             this.addressList.Add(item);
         }
 
+        /// <summary>
+        /// Parses the list as AddressCollection2 does: commas, semicolons or line breaks separate
+        /// the addresses, and quoted display names may hold them.
+        /// </summary>
         public void Add(string addresses)
         {
-            if (String.IsNullOrWhiteSpace(addresses))
+            foreach (MailAddress2 address in new AddressCollection2(addresses))
             {
-                return;
-            }
-
-            string[] parts = addresses.Split(',');
-
-            foreach (string address in parts)
-            {
-                if (String.IsNullOrWhiteSpace(address))
-                {
-                    continue;
-                }
-
-                this.Add(MailAddress.FromString(address.Trim()));
+                this.Add(new MailAddress(address.Name, address.Address));
             }
         }
 

@@ -42,13 +42,13 @@ namespace CalsaFen
         private ReplyQuoteStyle m_eStyle;
         private MailPriority m_priority;
 
-        private Recipient m_returnPath = new Recipient("");
-        private Recipient m_from = new Recipient("");
-        private Recipient m_sender = new Recipient("");
-        private Recipient m_replyTo = new Recipient("");
-        private RecipientList m_to = new RecipientList();
-        private RecipientList m_cc = new RecipientList();
-        private RecipientList m_bcc = new RecipientList();
+        private MailAddress2 m_returnPath = new MailAddress2("");
+        private MailAddress2 m_from = new MailAddress2("");
+        private MailAddress2 m_sender = new MailAddress2("");
+        private MailAddress2 m_replyTo = new MailAddress2("");
+        private AddressCollection2 m_to = new AddressCollection2();
+        private AddressCollection2 m_cc = new AddressCollection2();
+        private AddressCollection2 m_bcc = new AddressCollection2();
 
         private long m_ticks = DateTime.Now.Ticks;
         private int m_nSeed;
@@ -146,65 +146,65 @@ namespace CalsaFen
 
             Headers.Clear();
 
-            Headers.Add(new Header("X-Delivery-Server", ""));
-            Headers.Add(new Header("X-Sender", ""));
-            Headers.Add(new Header("X-Rcpt-To", ""));
-            Headers.Add(new Header("X-Data-Connection", ""));
-            Headers.Add(new Header("X-Sql-Select", ""));
-            Headers.Add(new Header("X-Sql-OnSentError", ""));
-            Headers.Add(new Header("X-Sql-OnSentSuccess", ""));
-            Headers.Add(new Header("X-Queue-Log", ""));
-            Headers.Add(new Header("X-OnError-Log", ""));
-            Headers.Add(new Header("X-OnSuccess-Log", ""));
-            Headers.Add(new Header("X-Signer-PFX", ""));
-            Headers.Add(new Header("X-DK-File", ""));
+            Headers.Add(new HeaderItem2("X-Delivery-Server", ""));
+            Headers.Add(new HeaderItem2("X-Sender", ""));
+            Headers.Add(new HeaderItem2("X-Rcpt-To", ""));
+            Headers.Add(new HeaderItem2("X-Data-Connection", ""));
+            Headers.Add(new HeaderItem2("X-Sql-Select", ""));
+            Headers.Add(new HeaderItem2("X-Sql-OnSentError", ""));
+            Headers.Add(new HeaderItem2("X-Sql-OnSentSuccess", ""));
+            Headers.Add(new HeaderItem2("X-Queue-Log", ""));
+            Headers.Add(new HeaderItem2("X-OnError-Log", ""));
+            Headers.Add(new HeaderItem2("X-OnSuccess-Log", ""));
+            Headers.Add(new HeaderItem2("X-Signer-PFX", ""));
+            Headers.Add(new HeaderItem2("X-DK-File", ""));
 
             // Message-ID comes before the address headers, except in OutlookStyle, where it comes
             // after Date.
             if (style != ReplyQuoteStyle.OutlookStyle)
             {
-                Headers.Add(new Header("Message-ID", ""));
+                Headers.Add(new HeaderItem2("Message-ID", ""));
             }
 
-            Headers.Add(new Header("Return-Path", ""));
-            Headers.Add(new Header("Sender", ""));
-            Headers.Add(new Header("Reply-To", ""));
-            Headers.Add(new Header("From", "", true));
-            Headers.Add(new Header("To", ""));
-            Headers.Add(new Header("Cc", ""));
-            Headers.Add(new Header("Bcc", ""));
-            Headers.Add(new Header("Subject", "", true));
-            Headers.Add(new Header("Date", "", true));
+            Headers.Add(new HeaderItem2("Return-Path", ""));
+            Headers.Add(new HeaderItem2("Sender", ""));
+            Headers.Add(new HeaderItem2("Reply-To", ""));
+            Headers.Add(new HeaderItem2("From", "", true));
+            Headers.Add(new HeaderItem2("To", ""));
+            Headers.Add(new HeaderItem2("Cc", ""));
+            Headers.Add(new HeaderItem2("Bcc", ""));
+            Headers.Add(new HeaderItem2("Subject", "", true));
+            Headers.Add(new HeaderItem2("Date", "", true));
 
             if (style == ReplyQuoteStyle.OutlookStyle)
             {
-                Headers.Add(new Header("Message-ID", ""));
+                Headers.Add(new HeaderItem2("Message-ID", ""));
             }
 
             if (style == ReplyQuoteStyle.EASendMailStyle)
             {
-                Headers.Add(new Header("X-Priority", "3"));
-                Headers.Add(new Header("X-Mailer", m_sMailer));
+                Headers.Add(new HeaderItem2("X-Priority", "3"));
+                Headers.Add(new HeaderItem2("X-Mailer", m_sMailer));
             }
 
-            Headers.Add(new Header("Disposition-Notification-To", ""));
-            Headers.Add(new Header("MIME-Version", "1.0"));
-            Headers.Add(new Header("Content-Type", ""));
+            Headers.Add(new HeaderItem2("Disposition-Notification-To", ""));
+            Headers.Add(new HeaderItem2("MIME-Version", "1.0"));
+            Headers.Add(new HeaderItem2("Content-Type", ""));
 
             if (style == ReplyQuoteStyle.OutlookExpressStyle)
             {
-                Headers.Add(new Header("X-Priority: 3"));
-                Headers.Add(new Header("X-MSMail-Priority: Normal"));
-                Headers.Add(new Header("X-Mailer: Microsoft Outlook Express 6.00.2900.2180"));
-                Headers.Add(new Header("X-MimeOLE: Produced By Microsoft MimeOLE V6.00.2900.2180"));
+                Headers.Add(new HeaderItem2("X-Priority: 3"));
+                Headers.Add(new HeaderItem2("X-MSMail-Priority: Normal"));
+                Headers.Add(new HeaderItem2("X-Mailer: Microsoft Outlook Express 6.00.2900.2180"));
+                Headers.Add(new HeaderItem2("X-MimeOLE: Produced By Microsoft MimeOLE V6.00.2900.2180"));
             }
             else if (style == ReplyQuoteStyle.OutlookStyle)
             {
-                Headers.Add(new Header("X-Priority: 3 (Normal)"));
-                Headers.Add(new Header("X-MSMail-Priority: Normal"));
-                Headers.Add(new Header("X-Mailer: Microsoft Outlook IMO, Build 9.0.2416 (9.0.2911.0)"));
-                Headers.Add(new Header("Importance: Normal"));
-                Headers.Add(new Header("X-MimeOLE: Produced By Microsoft MimeOLE V6.00.2900.2180"));
+                Headers.Add(new HeaderItem2("X-Priority: 3 (Normal)"));
+                Headers.Add(new HeaderItem2("X-MSMail-Priority: Normal"));
+                Headers.Add(new HeaderItem2("X-Mailer: Microsoft Outlook IMO, Build 9.0.2416 (9.0.2911.0)"));
+                Headers.Add(new HeaderItem2("Importance: Normal"));
+                Headers.Add(new HeaderItem2("X-MimeOLE: Produced By Microsoft MimeOLE V6.00.2900.2180"));
             }
 
             // The priority headers are rewritten to match the current priority after the reset.
@@ -595,7 +595,7 @@ namespace CalsaFen
                     string sLine = oLineStart.GetString(oNext - oLineStart).Trim("\r\n \t".ToCharArray());
                     if (sLine.Length > 0 && sLine.IndexOf(":") != -1)
                     {
-                        headers.Add(new Header(sLine));
+                        headers.Add(new HeaderItem2(sLine));
                     }
 
                     oLineStart = oNext;
@@ -611,7 +611,7 @@ namespace CalsaFen
             string sLast = oLineStart.ToString().Trim("\r\n \t".ToCharArray());
             if (sLast.Length > 0 && sLast.IndexOf(":") != -1)
             {
-                headers.Add(new Header(sLast));
+                headers.Add(new HeaderItem2(sLast));
             }
 
             return headers;
@@ -861,7 +861,7 @@ namespace CalsaFen
             // at index 0 therefore leaves them at the top in their original order.
             for (int i = oHeaders.Count - 1; i >= 0; i--)
             {
-                Header header = oHeaders[i];
+                HeaderItem2 header = oHeaders[i];
 
                 // Address, subject, MIME and Content-* headers are skipped here. They are rebuilt
                 // from the message's properties whenever the message is encoded.
@@ -931,19 +931,19 @@ namespace CalsaFen
 
             if (Base64Helper.GetValueOfKey(oCursor, "Sender", ref sValue, ref nStart, ref nEnd))
             {
-                m_sender = new Recipient(sValue);
+                m_sender = new MailAddress2(sValue);
                 m_sender.Name = Base64Helper.DecodeHeaderValue((ByteCursor)m_sender.Name, m_charset);
             }
 
             if (Base64Helper.GetValueOfKey(oCursor, "From", ref sValue, ref nStart, ref nEnd))
             {
-                m_from = new Recipient(sValue);
+                m_from = new MailAddress2(sValue);
                 m_from.Name = Base64Helper.DecodeHeaderValue((ByteCursor)m_from.Name, m_charset);
             }
 
             if (Base64Helper.GetValueOfKey(oCursor, "Reply-To", ref sValue, ref nStart, ref nEnd))
             {
-                m_replyTo = new Recipient(sValue);
+                m_replyTo = new MailAddress2(sValue);
                 m_replyTo.Name = Base64Helper.DecodeHeaderValue((ByteCursor)m_replyTo.Name, m_charset);
             }
 
@@ -960,7 +960,7 @@ namespace CalsaFen
                 oBuilder.Append(sValue);
                 oBuilder.Append(",");
             }
-            m_to = new RecipientList(oBuilder.ToString(), true);
+            m_to = new AddressCollection2(oBuilder.ToString(), true);
             oBuilder.Remove(0, oBuilder.Length);
 
             oSearch = oCursor.Clone();
@@ -972,7 +972,7 @@ namespace CalsaFen
                 oBuilder.Append(sValue);
                 oBuilder.Append(",");
             }
-            m_cc = new RecipientList(oBuilder.ToString(), true);
+            m_cc = new AddressCollection2(oBuilder.ToString(), true);
             oBuilder.Remove(0, oBuilder.Length);
 
             oSearch = oCursor.Clone();
@@ -984,26 +984,26 @@ namespace CalsaFen
                 oBuilder.Append(sValue);
                 oBuilder.Append(",");
             }
-            m_bcc = new RecipientList(oBuilder.ToString(), true);
+            m_bcc = new AddressCollection2(oBuilder.ToString(), true);
 
             int nCount = m_to.Count;
             for (int i = 0; i < nCount; i++)
             {
-                Recipient oRecipient = m_to[i];
+                MailAddress2 oRecipient = m_to[i];
                 oRecipient.Name = Base64Helper.DecodeHeaderValue((ByteCursor)oRecipient.Name, m_charset);
             }
 
             nCount = m_cc.Count;
             for (int i = 0; i < nCount; i++)
             {
-                Recipient oRecipient = m_cc[i];
+                MailAddress2 oRecipient = m_cc[i];
                 oRecipient.Name = Base64Helper.DecodeHeaderValue((ByteCursor)oRecipient.Name, m_charset);
             }
 
             nCount = m_bcc.Count;
             for (int i = 0; i < nCount; i++)
             {
-                Recipient oRecipient = m_bcc[i];
+                MailAddress2 oRecipient = m_bcc[i];
                 oRecipient.Name = Base64Helper.DecodeHeaderValue((ByteCursor)oRecipient.Name, m_charset);
             }
         }
@@ -1804,11 +1804,11 @@ namespace CalsaFen
         /// <summary>
         /// Get all recipient addresses.
         /// </summary>
-        public RecipientList Recipients
+        public AddressCollection2 Recipients
         {
             get
             {
-                RecipientList recip = new RecipientList();
+                AddressCollection2 recip = new AddressCollection2();
 
                 recip.AddRange(To);
                 recip.AddRange(Cc);
@@ -2626,7 +2626,7 @@ namespace CalsaFen
                     StringBuilder oBuilder = new StringBuilder();
                     for (int i = 0; i < m_bcc.Count; i++)
                     {
-                        Recipient oRecipient = m_bcc[i];
+                        MailAddress2 oRecipient = m_bcc[i];
                         oBuilder.Append(oRecipient.Address.Trim("<>".ToCharArray()));
                         if (i < m_bcc.Count - 1)
                         {
@@ -2884,33 +2884,33 @@ namespace CalsaFen
 
             if (nLen == 0)
             {
-                headers.ReplaceHeader(new Header("From", From.ToEncodedString(HeaderEncoding, m_charset)));
+                headers.ReplaceHeader(new HeaderItem2("From", From.ToEncodedString(HeaderEncoding, m_charset)));
             }
 
             if (headers.GetValueOfKey("Sender").Length == 0 && Sender.Address.Length > 0)
             {
-                headers.ReplaceHeader(new Header("Sender", Sender.ToEncodedString(HeaderEncoding, m_charset)));
+                headers.ReplaceHeader(new HeaderItem2("Sender", Sender.ToEncodedString(HeaderEncoding, m_charset)));
             }
 
             if (headers.GetValueOfKey("Reply-To").Length == 0 && ReplyTo.Address.Length > 0)
             {
-                headers.ReplaceHeader(new Header("Reply-To", ReplyTo.ToEncodedString(HeaderEncoding, m_charset)));
+                headers.ReplaceHeader(new HeaderItem2("Reply-To", ReplyTo.ToEncodedString(HeaderEncoding, m_charset)));
             }
 
             if (headers.GetValueOfKey("To").Length == 0)
             {
-                headers.ReplaceHeader(new Header("To", To.ToEncodedString(HeaderEncoding, m_charset)));
+                headers.ReplaceHeader(new HeaderItem2("To", To.ToEncodedString(HeaderEncoding, m_charset)));
             }
 
             if (headers.GetValueOfKey("Cc").Length == 0)
             {
-                headers.ReplaceHeader(new Header("Cc", Cc.ToEncodedString(HeaderEncoding, m_charset)));
+                headers.ReplaceHeader(new HeaderItem2("Cc", Cc.ToEncodedString(HeaderEncoding, m_charset)));
             }
 
             if (headers.GetValueOfKey("Subject").Length == 0)
             {
                 string sSubject = Subject;
-                headers.ReplaceHeader(new Header("Subject", Base64Helper.AdjustSubject(sSubject, m_charset, HeaderEncoding)));
+                headers.ReplaceHeader(new HeaderItem2("Subject", Base64Helper.AdjustSubject(sSubject, m_charset, HeaderEncoding)));
             }
 
             if (headers.GetValueOfKey("Message-ID").Length == 0)
@@ -2934,7 +2934,7 @@ namespace CalsaFen
 
             if (headers.GetValueOfKey("Disposition-Notification-To").Length == 0 && m_bReadReceipt && From.Address.Length > 0)
             {
-                headers.ReplaceHeader(new Header("Disposition-Notification-To", From.ToEncodedString(HeaderEncoding, m_charset)));
+                headers.ReplaceHeader(new HeaderItem2("Disposition-Notification-To", From.ToEncodedString(HeaderEncoding, m_charset)));
             }
 
             // DKIM and DomainKey signatures from a loaded message are dropped, because the content
@@ -3107,7 +3107,7 @@ namespace CalsaFen
                 //Multi-Part/alternative:text, html, meeting request
                 IMimePartPtr pMimePart1 = new MimePart2();
                 pMimePart1.TransferEncoding = this.TransferEncoding;
-                pMimePart1.Headers.ReplaceHeader(new Header("Content-Type", content_type_text));
+                pMimePart1.Headers.ReplaceHeader(new HeaderItem2("Content-Type", content_type_text));
                 pMimePart1.UnencodeContent = coder.GetBytes(TextBody);
                 pMimePart1.Charset = Charset;
                 altPart.MimeParts.Add(pMimePart1);
@@ -3115,7 +3115,7 @@ namespace CalsaFen
                 //Add Html Body
                 IMimePartPtr pMimePart2 = new MimePart2();
                 pMimePart2.TransferEncoding = this.TransferEncoding;
-                pMimePart2.Headers.ReplaceHeader(new Header("Content-Type", content_type_html));
+                pMimePart2.Headers.ReplaceHeader(new HeaderItem2("Content-Type", content_type_html));
                 pMimePart2.UnencodeContent = coder.GetBytes(HtmlBody);
                 pMimePart2.Charset = Charset;
                 altPart.MimeParts.Add(pMimePart2);
@@ -3128,7 +3128,7 @@ namespace CalsaFen
 
                     string sCalType = String.Format("text/calendar; charset={0}; method={1}", m_charset, sMethod);
 
-                    pMimePart3.Headers.ReplaceHeader(new Header("Content-Type", sCalType));
+                    pMimePart3.Headers.ReplaceHeader(new HeaderItem2("Content-Type", sCalType));
                     pMimePart3.UnencodeContent = calPart.UnencodeContent;
                     pMimePart3.Charset = Charset;
                     altPart.MimeParts.Add(pMimePart3);
@@ -3142,7 +3142,7 @@ namespace CalsaFen
             else if (HtmlBody.Length > 0 && TextBody.Length == 0)
             {
                 //Multi-Part/alternative:html, meeting request
-                altPart.Headers.ReplaceHeader(new Header("Content-Type", content_type_html));
+                altPart.Headers.ReplaceHeader(new HeaderItem2("Content-Type", content_type_html));
                 altPart.TransferEncoding = this.TransferEncoding;
                 altPart.Charset = Charset;
                 altPart.UnencodeContent = coder.GetBytes(HtmlBody);
@@ -3154,7 +3154,7 @@ namespace CalsaFen
                     pMimePart3.TransferEncoding = BodyEncoding.Encoding8bit;
 
                     string sCalType = String.Format("text/calendar; charset={0}; method={1}", m_charset, sMethod);
-                    pMimePart3.Headers.ReplaceHeader(new Header("Content-Type", sCalType));
+                    pMimePart3.Headers.ReplaceHeader(new HeaderItem2("Content-Type", sCalType));
                     pMimePart3.UnencodeContent = calPart.UnencodeContent;
                     pMimePart3.Charset = Charset;
 
@@ -3168,7 +3168,7 @@ namespace CalsaFen
             else
             {
                 //Multi-Part/alternative:(text or only meeting request), meeting request
-                altPart.Headers.ReplaceHeader(new Header("Content-Type", content_type_text));
+                altPart.Headers.ReplaceHeader(new HeaderItem2("Content-Type", content_type_text));
                 altPart.TransferEncoding = this.TransferEncoding;
                 altPart.Charset = Charset;
                 altPart.UnencodeContent = coder.GetBytes(TextBody);
@@ -3186,7 +3186,7 @@ namespace CalsaFen
                     IMimePartPtr pMimePart3 = new MimePart2();
                     pMimePart3.TransferEncoding = BodyEncoding.Encoding8bit;
                     string sCalType = String.Format("text/calendar; charset={0}; method={1}", m_charset, sMethod);
-                    pMimePart3.Headers.ReplaceHeader(new Header("Content-Type", sCalType));
+                    pMimePart3.Headers.ReplaceHeader(new HeaderItem2("Content-Type", sCalType));
                     pMimePart3.UnencodeContent = calPart.UnencodeContent;
                     pMimePart3.Charset = Charset;
 
@@ -3262,7 +3262,7 @@ namespace CalsaFen
                 IMimePartPtr pMimePart3 = new MimePart2();
                 pMimePart3.TransferEncoding = BodyEncoding.Encoding8bit;
                 string sCalType = String.Format("text/calendar; charset={0}; method={1}", m_charset, sMethod);
-                pMimePart3.Headers.ReplaceHeader(new Header("Content-Type", sCalType));
+                pMimePart3.Headers.ReplaceHeader(new HeaderItem2("Content-Type", sCalType));
                 pMimePart3.UnencodeContent = calPart.UnencodeContent;
                 pMimePart3.Charset = Charset;
 
@@ -3336,7 +3336,7 @@ namespace CalsaFen
         /// <summary>
         /// Get or Set sender address.
         /// </summary>
-        public Recipient Sender
+        public MailAddress2 Sender
         {
             get
             {
@@ -3355,7 +3355,7 @@ namespace CalsaFen
         /// <summary>
         /// Get or set from address
         /// </summary>
-        public Recipient From
+        public MailAddress2 From
         {
             get
             {
@@ -3374,7 +3374,7 @@ namespace CalsaFen
         /// <summary>
         /// Get or set Return path
         /// </summary>
-        public Recipient ReturnPath
+        public MailAddress2 ReturnPath
         {
             get
             {
@@ -3393,7 +3393,7 @@ namespace CalsaFen
         /// <summary>
         /// Receiver collection.
         /// </summary>
-        public RecipientList To
+        public AddressCollection2 To
         {
             get
             {
@@ -3412,7 +3412,7 @@ namespace CalsaFen
         /// <summary>
         /// CC collection.
         /// </summary>
-        public RecipientList Cc
+        public AddressCollection2 Cc
         {
             get
             {
@@ -3431,7 +3431,7 @@ namespace CalsaFen
         /// <summary>
         /// BCC collection.
         /// </summary>
-        public RecipientList Bcc
+        public AddressCollection2 Bcc
         {
             get
             {
@@ -3450,7 +3450,7 @@ namespace CalsaFen
         /// <summary>
         /// Get or set reply to address
         /// </summary>
-        public Recipient ReplyTo
+        public MailAddress2 ReplyTo
         {
             get
             {

@@ -49,7 +49,7 @@ internal sealed class MimePart : CalsaFen.IMimePartPtr, CalsaFen.IAttachmentClas
         // Set again after InitMimeProperties so the header it emptied is filled with base64,
         // matching the default flag.
         encodeflag = BodyEncoding.EncodingBase64;
-        Headers.ReplaceHeader(new Header("Content-Transfer-Encoding", "base64"));
+        Headers.ReplaceHeader(new HeaderItem2("Content-Transfer-Encoding", "base64"));
     }
 
     public CalsaFen.TransferEncoding HeaderEncoding
@@ -83,12 +83,12 @@ internal sealed class MimePart : CalsaFen.IMimePartPtr, CalsaFen.IAttachmentClas
 
                 case BodyEncoding.EncodingQuotedPrintable:
                     encodeflag = BodyEncoding.EncodingQuotedPrintable;
-                    Headers.ReplaceHeader(new Header("Content-Transfer-Encoding", "quoted-printable"));
+                    Headers.ReplaceHeader(new HeaderItem2("Content-Transfer-Encoding", "quoted-printable"));
                     break;
 
                 default:
                     encodeflag = BodyEncoding.EncodingBase64;
-                    Headers.ReplaceHeader(new Header("Content-Transfer-Encoding", "base64"));
+                    Headers.ReplaceHeader(new HeaderItem2("Content-Transfer-Encoding", "base64"));
                     break;
             }
 
@@ -115,7 +115,7 @@ internal sealed class MimePart : CalsaFen.IMimePartPtr, CalsaFen.IAttachmentClas
                 int pos = headers.SearchKey("Content-Disposition");
                 if (pos != -1)
                 {
-                    Header hStruct = headers[pos];
+                    HeaderItem2 hStruct = headers[pos];
                     name = hStruct.SubValue("filename");
                 }
 
@@ -124,7 +124,7 @@ internal sealed class MimePart : CalsaFen.IMimePartPtr, CalsaFen.IAttachmentClas
                     pos = headers.SearchKey("Content-Type");
                     if (pos != -1)
                     {
-                        Header hStruct = headers[pos];
+                        HeaderItem2 hStruct = headers[pos];
                         name = hStruct.SubValue("name");
                     }
 
@@ -133,7 +133,7 @@ internal sealed class MimePart : CalsaFen.IMimePartPtr, CalsaFen.IAttachmentClas
                         pos = headers.SearchKey("Content-Location");
                         if (pos != -1)
                         {
-                            Header hStruct = headers[pos];
+                            HeaderItem2 hStruct = headers[pos];
                             name = hStruct.SubValue(null);
                         }
                     }
@@ -199,13 +199,13 @@ internal sealed class MimePart : CalsaFen.IMimePartPtr, CalsaFen.IAttachmentClas
             string cttName = $"{valName};{Base64Helper.sCrLfTabStr}name=\"{enName}\"";
             string ctdName = $"attachment;{Base64Helper.sCrLfTabStr}filename=\"{enName}\"";
 
-            Headers.ReplaceHeader(new Header("Content-Type", cttName));
+            Headers.ReplaceHeader(new HeaderItem2("Content-Type", cttName));
 
             // A part with a Content-ID is inline, so the attachment disposition is only written
             // when no Content-ID is set.
             if (Headers.GetValueOfKey("Content-ID").Length == 0)
             {
-                Headers.ReplaceHeader(new Header("Content-Disposition", ctdName));
+                Headers.ReplaceHeader(new HeaderItem2("Content-Disposition", ctdName));
             }
         }
     }
@@ -236,9 +236,9 @@ internal sealed class MimePart : CalsaFen.IMimePartPtr, CalsaFen.IAttachmentClas
             }
 
             string sid = $"<{value}>";
-            Headers.ReplaceHeader(new Header("Content-ID", sid));
+            Headers.ReplaceHeader(new HeaderItem2("Content-ID", sid));
             Headers.RemoveKey("Content-Disposition");
-            Headers.ReplaceHeader(new Header("Content-Disposition", "inline"));
+            Headers.ReplaceHeader(new HeaderItem2("Content-Disposition", "inline"));
             contentid = value;
         }
     }
@@ -481,21 +481,21 @@ internal sealed class MimePart : CalsaFen.IMimePartPtr, CalsaFen.IAttachmentClas
 
     private void InitMimeProperties()
     {
-        Header hst;
+        HeaderItem2 hst;
 
-        hst = new Header("Content-Type", "");
+        hst = new HeaderItem2("Content-Type", "");
         Headers.Add(hst);
 
-        hst = new Header("Content-Transfer-Encoding", "");
+        hst = new HeaderItem2("Content-Transfer-Encoding", "");
         Headers.Add(hst);
 
-        hst = new Header("Content-Disposition", "");
+        hst = new HeaderItem2("Content-Disposition", "");
         Headers.Add(hst);
 
-        hst = new Header("Content-ID", "");
+        hst = new HeaderItem2("Content-ID", "");
         Headers.Add(hst);
 
-        hst = new Header("Content-Location", "");
+        hst = new HeaderItem2("Content-Location", "");
         Headers.Add(hst);
     }
 
@@ -685,7 +685,7 @@ internal sealed class MimePart : CalsaFen.IMimePartPtr, CalsaFen.IAttachmentClas
             }
 
             string ctMime = string.Format("{0};{1}boundary=\"{2}\"", msgMainType, Base64Helper.sCrLfTabStr, boundary);
-            Headers.ReplaceHeader(new Header("Content-Type", ctMime));
+            Headers.ReplaceHeader(new HeaderItem2("Content-Type", ctMime));
         }
     }
 

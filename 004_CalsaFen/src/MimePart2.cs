@@ -207,7 +207,7 @@ namespace CalsaFen
                 string sContent = String.Format("{0};{1}boundary=\"{2}\"", sContentType,
                     Base64Helper.CrLf, m_sBoundary);
 
-                this.Headers.ReplaceHeader(new Header("Content-Type", sContent));
+                this.Headers.ReplaceHeader(new HeaderItem2("Content-Type", sContent));
             }
         }
 
@@ -396,7 +396,7 @@ namespace CalsaFen
                 // ReplaceHeader keeps one Content-Transfer-Encoding header matching the new
                 // encoding, and encodedBytes is not cleared here.
                 string sEncoding = Base64Helper.GetContentEncodingString(value);
-                this.Headers.ReplaceHeader(new Header("Content-Transfer-Encoding", sEncoding));
+                this.Headers.ReplaceHeader(new HeaderItem2("Content-Transfer-Encoding", sEncoding));
 
                 m_EncodingMethod = value;
             }
@@ -425,21 +425,21 @@ namespace CalsaFen
 
         private void CreateHeader()
         {
-            Header header;
+            HeaderItem2 header;
 
-            header = new Header("Content-Type", "");
+            header = new HeaderItem2("Content-Type", "");
             this.Headers.Add(header);
 
-            header = new Header("Content-Transfer-Encoding", "");
+            header = new HeaderItem2("Content-Transfer-Encoding", "");
             this.Headers.Add(header);
 
-            header = new Header("Content-Disposition", "");
+            header = new HeaderItem2("Content-Disposition", "");
             this.Headers.Add(header);
 
-            header = new Header("Content-ID", "");
+            header = new HeaderItem2("Content-ID", "");
             this.Headers.Add(header);
 
-            header = new Header("Content-Location", "");
+            header = new HeaderItem2("Content-Location", "");
             this.Headers.Add(header);
         }
 

@@ -41,7 +41,7 @@ namespace CalsaFen
             }
         }
 
-        private static byte[] BuildMessageBytes(SmtpClient2 s, SmtpConnectionSettings v, MailMessageImpl obj)
+        private static byte[] BuildMessageBytes(SmtpClient2 s, SmtpServer2 v, MailMessageImpl obj)
         {
             int nLen = 0;
             if (v != null)
@@ -200,7 +200,7 @@ namespace CalsaFen
         }
 
         #region Implement ISmtpClient
-        public IAsyncAction ConnectAsync(SmtpConnectionSettings server)
+        public IAsyncAction ConnectAsync(SmtpServer2 server)
         {
             return AsyncInfo.Run(cancellationToken => DisconnectAsync(server));
         }

@@ -13,10 +13,10 @@ namespace CalsaFen
     {
         private sealed class SendMessageClosure
         {
-            public SmtpConnectionSettings ServerInfo;
+            public SmtpServer2 ServerInfo;
             public byte[] Content;
-            public Recipient Sender;
-            public RecipientList Recipients;
+            public MailAddress2 Sender;
+            public AddressCollection2 Recipients;
             public SmtpClient2 Owner;
 
             /// <summary>
@@ -33,7 +33,7 @@ namespace CalsaFen
 
         private sealed class SendRawClosure
         {
-            public SmtpConnectionSettings ServerInfo;
+            public SmtpServer2 ServerInfo;
             public MailMessageImpl Message;
             public SmtpClient2 Owner;
 
@@ -47,7 +47,7 @@ namespace CalsaFen
 
         private sealed class SendPlainClosure
         {
-            public SmtpConnectionSettings ServerInfo;
+            public SmtpServer2 ServerInfo;
             public MailMessageImpl Message;
             public SmtpClient2 Owner;
 
@@ -60,7 +60,7 @@ namespace CalsaFen
         }
 
         private async Task SendMessageCoreAsync(
-            SmtpConnectionSettings oServer,
+            SmtpServer2 oServer,
             MailMessageImpl oMail)
         {
             Exception exception = null;
@@ -95,7 +95,7 @@ namespace CalsaFen
 
                     // The settings are copied so that setting the message's delivery notification
                     // does not change the caller's settings object.
-                    SmtpConnectionSettings oSI = oServer.Copy();
+                    SmtpServer2 oSI = oServer.Copy();
                     oSI.DeliveryNotification = oMail.DeliveryNotification;
                     await ConnectServerAsync(oSI);
                     await SendDataAsync(oMail);
@@ -124,7 +124,7 @@ namespace CalsaFen
         }
 
         private async Task SendToLocalCoreAsync(
-            SmtpConnectionSettings oServer,
+            SmtpServer2 oServer,
             MailMessageImpl oMail)
         {
             try
@@ -240,7 +240,7 @@ namespace CalsaFen
         /// <param name="ReturnPath">The Return-Path of email SMTP header</param>
         /// <param name="Recipients">Recipient email addresses</param>
         /// <returns></returns>
-        private async Task SendContentAsync(SmtpConnectionSettings oServer, byte[] data, Recipient ReturnPath, RecipientList Recipients)
+        private async Task SendContentAsync(SmtpServer2 oServer, byte[] data, MailAddress2 ReturnPath, AddressCollection2 Recipients)
         {
             try
             {
@@ -269,8 +269,8 @@ namespace CalsaFen
                     return;
                 }
 
-                Recipient From = ReturnPath;
-                RecipientList To = Recipients;
+                MailAddress2 From = ReturnPath;
+                AddressCollection2 To = Recipients;
 
                 // Sender and recipients are read from the raw header bytes only when the caller
                 // did not pass them; if the caller passed a sender, that value is kept as it is.
@@ -281,7 +281,7 @@ namespace CalsaFen
                 // If no From header is found, From stays null and is passed on that way.
                 if (From == null && Base64Helper.TryParseKey(sHdr, "From", ref sAccount, ref i, ref j))
                 {
-                    From = new Recipient(sAccount);
+                    From = new MailAddress2(sAccount);
                 }
 
                 if (To == null)
@@ -307,7 +307,7 @@ namespace CalsaFen
 
                     // The trailing comma from the loop is left for the RecipientList parser to
                     // deal with.
-                    To = new RecipientList(strCc.ToString(), true);
+                    To = new AddressCollection2(strCc.ToString(), true);
 
                     strCc.Remove(0, strCc.Length);
 
@@ -322,7 +322,7 @@ namespace CalsaFen
                         strCc.Append(",");
                     }
 
-                    RecipientList CcList = new RecipientList(strCc.ToString(), true);
+                    AddressCollection2 CcList = new AddressCollection2(strCc.ToString(), true);
                     // Cc and Bcc addresses are added to the envelope recipient list after To, so
                     // all of them receive the data.
                     for (int k = 0; k < CcList.Count; k++)
@@ -341,7 +341,7 @@ namespace CalsaFen
                         strCc.Append(",");
                     }
 
-                    CcList = new RecipientList(strCc.ToString(), true);
+                    CcList = new AddressCollection2(strCc.ToString(), true);
                     for (int k = 0; k < CcList.Count; k++)
                     {
                         To.Add(CcList[k]);

@@ -27,8 +27,8 @@ namespace CalsaFen
         /// </summary>
         async Task SendDataAsync(
             byte[] content,
-            Recipient from,
-            RecipientList recipients
+            MailAddress2 from,
+            AddressCollection2 recipients
         )
         {
             if (m_socket == null)
@@ -107,11 +107,11 @@ namespace CalsaFen
                 notification = DsnNotification.None;
             }
 
-            RecipientList recipientList = recipients;
+            AddressCollection2 recipientList = recipients;
             int acceptedCount = 0;
             for (int i = 0; i < recipientList.Count; i++)
             {
-                Recipient recipient = recipientList[i];
+                MailAddress2 recipient = recipientList[i];
                 m_lastCommand = recipient.ToRcptToString();
 
                 // A recipient with its own Additional parameters keeps the command from
@@ -173,7 +173,7 @@ namespace CalsaFen
                 {
                     // The failed recipient is stored as a copy carrying its own SmtpException in
                     // InnerTag, so the caller can see why each address was refused.
-                    Recipient failedRecipient = recipient.Copy();
+                    MailAddress2 failedRecipient = recipient.Copy();
                     SmtpException error = new SmtpException(responseCode, responseText);
                     error.ErrorLog = debugBuilder.ToString();
                     error.Settings = m_settings.Copy();
@@ -304,8 +304,8 @@ namespace CalsaFen
 
                 byte[] content = sender.EncodedContent;
                 // An empty Return-Path address falls back to the From recipient for MAIL FROM.
-                Recipient readAddress = (sender.ReturnPath.Address.Length == 0) ? sender.From : sender.ReturnPath;
-                RecipientList recipients = sender.Recipients;
+                MailAddress2 readAddress = (sender.ReturnPath.Address.Length == 0) ? sender.From : sender.ReturnPath;
+                AddressCollection2 recipients = sender.Recipients;
 
                 await SendDataAsync(content, readAddress, recipients);
 
@@ -329,7 +329,7 @@ namespace CalsaFen
         /// ResponseCode in the reply.
         /// </summary>
         async Task SendQueueAsync(
-            SmtpConnectionSettings settings,
+            SmtpServer2 settings,
             MailMessageImpl message,
             string instance,
             string queueUser,
@@ -422,7 +422,7 @@ namespace CalsaFen
 
         private sealed class SendParamsClosure
         {
-            public SmtpConnectionSettings Content;
+            public SmtpServer2 Content;
             public MailMessageImpl Message;
             public string Server;
             public string UserName;

@@ -14,7 +14,7 @@ namespace CalsaFen
     /// </summary>
     internal sealed partial class SmtpClient2 : ISmtpClientClass
     {
-        private async Task SendViaWebDavAsync(SmtpConnectionSettings settings, byte[] data)
+        private async Task SendViaWebDavAsync(SmtpServer2 settings, byte[] data)
         {
             // Clear cookies from any earlier form login so each send starts without them.
             lt = null;
@@ -69,7 +69,7 @@ namespace CalsaFen
             // connect type gets https.
             if (string.Compare(url, 0, "http", 0, "http".Length) != 0)
             {
-                if (lk.ConnectType == SmtpConnectType.ConnectNormal)
+                if (lk.ConnectType == ConnectionMode.ConnectNormal)
                 {
                     url = "http://" + url;
                 }
@@ -153,7 +153,7 @@ namespace CalsaFen
             return;
         }
 
-        private async Task FormAuthenticateAsync(SmtpConnectionSettings settings, string baseUrl)
+        private async Task FormAuthenticateAsync(SmtpServer2 settings, string baseUrl)
         {
             try
             {

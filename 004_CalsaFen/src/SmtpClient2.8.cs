@@ -183,7 +183,7 @@ internal sealed partial class SmtpClient2 : ISmtpClientClass{
     /// Wraps the raw MIME message in an EWS CreateItem SOAP request, posts it, and throws
     /// SmtpException when the reply carries a ResponseCode other than NoError.
     /// </summary>
-    internal async Task SendAsync(SmtpConnectionSettings server, byte[] mail)
+    internal async Task SendAsync(SmtpServer2 server, byte[] mail)
     {
             m_oServer = server.Copy();
 
@@ -239,7 +239,7 @@ internal sealed partial class SmtpClient2 : ISmtpClientClass{
             // ConnectNormal selects plain http and every other connect type selects https.
             if (string.Compare(strURL, 0, "http", 0, "http".Length, StringComparison.OrdinalIgnoreCase) != 0)
             {
-                if (m_oServer.ConnectType == SmtpConnectType.ConnectNormal)
+                if (m_oServer.ConnectType == ConnectionMode.ConnectNormal)
                 {
                     strURL = String.Format("http://{0}", strURL);
                 }
@@ -320,7 +320,7 @@ internal sealed partial class SmtpClient2 : ISmtpClientClass{
     /// Sends EHLO or HELO, then records from the greeting reply whether the server supports
     /// STARTTLS, PIPELINING and DSN. Returns the reply in upper case.
     /// </summary>
-    private async Task<String> SmtpHeloProcess(SmtpConnectionSettings server, bool bSSL)
+    private async Task<String> SmtpHeloProcess(SmtpServer2 server, bool bSSL)
     {
         String strOption;
 

@@ -7,7 +7,7 @@ namespace CalsaFen
     sealed partial class SmtpClient2 : ISmtpClientClass
     {
 
-        async public Task<string> Authenticate(SmtpConnectionSettings settings, bool authRequired, string server)
+        async public Task<string> Authenticate(SmtpServer2 settings, bool authRequired, string server)
         {
 
             if (authRequired && settings.User.Length != 0 && settings.Password.Length != 0)
@@ -78,7 +78,7 @@ namespace CalsaFen
 
         sealed class SendClosure
         {
-            public SmtpConnectionSettings Settings;
+            public SmtpServer2 Settings;
             public SmtpClient2 Client;
             public SendClosure()
             {
@@ -91,7 +91,7 @@ namespace CalsaFen
 			}
 		}
 
-		async public Task Connect(SmtpConnectionSettings settings)
+		async public Task Connect(SmtpServer2 settings)
         {
             try
             {
@@ -256,7 +256,7 @@ namespace CalsaFen
         }
 
 
-        async public Task CheckPipelinedResponses(RecipientList recipients, Recipient sender)
+        async public Task CheckPipelinedResponses(AddressCollection2 recipients, MailAddress2 sender)
         {
             string firstLine;
             string response = "";
@@ -350,8 +350,8 @@ namespace CalsaFen
                 {
                     if (sCode[0] != '2')
                     {
-                        Recipient rc = recipients[k - 1];
-                        Recipient rcpt = rc.Copy();
+                        MailAddress2 rc = recipients[k - 1];
+                        MailAddress2 rcpt = rc.Copy();
                         SmtpException ex1 = new SmtpException(sCode, sErrMsg);
                         ex1.alt = ld.ToString();
                         ex1.als = lk.Copy();

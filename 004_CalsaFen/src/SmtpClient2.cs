@@ -50,13 +50,13 @@ namespace CalsaFen
         bool isAuthenticated = false;
         bool isConnected = false;
 
-        SmtpConnectionSettings currentSmtpServer = null;
+        SmtpServer2 currentSmtpServer = null;
 
         object tag = null;
         bool isCancelled = false;
         bool isDisposed = false;
 
-        RecipientList recipientsFailed = new RecipientList();
+        AddressCollection2 recipientsFailed = new AddressCollection2();
 
         System.Net.CookieCollection cookies;
 
@@ -260,7 +260,7 @@ namespace CalsaFen
             }
         }
 
-        public RecipientList RecipientsFailed
+        public AddressCollection2 RecipientsFailed
         {
             get
             {
@@ -280,7 +280,7 @@ namespace CalsaFen
             }
         }
 
-        public SmtpConnectionSettings CurrentSmtpServer
+        public SmtpServer2 CurrentSmtpServer
         {
             get
             {
@@ -425,7 +425,7 @@ namespace CalsaFen
             isAuthenticated = true;
         }
 
-        public IAsyncAction SendRawMailAsync(SmtpConnectionSettings server, [ReadOnlyArray()] byte[] mail, Recipient from, RecipientList recipients)
+        public IAsyncAction SendRawMailAsync(SmtpServer2 server, [ReadOnlyArray()] byte[] mail, MailAddress2 from, AddressCollection2 recipients)
         {
             return AsyncInfo.Run(async (token) =>
             {
@@ -433,9 +433,9 @@ namespace CalsaFen
             });
         }
 
-        async Task SendMailCoreAsync(SmtpConnectionSettings server, MailMessageImpl mail)
+        async Task SendMailCoreAsync(SmtpServer2 server, MailMessageImpl mail)
         {
-            if ((server.ConnectType == SmtpConnectType.ConnectSTARTTLS))
+            if ((server.ConnectType == ConnectionMode.ConnectSTARTTLS))
             {
                 await WriteAsync(new System.Text.UTF8Encoding(true).GetBytes("STARTTLS" + "\r\n"));
                 await ConnectAsync2("220");
@@ -532,7 +532,7 @@ namespace CalsaFen
 
             for (int iTo = 0; (iTo < mail.Recipients.Count); iTo++)
             {
-                Recipient oTo = (Recipient)(mail.Recipients[iTo]);
+                MailAddress2 oTo = (MailAddress2)(mail.Recipients[iTo]);
                 string sTo = oTo.Email;
 
                 await WriteAsync(new System.Text.UTF8Encoding(true).GetBytes("RCPT TO:" + " <" + sTo + ">" + "\r\n"));
@@ -608,9 +608,9 @@ namespace CalsaFen
             await ConnectAsync2("250");
         }
 
-        async Task SendRawMailCoreAsync(SmtpConnectionSettings server, byte[] mail, Recipient from, RecipientList recipients)
+        async Task SendRawMailCoreAsync(SmtpServer2 server, byte[] mail, MailAddress2 from, AddressCollection2 recipients)
         {
-            if ((server.ConnectType == SmtpConnectType.ConnectSTARTTLS))
+            if ((server.ConnectType == ConnectionMode.ConnectSTARTTLS))
             {
                 await WriteAsync(new System.Text.UTF8Encoding(true).GetBytes("STARTTLS" + "\r\n"));
                 await ConnectAsync2("220");
@@ -693,7 +693,7 @@ namespace CalsaFen
 
             for (int iTo = 0; (iTo < recipients.Count); iTo++)
             {
-                Recipient oTo = (Recipient)(recipients[iTo]);
+                MailAddress2 oTo = (MailAddress2)(recipients[iTo]);
                 string sTo = oTo.Email;
 
                 await WriteAsync(new System.Text.UTF8Encoding(true).GetBytes("RCPT TO:" + " <" + sTo + ">" + "\r\n"));
@@ -745,7 +745,7 @@ namespace CalsaFen
             await ConnectAsync2("250");
         }
 
-        public IAsyncAction SendMailAsync(SmtpConnectionSettings server, MailMessageImpl mail)
+        public IAsyncAction SendMailAsync(SmtpServer2 server, MailMessageImpl mail)
         {
             return AsyncInfo.Run(async (token) =>
             {
@@ -753,9 +753,9 @@ namespace CalsaFen
             });
         }
 
-        async Task TestRecipientsCoreAsync(SmtpConnectionSettings server, MailMessageImpl mail)
+        async Task TestRecipientsCoreAsync(SmtpServer2 server, MailMessageImpl mail)
         {
-            if ((server.ConnectType == SmtpConnectType.ConnectSTARTTLS))
+            if ((server.ConnectType == ConnectionMode.ConnectSTARTTLS))
             {
                 await WriteAsync(new System.Text.UTF8Encoding(true).GetBytes("STARTTLS" + "\r\n"));
                 await ConnectAsync2("220");
@@ -838,7 +838,7 @@ namespace CalsaFen
 
             for (int iTo = 0; (iTo < mail.Recipients.Count); iTo++)
             {
-                Recipient oTo = (Recipient)(mail.Recipients[iTo]);
+                MailAddress2 oTo = (MailAddress2)(mail.Recipients[iTo]);
                 string sTo = oTo.Email;
 
                 await WriteAsync(new System.Text.UTF8Encoding(true).GetBytes("RCPT TO:" + " <" + sTo + ">" + "\r\n"));
@@ -861,7 +861,7 @@ namespace CalsaFen
             }
         }
 
-        public IAsyncAction TestRecipientsAsync(SmtpConnectionSettings server, MailMessageImpl mail)
+        public IAsyncAction TestRecipientsAsync(SmtpServer2 server, MailMessageImpl mail)
         {
             return AsyncInfo.Run(async (token) =>
             {
@@ -873,14 +873,14 @@ namespace CalsaFen
         {
             return AsyncInfo.Run(async (token) =>
             {
-                foreach (SmtpConnectionSettings server in mail.GetSmtpServerList())
+                foreach (SmtpServer2 server in mail.GetSmtpServerList())
                 {
                     await SendMailCoreAsync(server, mail);
                 }
             });
         }
 
-        static byte[] BuildXDeliveryHeader(SmtpConnectionSettings s)
+        static byte[] BuildXDeliveryHeader(SmtpServer2 s)
         {
             StringBuilder oBuffer = new StringBuilder();
 
@@ -914,9 +914,9 @@ namespace CalsaFen
             return Encoding.UTF8.GetBytes(oBuffer.ToString());
         }
 
-        async Task PostToRemoteQueueCoreAsync(SmtpConnectionSettings server, MailMessageImpl mail, string instance, string url, string user, string password)
+        async Task PostToRemoteQueueCoreAsync(SmtpServer2 server, MailMessageImpl mail, string instance, string url, string user, string password)
         {
-            if ((server.ConnectType == SmtpConnectType.ConnectSTARTTLS))
+            if ((server.ConnectType == ConnectionMode.ConnectSTARTTLS))
             {
                 await WriteAsync(new System.Text.UTF8Encoding(true).GetBytes("STARTTLS" + "\r\n"));
                 await ConnectAsync2("220");
@@ -1055,7 +1055,7 @@ namespace CalsaFen
             response.Dispose();
         }
 
-        public IAsyncAction PostToRemoteQueueAsync(SmtpConnectionSettings server, MailMessageImpl mail, string instance, string url, string user, string password)
+        public IAsyncAction PostToRemoteQueueAsync(SmtpServer2 server, MailMessageImpl mail, string instance, string url, string user, string password)
         {
             return AsyncInfo.Run(async (token) =>
             {

@@ -26,7 +26,7 @@ namespace CalsaFen
     /// </summary>
     internal sealed class SmtpException : Exception
     {
-        private SmtpConnectionSettings m_ExtInfo;
+        private SmtpServer2 m_ExtInfo;
         /// <summary>
         /// The string fields start empty, so their getters return "" rather than null until set.
         /// ErrorInfo alone stays null until assigned.
@@ -104,7 +104,7 @@ namespace CalsaFen
             }
         }
 
-        public SmtpConnectionSettings ErrorInfo
+        public SmtpServer2 ErrorInfo
         {
             get
             {

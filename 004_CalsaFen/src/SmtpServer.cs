@@ -5,6 +5,7 @@ namespace CalsaFen
 {
     public sealed partial class SmtpServer
     {
+#if REPEATED_IN_007
         /// <summary>
         /// Text without a colon goes to the single-argument constructor. "host:587" gives port 587.
         /// A port that is not numeric makes Int32.Parse throw. Empty input gives the name
@@ -26,6 +27,7 @@ namespace CalsaFen
             return new SmtpServer(parts[0], Int32.Parse(parts[1]));
         }
 
+#endif
         /// <summary>
         /// When IsPort accepts the name and it is at least 5 characters long, the port comes from
         /// its last three characters. Otherwise the port is 25, as it is when parsing fails.
@@ -61,9 +63,11 @@ namespace CalsaFen
             this.OriginalPort = this.Port;
         }
 
+#if REPEATED_IN_007
         public string ToConversationString()
         {
             return "smtp://" + this.Server + ":" + this.Port + "/";
         }
+#endif
     }
 }

@@ -3,7 +3,7 @@ namespace CalsaFen
     //
     // Summary:
     //     Defines when delivery status notifications are requested.
-    enum DsnNotifyOptions
+    public enum DsnNotifyOptions
     {
         /// <summary>
         /// OnSuccess, OnFailure and Delay are distinct bit values and can be combined; Never is a
@@ -63,7 +63,7 @@ namespace CalsaFen
     //
     // Summary:
     //     Defines the protocol of the mail server.
-    enum ServerProtocol
+    public enum ServerProtocol
     {
         SMTP = 0,
         ExchangeEWS = 1,
@@ -73,7 +73,7 @@ namespace CalsaFen
     //
     // Summary:
     //     Defines the authentication method.
-    enum AuthMethod
+    public enum AuthMethod
     {
         AuthAuto = 0,
         AuthLogin = 1,
@@ -87,7 +87,7 @@ namespace CalsaFen
     //
     // Summary:
     //     Defines how the connection to the server is secured.
-    enum ConnectionMode
+    public enum ConnectionMode
     {
         ConnectNormal = 0,
         ConnectSSLAuto = 1,

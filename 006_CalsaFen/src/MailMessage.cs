@@ -682,7 +682,7 @@ namespace CalsaFen
 				stringBuilder.Append(value);
 				stringBuilder.Append(ResourceStrings.LookupString("", 61921));
 			}
-			this.to = new RecipientList(stringBuilder.ToString(), true);
+			this.to = new AddressCollection2(stringBuilder.ToString(), true);
 			stringBuilder.Remove(0, stringBuilder.Length);
 			pos = buffer.dj();
 			while (ContentLoader.TryReadNamedHeader(pos, ResourceStrings.LookupString("", 62494), ref value, ref start, ref length))
@@ -693,7 +693,7 @@ namespace CalsaFen
 				stringBuilder.Append(value);
 				stringBuilder.Append(ResourceStrings.LookupString("", 61921));
 			}
-			this.cc = new RecipientList(stringBuilder.ToString(), true);
+			this.cc = new AddressCollection2(stringBuilder.ToString(), true);
 			stringBuilder.Remove(0, stringBuilder.Length);
 			pos = buffer.dj();
 			while (ContentLoader.TryReadNamedHeader(pos, ResourceStrings.LookupString("", 61746), ref value, ref start, ref length))
@@ -704,7 +704,7 @@ namespace CalsaFen
 				stringBuilder.Append(value);
 				stringBuilder.Append(ResourceStrings.LookupString("", 61921));
 			}
-			this.bcc = new RecipientList(stringBuilder.ToString(), true);
+			this.bcc = new AddressCollection2(stringBuilder.ToString(), true);
 			int count = this.to.Count;
 			for (int j = 0; j < count; j++)
 			{
@@ -1447,11 +1447,11 @@ namespace CalsaFen
 			}
 		}
 
-		public RecipientList Recipients
+		public AddressCollection2 Recipients
 		{
 			get
 			{
-				RecipientList recipients = new RecipientList();
+				AddressCollection2 recipients = new AddressCollection2();
 				recipients.AddRange(this.To);
 				recipients.AddRange(this.Cc);
 				recipients.AddRange(this.Bcc);
@@ -2492,7 +2492,7 @@ namespace CalsaFen
 			}
 		}
 
-		public RecipientList To
+		public AddressCollection2 To
 		{
 			get
 			{
@@ -2508,7 +2508,7 @@ namespace CalsaFen
 			}
 		}
 
-		public RecipientList Cc
+		public AddressCollection2 Cc
 		{
 			get
 			{
@@ -2524,7 +2524,7 @@ namespace CalsaFen
 			}
 		}
 
-		public RecipientList Bcc
+		public AddressCollection2 Bcc
 		{
 			get
 			{
@@ -2737,11 +2737,11 @@ namespace CalsaFen
 
 		private MailAddress2 replyTo = new MailAddress2("");
 
-		private RecipientList to = new RecipientList();
+		private AddressCollection2 to = new AddressCollection2();
 
-		private RecipientList cc = new RecipientList();
+		private AddressCollection2 cc = new AddressCollection2();
 
-		private RecipientList bcc = new RecipientList();
+		private AddressCollection2 bcc = new AddressCollection2();
 
 		private long messageIdSeed = DateTime.Now.Ticks;
 

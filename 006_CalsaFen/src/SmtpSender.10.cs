@@ -268,7 +268,7 @@ namespace CalsaFen
 
             public MailAddress2 Sender;
 
-            public RecipientList Recipients;
+            public AddressCollection2 Recipients;
 
             public Task SendMailAsync(CancellationToken cancellation)
             {
@@ -311,7 +311,7 @@ namespace CalsaFen
 
             public MailAddress2 Sender;
 
-            public RecipientList Recipients;
+            public AddressCollection2 Recipients;
 
             public string ResponseCode;
 
@@ -321,7 +321,7 @@ namespace CalsaFen
 
             public SmtpResponse Response;
 
-            public RecipientList CurrentRecipients;
+            public AddressCollection2 CurrentRecipients;
 
             public int FailureCount;
 

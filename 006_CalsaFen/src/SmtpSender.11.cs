@@ -16,7 +16,7 @@ namespace CalsaFen
 [Windows.Foundation.Metadata.Activatable(117440515u)]
 	internal sealed partial class SmtpSender : ISmtpClientClass
 	{
-		async Task SendRawDataAsync(byte[] content, MailAddress2 from, RecipientList recipients)
+		async Task SendRawDataAsync(byte[] content, MailAddress2 from, AddressCollection2 recipients)
 		{
 			
 			if ((object) this.socket == null)
@@ -65,7 +65,7 @@ namespace CalsaFen
 			sDescription = oResponse.Description;
 			if (sStatus[0]!='2') {throw new SmtpException(sStatus, sDescription){LogText=this.smtpConversation.ToString(),Server=this.currentSmtpServer.Copy(),Command=this.localHostName};
 			}
-			RecipientList toSendList=recipients;
+			AddressCollection2 toSendList=recipients;
 			int validAddressCount=0;
 			for (int i = 0; i<toSendList.Count; i++)
 			{

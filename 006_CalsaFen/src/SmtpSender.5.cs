@@ -62,7 +62,7 @@ namespace CalsaFen
 
             if (String.Compare(_serverName, 0, "http", 0, "http".Length) != 0)
             {
-                if (this.currentSmtpServer.ConnectType == SmtpConnectType.ConnectSSLAuto)
+                if (this.currentSmtpServer.ConnectType == ConnectionType.ConnectSSLAuto)
                 {
                     _serverName = "https://" + _serverName;
                 }

@@ -141,7 +141,7 @@ namespace CalsaFen
             }
         }
 
-        internal async Task SendRawMailCoreAsync(SmtpServerConfig Settings, byte[] RawMessage, MailAddress2 Sender, RecipientList Recipients)
+        internal async Task SendRawMailCoreAsync(SmtpServerConfig Settings, byte[] RawMessage, MailAddress2 Sender, AddressCollection2 Recipients)
         {
             ServerProtocol Protocol;
 
@@ -194,7 +194,7 @@ namespace CalsaFen
                             ToList.Append(ResourceStrings.LookupString("", 61921));
                         }
 
-                        Recipients = new RecipientList(ToList.ToString(), true);
+                        Recipients = new AddressCollection2(ToList.ToString(), true);
 
                         ToList.Remove(0, ToList.Length);
 
@@ -208,7 +208,7 @@ namespace CalsaFen
                             ToList.Append(ResourceStrings.LookupString("", 61921));
                         }
 
-                        RecipientList oCCList = new RecipientList(ToList.ToString(), true);
+                        AddressCollection2 oCCList = new AddressCollection2(ToList.ToString(), true);
                         for (pivot = 0; pivot < oCCList.Count; pivot++)
                         {
                             Recipients.Add(oCCList[pivot]);
@@ -225,7 +225,7 @@ namespace CalsaFen
                             ToList.Append(ResourceStrings.LookupString("", 61921));
                         }
 
-                        oCCList = new RecipientList(ToList.ToString(), true);
+                        oCCList = new AddressCollection2(ToList.ToString(), true);
                         for (pivot = 0; pivot < oCCList.Count; pivot++)
                         {
                             Recipients.Add(oCCList[pivot]);

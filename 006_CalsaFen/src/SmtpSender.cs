@@ -49,7 +49,7 @@ namespace CalsaFen
         String localHostName = "";
         String userName = "";
 
-        private RecipientList recipientsFailed = new RecipientList();
+        private AddressCollection2 recipientsFailed = new AddressCollection2();
 
         private CancellationToken cancellationToken = CancellationToken.None;
 
@@ -230,7 +230,7 @@ namespace CalsaFen
             tag = value;
         }
 
-        public RecipientList get_RecipientsFailed()
+        public AddressCollection2 get_RecipientsFailed()
         {
             return recipientsFailed;
         }
@@ -323,7 +323,7 @@ namespace CalsaFen
             Buffer.BlockCopy(digest, 0, signature, 0, signature.Length);
         }
 
-        public IAsyncAction SendRawMailAsync(SmtpServerConfig server, [ReadOnlyArray] byte[] mail, MailAddress2 from, RecipientList recipients)
+        public IAsyncAction SendRawMailAsync(SmtpServerConfig server, [ReadOnlyArray] byte[] mail, MailAddress2 from, AddressCollection2 recipients)
         {
             return AsyncInfo.Run(async (token) => await SendRawMailCoreAsync(server, mail,
                                                         from, recipients));

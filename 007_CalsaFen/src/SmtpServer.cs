@@ -4,9 +4,11 @@ using System;
 
 namespace CalsaFen
 {
+#if REPEATED_IN_005
     public interface ISmtpServerClass
     {
     }
+#endif
 
     /// <summary>
     /// The class to represents SMTP server address
@@ -21,10 +23,10 @@ namespace CalsaFen
         {
             // Both checks throw the same message, so callers cannot tell a bad port from a missing
             // name.
-            if (this.m_serverPort <= 0)
+            if (this.Port <= 0)
                 throw new ArgumentException("Invalid SMTP server address");
 
-            if (String.IsNullOrEmpty(this.m_serverName))
+            if (String.IsNullOrEmpty(this.Server))
                 throw new ArgumentException("Invalid SMTP server address");
         }       
 
@@ -36,10 +38,10 @@ namespace CalsaFen
         {
             // This string ends in " SSL" only when SSL is on, which FromString reads back as an
             // SSL address.
-            if (m_SSLConnection == true)
-                return String.Format("{0}:{1} SSL", this.m_serverName, this.m_serverPort);
+            if (ConnectType == ConnectionMode.ConnectSSLAuto)
+                return String.Format("{0}:{1} SSL", this.Server, this.Port);
             else
-                return String.Format("{0}:{1}", this.m_serverName, this.m_serverPort);
+                return String.Format("{0}:{1}", this.Server, this.Port);
         }
 
         /// <summary>
@@ -64,7 +66,7 @@ namespace CalsaFen
                 // port 465 with SSL.
                 int nPort = (sHostNameAndPort.Length > 1) ? Int32.Parse(sHostNameAndPort[1]) : 465;
                 smtpServer = new SmtpServer(sHostNameAndPort[0], nPort);
-                smtpServer.SSLType = SSLConnectionType.SSL;
+                smtpServer.ConnectType = ConnectionMode.ConnectSSLAuto;
                 return smtpServer;
             }
             else
@@ -82,8 +84,8 @@ namespace CalsaFen
                     smtpServer = new SmtpServer(sHostNameAndPort[0], Int32.Parse(sHostNameAndPort[1]));
                     // A plain "host:465" is also switched to SSL because of its port; any other
                     // explicit port keeps the default connection type.
-                    if (smtpServer.ServerPort == 465)
-                        smtpServer.SSLType = SSLConnectionType.SSL;
+                    if (smtpServer.Port == 465)
+                        smtpServer.ConnectType = ConnectionMode.ConnectSSLAuto;
                     return smtpServer;
                 }
             }

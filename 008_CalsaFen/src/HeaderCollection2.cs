@@ -111,9 +111,9 @@ namespace CalsaFen
                 if(e.HeaderValue.Length>0 || e.ShowAnyway)
                 {
                     sbuilder.Append(e.ToString());
-                    // Each emitted header ends with MimeCodec.NewLine, so an empty list gives an
+                    // Each emitted header ends with MimeHelper.NewLine, so an empty list gives an
                     // empty string and a non-empty one always ends with a line break.
-                    sbuilder.Append(MimeCodec.NewLine);
+                    sbuilder.Append(MimeHelper.NewLine);
                 }
             }
             return sbuilder.ToString();
@@ -133,7 +133,7 @@ namespace CalsaFen
                 if(e.HeaderValue.Length>0 || e.ShowAnyway)
                 {
                     sbuilder.Append(e.ToString());
-                    sbuilder.Append(MimeCodec.NewLine);
+                    sbuilder.Append(MimeHelper.NewLine);
                 }
 
             }

@@ -106,11 +106,11 @@ namespace CalsaFen
 			string subValue="";
 			if( subKey == null )
 			{
-                MimeCodec.TryReadHeaderValue((ByteCursor)headerValue, ref subValue);
+                MimeHelper.ParseFieldValue((ByteCursor)headerValue, ref subValue);
             }
 			else
 			{
-                MimeCodec.TryGetParameter((ByteCursor)headerValue, subKey, ref subValue);
+                MimeHelper.ParseParameter((ByteCursor)headerValue, subKey, ref subValue);
             }
 
             return subValue;

@@ -185,7 +185,7 @@ namespace CalsaFen
 
                 if (String.Compare(server, 0, "http", 0, "http".Length, StringComparison.OrdinalIgnoreCase) != 0)
                 {
-                    if (this.currentSmtpServer.ConnectType == SmtpConnectType.ConnectNormal)
+                    if (this.currentSmtpServer.ConnectType == ConnectionMode.ConnectNormal)
                     {
                         server = "http://" + server;
                     }

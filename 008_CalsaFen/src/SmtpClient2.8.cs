@@ -395,7 +395,7 @@ namespace CalsaFen
             if (String.Compare(serverName, 0, "http", 0, "http".Length) != 0)
             {
                 // ConnectTryTLS selects plain http. Every other connect type uses https.
-                if (this.currentSmtpServer.ConnectType == SmtpConnectType.ConnectTryTLS)
+                if (this.currentSmtpServer.ConnectType == ConnectionMode.ConnectTryTLS)
                 {
                     serverName = "http://" + serverName;
                 }

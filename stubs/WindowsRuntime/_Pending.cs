@@ -1,0 +1,1 @@
+namespace Windows.Networking.Sockets { }
