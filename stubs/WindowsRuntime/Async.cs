@@ -1,7 +1,8 @@
 // Stand-in for the Windows Runtime async bridge: IAsyncAction/IAsyncOperation (Windows.Foundation),
 // AsyncInfo and the event token table (System.Runtime.InteropServices.WindowsRuntime), and the
 // AsTask/AsAsyncAction/GetAwaiter extensions (System.WindowsRuntimeSystemExtensions). Each async
-// object wraps a .NET Task, so awaiting it awaits the Task.
+// object wraps a .NET Task, so awaiting it awaits the Task; one made by AsyncInfo.Run is cancelled
+// through the token handed to AsTask, as the real one is.
 using System;
 using System.Runtime.CompilerServices;
 using System.Threading;
@@ -17,13 +18,15 @@ namespace Windows.Foundation
     internal sealed class TaskAsyncAction : IAsyncAction
     {
         internal readonly Task Task;
-        internal TaskAsyncAction(Task task) { Task = task; }
+        internal readonly CancellationTokenSource Cancellation;
+        internal TaskAsyncAction(Task task, CancellationTokenSource cancellation = null) { Task = task; Cancellation = cancellation; }
     }
 
     internal sealed class TaskAsyncOperation<TResult> : IAsyncOperation<TResult>
     {
         internal readonly Task<TResult> Task;
-        internal TaskAsyncOperation(Task<TResult> task) { Task = task; }
+        internal readonly CancellationTokenSource Cancellation;
+        internal TaskAsyncOperation(Task<TResult> task, CancellationTokenSource cancellation = null) { Task = task; Cancellation = cancellation; }
     }
 }
 
@@ -33,12 +36,14 @@ namespace System.Runtime.InteropServices.WindowsRuntime
     {
         public static IAsyncAction Run(Func<CancellationToken, Task> taskProvider)
         {
-            return new TaskAsyncAction(taskProvider(CancellationToken.None));
+            CancellationTokenSource cancellation = new CancellationTokenSource();
+            return new TaskAsyncAction(taskProvider(cancellation.Token), cancellation);
         }
 
         public static IAsyncOperation<TResult> Run<TResult>(Func<CancellationToken, Task<TResult>> taskProvider)
         {
-            return new TaskAsyncOperation<TResult>(taskProvider(CancellationToken.None));
+            CancellationTokenSource cancellation = new CancellationTokenSource();
+            return new TaskAsyncOperation<TResult>(taskProvider(cancellation.Token), cancellation);
         }
     }
 
@@ -75,6 +80,19 @@ namespace System.Runtime.InteropServices.WindowsRuntime
             lock (handlers) handlers.Remove(token.Value);
         }
 
+        /// <summary>Removes the latest registration of handler, if any.</summary>
+        public void RemoveEventHandler(T handler)
+        {
+            lock (handlers)
+            {
+                long latest = 0;
+                foreach (System.Collections.Generic.KeyValuePair<long, T> entry in handlers)
+                    if (entry.Key > latest && Equals(entry.Value, handler))
+                        latest = entry.Key;
+                handlers.Remove(latest);
+            }
+        }
+
         /// <summary>All registered handlers combined into one delegate, or null when there are none.</summary>
         public T InvocationList
         {
@@ -103,7 +121,8 @@ namespace System
 
         public static Task AsTask(this IAsyncAction source, CancellationToken cancellationToken)
         {
-            return ((TaskAsyncAction)source).Task.WaitAsync(cancellationToken);
+            TaskAsyncAction action = (TaskAsyncAction)source;
+            return Cancellable(action.Task, action.Cancellation, cancellationToken);
         }
 
         public static Task<TResult> AsTask<TResult>(this IAsyncOperation<TResult> source)
@@ -113,7 +132,30 @@ namespace System
 
         public static Task<TResult> AsTask<TResult>(this IAsyncOperation<TResult> source, CancellationToken cancellationToken)
         {
-            return ((TaskAsyncOperation<TResult>)source).Task.WaitAsync(cancellationToken);
+            TaskAsyncOperation<TResult> operation = (TaskAsyncOperation<TResult>)source;
+            return Cancellable(operation.Task, operation.Cancellation, cancellationToken);
+        }
+
+        // A cancelled token cancels the work and ends the returned task as cancelled
+        // (TaskCanceledException), whatever the work threw on its way out.
+        private static async Task Cancellable(Task task, CancellationTokenSource work, CancellationToken cancellationToken)
+        {
+            try { await task.WaitAsync(cancellationToken); }
+            catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested)
+            {
+                work?.Cancel();
+                throw new TaskCanceledException();
+            }
+        }
+
+        private static async Task<TResult> Cancellable<TResult>(Task<TResult> task, CancellationTokenSource work, CancellationToken cancellationToken)
+        {
+            try { return await task.WaitAsync(cancellationToken); }
+            catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested)
+            {
+                work?.Cancel();
+                throw new TaskCanceledException();
+            }
         }
 
         public static TaskAwaiter GetAwaiter(this IAsyncAction source)
