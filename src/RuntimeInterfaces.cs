@@ -15,4 +15,6 @@ namespace CalsaFen
     internal interface IHeaderCollectionClass { }
 
     internal interface ICertificateClass { }
+
+    internal interface IAttachmentClass { }
 }

@@ -7,11 +7,11 @@ namespace CalsaFen
 	public sealed partial class Attachment
 	{
 		/// <summary>
-		/// bOverwrite is not passed on to the helper.
+		/// With bOverwrite false an existing file is refused.
 		/// </summary>
 		public IAsyncAction SaveAsAsync(String fileName, bool bOverwrite)
 		{
-			return SaveAsAsyncHelper(fileName);
+			return SaveAsAsyncHelper(fileName, bOverwrite);
 		}
 	}
 }

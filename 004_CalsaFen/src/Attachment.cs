@@ -7,6 +7,7 @@ namespace CalsaFen
 	public sealed partial class Attachment : IMimePartPtr
 	{
         public Attachment()
+            : this(new MimePart())
 		{
         }
 
@@ -18,12 +19,9 @@ namespace CalsaFen
             return LoadAsyncHelper(fileName);
         }
 
-        /// <summary>
-        /// Always throws; callers need LoadAsync instead.
-        /// </summary>
         public void Load(string fileName, [ReadOnlyArray] byte[] content)
         {
-            throw new Exception("NotSupported");
+            Part.Load(fileName, content);
         }
 
         public override string ToString()

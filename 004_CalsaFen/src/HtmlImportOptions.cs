@@ -3,7 +3,7 @@ namespace CalsaFen
 	/// <summary>
 	/// The values are bit flags and can be ORed together.
 	/// </summary>
-	internal enum HtmlImportOptions
+	public enum HtmlImportOptions
 	{
 		NoOptions = 0,
 

@@ -54,7 +54,7 @@ namespace CalsaFen
         private int m_nSeed;
         private DateTimeOffset m_oDate = DateTimeOffset.Now;
         private bool m_bRelatedMode = true;
-        private string m_charset = Base64Helper.GetDefaultCharset();
+        private string m_charset = MimeHelper.DefaultCharset();
         private string m_subject = "";
         private string m_sTextBody = "";
         private string m_sHtmlBody = "";
@@ -124,7 +124,7 @@ namespace CalsaFen
         {
             if (m_bValidated && m_bValidVersion && m_bValidWindows && m_bValidDotnet && m_bValidCE && m_bValidCPU && !m_bKeyAccepted)
             {
-                return Base64Helper.CheckLicenseKey(m_sLicense, this.GetType());
+                return ContentLoader.CheckTrialStatus(m_sLicense, this.GetType());
             }
 
             return m_bValidated;
@@ -219,7 +219,7 @@ namespace CalsaFen
                 m_bValidVersion = true;
             }
 
-            m_bKeyAccepted = Base64Helper.CheckLicense(m_sLicense, m_sGUID, m_bValidVersion && m_bValidWindows && m_bValidDotnet && m_bValidCE && m_bValidCPU);
+            m_bKeyAccepted = ContentLoader.IsValidLicenseLength(m_sLicense, m_sGUID, m_bValidVersion && m_bValidWindows && m_bValidDotnet && m_bValidCE && m_bValidCPU);
         }
 
         private void CheckValidWindows(bool bFlag1, bool bFlag2, Exception oException)
@@ -230,7 +230,7 @@ namespace CalsaFen
                 m_bValidWindows = true;
             }
 
-            m_bKeyAccepted = Base64Helper.CheckLicense(m_sLicense, m_sGUID, m_bValidVersion && m_bValidWindows && m_bValidDotnet && m_bValidCE && m_bValidCPU);
+            m_bKeyAccepted = ContentLoader.IsValidLicenseLength(m_sLicense, m_sGUID, m_bValidVersion && m_bValidWindows && m_bValidDotnet && m_bValidCE && m_bValidCPU);
         }
 
         private void CheckValidDotnet(bool bFlag1, bool bFlag2, bool bFlag3, Exception oException)
@@ -241,7 +241,7 @@ namespace CalsaFen
                 m_bValidDotnet = true;
             }
 
-            m_bKeyAccepted = Base64Helper.CheckLicense(m_sLicense, m_sGUID, m_bValidVersion && m_bValidWindows && m_bValidDotnet && m_bValidCE && m_bValidCPU);
+            m_bKeyAccepted = ContentLoader.IsValidLicenseLength(m_sLicense, m_sGUID, m_bValidVersion && m_bValidWindows && m_bValidDotnet && m_bValidCE && m_bValidCPU);
         }
 
         private void CheckValidCE(bool bFlag1, bool bFlag2, bool bFlag3, bool bFlag4, Exception oException)
@@ -252,7 +252,7 @@ namespace CalsaFen
                 m_bValidCE = true;
             }
 
-            m_bKeyAccepted = Base64Helper.CheckLicense(m_sLicense, m_sGUID, m_bValidVersion && m_bValidWindows && m_bValidDotnet && m_bValidCE && m_bValidCPU);
+            m_bKeyAccepted = ContentLoader.IsValidLicenseLength(m_sLicense, m_sGUID, m_bValidVersion && m_bValidWindows && m_bValidDotnet && m_bValidCE && m_bValidCPU);
         }
 
         private void CheckValidCPU(bool bFlag1, bool bFlag2, bool bFlag3, bool bFlag4, bool bFlag5, Exception oException)
@@ -263,7 +263,7 @@ namespace CalsaFen
                 m_bValidCPU = true;
             }
 
-            m_bKeyAccepted = Base64Helper.CheckLicense(m_sLicense, m_sGUID, m_bValidVersion && m_bValidWindows && m_bValidDotnet && m_bValidCE && m_bValidCPU);
+            m_bKeyAccepted = ContentLoader.IsValidLicenseLength(m_sLicense, m_sGUID, m_bValidVersion && m_bValidWindows && m_bValidDotnet && m_bValidCE && m_bValidCPU);
         }
         #endregion
 
@@ -444,7 +444,7 @@ namespace CalsaFen
         private MimePart2 ParseUuencoded(ByteCursor oData, Exception oException, ref bool bFound)
         {
             MimePart2 oRoot = new MimePart2();
-            ByteCursor oHeaderEnd = oData.FindHeaderEnd();
+            ByteCursor oHeaderEnd = oData.FindNextLineStart();
             bFound = false;
 
             if (oHeaderEnd == null)
@@ -452,13 +452,13 @@ namespace CalsaFen
                 return oRoot;
             }
 
-            ByteCursor oBody = oData.FindBody();
+            ByteCursor oBody = oData.FindNextLineStartCompact();
             if (oBody == null)
             {
                 return oRoot;
             }
 
-            ByteCursor oPos = ByteCursor.Find(oData, "\r\nbegin");
+            ByteCursor oPos = ByteCursor.SeekString(oData, "\r\nbegin");
             if (oPos == null)
             {
                 return oRoot;
@@ -474,7 +474,7 @@ namespace CalsaFen
             ByteCursor oStart = oPos.Clone();
             ByteCursor oEnd = null;
 
-            while ((oEnd = ByteCursor.Find(oStart, "\r\nend")) != null)
+            while ((oEnd = ByteCursor.SeekString(oStart, "\r\nend")) != null)
             {
                 oEnd += "\r\n".Length;
                 oStart += "\r\nbegin".Length;
@@ -486,27 +486,27 @@ namespace CalsaFen
                     oStart++;
                 }
 
-                oPos = oStart.FindAny(" \t\n");
+                oPos = oStart.FindString(" \t\n");
                 if (oPos != null && oPos.Current != 'n')
                 {
                     oStart = oPos.Clone();
                 }
 
-                oPos = oStart.FindByte('\n');
+                oPos = oStart.FindChar('\n');
                 if (oPos == null)
                 {
                     return oRoot;
                 }
 
-                string sFileName = oStart.GetString(oPos - oStart).Trim(" \r\n\t".ToCharArray());
+                string sFileName = oStart.ReadString(oPos - oStart).Trim(" \r\n\t".ToCharArray());
                 oPos++;
                 oStart = oPos.Clone();
 
                 byte[] data = null;
                 // The first call only measures the decoded length. The second call fills a buffer
                 // of exactly that size.
-                data = new byte[Base64Helper.DecodeUU(oStart.Buffer, oStart.Offset, oEnd - oStart, ref data)];
-                Base64Helper.DecodeUU(oStart.Buffer, oStart.Offset, oEnd - oStart, ref data);
+                data = new byte[MimeHelper.DecodeUU(oStart.Bytes, oStart.Offset, oEnd - oStart, ref data)];
+                MimeHelper.DecodeUU(oStart.Bytes, oStart.Offset, oEnd - oStart, ref data);
 
                 oAttachment.Load(sFileName, data);
                 oRoot.MimeParts.Add(oAttachment);
@@ -518,7 +518,7 @@ namespace CalsaFen
                     break;
                 }
 
-                oStart = ByteCursor.Find(oEnd, "\r\nbegin ");
+                oStart = ByteCursor.SeekString(oEnd, "\r\nbegin ");
                 if (oStart == null)
                 {
                     break;
@@ -538,7 +538,7 @@ namespace CalsaFen
             if (nTextLen > 0)
             {
                 byte[] text = new byte[nTextLen];
-                System.Buffer.BlockCopy(oData.Buffer, oBody.Offset, text, 0, nTextLen);
+                System.Buffer.BlockCopy(oData.Bytes, oBody.Offset, text, 0, nTextLen);
 
                 MimePart2 oTextPart = new MimePart2();
                 oTextPart.UnencodeContent = text;
@@ -558,7 +558,7 @@ namespace CalsaFen
             ByteCursor oCursor = (ByteCursor)data;
             oCursor = oCursor + nOffset;
 
-            ByteCursor oBody = oCursor.FindBody();
+            ByteCursor oBody = oCursor.FindNextLineStartCompact();
             byte[] buffer = null;
             // Header parsing reads at most 1 MB (1048576 bytes). Anything beyond that is ignored.
             int nMaxLen = 1048576;
@@ -576,23 +576,23 @@ namespace CalsaFen
                 oCursor = (ByteCursor)buffer;
             }
 
-            if (oCursor.Length > nMaxLen)
+            if (oCursor.Remaining > nMaxLen)
             {
                 buffer = new byte[nMaxLen];
-                System.Buffer.BlockCopy(oCursor.Buffer, oCursor.Offset, buffer, 0, nMaxLen);
+                System.Buffer.BlockCopy(oCursor.Bytes, oCursor.Offset, buffer, 0, nMaxLen);
                 oCursor = (ByteCursor)buffer;
             }
 
             ByteCursor oLineStart = oCursor.Clone();
             ByteCursor oNext = oLineStart.Clone();
 
-            while ((oNext = oNext.NextLine()) != null)
+            while ((oNext = oNext.FindLineBreak()) != null)
             {
                 // A line that starts with a space or tab continues the previous header, so folded
                 // headers are joined before the split. Lines without ":" are dropped.
                 if (oNext.Current != ' ' && oNext.Current != '\t')
                 {
-                    string sLine = oLineStart.GetString(oNext - oLineStart).Trim("\r\n \t".ToCharArray());
+                    string sLine = oLineStart.ReadString(oNext - oLineStart).Trim("\r\n \t".ToCharArray());
                     if (sLine.Length > 0 && sLine.IndexOf(":") != -1)
                     {
                         headers.Add(new HeaderItem2(sLine));
@@ -637,7 +637,7 @@ namespace CalsaFen
                 int nMinute = oDate.Minute;
                 int nSecond = oDate.Second;
 
-                ByteCursor oPos = oCursor.FindLastChar(';');
+                ByteCursor oPos = oCursor.FindCharBackward(';');
                 if (oPos == null)
                 {
                     oPos = oCursor.Clone();
@@ -727,9 +727,9 @@ namespace CalsaFen
                 if (oPos.Current == '+')
                 {
                     oPos++;
-                    if (oPos.Length >= 2)
+                    if (oPos.Remaining >= 2)
                     {
-                        sItem = oPos.GetString(2);
+                        sItem = oPos.ReadString(2);
                         nIndex = int.Parse(sItem);
                         // A positive offset means local time is ahead of UTC, so it is subtracted
                         // to reach UTC. For "+0230", 2 h 30 min is taken off and nZoneMinutes
@@ -738,9 +738,9 @@ namespace CalsaFen
                         nZoneMinutes = nZoneMinutes + nIndex * 60;
                         oPos += 2;
 
-                        if (oPos.Length >= 2)
+                        if (oPos.Remaining >= 2)
                         {
-                            sItem = oPos.GetString(2);
+                            sItem = oPos.ReadString(2);
                             nIndex = int.Parse(sItem);
                             oDate = oDate.AddMinutes(-nIndex);
                             nZoneMinutes = nZoneMinutes + nIndex;
@@ -750,9 +750,9 @@ namespace CalsaFen
                 else if (oPos.Current == '-')
                 {
                     oPos++;
-                    if (oPos.Length >= 2)
+                    if (oPos.Remaining >= 2)
                     {
-                        sItem = oPos.GetString(2);
+                        sItem = oPos.ReadString(2);
                         nIndex = int.Parse(sItem);
                         // A negative offset is added back to reach UTC. For "-0500", 5 h is added
                         // and nZoneMinutes drops by 300.
@@ -760,23 +760,23 @@ namespace CalsaFen
                         nZoneMinutes = nZoneMinutes - nIndex * 60;
                         oPos += 2;
 
-                        if (oPos.Length >= 2)
+                        if (oPos.Remaining >= 2)
                         {
-                            sItem = oPos.GetString(2);
+                            sItem = oPos.ReadString(2);
                             nIndex = int.Parse(sItem);
                             oDate = oDate.AddMinutes(nIndex);
                             nZoneMinutes = nZoneMinutes - nIndex;
                         }
                     }
                 }
-                else if (ByteCursor.CompareNoCase(oPos, "CDT", "CDT".Length) == 0)
+                else if (ByteCursor.ComparePrefixStringIgnoreCase(oPos, "CDT", "CDT".Length) == 0)
                 {
                     // Only CDT (UTC-5) and CST (UTC-6) are recognized by name. Any other zone text
                     // leaves the value as parsed and unconverted.
                     oDate = oDate.AddHours(5);
                     nZoneMinutes = -300;
                 }
-                else if (ByteCursor.CompareNoCase(oPos, "CST", "CST".Length) == 0)
+                else if (ByteCursor.ComparePrefixStringIgnoreCase(oPos, "CST", "CST".Length) == 0)
                 {
                     oDate = oDate.AddHours(6);
                     nZoneMinutes = -360;
@@ -818,7 +818,7 @@ namespace CalsaFen
 
             // Without MIME-Version, the message is first tried as uuencoded. MIME parsing is the
             // fallback when no "begin" block lies after the headers.
-            if (Base64Helper.GetValueOfKey(oCursor, "MIME-Version", ref sValue, ref nStart, ref nEnd))
+            if (MimeHelper.ParseNamedHeader(oCursor, "MIME-Version", ref sValue, ref nStart, ref nEnd))
             {
                 oRoot = ParseMimePart(oCursor, ref nPartIndex);
             }
@@ -851,9 +851,9 @@ namespace CalsaFen
 
             HeaderCollection2 oHeaders = ParseHeaders(data, nOffset);
 
-            if (Base64Helper.GetValueOfKey(oCursor, "subject", ref sValue, ref nStart, ref nEnd))
+            if (MimeHelper.ParseNamedHeader(oCursor, "subject", ref sValue, ref nStart, ref nEnd))
             {
-                m_subject = Base64Helper.DecodeHeaderValue((ByteCursor)sValue, m_charset);
+                m_subject = MimeHelper.DecodeMimeHeader((ByteCursor)sValue, m_charset);
             }
 
             bool bReceived = false;
@@ -898,7 +898,7 @@ namespace CalsaFen
                 }
             }
 
-            if (Base64Helper.GetValueOfKey(oCursor, "Date", ref sValue, ref nStart, ref nEnd))
+            if (MimeHelper.ParseNamedHeader(oCursor, "Date", ref sValue, ref nStart, ref nEnd))
             {
                 int nZoneMinutes = 0;
                 bool bParsed = true;
@@ -910,7 +910,7 @@ namespace CalsaFen
             }
 
             m_bReadReceipt = false;
-            if (Base64Helper.GetValueOfKey(oCursor, "Disposition-Notification-To", ref sValue, ref nStart, ref nEnd))
+            if (MimeHelper.ParseNamedHeader(oCursor, "Disposition-Notification-To", ref sValue, ref nStart, ref nEnd))
             {
                 if (sValue.Length > 0)
                 {
@@ -929,28 +929,28 @@ namespace CalsaFen
                 m_headerCollection.ReplaceHeader("Date", "");
             }
 
-            if (Base64Helper.GetValueOfKey(oCursor, "Sender", ref sValue, ref nStart, ref nEnd))
+            if (MimeHelper.ParseNamedHeader(oCursor, "Sender", ref sValue, ref nStart, ref nEnd))
             {
                 m_sender = new MailAddress2(sValue);
-                m_sender.Name = Base64Helper.DecodeHeaderValue((ByteCursor)m_sender.Name, m_charset);
+                m_sender.Name = MimeHelper.DecodeMimeHeader((ByteCursor)m_sender.Name, m_charset);
             }
 
-            if (Base64Helper.GetValueOfKey(oCursor, "From", ref sValue, ref nStart, ref nEnd))
+            if (MimeHelper.ParseNamedHeader(oCursor, "From", ref sValue, ref nStart, ref nEnd))
             {
                 m_from = new MailAddress2(sValue);
-                m_from.Name = Base64Helper.DecodeHeaderValue((ByteCursor)m_from.Name, m_charset);
+                m_from.Name = MimeHelper.DecodeMimeHeader((ByteCursor)m_from.Name, m_charset);
             }
 
-            if (Base64Helper.GetValueOfKey(oCursor, "Reply-To", ref sValue, ref nStart, ref nEnd))
+            if (MimeHelper.ParseNamedHeader(oCursor, "Reply-To", ref sValue, ref nStart, ref nEnd))
             {
                 m_replyTo = new MailAddress2(sValue);
-                m_replyTo.Name = Base64Helper.DecodeHeaderValue((ByteCursor)m_replyTo.Name, m_charset);
+                m_replyTo.Name = MimeHelper.DecodeMimeHeader((ByteCursor)m_replyTo.Name, m_charset);
             }
 
             StringBuilder oBuilder = new StringBuilder();
 
             ByteCursor oSearch = oCursor.Clone();
-            while (Base64Helper.GetValueOfKey(oSearch, "To", ref sValue, ref nStart, ref nEnd))
+            while (MimeHelper.ParseNamedHeader(oSearch, "To", ref sValue, ref nStart, ref nEnd))
             {
                 // The search moves past each match, so every To header is collected. The values
                 // are joined with commas and then parsed as one list.
@@ -964,7 +964,7 @@ namespace CalsaFen
             oBuilder.Remove(0, oBuilder.Length);
 
             oSearch = oCursor.Clone();
-            while (Base64Helper.GetValueOfKey(oSearch, "Cc", ref sValue, ref nStart, ref nEnd))
+            while (MimeHelper.ParseNamedHeader(oSearch, "Cc", ref sValue, ref nStart, ref nEnd))
             {
                 oSearch += nEnd;
                 nStart = 0;
@@ -976,7 +976,7 @@ namespace CalsaFen
             oBuilder.Remove(0, oBuilder.Length);
 
             oSearch = oCursor.Clone();
-            while (Base64Helper.GetValueOfKey(oSearch, "Bcc", ref sValue, ref nStart, ref nEnd))
+            while (MimeHelper.ParseNamedHeader(oSearch, "Bcc", ref sValue, ref nStart, ref nEnd))
             {
                 oSearch += nEnd;
                 nStart = 0;
@@ -990,21 +990,21 @@ namespace CalsaFen
             for (int i = 0; i < nCount; i++)
             {
                 MailAddress2 oRecipient = m_to[i];
-                oRecipient.Name = Base64Helper.DecodeHeaderValue((ByteCursor)oRecipient.Name, m_charset);
+                oRecipient.Name = MimeHelper.DecodeMimeHeader((ByteCursor)oRecipient.Name, m_charset);
             }
 
             nCount = m_cc.Count;
             for (int i = 0; i < nCount; i++)
             {
                 MailAddress2 oRecipient = m_cc[i];
-                oRecipient.Name = Base64Helper.DecodeHeaderValue((ByteCursor)oRecipient.Name, m_charset);
+                oRecipient.Name = MimeHelper.DecodeMimeHeader((ByteCursor)oRecipient.Name, m_charset);
             }
 
             nCount = m_bcc.Count;
             for (int i = 0; i < nCount; i++)
             {
                 MailAddress2 oRecipient = m_bcc[i];
-                oRecipient.Name = Base64Helper.DecodeHeaderValue((ByteCursor)oRecipient.Name, m_charset);
+                oRecipient.Name = MimeHelper.DecodeMimeHeader((ByteCursor)oRecipient.Name, m_charset);
             }
         }
 
@@ -1104,7 +1104,7 @@ namespace CalsaFen
                 }
 
                 string sCharset = "";
-                Base64Helper.GetParameter((ByteCursor)sContentType, "charset", ref sCharset);
+                MimeHelper.ParseParameter((ByteCursor)sContentType, "charset", ref sCharset);
                 if (sCharset.Length > 0)
                 {
                     try
@@ -1229,21 +1229,21 @@ namespace CalsaFen
 
             if (oEnd == null)
             {
-                oEnd = oPart.Skip(oPart.Length);
+                oEnd = oPart.CloneAdvanced(oPart.Remaining);
             }
 
             oResult.Headers.ReplaceHeader("Content-Type", sValue);
 
             int nStart = 0;
             int nStop = 0;
-            if (Base64Helper.GetValueOfKey(oPart, "Content-Transfer-Encoding", ref sValue, ref nStart, ref nStop))
+            if (MimeHelper.ParseNamedHeader(oPart, "Content-Transfer-Encoding", ref sValue, ref nStart, ref nStop))
             {
                 oResult.Headers.ReplaceHeader("Content-Transfer-Encoding", sValue);
             }
 
-            ByteCursor oBody = oPart.FindBody();
+            ByteCursor oBody = oPart.FindNextLineStartCompact();
             byte[] content = null;
-            int nLen = oPart.Length;
+            int nLen = oPart.Remaining;
 
             if (oBody != null)
             {
@@ -1267,7 +1267,7 @@ namespace CalsaFen
                 if (nLen > 0)
                 {
                     content = new byte[nLen];
-                    System.Buffer.BlockCopy(oBody.Buffer, oBody.Offset, content, 0, nLen);
+                    System.Buffer.BlockCopy(oBody.Bytes, oBody.Offset, content, 0, nLen);
                     oResult.encodedBytes = content;
                 }
 
@@ -1275,7 +1275,7 @@ namespace CalsaFen
             }
 
             content = new byte[nLen];
-            System.Buffer.BlockCopy(oPart.Buffer, oPart.Offset, content, 0, nLen);
+            System.Buffer.BlockCopy(oPart.Bytes, oPart.Offset, content, 0, nLen);
             oResult.encodedBytes = content;
             return oResult;
         }
@@ -1287,7 +1287,7 @@ namespace CalsaFen
 
             if (oEnd == null)
             {
-                oEnd = oPart.Skip(oPart.Length);
+                oEnd = oPart.CloneAdvanced(oPart.Remaining);
             }
 
             oResult.Headers.ReplaceHeader("Content-Type", sValue);
@@ -1296,13 +1296,13 @@ namespace CalsaFen
             int nStop = 0;
             string sDisposition = "";
 
-            if (Base64Helper.GetValueOfKey(oPart, "Content-Disposition", ref sValue, ref nStart, ref nStop))
+            if (MimeHelper.ParseNamedHeader(oPart, "Content-Disposition", ref sValue, ref nStart, ref nStop))
             {
                 oResult.Headers.ReplaceHeader("Content-Disposition", sValue);
                 sDisposition = sValue;
             }
 
-            if (Base64Helper.GetValueOfKey(oPart, "Content-ID", ref sValue, ref nStart, ref nStop))
+            if (MimeHelper.ParseNamedHeader(oPart, "Content-ID", ref sValue, ref nStart, ref nStop))
             {
                 oResult.ContentID = sValue.Trim("<>".ToCharArray());
                 if (sDisposition.Length > 0)
@@ -1311,12 +1311,12 @@ namespace CalsaFen
                 }
             }
 
-            if (Base64Helper.GetValueOfKey(oPart, "Content-Location", ref sValue, ref nStart, ref nStop))
+            if (MimeHelper.ParseNamedHeader(oPart, "Content-Location", ref sValue, ref nStart, ref nStop))
             {
                 oResult.Headers.ReplaceHeader("Content-Location", sValue);
             }
 
-            if (Base64Helper.GetValueOfKey(oPart, "Content-Transfer-Encoding", ref sValue, ref nStart, ref nStop))
+            if (MimeHelper.ParseNamedHeader(oPart, "Content-Transfer-Encoding", ref sValue, ref nStart, ref nStop))
             {
                 oResult.Headers.ReplaceHeader("Content-Transfer-Encoding", sValue);
                 // Only quoted-printable is mapped onto the part's TransferEncoding here. Other
@@ -1333,9 +1333,9 @@ namespace CalsaFen
                 oResult.TransferEncoding = BodyEncoding.Encoding8bitNoWrap;
             }
 
-            ByteCursor oBody = oPart.FindBody();
+            ByteCursor oBody = oPart.FindNextLineStartCompact();
             byte[] content = null;
-            int nLen = oPart.Length;
+            int nLen = oPart.Remaining;
 
             if (oBody != null)
             {
@@ -1356,7 +1356,7 @@ namespace CalsaFen
                 if (nLen > 0)
                 {
                     content = new byte[nLen];
-                    System.Buffer.BlockCopy(oBody.Buffer, oBody.Offset, content, 0, nLen);
+                    System.Buffer.BlockCopy(oBody.Bytes, oBody.Offset, content, 0, nLen);
                     oResult.EncodedBytes = content;
                 }
 
@@ -1364,7 +1364,7 @@ namespace CalsaFen
             }
 
             content = new byte[nLen];
-            System.Buffer.BlockCopy(oPart.Buffer, oPart.Offset, content, 0, nLen);
+            System.Buffer.BlockCopy(oPart.Bytes, oPart.Offset, content, 0, nLen);
             oResult.EncodedBytes = content;
             return oResult;
         }
@@ -1378,24 +1378,24 @@ namespace CalsaFen
             // A part counts as an attachment when any one of these is present: an "attachment"
             // disposition, a name parameter, a Content-ID or a Content-Location. Inline images
             // with a Content-ID therefore count as attachments.
-            if (Base64Helper.GetValueOfKey(oPart, "Content-Disposition", ref sValue, ref nStart, ref nEnd) &&
+            if (MimeHelper.ParseNamedHeader(oPart, "Content-Disposition", ref sValue, ref nStart, ref nEnd) &&
                 string.Compare(sValue, 0, "attachment", 0, "attachment".Length, StringComparison.OrdinalIgnoreCase) == 0)
             {
                 return true;
             }
 
-            if (Base64Helper.GetValueOfKey(oPart, "Content-Type", ref sValue, ref nStart, ref nEnd) &&
-                Base64Helper.GetParameter((ByteCursor)sValue, "name", ref sValue))
+            if (MimeHelper.ParseNamedHeader(oPart, "Content-Type", ref sValue, ref nStart, ref nEnd) &&
+                MimeHelper.ParseParameter((ByteCursor)sValue, "name", ref sValue))
             {
                 return true;
             }
 
-            if (Base64Helper.GetValueOfKey(oPart, "Content-ID", ref sValue, ref nStart, ref nEnd))
+            if (MimeHelper.ParseNamedHeader(oPart, "Content-ID", ref sValue, ref nStart, ref nEnd))
             {
                 return true;
             }
 
-            if (Base64Helper.GetValueOfKey(oPart, "Content-Location", ref sValue, ref nStart, ref nEnd))
+            if (MimeHelper.ParseNamedHeader(oPart, "Content-Location", ref sValue, ref nStart, ref nEnd))
             {
                 return true;
             }
@@ -1411,7 +1411,7 @@ namespace CalsaFen
             int nStart = 0;
             int nEnd = 0;
 
-            Base64Helper.GetValueOfKey(oCursor, "Content-Type", ref sContentType, ref nStart, ref nEnd);
+            MimeHelper.ParseNamedHeader(oCursor, "Content-Type", ref sContentType, ref nStart, ref nEnd);
 
             if (string.Compare(sContentType, 0, "multipart", 0, "multipart".Length, StringComparison.OrdinalIgnoreCase) != 0)
             {
@@ -1429,7 +1429,7 @@ namespace CalsaFen
 
             oRoot = new MimePart2();
             string sBoundary = "";
-            Base64Helper.GetParameter((ByteCursor)sContentType, "boundary", ref sBoundary);
+            MimeHelper.ParseParameter((ByteCursor)sContentType, "boundary", ref sBoundary);
             // The incoming boundary is swapped for one generated from the splitter format and a
             // running part index. Each nested multipart gets the next index, so boundaries never
             // repeat within one message.
@@ -1450,9 +1450,9 @@ namespace CalsaFen
             ByteCursor oLine = oCursor.Clone();
             ByteCursor oPartStart = null;
 
-            while ((oLine = oLine.NextLine()) != null)
+            while ((oLine = oLine.FindLineBreak()) != null)
             {
-                if (ByteCursor.CompareNoCase(oLine, sBoundary, sBoundary.Length) == 0)
+                if (ByteCursor.ComparePrefixStringIgnoreCase(oLine, sBoundary, sBoundary.Length) == 0)
                 {
                     if (oPartStart == null)
                     {
@@ -1460,7 +1460,7 @@ namespace CalsaFen
                     }
                     else
                     {
-                        Base64Helper.GetValueOfKey(oPartStart, "Content-Type", ref sContentType, ref nStart, ref nEnd);
+                        MimeHelper.ParseNamedHeader(oPartStart, "Content-Type", ref sContentType, ref nStart, ref nEnd);
 
                         if (string.Compare(sContentType, 0, "multipart", 0, "multipart".Length, StringComparison.OrdinalIgnoreCase) == 0)
                         {
@@ -1479,7 +1479,7 @@ namespace CalsaFen
 
                         // A boundary line followed directly by "--" closes this multipart.
                         // Otherwise the same line also opens the next part.
-                        if (ByteCursor.Compare(oLine.Clone() + sBoundary.Length, "--", "--".Length) == 0)
+                        if (ByteCursor.ComparePrefixString(oLine.Clone() + sBoundary.Length, "--", "--".Length) == 0)
                         {
                             break;
                         }
@@ -1493,7 +1493,7 @@ namespace CalsaFen
             // text part that reaches to the end of the data.
             if (oPartStart != null)
             {
-                Base64Helper.GetValueOfKey(oPartStart, "Content-Type", ref sContentType, ref nStart, ref nEnd);
+                MimeHelper.ParseNamedHeader(oPartStart, "Content-Type", ref sContentType, ref nStart, ref nEnd);
                 oRoot.MimeParts.Add(CreateTextPart(oPartStart, oLine, sContentType));
             }
 
@@ -1513,7 +1513,7 @@ namespace CalsaFen
             string post_item = "";
             DateTime date_time = DateTime.Now;
 
-            string szSOut = Base64Helper.GetMessageID(post_item, ReplyQuoteStyle.EASendMailStyle, date_time.Ticks, 0);
+            string szSOut = MimeHelper.GenerateMessageId(post_item, ReplyQuoteStyle.EASendMailStyle, date_time.Ticks, 0);
             string sHostOrEmail = szSOut.Substring(1);
 
             if (style == ReplyQuoteStyle.EASendMailStyle)
@@ -1643,7 +1643,7 @@ namespace CalsaFen
 
                 if (Style == ReplyQuoteStyle.OutlookStyle)
                 {
-                    szSOut = Base64Helper.GetMessageID(From.Address, Style, m_ticks, m_nSeed);
+                    szSOut = MimeHelper.GenerateMessageId(From.Address, Style, m_ticks, m_nSeed);
                 }
                 else
                 {
@@ -1655,7 +1655,7 @@ namespace CalsaFen
                     {
                         sTemp = sTemp.Substring(nPos + 1);
                     }
-                    szSOut = Base64Helper.GetMessageID(sTemp, Style, m_ticks, m_nSeed);
+                    szSOut = MimeHelper.GenerateMessageId(sTemp, Style, m_ticks, m_nSeed);
                 }
 
                 if (Style == ReplyQuoteStyle.OutlookExpressStyle)
@@ -2040,14 +2040,14 @@ namespace CalsaFen
             }
 
             string fileName = attr.Trim("\" \t\r\n".ToCharArray());
-            Base64Helper.CheckFileSecurity(fileName);
+            MimeHelper.CheckFileSecurity(fileName);
 
-            string absolute_path = Base64Helper.CombinePath(fileName, sBaseFolder);
+            string absolute_path = MimeHelper.CombinePath(fileName, sBaseFolder);
 
             sCss = "";
             try
             {
-                sCss = await Base64Helper.DownloadTextAsync(absolute_path, Encoding.GetEncoding(m_charset));
+                sCss = await MimeHelper.DownloadTextAsync(absolute_path, Encoding.GetEncoding(m_charset));
                 // The stylesheet is inlined as a style block in place of the link tag. A failed
                 // download yields an empty string, and the link is kept.
                 sCss = "<style>\r\n" + sCss + "</style>\r\n";
@@ -2152,8 +2152,8 @@ namespace CalsaFen
 
                         char[] gb = sImage.ToCharArray();
 
-                        data = new byte[Base64Helper.DecodeBase64(Encoding.UTF8.GetBytes(gb, 0, gb.Length), ref data)];
-                        Base64Helper.DecodeBase64(Encoding.UTF8.GetBytes(gb, 0, gb.Length), ref data);
+                        data = new byte[MimeHelper.DecodeBase64Bytes(Encoding.UTF8.GetBytes(gb, 0, gb.Length), ref data)];
+                        MimeHelper.DecodeBase64Bytes(Encoding.UTF8.GetBytes(gb, 0, gb.Length), ref data);
 
                         oAttachment.Load(sFileName, data);
 
@@ -2178,7 +2178,7 @@ namespace CalsaFen
                 return szSOut;
             }
 
-            string sSafeName = Base64Helper.CheckFileSecurity(strBack);
+            string sSafeName = MimeHelper.CheckFileSecurity(strBack);
 
             if (string.Compare(sLocalPath, 0, "file://", 0, "file://".Length, StringComparison.OrdinalIgnoreCase) == 0)
             {
@@ -2203,7 +2203,7 @@ namespace CalsaFen
 
             bool bPicture = true;
 
-            string sPath = Base64Helper.CombinePath(sLocalPath, basePath);
+            string sPath = MimeHelper.CombinePath(sLocalPath, basePath);
 
             // Paths starting with "http" count as remote pictures and all others as local. Each
             // kind is imported only when its option flag is set.
@@ -2555,7 +2555,7 @@ namespace CalsaFen
         /// </summary>
         private string ChangeNewLineToDos(string sText, Exception oException)
         {
-            StringBuffer oBuffer = new StringBuffer();
+            StringBuilder oBuffer = new StringBuilder();
             int i = 0;
             int nLen = sText.Length;
 
@@ -2570,11 +2570,11 @@ namespace CalsaFen
                     i++;
                     if (i == nLen)
                     {
-                        oBuffer.AppendString("\r\n");
+                        oBuffer.Append("\r\n");
                         break;
                     }
 
-                    oBuffer.AppendString("\r\n");
+                    oBuffer.Append("\r\n");
                     if (sText[i] == '\n')
                     {
                         i++;
@@ -2586,24 +2586,24 @@ namespace CalsaFen
                 {
                     if (i == 0)
                     {
-                        oBuffer.AppendString("\r\n");
+                        oBuffer.Append("\r\n");
                         i++;
                         continue;
                     }
 
                     if (sText[i - 1] != '\r')
                     {
-                        oBuffer.AppendString("\r\n");
+                        oBuffer.Append("\r\n");
                     }
                     else
                     {
-                        oBuffer.AppendString("\n");
+                        oBuffer.Append("\n");
                     }
                     i++;
                     continue;
                 }
 
-                oBuffer.AppendChar(c);
+                oBuffer.Append(c);
                 i++;
             }
 
@@ -2843,7 +2843,7 @@ namespace CalsaFen
                 AppendBytes(coder.GetBytes(Headers.ToString(nPos + 1, Headers.Count)), ref dst_buffer, ref iDstOffset);
             }
 
-            AppendBytes(coder.GetBytes(Base64Helper.New_line), ref dst_buffer, ref iDstOffset);
+            AppendBytes(coder.GetBytes(MimeHelper.NewLine), ref dst_buffer, ref iDstOffset);
 
             MimePartCollection2 mimePart = mime.MimeParts;
 
@@ -2855,23 +2855,23 @@ namespace CalsaFen
 
             if (bRoot)
             {
-                AppendBytes(coder.GetBytes(string.Format("This is a multi-part message in MIME format.{0}", Base64Helper.New_line)), ref dst_buffer, ref iDstOffset);
+                AppendBytes(coder.GetBytes(string.Format("This is a multi-part message in MIME format.{0}", MimeHelper.NewLine)), ref dst_buffer, ref iDstOffset);
             }
 
-            AppendBytes(coder.GetBytes(Base64Helper.New_line), ref dst_buffer, ref iDstOffset);
+            AppendBytes(coder.GetBytes(MimeHelper.NewLine), ref dst_buffer, ref iDstOffset);
 
             int nLen = mimePart.Count;
             for (int i = 0; i < nLen; i++)
             {
-                AppendBytes(Encoding.UTF8.GetBytes(string.Format("--{0}{1}", mime.Boundary, Base64Helper.New_line)), ref dst_buffer, ref iDstOffset);
+                AppendBytes(Encoding.UTF8.GetBytes(string.Format("--{0}{1}", mime.Boundary, MimeHelper.NewLine)), ref dst_buffer, ref iDstOffset);
 
                 AddHeaders(mimePart[i], false, ref dst_buffer, ref iDstOffset);
 
-                AppendBytes(coder.GetBytes(Base64Helper.New_line), ref dst_buffer, ref iDstOffset);
+                AppendBytes(coder.GetBytes(MimeHelper.NewLine), ref dst_buffer, ref iDstOffset);
             }
 
             // Boundary end
-            AppendBytes(Encoding.UTF8.GetBytes(string.Format("--{0}--{1}", mime.Boundary, Base64Helper.New_line)), ref dst_buffer, ref iDstOffset);
+            AppendBytes(Encoding.UTF8.GetBytes(string.Format("--{0}--{1}", mime.Boundary, MimeHelper.NewLine)), ref dst_buffer, ref iDstOffset);
         }
 
         private HeaderCollection2 GetCopyHeaders()
@@ -2910,7 +2910,7 @@ namespace CalsaFen
             if (headers.GetValueOfKey("Subject").Length == 0)
             {
                 string sSubject = Subject;
-                headers.ReplaceHeader(new HeaderItem2("Subject", Base64Helper.AdjustSubject(sSubject, m_charset, HeaderEncoding)));
+                headers.ReplaceHeader(new HeaderItem2("Subject", MimeHelper.EncodeMimeHeader(sSubject, m_charset, HeaderEncoding)));
             }
 
             if (headers.GetValueOfKey("Message-ID").Length == 0)
@@ -2980,7 +2980,7 @@ namespace CalsaFen
                 iHeadersLen = iHeadersLen + Headers.ToString(nPos + 1, Headers.Count).Length;
             }
 
-            iHeadersLen = iHeadersLen + Base64Helper.New_line.Length;
+            iHeadersLen = iHeadersLen + MimeHelper.NewLine.Length;
 
             MimePartCollection2 mimePart = mime.MimeParts;
 
@@ -2995,23 +2995,23 @@ namespace CalsaFen
                 iHeadersLen = iHeadersLen + "This is a multi-part message in MIME format.\r\n".Length;
             }
 
-            iHeadersLen = iHeadersLen + Base64Helper.New_line.Length;
+            iHeadersLen = iHeadersLen + MimeHelper.NewLine.Length;
 
             int counts = mimePart.Count;
             for (int i = 0; i < counts; i++)
             {
                 iHeadersLen = iHeadersLen + "--".Length;
                 iHeadersLen = iHeadersLen + mime.Boundary.Length;
-                iHeadersLen = iHeadersLen + Base64Helper.New_line.Length;
+                iHeadersLen = iHeadersLen + MimeHelper.NewLine.Length;
                 iHeadersLen = iHeadersLen + SearchHeadersLength(mimePart[i], false);
-                iHeadersLen = iHeadersLen + Base64Helper.New_line.Length;
+                iHeadersLen = iHeadersLen + MimeHelper.NewLine.Length;
             }
 
             // Boundary end
             iHeadersLen = iHeadersLen + "--".Length;
             iHeadersLen = iHeadersLen + mime.Boundary.Length;
             iHeadersLen = iHeadersLen + "--".Length;
-            iHeadersLen = iHeadersLen + Base64Helper.New_line.Length;
+            iHeadersLen = iHeadersLen + MimeHelper.NewLine.Length;
 
             return iHeadersLen;
         }
@@ -3031,8 +3031,8 @@ namespace CalsaFen
             IMimePartPtr altPart = new MimePart2();
             IMimePartPtr relatedPart = new MimePart2();
 
-            string content_type_text = String.Format("text/plain;{0}charset=\"{1}\"", Base64Helper.m_sNewLine_tab, m_charset);
-            string content_type_html = String.Format("text/html;{0}charset=\"{1}\"", Base64Helper.m_sNewLine_tab, m_charset);
+            string content_type_text = String.Format("text/plain;{0}charset=\"{1}\"", MimeHelper.FoldSeparator, m_charset);
+            string content_type_html = String.Format("text/html;{0}charset=\"{1}\"", MimeHelper.FoldSeparator, m_charset);
 
             //auto generate text body from html body.
             if (HtmlBody.Length > 0 && TextBody.Length == 0 && m_bAutoTextBody)
@@ -3084,7 +3084,7 @@ namespace CalsaFen
                 if (calPart != null)
                 {
                     int nStart = 0, nEnd = 0;
-                    Base64Helper.GetValueOfKey((ByteCursor)calPart.UnencodeContent, "METHOD", ref sMethod, ref nStart, ref nEnd);
+                    MimeHelper.ParseNamedHeader((ByteCursor)calPart.UnencodeContent, "METHOD", ref sMethod, ref nStart, ref nEnd);
                 }
             }
 
@@ -3527,7 +3527,7 @@ namespace CalsaFen
             try
             {
                 Encoding coder = Encoding.GetEncoding(m_charset);
-                m_sTextBody = await Base64Helper.DownloadTextAsync(fileName, coder);
+                m_sTextBody = await MimeHelper.DownloadTextAsync(fileName, coder);
 
                 if ((option & TextConvertOptions.ConvertHtmlToText) == TextConvertOptions.ConvertHtmlToText)
                 {
@@ -3585,7 +3585,7 @@ namespace CalsaFen
             try
             {
                 Encoding coder = Encoding.GetEncoding(m_charset);
-                string sBaseHtml = await Base64Helper.DownloadTextAsync(fileName, coder);
+                string sBaseHtml = await MimeHelper.DownloadTextAsync(fileName, coder);
 
                 //insert base to head in the first of html body tag.
                 string searchB = "http";

@@ -3,7 +3,7 @@ namespace CalsaFen
     /// <summary>
     /// Normal is the default value, 0.
     /// </summary>
-    internal enum MailPriority
+    public enum MailPriority
     {
         /// <summary>
         /// Normal priority

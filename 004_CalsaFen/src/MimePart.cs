@@ -37,7 +37,7 @@ internal sealed class MimePart : CalsaFen.IMimePartPtr, CalsaFen.IAttachmentClas
         path = "";
         headers = new CalsaFen.HeaderCollection2();
         PartCollection = new CalsaFen.MimePartCollection2();
-        charset = Base64Helper.GetCharset();
+        charset = MimeHelper.DefaultCharset();
         name = "";
         contentid = "";
         unencodecontent = new Byte[0];
@@ -141,7 +141,7 @@ internal sealed class MimePart : CalsaFen.IMimePartPtr, CalsaFen.IAttachmentClas
 
                 if (name.Length > 0)
                 {
-                    name = Base64Helper.decodeAnyStringToUnicode((ByteCursor)name, Charset);
+                    name = MimeHelper.DecodeMimeHeader((ByteCursor)name, Charset);
                     // Keeps only the part after the last slash or backslash, so "dir/a.txt"
                     // becomes "a.txt".
                     int p = name.LastIndexOfAny("/\\".ToCharArray());
@@ -194,10 +194,10 @@ internal sealed class MimePart : CalsaFen.IMimePartPtr, CalsaFen.IAttachmentClas
                 name = value.Substring(pos + 1).Trim();
             }
 
-            string valName = Base64Helper.GetContentTypeByFileName(name);
-            string enName = Base64Helper.encodeUnicodeToMime(name, Charset, headerEncodingFlag);
-            string cttName = $"{valName};{Base64Helper.sCrLfTabStr}name=\"{enName}\"";
-            string ctdName = $"attachment;{Base64Helper.sCrLfTabStr}filename=\"{enName}\"";
+            string valName = MimeHelper.GetMimeType(name);
+            string enName = MimeHelper.EncodeMimeHeader(name, Charset, headerEncodingFlag);
+            string cttName = $"{valName};{MimeHelper.FoldSeparator}name=\"{enName}\"";
+            string ctdName = $"attachment;{MimeHelper.FoldSeparator}filename=\"{enName}\"";
 
             Headers.ReplaceHeader(new HeaderItem2("Content-Type", cttName));
 
@@ -274,8 +274,8 @@ internal sealed class MimePart : CalsaFen.IMimePartPtr, CalsaFen.IAttachmentClas
             switch (TransferEncoding)
             {
                 case BodyEncoding.EncodingQuotedPrintable:
-                    sBody = Base64Helper.GetQuotedPrintableStringFromBytes(
-                        unencodecontent, Base64Helper.sLineBreakStr, Base64Helper.sCrLfStr, MimeEncodingKind.EncodingText);
+                    sBody = MimeHelper.EncodeQuotedPrintable(
+                        unencodecontent, MimeHelper.LineLength, MimeHelper.NewLine, HeaderEncodingMode.EncodingText);
                     break;
                 case BodyEncoding.Encoding8bitNoWrap:
                     // No-wrap 8bit shares the raw array itself rather than a copy.
@@ -292,7 +292,7 @@ internal sealed class MimePart : CalsaFen.IMimePartPtr, CalsaFen.IAttachmentClas
 
             if (TransferEncoding == BodyEncoding.EncodingBase64)
             {
-                EncodedBytes = Base64Helper.GetBase64StringFromBytes(unencodecontent, Base64Helper.sLineBreakStr, Base64Helper.sCrLfStr);
+                EncodedBytes = MimeHelper.EncodeBase64Lines(unencodecontent, MimeHelper.LineLength, MimeHelper.NewLine);
             }
             else
             {
@@ -307,7 +307,7 @@ internal sealed class MimePart : CalsaFen.IMimePartPtr, CalsaFen.IAttachmentClas
     {
         StringBuilder msgSource = new StringBuilder();
         msgSource.Append(Headers.ToString());
-        msgSource.Append(Base64Helper.sCrLfStr);
+        msgSource.Append(MimeHelper.NewLine);
         msgSource.Append(Encoding.UTF8.GetString(EncodedContent, 0, EncodedContent.Length));
         return msgSource.ToString();
     }
@@ -545,16 +545,16 @@ internal sealed class MimePart : CalsaFen.IMimePartPtr, CalsaFen.IAttachmentClas
                     byte [] outbuf = null;
                     // The helper is called twice: first with a null buffer to learn the decoded
                     // length, then again to fill the buffer sized from that length.
-                    outbuf = new byte[Base64Helper.NTLMGetOutputLengthFromBase64(EncodedBytes, ref outbuf)];
-                    Base64Helper.NTLMGetOutputLengthFromBase64(EncodedBytes, ref outbuf);
+                    outbuf = new byte[MimeHelper.DecodeBase64Bytes(EncodedBytes, ref outbuf)];
+                    MimeHelper.DecodeBase64Bytes(EncodedBytes, ref outbuf);
                     unencodecontent = outbuf;
                 }
                 else if (string.Compare(body, 0, "quoted-printable", 0, ("quoted-printable").Length, StringComparison.OrdinalIgnoreCase) == 0)
                 {
                     encodeflag = BodyEncoding.EncodingQuotedPrintable;
                     byte[] outbuf = null;
-                    outbuf = new byte[Base64Helper.GetOutputLengthFromQuotedPrintable(EncodedBytes, ref outbuf)];
-                    Base64Helper.GetOutputLengthFromQuotedPrintable(EncodedBytes, ref outbuf);
+                    outbuf = new byte[MimeHelper.DecodeQuotedPrintable(EncodedBytes, ref outbuf)];
+                    MimeHelper.DecodeQuotedPrintable(EncodedBytes, ref outbuf);
                     unencodecontent = outbuf;
                 }
                 else if (string.Compare(body, 0, "7bit", 0, ("7bit").Length, StringComparison.OrdinalIgnoreCase) == 0)
@@ -684,7 +684,7 @@ internal sealed class MimePart : CalsaFen.IMimePartPtr, CalsaFen.IAttachmentClas
                 }
             }
 
-            string ctMime = string.Format("{0};{1}boundary=\"{2}\"", msgMainType, Base64Helper.sCrLfTabStr, boundary);
+            string ctMime = string.Format("{0};{1}boundary=\"{2}\"", msgMainType, MimeHelper.FoldSeparator, boundary);
             Headers.ReplaceHeader(new HeaderItem2("Content-Type", ctMime));
         }
     }

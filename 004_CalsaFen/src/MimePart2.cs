@@ -33,7 +33,7 @@ namespace CalsaFen
         /// Defaults to the platform ANSI code page name. EncodedContent passes it to
         /// Encoding.GetEncoding for every encoding except base64 and 8bit without wrapping.
         /// </summary>
-        private string m_sCharset = Base64Helper.AnsiCode();
+        private string m_sCharset = MimeHelper.DefaultCharset();
 
         private bool m_bIsBodyText = true;
 
@@ -205,7 +205,7 @@ namespace CalsaFen
                 }
 
                 string sContent = String.Format("{0};{1}boundary=\"{2}\"", sContentType,
-                    Base64Helper.CrLf, m_sBoundary);
+                    MimeHelper.NewLine, m_sBoundary);
 
                 this.Headers.ReplaceHeader(new HeaderItem2("Content-Type", sContent));
             }
@@ -236,16 +236,16 @@ namespace CalsaFen
                         byte[] temp = null;
                         // The helper is called twice: the first call with a null buffer returns
                         // the needed size, and the second fills a buffer of that size.
-                        temp = new byte[Base64Helper.A2QP_Encode(encodedBytes, ref temp)];
-                        Base64Helper.A2QP_Encode(encodedBytes, ref temp);
+                        temp = new byte[MimeHelper.DecodeBase64Bytes(encodedBytes, ref temp)];
+                        MimeHelper.DecodeBase64Bytes(encodedBytes, ref temp);
                         m_bUnencodeContent = temp;
                     }
                     else if (string.Compare(sEncoding, 0, "quoted-printable", 0, "quoted-printable".Length, StringComparison.OrdinalIgnoreCase) == 0)
                     {
                         m_EncodingMethod = BodyEncoding.EncodingQuotedPrintable;
                         byte[] temp = null;
-                        temp = new byte[Base64Helper.QP_Decode(encodedBytes, ref temp)];
-                        Base64Helper.QP_Decode(encodedBytes, ref temp);
+                        temp = new byte[MimeHelper.DecodeQuotedPrintable(encodedBytes, ref temp)];
+                        MimeHelper.DecodeQuotedPrintable(encodedBytes, ref temp);
                         m_bUnencodeContent = temp;
                     }
                     else if (string.Compare(sEncoding, 0, "7bit", 0, "7bit".Length, StringComparison.OrdinalIgnoreCase) == 0)
@@ -335,16 +335,16 @@ namespace CalsaFen
                     switch (TransferEncoding)
                     {
                         case BodyEncoding.Encoding7bit:
-                            sContent = Base64Helper.Wrap(enc.GetString(m_bUnencodeContent, 0, m_bUnencodeContent.Length),
-                                Base64Helper.MaxLineLength, Base64Helper.CrLf);
+                            sContent = MimeHelper.FoldString(enc.GetString(m_bUnencodeContent, 0, m_bUnencodeContent.Length),
+                                MimeHelper.LineLength, MimeHelper.NewLine);
                             break;
                         case BodyEncoding.EncodingQuotedPrintable:
-                            sContent = Base64Helper.QP_Encode(m_bUnencodeContent,
-                                Base64Helper.MaxLineLength, Base64Helper.CrLf, MimeEncodingKind.EncodingText);
+                            sContent = MimeHelper.EncodeQuotedPrintable(m_bUnencodeContent,
+                                MimeHelper.LineLength, MimeHelper.NewLine, HeaderEncodingMode.EncodingText);
                             break;
                         case BodyEncoding.Encoding8bit:
-                            sContent = Base64Helper.Wrap(enc.GetString(m_bUnencodeContent, 0, m_bUnencodeContent.Length),
-                                Base64Helper.MaxLineLength, Base64Helper.CrLf);
+                            sContent = MimeHelper.FoldString(enc.GetString(m_bUnencodeContent, 0, m_bUnencodeContent.Length),
+                                MimeHelper.LineLength, MimeHelper.NewLine);
                             break;
                         case BodyEncoding.Encoding8bitNoWrap:
                             // Returns the same array as the decoded content, so no copy is made.
@@ -354,8 +354,8 @@ namespace CalsaFen
 
                     if (TransferEncoding == BodyEncoding.EncodingBase64)
                     {
-                        encodedBytes = Base64Helper.A2Base64_Encode(m_bUnencodeContent,
-                            Base64Helper.MaxLineLength, Base64Helper.CrLf);
+                        encodedBytes = MimeHelper.EncodeBase64Lines(m_bUnencodeContent,
+                            MimeHelper.LineLength, MimeHelper.NewLine);
                     }
                     else
                     {
@@ -395,7 +395,7 @@ namespace CalsaFen
 
                 // ReplaceHeader keeps one Content-Transfer-Encoding header matching the new
                 // encoding, and encodedBytes is not cleared here.
-                string sEncoding = Base64Helper.GetContentEncodingString(value);
+                string sEncoding = MimeHelper.GetTransferEncodingName(value);
                 this.Headers.ReplaceHeader(new HeaderItem2("Content-Transfer-Encoding", sEncoding));
 
                 m_EncodingMethod = value;

@@ -279,7 +279,7 @@ namespace CalsaFen
                 int i = 0;
                 int j = 0;
                 // If no From header is found, From stays null and is passed on that way.
-                if (From == null && Base64Helper.TryParseKey(sHdr, "From", ref sAccount, ref i, ref j))
+                if (From == null && MimeHelper.ParseNamedHeader(sHdr, "From", ref sAccount, ref i, ref j))
                 {
                     From = new MailAddress2(sAccount);
                 }
@@ -293,7 +293,7 @@ namespace CalsaFen
                     // cursor.
                     ByteCursor cursor = sHdr.Clone();
 
-                    while (Base64Helper.TryParseKey(cursor, "To", ref sAccount, ref i, ref j))
+                    while (MimeHelper.ParseNamedHeader(cursor, "To", ref sAccount, ref i, ref j))
                     {
                         // The cursor moves past the match and i and j are reset, so several To
                         // lines are all collected. For example, two To headers give "a,b," before
@@ -312,7 +312,7 @@ namespace CalsaFen
                     strCc.Remove(0, strCc.Length);
 
                     cursor = sHdr.Clone();
-                    while (Base64Helper.TryParseKey(cursor, "Cc", ref sAccount, ref i, ref j))
+                    while (MimeHelper.ParseNamedHeader(cursor, "Cc", ref sAccount, ref i, ref j))
                     {
                         cursor += j;
                         i = 0;
@@ -332,7 +332,7 @@ namespace CalsaFen
 
                     strCc.Remove(0, strCc.Length);
                     cursor = sHdr.Clone();
-                    while (Base64Helper.TryParseKey(cursor, "Bcc", ref sAccount, ref i, ref j))
+                    while (MimeHelper.ParseNamedHeader(cursor, "Bcc", ref sAccount, ref i, ref j))
                     {
                         cursor += j;
                         i = 0;

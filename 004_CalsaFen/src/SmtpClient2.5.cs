@@ -352,7 +352,7 @@ namespace CalsaFen
             xmlBody.Append("<PostData>");
 
             // The post data is base64 in 76-character lines with CRLF breaks.
-            var encodedData = Base64Helper.EncodeBase64(content, 76, "\r\n");
+            var encodedData = MimeHelper.EncodeBase64Lines(content, 76, "\r\n");
             xmlBody.Append(Encoding.UTF8.GetString(encodedData, 0, encodedData.Length));
             xmlBody.Append("</PostData>");
 

@@ -34,7 +34,7 @@ namespace CalsaFen
 
             // The counter cycles through 0..90, so names made within the same clock tick still
             // differ.
-            string fileName = Base64Helper.ajv("", default(ReplyQuoteStyle), DateTime.Now.Ticks, lc++);
+            string fileName = MimeHelper.GenerateMessageId("", default(ReplyQuoteStyle), DateTime.Now.Ticks, lc++);
             if (lc > 90)
             {
                 lc = 0;

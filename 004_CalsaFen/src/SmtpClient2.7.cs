@@ -164,7 +164,7 @@ namespace CalsaFen
 
                 // The Bcc header is read from the raw message. The PUT upload does not set Bcc on
                 // the item, so it has to be added afterwards as a mailheader property.
-                if (Base64Helper.ako(data, "Bcc", ref bcc, ref bccStart, ref bccEnd))
+                if (MimeHelper.ParseNamedHeader(data, "Bcc", ref bcc, ref bccStart, ref bccEnd))
                 {
                     // The bcc value is placed into the XML as it stands, with no escaping.
                     var bccXml = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><d:propertyupdate xmlns:d=\"DAV:\" xmlns:header=\"urn:schemas:mailheader:\" ><d:set><d:prop><header:bcc>" + bcc + "</header:bcc></d:prop></d:set></d:propertyupdate>";

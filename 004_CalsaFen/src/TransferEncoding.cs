@@ -1,6 +1,6 @@
 namespace CalsaFen
 {
-	internal enum TransferEncoding
+	public enum TransferEncoding
 	{
 		EncodingAuto,
 		EncodingQuotedPrintable,

@@ -1,4 +1,6 @@
 using System.Runtime.InteropServices;
+using System.Runtime.InteropServices.WindowsRuntime;
+using Windows.Foundation;
 using Windows.Foundation.Metadata;
 using GuidAttribute = Windows.Foundation.Metadata.GuidAttribute;
 namespace CalsaFen
@@ -88,5 +90,68 @@ namespace CalsaFen
         /// interface; this one backs MailAddress.FromString.
         /// </summary>
         MailAddress FromString([In] string v);
+    }
+    //
+    // CalsaFen.IMimePartCollectionClass
+    //
+    [Guid(4075699332u, 12691, 23400, 108, 192, 80, 243, 101, 201, 31, 116), ExclusiveTo(typeof(MimePartCollection)), Version(117637123u)]
+    internal interface IMimePartCollectionClass
+    {
+        /// <summary>
+        /// The int result, not a bool, is what callers receive; the code shows no meaning for its
+        /// values.
+        /// </summary>
+        int ExistAttachment([In] string fileName);
+        int ExistSource([In] string source);
+    }
+    //
+    // CalsaFen.ISmtpMailClass
+    //
+    [Guid(1891957302u, 59998, 21679, 116, 8, 223, 57, 138, 0, 189, 218), ExclusiveTo(typeof(SmtpMail)), Version(117637123u)]
+    internal interface ISmtpMailClass
+    {
+        void ClearAttachments();
+        /// <summary>
+        /// DefaultOverload picks the file-name overload for languages that cannot choose between
+        /// LoadMessageAsync and LoadMessage by type.
+        /// </summary>
+        [DefaultOverload]
+        IAsyncAction LoadMessageAsync([In] string fileName);
+        /// <summary>
+        /// ReadOnlyArray marks the buffer as input only, so changes to it are not copied back to
+        /// the caller.
+        /// </summary>
+        void LoadMessage([In, ReadOnlyArray] byte[] data);
+        void RemoveAttachment([In] string fileName);
+        void Reset();
+        void ResetMessageID();
+        IAsyncAction SaveAsAsync([In] string fileName, [In] bool overwrite);
+    }
+    //
+    // CalsaFen.ISmtpMailFactory
+    //
+    [Guid(3293737059u, 3998, 20806, 71, 92, 244, 140, 26, 184, 147, 53), ExclusiveTo(typeof(SmtpMail)), Version(117637123u)]
+    internal interface ISmtpMailFactory
+    {
+        /// <summary>
+        /// The only way to construct SmtpMail is this factory with one string; there is no
+        /// parameterless constructor.
+        /// </summary>
+        SmtpMail CreateSmtpMail([In] string v);
+    }
+    //
+    // CalsaFen.TransferEncodingType
+    //
+    [Version(117637123u)]
+    public enum TransferEncodingType
+    {
+        Encoding7bit = 0,
+        Encoding8bit = 1,
+        EncodingQuotedPrintable = 2,
+        EncodingBase64 = 3,
+        /// <summary>
+        /// Added after the four basic encodings at 4, so the earlier values keep their numbers.
+        /// </summary>
+        Encoding8bitNoWrap = 4,
     }
 }

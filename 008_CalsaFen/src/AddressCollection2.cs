@@ -234,7 +234,7 @@ namespace CalsaFen
 				if( i < items.Count-1 )
 				{
 					sb.Append(",");
-					sb.Append(MimeCodec.FoldingSeparator);
+					sb.Append(MimeHelper.FoldSeparator);
 				}
 			}
 
@@ -254,7 +254,7 @@ namespace CalsaFen
 				if( i < endIndex-1 )
 				{
 					sb.Append(",");
-					sb.Append(MimeCodec.FoldingSeparator);
+					sb.Append(MimeHelper.FoldSeparator);
 				}
 			}
 
@@ -272,7 +272,7 @@ namespace CalsaFen
 				if( i < items.Count-1 )
 				{
 					sb.Append(",");
-					sb.Append(MimeCodec.FoldingSeparator);
+					sb.Append(MimeHelper.FoldSeparator);
 				}
 			}
 			return sb.ToString();

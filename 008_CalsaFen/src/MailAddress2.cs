@@ -156,7 +156,7 @@ namespace CalsaFen
 		public string ToEncodedString(BodyEncodingType encodingType, string charset)
 		{
 			if( name.Length != 0 )
-				return String.Format("\"{0}\" <{1}>", MimeCodec.EncodeHeader(name,charset, encodingType), address);
+				return String.Format("\"{0}\" <{1}>", MimeHelper.EncodeMimeHeader(name,charset, encodingType), address);
 			else
 				return String.Format("<{0}>", address);
 		}

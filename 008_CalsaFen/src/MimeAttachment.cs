@@ -58,7 +58,7 @@ public sealed class MimeAttachment : IMimePartPtr
 
 		childParts = new MimePartCollection2();
 
-		m_strCharset = MimeCodec.DefaultCharset();
+		m_strCharset = MimeHelper.DefaultCharset();
 
         m_strName = "";
 
@@ -199,7 +199,7 @@ public sealed class MimeAttachment : IMimePartPtr
 
                 if (m_strName.Length > 0)
                 {//5
-                    m_strName = MimeCodec.DecodeMimeHeader(m_strName, Charset);
+                    m_strName = MimeHelper.DecodeMimeHeader(m_strName, Charset);
                     // Keeps only the last path segment, so "dir/a.txt" and "C:\\dir\\a.txt" both
                     // give "a.txt".
                     int nPos = m_strName.LastIndexOfAny("/\\".ToCharArray());
@@ -251,10 +251,10 @@ public sealed class MimeAttachment : IMimePartPtr
 			}//4
 
 			
-			string ct = MimeCodec.GetMimeType(m_strName);
-			string ctn = MimeCodec.EncodeHeader(m_strName, this.Charset, m_HeaderEncoding);
-			string cd = string.Format("{0};{1}name=\"{2}\"", ct, MimeCodec.FoldingSeparator, ctn);
-			string nd = string.Format("attachment;{1}filename=\"{0}\"", ctn, MimeCodec.FoldingSeparator);
+			string ct = MimeHelper.GetMimeType(m_strName);
+			string ctn = MimeHelper.EncodeMimeHeader(m_strName, this.Charset, m_HeaderEncoding);
+			string cd = string.Format("{0};{1}name=\"{2}\"", ct, MimeHelper.FoldSeparator, ctn);
+			string nd = string.Format("attachment;{1}filename=\"{0}\"", ctn, MimeHelper.FoldSeparator);
 
 			Headers.ReplaceHeader(new HeaderItem2("Content-Type", cd));
 
@@ -339,7 +339,7 @@ public sealed class MimeAttachment : IMimePartPtr
 			{//4
                 case MimeTransferEncoding.EncodingQuotedPrintable:
 					{//5
-                        string text = MimeCodec.EncodeQuotedPrintable(m_ContentBuffer, MimeCodec.LineLength, MimeCodec.NewLine, EncodingKind.EncodingText);
+                        string text = MimeHelper.EncodeQuotedPrintable(m_ContentBuffer, MimeHelper.LineLength, MimeHelper.NewLine, EncodingKind.EncodingText);
 						encodedBytes = encoding.GetBytes(text);
 						break;						
 					}//5
@@ -358,7 +358,7 @@ public sealed class MimeAttachment : IMimePartPtr
                             TransferEncoding = MimeTransferEncoding.EncodingBase64;
                         }//6
 
-                        encodedBytes = MimeCodec.EncodeBase64(m_ContentBuffer, MimeCodec.LineLength, MimeCodec.NewLine);
+                        encodedBytes = MimeHelper.EncodeBase64Lines(m_ContentBuffer, MimeHelper.LineLength, MimeHelper.NewLine);
 						break;						
 					}//5
 
@@ -375,7 +375,7 @@ public sealed class MimeAttachment : IMimePartPtr
 		var builder = new StringBuilder();
 
 		builder.Append(Headers.ToString());
-		builder.Append(MimeCodec.NewLine);
+		builder.Append(MimeHelper.NewLine);
 
 		builder.Append(Encoding.UTF8.GetString(EncodedContent, 0, EncodedContent.Length));
 
@@ -690,9 +690,9 @@ public sealed class MimeAttachment : IMimePartPtr
 
                         // The first call only measures the decoded size; the buffer is then
                         // allocated and the second call fills it.
-                        nRet = MimeCodec.Base64Decode(encodedBytes, ref dst);
+                        nRet = MimeHelper.DecodeBase64Bytes(encodedBytes, ref dst);
                         dst = new byte[nRet];
-                        MimeCodec.Base64Decode(encodedBytes, ref dst);
+                        MimeHelper.DecodeBase64Bytes(encodedBytes, ref dst);
                         m_ContentBuffer = dst;
                 }//5
                 else if (string.Compare(sTransferEncoding, 0, "quoted-printable", 0, "quoted-printable".Length, StringComparison.OrdinalIgnoreCase) == 0)
@@ -700,9 +700,9 @@ public sealed class MimeAttachment : IMimePartPtr
                         m_TransferEncoding = MimeTransferEncoding.EncodingQuotedPrintable;
 
                         // Same measure, allocate, then fill pattern as the base64 branch.
-                        nRet = MimeCodec.DecodeQuotedPrintable(encodedBytes, ref dst);
+                        nRet = MimeHelper.DecodeQuotedPrintable(encodedBytes, ref dst);
                         dst = new byte[nRet];
-                        MimeCodec.DecodeQuotedPrintable(encodedBytes, ref dst);
+                        MimeHelper.DecodeQuotedPrintable(encodedBytes, ref dst);
                         m_ContentBuffer = dst;
                 }//5
                 else if (string.Compare(sTransferEncoding, 0, "7bit", 0, "7bit".Length, StringComparison.OrdinalIgnoreCase) == 0)
@@ -856,7 +856,7 @@ public sealed class MimeAttachment : IMimePartPtr
 
 			}//4
 
-			string contentType = string.Format("{0};{1}boundary=\"{2}\"", nType, MimeCodec.FoldingSeparator, m_strBoundary);
+			string contentType = string.Format("{0};{1}boundary=\"{2}\"", nType, MimeHelper.FoldSeparator, m_strBoundary);
 
             Headers.ReplaceHeader(new HeaderItem2("Content-Type", contentType));
 

@@ -30,7 +30,7 @@ namespace CalsaFen
         internal MimePartCollection2 mimeParts = new MimePartCollection2();
 
 
-        String fCharset = MimeCodec.DefaultCharset();
+        String fCharset = MimeHelper.DefaultCharset();
         Boolean fIsBodyText = true;
         String fName = "", fContentID = "";
 
@@ -179,7 +179,7 @@ namespace CalsaFen
                 }
 
                 // The result looks like: multipart/mixed;<FoldingSeparator>boundary="abc".
-                string newBoundary = String.Format("{0};{1}boundary=\"{2}\"", Type1, MimeCodec.FoldingSeparator, fBoundary);
+                string newBoundary = String.Format("{0};{1}boundary=\"{2}\"", Type1, MimeHelper.FoldSeparator, fBoundary);
 
                 Headers.ReplaceHeader(new HeaderItem2("Content-Type", newBoundary));
             }
@@ -218,9 +218,9 @@ namespace CalsaFen
                         byte[] base64bytes = null;
                         // This is a two-pass decode. The first call, given a null buffer, returns
                         // the needed size; the second call fills a buffer of exactly that size.
-                        int nsize = MimeCodec.Base64Decode(encodedBytes, ref base64bytes);
+                        int nsize = MimeHelper.DecodeBase64Bytes(encodedBytes, ref base64bytes);
                         base64bytes = new byte[nsize];
-                        MimeCodec.Base64Decode(encodedBytes, ref base64bytes);
+                        MimeHelper.DecodeBase64Bytes(encodedBytes, ref base64bytes);
                         fContent = base64bytes;
                         encodedBytes = null;
                     }
@@ -228,9 +228,9 @@ namespace CalsaFen
                     {
                         fTransferEncoding = MimeTransferEncoding.EncodingQuotedPrintable;
                         byte[] quotteprintablebytes = null;
-                        int nsize = MimeCodec.DecodeQuotedPrintable(encodedBytes, ref quotteprintablebytes);
+                        int nsize = MimeHelper.DecodeQuotedPrintable(encodedBytes, ref quotteprintablebytes);
                         quotteprintablebytes = new byte[nsize];
-                        MimeCodec.DecodeQuotedPrintable(encodedBytes, ref quotteprintablebytes);
+                        MimeHelper.DecodeQuotedPrintable(encodedBytes, ref quotteprintablebytes);
                         fContent = quotteprintablebytes;
                         encodedBytes = null;
                     }
@@ -299,24 +299,24 @@ namespace CalsaFen
                 if (TransferEncoding == MimeTransferEncoding.Encoding7bit)
                 {
                     string tmpstr = encodechar.GetString(fContent, 0, fContent.Length);
-                    contentstr = MimeCodec.FoldText(tmpstr, MimeCodec.LineLength, MimeCodec.NewLine);
+                    contentstr = MimeHelper.FoldString(tmpstr, MimeHelper.LineLength, MimeHelper.NewLine);
                 }
                 else if (TransferEncoding == MimeTransferEncoding.EncodingQuotedPrintable)
                 {
-                    contentstr = MimeCodec.EncodeQuotedPrintable(fContent, MimeCodec.LineLength, MimeCodec.NewLine, EncodingKind.EncodingText);
+                    contentstr = MimeHelper.EncodeQuotedPrintable(fContent, MimeHelper.LineLength, MimeHelper.NewLine, EncodingKind.EncodingText);
                 }
                 // This is a separate if, not an else-if. Base64 and 8bitNoWrap return raw bytes
                 // directly, while 7bit, 8bit and quoted-printable fall through and are converted
                 // to bytes in fCharset.
                 if (TransferEncoding == MimeTransferEncoding.EncodingBase64)
                 {
-                    encodedBytes = MimeCodec.EncodeBase64(fContent, MimeCodec.LineLength, MimeCodec.NewLine);
+                    encodedBytes = MimeHelper.EncodeBase64Lines(fContent, MimeHelper.LineLength, MimeHelper.NewLine);
                     return encodedBytes;
                 }
                 else if (TransferEncoding == MimeTransferEncoding.Encoding8bit)
                 {
                     string tmpstr = encodechar.GetString(fContent, 0, fContent.Length);
-                    contentstr = MimeCodec.FoldText(tmpstr, MimeCodec.LineLength, MimeCodec.NewLine);
+                    contentstr = MimeHelper.FoldString(tmpstr, MimeHelper.LineLength, MimeHelper.NewLine);
                 }
                 else if (TransferEncoding == MimeTransferEncoding.Encoding8bitNoWrap)
                 {
@@ -355,7 +355,7 @@ namespace CalsaFen
                     this.Headers.RemoveKey("Content-Transfer-Encoding");
                 }
 
-                string strEncode = MimeCodec.GetTransferEncodingName(value);
+                string strEncode = MimeHelper.GetTransferEncodingName(value);
 
                 Headers.ReplaceHeader(new HeaderItem2("Content-Transfer-Encoding", strEncode));
 

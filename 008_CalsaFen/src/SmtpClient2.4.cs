@@ -150,7 +150,7 @@ namespace CalsaFen
 				HttpWebRequest navDoc = null;
 				// The Bcc value comes from the message bytes and is set as a separate property
 				// after the upload.
-				if (MimeCodec.TryFindHeader((ByteCursor)data, "Bcc", ref strBcc, ref szBcc, ref szBccPos))
+				if (MimeHelper.ParseNamedHeader((ByteCursor)data, "Bcc", ref strBcc, ref szBcc, ref szBccPos))
 				{
 					// Add Bcc
 					string strPropUpdate = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" +

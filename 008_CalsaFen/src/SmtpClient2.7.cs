@@ -86,7 +86,7 @@ namespace CalsaFen
                 int len = 0;
 
                 // Get From header of email if user doesn't set From property.
-                if (from == null && MimeCodec.TryFindHeader(buffer, "From", ref address, ref offset, ref len))
+                if (from == null && MimeHelper.ParseNamedHeader(buffer, "From", ref address, ref offset, ref len))
                     from = new MailAddress2(address);
 
                 // Get recipients.
@@ -97,7 +97,7 @@ namespace CalsaFen
                     // Each header scan starts from a fresh clone, so To, Cc and Bcc each search
                     // the whole message.
                     ByteCursor current = buffer.Clone();
-                    while (MimeCodec.TryFindHeader(current, "To", ref address, ref offset, ref len))
+                    while (MimeHelper.ParseNamedHeader(current, "To", ref address, ref offset, ref len))
                     {
                         // Advancing past the match lets the next search find the next header with
                         // the same name.
@@ -119,7 +119,7 @@ namespace CalsaFen
                     sb.Remove(0, sb.Length);
 
                     current = buffer.Clone();
-                    while (MimeCodec.TryFindHeader(current, "Cc", ref address, ref offset, ref len))
+                    while (MimeHelper.ParseNamedHeader(current, "Cc", ref address, ref offset, ref len))
                     {
                         current = current + len;
 
@@ -137,7 +137,7 @@ namespace CalsaFen
                     sb.Remove(0, sb.Length);
 
                     current = buffer.Clone();
-                    while (MimeCodec.TryFindHeader(current, "Bcc", ref address, ref offset, ref len))
+                    while (MimeHelper.ParseNamedHeader(current, "Bcc", ref address, ref offset, ref len))
                     {
                         current = current + len;
 

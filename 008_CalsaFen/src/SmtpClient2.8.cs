@@ -291,7 +291,7 @@ namespace CalsaFen
             }
 
             xmlBuilder.Append("<PostData>");
-            byte[] encodedBody = MimeCodec.EncodeBase64(requestBytes, 76, "\r\n");
+            byte[] encodedBody = MimeHelper.EncodeBase64Lines(requestBytes, 76, "\r\n");
             xmlBuilder.Append(Encoding.UTF8.GetString(encodedBody, 0, encodedBody.Length));
             xmlBuilder.Append("</PostData>");
             xmlBuilder.Append("</QueueRequest></EARequestBody>");
@@ -360,7 +360,7 @@ namespace CalsaFen
             QuotingStyle style = default(QuotingStyle);
             long dt = DateTime.Now.Ticks;
             // The counter passed to the id generator wraps to 0 after it goes past 90.
-            input = MimeCodec.GenerateMessageId(input, style, dt, pendingOperations++);
+            input = MimeHelper.GenerateMessageId(input, style, dt, pendingOperations++);
             if (pendingOperations > 90)
             {
                 pendingOperations = 0;

@@ -44,7 +44,7 @@ namespace CalsaFen
 			password = "";
 			alias = "";
 			// Defaults the HELO domain to the local host domain, not to an empty string.
-			heloDomain = MimeCodec.GetLocalHostDomain();
+			heloDomain = MimeHelper.GetLocalDomain();
 			mailFrom = "";
 			proxyProtocol = ProxyType.Socks5;
 			socksProxyServer = "";
@@ -75,7 +75,7 @@ namespace CalsaFen
 			drafts = "drafts";
 			password = "";
 			alias = "";
-			heloDomain = MimeCodec.GetLocalHostDomain();
+			heloDomain = MimeHelper.GetLocalDomain();
 			mailFrom = "";
 			proxyProtocol = ProxyType.Socks5;
 			socksProxyServer = "";

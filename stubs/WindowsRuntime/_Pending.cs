@@ -1,1 +1,0 @@
-namespace Windows.Networking.Sockets { }
