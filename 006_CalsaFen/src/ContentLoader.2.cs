@@ -70,25 +70,25 @@ namespace CalsaFen
             }
             return String.Format("=?{0}?B?{1}?=", charset, trimmedText);
         }
-        public static string GetTransferEncodingName(TransferEncoding transferEncoding)
+        public static string GetTransferEncodingName(BodyEncoding transferEncoding)
         {
             string _transferring = "";
             switch (transferEncoding)
             {
-                case TransferEncoding.Encoding7bit:
+                case BodyEncoding.Encoding7bit:
                 default:
                     _transferring = "7bit";
                     break;
-                case TransferEncoding.EncodingBase64:
+                case BodyEncoding.EncodingBase64:
                     _transferring = "Base64";
                     break;
-                case TransferEncoding.EncodingQuotedPrintable:
+                case BodyEncoding.EncodingQuotedPrintable:
                     _transferring = "quoted-printable";
                     break;
-                case TransferEncoding.Encoding8bit:
+                case BodyEncoding.Encoding8bit:
                     _transferring = "8bit";
                     break;
-                case TransferEncoding.Encoding8bitNoWrap:
+                case BodyEncoding.Encoding8bitNoWrap:
                     _transferring = "8bit";
                     break;
             }
@@ -143,7 +143,7 @@ namespace CalsaFen
                 }
                 else
                 {
-                    flag = TextEncodingMode.EncodingAutoSelect;
+                    flag = TextEncodingMode.EncodingNone;
                 }
             }
             else
@@ -675,32 +675,32 @@ namespace CalsaFen
                     return true;
             }
         }
-        public static bool TryReadValueUntilSemicolon(ByteBuffer buffer, ref string text)
+        public static bool TryReadValueUntilSemicolon(ByteCursor buffer, ref string text)
         {
             text = "";
-            if (buffer.dd())
+            if (buffer.IsNull())
             {
                 return false;
             }
 
-            ByteBuffer end = buffer.dp(59);
+            ByteCursor end = buffer.FindByte(59);
             if (end == null)
             {
                 text = buffer.ToString();
             }
             else
             {
-                text = buffer.eh(end - buffer);
+                text = buffer.ReadString(end - buffer);
             }
 
             text = text.Trim(" ".ToCharArray());
             return true;
         }
-        public static bool TryGetParameter(ByteBuffer buffer, string name, ref string text)
+        public static bool TryGetParameter(ByteCursor buffer, string name, ref string text)
         {
             string str = "";
             text = str;
-            if (buffer.dd())
+            if (buffer.IsNull())
             {
                 return false;
             }
@@ -710,67 +710,67 @@ namespace CalsaFen
                 return false;
             }
 
-            ByteBuffer cursor = buffer.dj();
-            if (cursor.arw == 0)
+            ByteCursor cursor = buffer.Clone();
+            if (cursor.Remaining == 0)
             {
                 return false;
             }
 
-            while ((cursor = cursor.dp(59)) != null)
+            while ((cursor = cursor.FindByte(59)) != null)
             {
-                while (cursor.aru == 59 || cursor.aru == 32 || cursor.aru == 9 || cursor.aru == 13 || cursor.aru == 10)
+                while (cursor.Current == 59 || cursor.Current == 32 || cursor.Current == 9 || cursor.Current == 13 || cursor.Current == 10)
                 {
                     cursor++;
                 }
 
-                if (cursor.arr)
+                if (cursor.AtEnd)
                 {
                     return false;
                 }
 
-                if (ByteBuffer.ed(cursor, name, name.Length) != 0)
+                if (ByteCursor.ComparePrefixStringIgnoreCase(cursor, name, name.Length) != 0)
                 {
                     continue;
                 }
 
                 cursor += name.Length;
-                while (cursor.aru == 32 || cursor.aru == 9 || cursor.aru == 13 || cursor.aru == 10)
+                while (cursor.Current == 32 || cursor.Current == 9 || cursor.Current == 13 || cursor.Current == 10)
                 {
                     cursor++;
                 }
 
-                if (cursor.arr)
+                if (cursor.AtEnd)
                 {
                     return false;
                 }
 
-                if (cursor.aru != 61)
+                if (cursor.Current != 61)
                 {
                     continue;
                 }
 
                 cursor++;
-                while (cursor.aru == 32 || cursor.aru == 9 || cursor.aru == 13 || cursor.aru == 10)
+                while (cursor.Current == 32 || cursor.Current == 9 || cursor.Current == 13 || cursor.Current == 10)
                 {
                     cursor++;
                 }
 
-                if (cursor.arr)
+                if (cursor.AtEnd)
                 {
                     return true;
                 }
 
                 byte delimiter = 59;
-                if (cursor.aru == 34)
+                if (cursor.Current == 34)
                 {
                     cursor++;
                     delimiter = 34;
                 }
 
-                ByteBuffer end = cursor.dp(delimiter);
+                ByteCursor end = cursor.FindByte(delimiter);
                 if (end != null)
                 {
-                    text = cursor.eh(end - cursor);
+                    text = cursor.ReadString(end - cursor);
                 }
                 else
                 {
@@ -783,19 +783,19 @@ namespace CalsaFen
 
             return false;
         }
-        public static bool TryReadHeaderField(ByteBuffer buffer, ref string name, ref string value, int fieldIndex, ref int length)
+        public static bool TryReadHeaderField(ByteCursor buffer, ref string name, ref string value, int fieldIndex, ref int length)
         {
-            ByteBuffer cursor = buffer.dj();
+            ByteCursor cursor = buffer.Clone();
             int count = 0;
             bool first = true;
             value = "";
             name = "";
-            if (cursor.dd())
+            if (cursor.IsNull())
             {
                 return false;
             }
 
-            if (cursor.arw == 0)
+            if (cursor.Remaining == 0)
             {
                 return false;
             }
@@ -804,12 +804,12 @@ namespace CalsaFen
             {
                 if (!first)
                 {
-                    if (cursor.arr)
+                    if (cursor.AtEnd)
                     {
                         return false;
                     }
 
-                    cursor = cursor.dp(10);
+                    cursor = cursor.FindByte(10);
                     if (cursor == null)
                     {
                         return false;
@@ -817,35 +817,35 @@ namespace CalsaFen
                 }
 
                 first = false;
-                if (cursor.aru == 10)
+                if (cursor.Current == 10)
                 {
                     cursor++;
-                    if (cursor.aru == 32)
+                    if (cursor.Current == 32)
                     {
                         continue;
                     }
 
-                    if (cursor.aru == 9)
+                    if (cursor.Current == 9)
                     {
                         continue;
                     }
 
-                    if (ByteBuffer.ed(cursor, LineBreak, LineBreak.Length) == 0)
+                    if (ByteCursor.ComparePrefixStringIgnoreCase(cursor, LineBreak, LineBreak.Length) == 0)
                     {
                         return false;
                     }
                 }
 
-                ByteBuffer colon = cursor.dp(58);
+                ByteCursor colon = cursor.FindByte(58);
                 if (colon == null)
                 {
                     cursor++;
                 }
                 else
                 {
-                    name = cursor.eh(colon - cursor);
-                    cursor = colon.dj();
-                    if (cursor.aru == 58)
+                    name = cursor.ReadString(colon - cursor);
+                    cursor = colon.Clone();
+                    if (cursor.Current == 58)
                     {
                         cursor++;
                         if (count == fieldIndex)
@@ -859,23 +859,23 @@ namespace CalsaFen
             }
 
             string fieldValue = null;
-            ByteBuffer scan = cursor.dj();
+            ByteCursor scan = cursor.Clone();
             while (true)
             {
-                ByteBuffer lineEnd = scan.dp(10);
+                ByteCursor lineEnd = scan.FindByte(10);
                 if (lineEnd == null)
                 {
                     break;
                 }
 
                 lineEnd++;
-                if (lineEnd.aru != 32 && lineEnd.aru != 9)
+                if (lineEnd.Current != 32 && lineEnd.Current != 9)
                 {
-                    fieldValue = cursor.eh(lineEnd - cursor);
+                    fieldValue = cursor.ReadString(lineEnd - cursor);
                     break;
                 }
 
-                scan = lineEnd.dj();
+                scan = lineEnd.Clone();
             }
 
             if (fieldValue == null)
@@ -889,9 +889,9 @@ namespace CalsaFen
             value = value.Trim(" ".ToCharArray());
             return true;
         }
-        public static bool TryReadNamedHeader(ByteBuffer buffer, string name, ref string text, ref int start, ref int length)
+        public static bool TryReadNamedHeader(ByteCursor buffer, string name, ref string text, ref int start, ref int length)
         {
-            ByteBuffer cursor = buffer.dj();
+            ByteCursor cursor = buffer.Clone();
             bool first = true;
             text = "";
             if (name.Length == 0)
@@ -899,7 +899,7 @@ namespace CalsaFen
                 return false;
             }
 
-            if (cursor.dd())
+            if (cursor.IsNull())
             {
                 return false;
             }
@@ -908,39 +908,39 @@ namespace CalsaFen
             {
                 if (!first)
                 {
-                    if (cursor.arr)
+                    if (cursor.AtEnd)
                     {
                         return false;
                     }
 
-                    cursor = cursor.ds();
+                    cursor = cursor.FindLineBreak();
                     if (cursor == null)
                     {
                         return false;
                     }
 
-                    if (cursor.aru == 32)
+                    if (cursor.Current == 32)
                     {
                         continue;
                     }
 
-                    if (cursor.aru == 9)
+                    if (cursor.Current == 9)
                     {
                         continue;
                     }
 
-                    if (cursor.aru == 13 || cursor.aru == 10)
+                    if (cursor.Current == 13 || cursor.Current == 10)
                     {
                         return false;
                     }
                 }
 
                 first = false;
-                if (ByteBuffer.ed(cursor, name, name.Length) == 0)
+                if (ByteCursor.ComparePrefixStringIgnoreCase(cursor, name, name.Length) == 0)
                 {
-                    start = cursor.art;
+                    start = cursor.Offset;
                     cursor += name.Length;
-                    if (cursor.aru == 58)
+                    if (cursor.Current == 58)
                     {
                         break;
                     }
@@ -949,22 +949,22 @@ namespace CalsaFen
 
             cursor++;
             string headerValue = null;
-            ByteBuffer scan = cursor.dj();
+            ByteCursor scan = cursor.Clone();
             while (true)
             {
-                ByteBuffer lineStart = scan.ds();
+                ByteCursor lineStart = scan.FindLineBreak();
                 if (lineStart == null)
                 {
                     break;
                 }
 
-                if (lineStart.aru != 32 && lineStart.aru != 9)
+                if (lineStart.Current != 32 && lineStart.Current != 9)
                 {
-                    headerValue = cursor.eh(lineStart - cursor);
+                    headerValue = cursor.ReadString(lineStart - cursor);
                     break;
                 }
 
-                scan = lineStart.dj();
+                scan = lineStart.Clone();
             }
 
             if (headerValue == null)

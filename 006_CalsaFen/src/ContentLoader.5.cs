@@ -29,7 +29,7 @@ namespace CalsaFen
 
                 response = await request.GetResponseAsync();
                 responseStream = response.GetResponseStream();
-                content = await Attachment2.ReadStreamAsync(responseStream, 0);
+                content = await MimePart.ReadStreamAsync(responseStream, 0);
                 responseStream.Dispose();
                 return encoding.GetString(content, 0, content.Length);
             }

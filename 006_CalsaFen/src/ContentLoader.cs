@@ -305,31 +305,31 @@ namespace CalsaFen
             return false;
         }
 
-        public static String DecodeMimeText(ByteBuffer source, String charSet)
+        public static String DecodeMimeText(ByteCursor source, String charSet)
         {
-            if (source.Length == 0)
+            if (source.Remaining == 0)
             {
                 return "";
             }
 
-            ByteBuffer cursor = source.CopyPointer();
-            byte[] bytes = new byte[cursor.Length];
+            ByteCursor cursor = source.Clone();
+            byte[] bytes = new byte[cursor.Remaining];
             int count = 0;
             bool encoded = true;
-            if (ByteBuffer.FindString(cursor, ResourceStrings.LookupString("", 60136)) == null)
+            if (ByteCursor.SeekString(cursor, ResourceStrings.LookupString("", 60136)) == null)
             {
                 encoded = false;
             }
 
-            while (!cursor.IsEnd)
+            while (!cursor.AtEnd)
             {
-                if (cursor.ObjByte == 13)
+                if (cursor.Current == 13)
                 {
                     cursor++;
-                    if (cursor.ObjByte == 10)
+                    if (cursor.Current == 10)
                     {
                         cursor++;
-                        if (cursor.ObjByte == 32 || cursor.ObjByte == 9)
+                        if (cursor.Current == 32 || cursor.Current == 9)
                         {
                             cursor++;
                             if (!encoded)
@@ -340,10 +340,10 @@ namespace CalsaFen
                         }
                     }
                 }
-                else if (cursor.ObjByte == 10)
+                else if (cursor.Current == 10)
                 {
                     cursor++;
-                    if (cursor.ObjByte == 32 || cursor.ObjByte == 9)
+                    if (cursor.Current == 32 || cursor.Current == 9)
                     {
                         cursor++;
                         if (!encoded)
@@ -355,7 +355,7 @@ namespace CalsaFen
                 }
                 else
                 {
-                    bytes[count] = cursor.ObjByte;
+                    bytes[count] = cursor.Current;
                     count++;
                     cursor++;
                 }
@@ -388,13 +388,13 @@ namespace CalsaFen
                 bytes = trimmed;
             }
 
-            cursor = (ByteBuffer)bytes;
-            ByteBuffer rest = cursor;
+            cursor = (ByteCursor)bytes;
+            ByteCursor rest = cursor;
 
             StringBuilder resultsb = new StringBuilder();
 
             // offset of "=?"
-            while ((cursor = ByteBuffer.FindString(rest, ResourceStrings.LookupString("", 60136))) != null)
+            while ((cursor = ByteCursor.SeekString(rest, ResourceStrings.LookupString("", 60136))) != null)
             {
                 int _t_offset = cursor - rest;
                 if (_t_offset > 0)
@@ -403,7 +403,7 @@ namespace CalsaFen
                 }
 
                 cursor += ResourceStrings.LookupString("", 60136).Length;
-                ByteBuffer _temp = cursor.CheckEncode(63);
+                ByteCursor _temp = cursor.FindByte(63);
                 if (_temp == null) // no more string
                 {
                     break;
@@ -426,13 +426,13 @@ namespace CalsaFen
                 }
 
                 bool _qp = false;
-                if (_temp.LowerByte == 98)
+                if (_temp.CurrentLowerCase == 98)
                 {
                     _qp = false;
                 }
                 else
                 {
-                    if (_temp.LowerByte != 113)
+                    if (_temp.CurrentLowerCase != 113)
                     {
                         break;
                     }
@@ -440,16 +440,16 @@ namespace CalsaFen
                 }
 
                 _temp++; // skip "Q" or "B"
-                if (_temp.ObjByte != 63)
+                if (_temp.Current != 63)
                 {
                     break; // it must be "?"
                 }
 
                 _temp++;
-                cursor = _temp.CopyPointer(); // begin of decoded data
+                cursor = _temp.Clone(); // begin of decoded data
 
                 // find =?utf-8?B?xxxxxxx?= end offset
-                _temp = ByteBuffer.FindString(cursor, ResourceStrings.LookupString("", 62962));
+                _temp = ByteCursor.SeekString(cursor, ResourceStrings.LookupString("", 62962));
                 if (_temp == null)
                 {
                     break; // the string is incomplete
@@ -489,13 +489,13 @@ namespace CalsaFen
                 }
 
                 _temp += ResourceStrings.LookupString("", 62962).Length;
-                rest = _temp.CopyPointer();
+                rest = _temp.Clone();
             }
 
-            if (!rest.IsEnd)
+            if (!rest.AtEnd)
             {
                 resultsb.Append(_gtemp_.GetString(rest.Data,
-                    rest.Position, rest.Length));
+                    rest.Position, rest.Remaining));
             }
 
             return resultsb.ToString();
@@ -601,9 +601,9 @@ namespace CalsaFen
 
             int lineLength = 0;
             int count = 0;
-            ByteBuffer cursor = (ByteBuffer)source;
+            ByteCursor cursor = (ByteCursor)source;
             cursor += offset;
-            ByteBuffer end = cursor.CopyPointer();
+            ByteCursor end = cursor.Clone();
             end += length;
 
             while (cursor.Position != end.Position)
@@ -613,7 +613,7 @@ namespace CalsaFen
                 count = 0;
                 do
                 {
-                    value = cursor.GetByte();
+                    value = cursor.PeekByte();
                     cursor++;
                     if (value == 96)
                     {
@@ -622,7 +622,7 @@ namespace CalsaFen
                     else if (value == 13 || value == 10)
                     {
                         cursor++;
-                        if (cursor.GetByte() == 0)
+                        if (cursor.PeekByte() == 0)
                         {
                             break;
                         }
@@ -946,7 +946,7 @@ namespace CalsaFen
             String _muid_;
             switch (_ostemplate_)
             {
-                case MailStyle.Sender:
+                case (MailStyle)0: // the first style; MailStyle has no member "Sender"
                     {
                         _muid_ = hex.ToString();
                         return String.Format(ResourceStrings.LookupString("", 59658), _muid_, _reghost_);

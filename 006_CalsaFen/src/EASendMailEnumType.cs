@@ -111,29 +111,6 @@ namespace CalsaFen
     }
 
     /// <summary>
-    /// Content Encoding Type
-    /// </summary>
-    [Windows.Foundation.Metadata.Version(117440515u)]
-    internal enum ContentEncodingKind
-    {
-        EncodingText = 0,
-        EncodingBinary = 1,
-        EncodingHeader = 2
-    }
-
-    /// <summary>
-    /// Text Encoding Type
-    /// </summary>
-    [Windows.Foundation.Metadata.Version(117440515u)]
-    internal enum TextEncodingMode : int
-    {
-        EncodingAuto = 0,
-        EncodingQuotedPrintable = 1,
-        EncodingBase64 = 2,
-        EncodingNone = 3
-    }
-
-    /// <summary>
     /// Html Import Options
     /// </summary>
     [Windows.Foundation.Metadata.Version(117440515u)]
@@ -147,16 +124,6 @@ namespace CalsaFen
     }
 
     /// <summary>
-    /// Load Mail File Options
-    /// </summary>
-    [Windows.Foundation.Metadata.Version(117440515u)]
-    internal enum HtmlConvertOptions
-    {
-        NoOptions = 0,
-        ConvertHtmlToText = 0x0001
-    }
-
-    /// <summary>
     /// Delivery Status Notification Options
     /// </summary>
     [Windows.Foundation.Metadata.Version(117440515u)]
@@ -167,27 +134,5 @@ namespace CalsaFen
         OnFailure = 0x04,
         Delay = 0x08,
         Never = 0x10
-    }
-
-    /// <summary>
-    /// GetMailAddress Options
-    /// </summary>
-    [Windows.Foundation.Metadata.Version(117440515u)]
-    internal enum MailStyle
-    {
-        /// <summary>
-        /// Easy to read format
-        /// </summary>
-        EASendMailStyle = 0x00,
-
-        /// <summary>
-        /// Outlook Express format
-        /// </summary>
-        OutlookExpressStyle = 0x01,
-
-        /// <summary>
-        /// Outlook 2007 format
-        /// </summary>
-        OutlookStyle = 0x02
     }
 }

@@ -1,0 +1,113 @@
+using System.Text;
+
+namespace CalsaFen
+{
+    /// <summary>
+    /// A growable text buffer for building encoded lines (folder 006's quoted-printable encoder
+    /// in ContentLoader). The members carry the short names its callers use.
+    /// </summary>
+    internal class LineBuffer
+    {
+        private readonly StringBuilder text = new StringBuilder();
+
+        /// <summary>Reserves room for at least capacity characters.</summary>
+        public void hi(int capacity)
+        {
+            text.EnsureCapacity(capacity);
+        }
+
+        /// <summary>Empties the buffer.</summary>
+        public void hd()
+        {
+            text.Clear();
+        }
+
+        /// <summary>The number of characters held.</summary>
+        public int hc()
+        {
+            return text.Length;
+        }
+
+        /// <summary>The character at index.</summary>
+        public char hr(int index)
+        {
+            return text[index];
+        }
+
+        /// <summary>The character at index.</summary>
+        public char hs(int index)
+        {
+            return text[index];
+        }
+
+        /// <summary>Appends a string.</summary>
+        public void hn(string value)
+        {
+            text.Append(value);
+        }
+
+        /// <summary>Appends one byte as the character of the same code.</summary>
+        public void hq(byte value)
+        {
+            text.Append((char)value);
+        }
+
+        /// <summary>Inserts value at index.</summary>
+        public void hf(int index, string value)
+        {
+            text.Insert(index, value);
+        }
+
+        /// <summary>Removes length characters from start.</summary>
+        public void he(int start, int length)
+        {
+            text.Remove(start, length);
+        }
+
+        /// <summary>A new buffer holding length characters from start.</summary>
+        public LineBuffer hj(int start, int length)
+        {
+            LineBuffer part = new LineBuffer();
+            part.text.Append(text.ToString(start, length));
+            return part;
+        }
+
+        /// <summary>length characters from start, as a string.</summary>
+        public string hl(int start, int length)
+        {
+            return text.ToString(start, length);
+        }
+
+        /// <summary>The characters from start to the end, as a string.</summary>
+        public string hm(int start)
+        {
+            return text.ToString(start, text.Length - start);
+        }
+
+        /// <summary>The index of the first c, or -1.</summary>
+        public int gy(char c)
+        {
+            for (int i = 0; i < text.Length; i++)
+            {
+                if (text[i] == c)
+                {
+                    return i;
+                }
+            }
+            return -1;
+        }
+
+        /// <summary>The index of the last c, or -1.</summary>
+        public int ha(char c)
+        {
+            for (int i = text.Length - 1; i >= 0; i--)
+            {
+                if (text[i] == c)
+                {
+                    return i;
+                }
+            }
+            return -1;
+        }
+    }
+}
