@@ -19,16 +19,6 @@ namespace CalsaFen
             get { return Part.Name; }
         }
 
-        internal string ContentBase
-        {
-            get { return Part.Headers.GetValueOfKey("Content-Base"); }
-        }
-
-        internal string ContentLocation
-        {
-            get { return Part.Headers.GetValueOfKey("Content-Location"); }
-        }
-
         private IAsyncAction LoadAsyncHelper(string fileName)
         {
             return Part.LoadAsync(fileName);

@@ -79,8 +79,6 @@ namespace CalsaFen
 
         public byte[] EncodedContent { get { return Message.EncodedContent; } }
 
-        public MimePartCollection MimeParts { get { return new MimePartCollection(Message.MimeParts); } }
-
         public HeaderCollection Headers
         {
             get

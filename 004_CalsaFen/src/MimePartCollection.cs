@@ -4,6 +4,7 @@ namespace CalsaFen
 {
     public sealed partial class MimePartCollection
     {
+#if REPEATED_IN_006
         /// <summary>
         /// Returns the position among all parts, not just attachments, or -1. The name match
         /// ignores case.
@@ -51,5 +52,6 @@ namespace CalsaFen
 
             return -1;
         }
+#endif
     }
 }

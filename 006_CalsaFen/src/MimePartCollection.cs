@@ -6,7 +6,7 @@ namespace CalsaFen
 {
 	[ActivatableAttribute(117440515u)]
 	[global::Windows.Foundation.Metadata.Version(117440515u)]
-	internal sealed class MimePartCollection : IList<IMimePartPtr>, ICollection<IMimePartPtr>, IEnumerable<IMimePartPtr>, global::System.Collections.IEnumerable, IMimePartCollectionClass
+	public sealed partial class MimePartCollection : IList<IMimePartPtr>, ICollection<IMimePartPtr>, IEnumerable<IMimePartPtr>, global::System.Collections.IEnumerable, IMimePartCollectionClass
 	{
 		private List<IMimePartPtr> parts = new List<IMimePartPtr>();
 
