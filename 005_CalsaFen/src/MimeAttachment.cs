@@ -20,7 +20,7 @@ namespace CalsaFen
         /// while a load is running.
         /// </summary>
         bool m_bReady;
-        HeaderList m_headers;
+        HeaderCollection2 m_headers;
         internal MimePartCollection2 mimeParts;
         /// <summary>
         /// Raw attachment bytes. EncodedContent encodes from this array, and UnencodeContent fills
@@ -40,7 +40,7 @@ namespace CalsaFen
         public MimeAttachment()
         {
             m_strPath = "";
-            m_headers = new HeaderList();
+            m_headers = new HeaderCollection2();
             mimeParts = new MimePartCollection2();          			
             m_charset = MimeHelper.DefaultCharset();
            
@@ -56,7 +56,7 @@ namespace CalsaFen
             // adds that key with an empty value.
             InitHeader();
             m_TransferEncoding = BodyEncoding.EncodingBase64;
-            m_headers.ReplaceHeader(new HeaderEntry("Content-Transfer-Encoding", "base64"));
+            m_headers.ReplaceHeader(new HeaderItem2("Content-Transfer-Encoding", "base64"));
                                     
         }
         TransferEncoding m_NameEncoding;
@@ -98,13 +98,13 @@ namespace CalsaFen
 
                     case BodyEncoding.EncodingQuotedPrintable:
                         m_TransferEncoding = BodyEncoding.EncodingQuotedPrintable;
-                        m_headers.ReplaceHeader(new HeaderEntry("Content-Transfer-Encoding", "quoted-printable"));
+                        m_headers.ReplaceHeader(new HeaderItem2("Content-Transfer-Encoding", "quoted-printable"));
                         break;
 
                     case BodyEncoding.EncodingBase64:
                     default:
                         m_TransferEncoding = BodyEncoding.EncodingBase64;
-                        m_headers.ReplaceHeader(new HeaderEntry("Content-Transfer-Encoding", "base64"));
+                        m_headers.ReplaceHeader(new HeaderItem2("Content-Transfer-Encoding", "base64"));
                         break;
                 }
 
@@ -137,7 +137,7 @@ namespace CalsaFen
                     int nHeader = m_headers.SearchKey("Content-Disposition");
                     if (nHeader != -1)
                     {
-                        HeaderEntry hi = (HeaderEntry)m_headers[nHeader];
+                        HeaderItem2 hi = (HeaderItem2)m_headers[nHeader];
                         m_strFileName = hi.SubValue("filename");
                     }
 
@@ -146,7 +146,7 @@ namespace CalsaFen
                         nHeader = m_headers.SearchKey("Content-Type");
                         if (nHeader != -1)
                         {
-                            HeaderEntry hi = (HeaderEntry)m_headers[nHeader];
+                            HeaderItem2 hi = (HeaderItem2)m_headers[nHeader];
                             m_strFileName = hi.SubValue("name");
                         }
 
@@ -155,7 +155,7 @@ namespace CalsaFen
                             nHeader = m_headers.SearchKey("Content-Location");
                             if (nHeader != -1)
                             {
-                                HeaderEntry hi = (HeaderEntry)m_headers[nHeader];
+                                HeaderItem2 hi = (HeaderItem2)m_headers[nHeader];
                                 m_strFileName = hi.SubValue(null);
                             }
                         }
@@ -221,7 +221,7 @@ namespace CalsaFen
                 string strDisposition = "attachment" + ";" + MimeHelper.FoldSeparator
                         + "filename=\"" + szName + "\"";
 
-                Headers.ReplaceHeader(new HeaderEntry("Content-Type", strName));
+                Headers.ReplaceHeader(new HeaderItem2("Content-Type", strName));
 
                 // For inline objects, we assume that you intend
                 // for the object to be displayed within the
@@ -241,7 +241,7 @@ namespace CalsaFen
                 // attachment if desired.
                 if (Headers.GetValueOfKey("Content-ID").Length == 0)
                 {
-                    Headers.ReplaceHeader(new HeaderEntry("Content-Disposition", strDisposition));
+                    Headers.ReplaceHeader(new HeaderItem2("Content-Disposition", strDisposition));
                 }
             }
         }
@@ -280,7 +280,7 @@ namespace CalsaFen
                 string strContentID = "<" + value + ">";
 
                 // The Content-ID header
-                Headers.ReplaceHeader(new HeaderEntry("Content-ID", strContentID));
+                Headers.ReplaceHeader(new HeaderItem2("Content-ID", strContentID));
 
                 // For inline objects, we assume that you intend
                 // for the object to be displayed within the
@@ -299,7 +299,7 @@ namespace CalsaFen
                 // information about how to access the actual
                 // attachment if desired.
                 Headers.RemoveKey("Content-Disposition");
-                Headers.ReplaceHeader(new HeaderEntry("Content-Disposition", "inline"));
+                Headers.ReplaceHeader(new HeaderItem2("Content-Disposition", "inline"));
 
                 m_strContentID = value;
             }
@@ -649,23 +649,23 @@ namespace CalsaFen
 
         private void InitHeader()
         {
-            HeaderEntry i = null;
+            HeaderItem2 i = null;
 
             // Adds the five content headers with empty values. The setters later fill them through
             // ReplaceHeader.
-            i = new HeaderEntry("Content-Type", "");
+            i = new HeaderItem2("Content-Type", "");
             m_headers.Add(i);
 
-            i = new HeaderEntry("Content-Transfer-Encoding", "");
+            i = new HeaderItem2("Content-Transfer-Encoding", "");
             m_headers.Add(i);
 
-            i = new HeaderEntry("Content-Disposition", "");
+            i = new HeaderItem2("Content-Disposition", "");
             m_headers.Add(i);
 
-            i = new HeaderEntry("Content-ID", "");
+            i = new HeaderItem2("Content-ID", "");
             m_headers.Add(i);
 
-            i = new HeaderEntry("Content-Location", "");
+            i = new HeaderItem2("Content-Location", "");
             m_headers.Add(i);
 
         }
@@ -674,7 +674,7 @@ namespace CalsaFen
         /// <summary>	
         /// Attachment header collection.	
         /// </summary>
-        public HeaderList Headers
+        public HeaderCollection2 Headers
         {
             get
             {
@@ -863,7 +863,7 @@ namespace CalsaFen
                     // followed later by text/html or text/calendar, or a text/html followed later
                     // by text/calendar.
                     IMimePartPtr mimePart = this.MimeParts[i];
-                    string strContentType1 = (mimePart.Headers as HeaderList).GetValueOfKey("Content-Type").ToLower();
+                    string strContentType1 = (mimePart.Headers as HeaderCollection2).GetValueOfKey("Content-Type").ToLower();
                     if (strContentType1.IndexOf("application/x-pkcs7-signature") != -1)
                     {
                         // in signed mail
@@ -873,7 +873,7 @@ namespace CalsaFen
                         break;
                     }
                     // detect multipart/related
-                    else if ((mimePart.Headers as HeaderList).GetValueOfKey("Content-ID").Trim().Length > 0)
+                    else if ((mimePart.Headers as HeaderCollection2).GetValueOfKey("Content-ID").Trim().Length > 0)
                     {
                         strContentType = "multipart/related";
                         break;
@@ -884,7 +884,7 @@ namespace CalsaFen
                         for (int j = i + 1; j < nCount; j++)
                         {
                             IMimePartPtr mimePart2 = this.MimeParts[j];
-                            string strContentType2 = (mimePart2.Headers as HeaderList).GetValueOfKey("Content-Type").ToLower();
+                            string strContentType2 = (mimePart2.Headers as HeaderCollection2).GetValueOfKey("Content-Type").ToLower();
                             if (strContentType2.IndexOf("text/html") != -1
                                 || strContentType2.IndexOf("text/calendar") != -1)
                             {
@@ -899,7 +899,7 @@ namespace CalsaFen
                         for (int j = i + 1; j < nCount; j++)
                         {
                             IMimePartPtr mimePart2 = this.MimeParts[j];
-                            string strContentType2 = (mimePart2.Headers as HeaderList).GetValueOfKey("Content-Type").ToLower();
+                            string strContentType2 = (mimePart2.Headers as HeaderCollection2).GetValueOfKey("Content-Type").ToLower();
                             if (strContentType2.IndexOf("text/calendar") != -1)
                             {
                                 strContentType = "multipart/alternative";
@@ -921,7 +921,7 @@ namespace CalsaFen
                 String strBody = strContentType + ";" + MimeHelper.FoldSeparator
                   + "boundary=\"" + m_strBoundary + "\"";
 
-                Headers.ReplaceHeader(new HeaderEntry("Content-Type", strBody));
+                Headers.ReplaceHeader(new HeaderItem2("Content-Type", strBody));
             }
         }
     }

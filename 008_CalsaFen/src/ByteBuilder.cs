@@ -215,7 +215,7 @@ namespace CalsaFen
 		public void Append(ByteCursor v)
 		{
 			// Appends from the cursor position to the end of its array. The cursor does not move.
-			this.Write(v.buffer, v.offset, v.buffer.Length - v.offset);
+			this.Write(v.Data, v.Position, v.Data.Length - v.Position);
 		}
 
 
@@ -230,7 +230,7 @@ namespace CalsaFen
 		/// </param>
 		public void Append(ByteCursor v, int count)
 		{
-			this.Write(v.buffer, v.offset, count);
+			this.Write(v.Data, v.Position, count);
 		}
 
 		/// <summary>
