@@ -88,7 +88,8 @@ namespace MailServiceStandIn
             {
                 try
                 {
-                    Log?.Invoke(await ConverseAsync(pipe, stop.Token));
+                    string outcome = await ConverseAsync(pipe, stop.Token);
+                    Log?.Invoke(outcome);
                 }
                 catch (Exception e)
                 {
