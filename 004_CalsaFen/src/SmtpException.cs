@@ -128,5 +128,13 @@ namespace CalsaFen
             }
         }
 
+        /// <summary>
+        /// What the client set when it threw: the conversation so far, a copy of the server
+        /// settings and the last command sent.
+        /// </summary>
+        public string Conversation { get; set; } = "";
+        public SmtpServer2 Server { get; set; }
+        public string Command { get; set; } = "";
+
     }
 }

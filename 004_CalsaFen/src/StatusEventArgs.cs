@@ -11,7 +11,7 @@ namespace CalsaFen
    [Windows.Foundation.Metadata.Threading(Windows.Foundation.Metadata.ThreadingModel.Both)]
    [Windows.Foundation.Metadata.Activatable(117637121u)]
    [Windows.Foundation.Metadata.Version(117637121u)]
-   internal sealed class StatusEventArgs : CalsaFen.ISmtpStatusEventArgsClass
+   public sealed class StatusEventArgs : CalsaFen.ISmtpStatusEventArgsClass
    {
       private string status;
 

@@ -1,4 +1,5 @@
 using System.Runtime.InteropServices;
+using Windows.Foundation;
 using Windows.Foundation.Metadata;
 using GuidAttribute = Windows.Foundation.Metadata.GuidAttribute;
 namespace CalsaFen
@@ -88,5 +89,16 @@ namespace CalsaFen
         /// interface; this one backs MailAddress.FromString.
         /// </summary>
         MailAddress FromString([In] string v);
+    }
+    //
+    // CalsaFen.ISmtpClientClass
+    //
+    [Guid(113651389u, 875, 21862, 74, 51, 133, 126, 143, 192, 106, 16), ExclusiveTo(typeof(SmtpClient)), Version(117637123u)]
+    internal interface ISmtpClientClass
+    {
+        void Close();
+        IAsyncAction QuitAsync();
+        IAsyncAction ResetAsync();
+        void Shutdown();
     }
 }

@@ -35,17 +35,6 @@ namespace CalsaFen
         IAsyncAction SaveAsAsync([In] string fileName, [In] bool bOverwrite);
     }
     //
-    // CalsaFen.ISmtpClientClass
-    //
-    [Guid(113651389u, 875, 21862, 74, 51, 133, 126, 143, 192, 106, 16), ExclusiveTo(typeof(SmtpClient)), Version(117637123u)]
-    internal interface ISmtpClientClass
-    {
-        void Close();
-        IAsyncAction QuitAsync();
-        IAsyncAction ResetAsync();
-        void Shutdown();
-    }
-    //
     // CalsaFen.ISmtpMailClass
     //
     [Guid(1891957302u, 59998, 21679, 116, 8, 223, 57, 138, 0, 189, 218), ExclusiveTo(typeof(SmtpMail)), Version(117637123u)]

@@ -9,7 +9,7 @@ namespace CalsaFen
     /// </summary>
     [Windows.Foundation.Metadata.VersionAttribute(117637123u)]
     [Windows.Foundation.Metadata.ActivatableAttribute(117637123u)]
-    internal sealed class RcptErrorEventArgs : ISmtpRcptErrorEventArgsClass
+    public sealed class RcptErrorEventArgs : ISmtpRcptErrorEventArgsClass
     {
         string m_error;
         public string get_Error()

@@ -50,7 +50,7 @@ namespace CalsaFen
         /// <summary>
         /// Builds the encoded message preceded by the delivery headers.
         /// </summary>
-        private static byte[] BuildMessageBytes(SmtpClientCore client, SmtpServer2 server, SmtpMail2 mail)
+        private static byte[] BuildMessageBytes(SmtpClientCore client, SmtpServer2 server, MailMessageImpl mail)
         {
             if (server != null)
             {
@@ -69,7 +69,7 @@ namespace CalsaFen
                 protocol = server.Protocol;
             }
 
-            byte[] content = mail.u_EncodedContent(protocol);
+            byte[] content = mail.u_EncodedContent((MailProtocol)protocol);
 
             if (dkFile.Length > 0)
             {

@@ -87,17 +87,17 @@ internal sealed partial class SmtpClientCore : ISmtpClientClass
                 }
                 string extcap = "";
                 string extdata = "";
-                await SendTextAsync("");
+                await SendTextAsync("STARTTLS\r\n");
                 SmtpResponse res = await ReadResponseAsync();
                 extcap = res.Code;
                 extdata = res.Text;
                 if (extcap[0] != '2')
                 {
-                    throw new ServerResponseException(extcap, extdata)
+                    throw new SmtpException(extcap, extdata)
                     {
-                        ServerConversation = smtpConversation.ToString(),
+                        Conversation = smtpConversation.ToString(),
                         Server = currentServer.Copy(),
-                        FromAddress = fromAddress
+                        Command = fromAddress
                     };
                 }
                 EventHandler<StatusEventArgs> socketReaderEventHandler = EventRegistrationTokenTable<EventHandler<StatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref securingTokens).InvocationList;

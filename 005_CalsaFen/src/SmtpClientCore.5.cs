@@ -1,6 +1,17 @@
 namespace CalsaFen {
     internal sealed partial class SmtpClientCore : ISmtpClientClass {
         private partial struct BatchStateMachine : System.Runtime.CompilerServices.IAsyncStateMachine {
+            public int state;
+            public System.Runtime.CompilerServices.AsyncTaskMethodBuilder builder;
+            public SmtpClientCore owner;
+            public MailAddress2 messageData;
+            public AddressCollection2 recipients;
+            public string responseText;
+            public string[] attachments;
+            public bool checkedFirstLine;
+            public int lastRecipientIndex;
+            private System.Runtime.CompilerServices.TaskAwaiter<string> lineAwaiter;
+            private object awaitState;
             void System.Runtime.CompilerServices.IAsyncStateMachine.MoveNext() {
                 try {
                     bool resuming = state == 0;
@@ -101,7 +112,7 @@ namespace CalsaFen {
                         // The stored failed recipient is a copy carrying the error in InnerTag, so
                         // the caller's recipient object is left unchanged.
                         MailAddress2 failedRecipient = recipient.Copy();
-                        ServerResponseException error = CreateError(code, line, owner.fromAddress);
+                        SmtpException error = CreateError(code, line, owner.fromAddress);
                         failedRecipient.InnerTag = error;
                         owner.recipientsFailed.Add(failedRecipient);
                         System.EventHandler<RcptErrorEventArgs> handler = System.Runtime.InteropServices.WindowsRuntime.EventRegistrationTokenTable<System.EventHandler<RcptErrorEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref owner.rcptToErrorTokens).InvocationList;
@@ -110,11 +121,11 @@ namespace CalsaFen {
                         bool sendNext = owner.continueOnRcptError;
                         if (handler != null) {
                             RcptErrorEventArgs args = new RcptErrorEventArgs();
-                            args.Error = line;
-                            args.Rcpt = recipient.Address;
-                            args.SendNext = sendNext;
+                            args.put_Error(line);
+                            args.put_Rcpt(recipient.Address);
+                            args.put_SendNext(sendNext);
                             handler.Invoke(owner, args);
-                            sendNext = args.SendNext;
+                            sendNext = args.get_SendNext();
                         }
                         // Stopping throws the error for this recipient; continuing leaves it
                         // recorded in recipientsFailed and checks the next reply.
@@ -134,8 +145,8 @@ namespace CalsaFen {
             /// Builds the reply error with a snapshot of the conversation so far and a copy of the
             /// current server settings, so later changes to either do not alter it.
             /// </summary>
-            private ServerResponseException CreateError(string code, string text, string command) {
-                ServerResponseException error = new ServerResponseException(code, text);
+            private SmtpException CreateError(string code, string text, string command) {
+                SmtpException error = new SmtpException(code, text);
                 error.Conversation = owner.smtpConversation.ToString();
                 error.Server = owner.currentServer.Copy();
                 error.Command = command;
@@ -178,9 +189,9 @@ namespace CalsaFen {
                     replyCode = reply.Code;
                     replyMessage = reply.Text;
                     // An empty reply code would throw an index error here rather than a
-                    // ServerResponseException.
+                    // SmtpException.
                     if (replyCode[0] != '2') {
-                        ServerResponseException error = new ServerResponseException(replyCode, replyMessage);
+                        SmtpException error = new SmtpException(replyCode, replyMessage);
                         error.Conversation = owner.smtpConversation.ToString();
                         error.Server = owner.currentServer.Copy();
                         error.Command = owner.fromAddress;
@@ -370,7 +381,7 @@ namespace CalsaFen {
                         if (responseNode != null) {
                             errorText = responseNode.InnerText;
                         }
-                        throw new ServerResponseException(responseCode, errorText);
+                        throw new SmtpException(responseCode, errorText);
                     }
                 } catch (System.Exception ex) {
                     state = -2;
@@ -456,7 +467,7 @@ namespace CalsaFen {
                         replyCode = reply.Code;
                         replyText = reply.Text;
                         if (replyCode[0] != '2') {
-                            throw new ServerResponseException(replyCode, replyText) { Conversation = owner.smtpConversation.ToString(), Server = owner.currentServer.Copy(), Command = owner.fromAddress };
+                            throw new SmtpException(replyCode, replyText) { Conversation = owner.smtpConversation.ToString(), Server = owner.currentServer.Copy(), Command = owner.fromAddress };
                         }
                         // Extension names are matched on an upper-cased copy so the server's
                         // letter case does not matter.
@@ -480,7 +491,7 @@ namespace CalsaFen {
                             // Without DSN support a requested delivery notification is an error
                             // unless the settings say to ignore it.
                             if (settings.DeliveryNotification != 0 && !settings.IgnoreDeliveryNotificationError) {
-                                throw new ServerResponseException("500", "No supported DSN marshal found - Server does not support DeliveryNotification!") { Conversation = owner.smtpConversation.ToString(), Server = owner.currentServer.Copy(), Command = owner.fromAddress };
+                                throw new SmtpException("500", "No supported DSN marshal found - Server does not support DeliveryNotification!") { Conversation = owner.smtpConversation.ToString(), Server = owner.currentServer.Copy(), Command = owner.fromAddress };
                             }
                         }
                         // The upper-cased extension list is passed on so authentication can pick

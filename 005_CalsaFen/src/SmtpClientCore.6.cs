@@ -37,17 +37,17 @@ namespace CalsaFen
 						AuthIndex = Capabilities.IndexOf("AUTH ");
 						AuthType = Settings.AuthType;
 						// If the server advertises no "AUTH " line, an explicitly configured
-						// method is still used. Only AuthUnknown fails here, because there is
+						// method is still used. Only AuthAuto fails here, because there is
 						// nothing to choose from.
 						if (AuthIndex == -1)
 						{
-							if (AuthType == AuthMethod.AuthUnknown)
+							if (AuthType == AuthMethod.AuthAuto)
 							{
-								throw new ServerResponseException("500", "No supported authentication marshal found!")
+								throw new SmtpException("500", "No supported authentication marshal found!")
 								{
-									ConversationLog = Client.smtpConversation.ToString(),
-									ServerInfo = Client.currentServer.Copy(),
-									LastCommand = Client.fromAddress
+									Conversation = Client.smtpConversation.ToString(),
+									Server = Client.currentServer.Copy(),
+									Command = Client.fromAddress
 								};
 							}
 						}
@@ -68,7 +68,7 @@ namespace CalsaFen
 						// preference order: LOGIN, CRAM-MD5, NTLM, PLAIN, MSN, then XOAUTH2. The
 						// checks are plain substring tests, so an earlier name found anywhere on
 						// the line wins.
-						if (AuthType == AuthMethod.AuthUnknown)
+						if (AuthType == AuthMethod.AuthAuto)
 						{
 							if (Capabilities.IndexOf("LOGIN") != -1)
 							{
@@ -106,7 +106,7 @@ namespace CalsaFen
 												}
 												else
 												{
-													throw new ServerResponseException("500", "No supported authentication marshal found!");
+													throw new SmtpException("500", "No supported authentication marshal found!");
 												}
 											}
 										}
@@ -135,9 +135,9 @@ namespace CalsaFen
 								nextState = 2;
 								break;
 							case AuthMethod.AuthNTLM:
-								throw new ServerResponseException("500", "No supported authentication marshal found - NTLM!");
+								throw new SmtpException("500", "No supported authentication marshal found - NTLM!");
 							case AuthMethod.AuthMSN:
-								throw new ServerResponseException("500", "No supported authentication marshal found - MSN!");
+								throw new SmtpException("500", "No supported authentication marshal found - MSN!");
 							case AuthMethod.XOAUTH2:
 								awaiter = Client.SendCommandAsync(UserName, Password, null, null, null).GetAwaiter();
 								nextState = 3;
@@ -195,7 +195,7 @@ namespace CalsaFen
 		{
 			public SmtpClientCore Owner;
 
-			public SmtpMail2 Request;
+			public MailMessageImpl Request;
 
 			public Task SendWithToken(CancellationToken cancellationToken)
 			{
@@ -222,7 +222,7 @@ namespace CalsaFen
 			public string ResponseCode;
 			public string ResponseText;
 			public SmtpResponse Response;
-			public ServerResponseException Error;
+			public SmtpException Error;
 			private TaskAwaiter VoidAwaiter;
 			private object PendingObject;
 			private TaskAwaiter<SmtpResponse> ResponseAwaiter;
@@ -257,7 +257,7 @@ namespace CalsaFen
 								Text = string.Concat(parts);
 								Bytes = Encoding.UTF8.GetBytes(Text);
 								// fromAddress holds the last command sent, and any error thrown
-								// later reports it as LastCommand.
+								// later reports it as Command.
 								Client.fromAddress = string.Format("AUTH XOAUTH2 {0}\r\n", new object[] { Convert.ToBase64String(Bytes) });
 								awaiter = Client.SendTextAsync(Client.fromAddress).GetAwaiter();
 								VoidAwaiter = awaiter;
@@ -332,10 +332,10 @@ namespace CalsaFen
 								Response = responseAwaiter.GetResult();
 								ResponseCode = Response.Code;
 								ResponseText = Response.Text;
-								Error = new ServerResponseException(ResponseCode, ResponseText);
-								Error.ConversationLog = Client.smtpConversation.ToString();
-								Error.ServerInfo = Client.currentServer.Copy();
-								Error.LastCommand = Client.fromAddress;
+								Error = new SmtpException(ResponseCode, ResponseText);
+								Error.Conversation = Client.smtpConversation.ToString();
+								Error.Server = Client.currentServer.Copy();
+								Error.Command = Client.fromAddress;
 								throw Error;
 						}
 					}
@@ -386,7 +386,7 @@ namespace CalsaFen
 						switch (step)
 						{
 							default:
-								// LastCommand for errors in the user-name step stays "AUTH LOGIN",
+								// Command for errors in the user-name step stays "AUTH LOGIN",
 								// because the user-name line is not stored in fromAddress.
 								Client.fromAddress = "AUTH LOGIN\r\n";
 								awaiter = Client.SendTextAsync(Client.fromAddress).GetAwaiter();
@@ -426,11 +426,11 @@ namespace CalsaFen
 								// conversation log attached.
 								if (ResponseCode[0] != '3' && ResponseCode[0] != '2')
 								{
-									throw new ServerResponseException(ResponseCode, ResponseText)
+									throw new SmtpException(ResponseCode, ResponseText)
 									{
-										ConversationLog = Client.smtpConversation.ToString(),
-										ServerInfo = Client.currentServer.Copy(),
-										LastCommand = Client.fromAddress
+										Conversation = Client.smtpConversation.ToString(),
+										Server = Client.currentServer.Copy(),
+										Command = Client.fromAddress
 									};
 								}
 								// User and password are encoded as UTF-8 bytes and then Base64
@@ -470,11 +470,11 @@ namespace CalsaFen
 								ResponseText = Response.Text;
 								if (ResponseCode[0] != '3' && ResponseCode[0] != '2')
 								{
-									throw new ServerResponseException(ResponseCode, ResponseText)
+									throw new SmtpException(ResponseCode, ResponseText)
 									{
-										ConversationLog = Client.smtpConversation.ToString(),
-										ServerInfo = Client.currentServer.Copy(),
-										LastCommand = Client.fromAddress
+										Conversation = Client.smtpConversation.ToString(),
+										Server = Client.currentServer.Copy(),
+										Command = Client.fromAddress
 									};
 								}
 								Client.fromAddress = string.Format("{0}\r\n", new object[] { Convert.ToBase64String(PasswordBytes) });
@@ -515,10 +515,10 @@ namespace CalsaFen
 									finished = true;
 									break;
 								}
-								ServerResponseException error = new ServerResponseException(ResponseCode, ResponseText);
-								error.ConversationLog = Client.smtpConversation.ToString();
-								error.ServerInfo = Client.currentServer.Copy();
-								error.LastCommand = Client.fromAddress;
+								SmtpException error = new SmtpException(ResponseCode, ResponseText);
+								error.Conversation = Client.smtpConversation.ToString();
+								error.Server = Client.currentServer.Copy();
+								error.Command = Client.fromAddress;
 								throw error;
 						}
 					}

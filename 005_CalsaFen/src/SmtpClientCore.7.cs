@@ -27,7 +27,7 @@ namespace CalsaFen {
                     TaskAwaiter sendAwaiter = new TaskAwaiter();
                     TaskAwaiter<SmtpResponse> readAwaiter = new TaskAwaiter<SmtpResponse>();
                     // On the first entry the state is negative. The command goes into fromAddress
-                    // so that a ServerResponseException can report the last client line the server
+                    // so that a SmtpException can report the last client line the server
                     // saw.
                     if (state < 0) {
                         this.Client.fromAddress = "AUTH CRAM-MD5\r\n";
@@ -71,20 +71,20 @@ namespace CalsaFen {
                         // indexing it throws, and the catch below hands that exception to the
                         // returned task.
                         if (this.ReplyCode[0] != '3' && this.ReplyCode[0] != '2') {
-                            throw new global::CalsaFen.ServerResponseException(this.ReplyCode, this.ReplyText) {
-                                smtpServer = this.Client.smtpConversation.ToString(),
-                                lastCmdResp = this.Client.currentServer.Copy(),
-                                lastClientCmd = this.Client.fromAddress
+                            throw new global::CalsaFen.SmtpException(this.ReplyCode, this.ReplyText) {
+                                Conversation = this.Client.smtpConversation.ToString(),
+                                Server = this.Client.currentServer.Copy(),
+                                Command = this.Client.fromAddress
                             };
                         }
                         // The challenge is taken as everything after the first space in the reply
                         // text. A reply text with no space is rejected rather than decoded.
                         this.ResponseCode = this.ReplyText.IndexOf(' ');
                         if (this.ResponseCode == -1) {
-                            throw new global::CalsaFen.ServerResponseException(this.ReplyCode, this.ReplyText) {
-                                smtpServer = this.Client.smtpConversation.ToString(),
-                                lastCmdResp = this.Client.currentServer.Copy(),
-                                lastClientCmd = this.Client.fromAddress
+                            throw new global::CalsaFen.SmtpException(this.ReplyCode, this.ReplyText) {
+                                Conversation = this.Client.smtpConversation.ToString(),
+                                Server = this.Client.currentServer.Copy(),
+                                Command = this.Client.fromAddress
                             };
                         }
                         // Only spaces, CR and LF are trimmed before decoding. Any other stray
@@ -145,8 +145,8 @@ namespace CalsaFen {
                     // The final reply to the digest is checked with the same 2xx-or-3xx rule as
                     // the challenge reply.
                     if (this.ReplyCode[0] != '3' && this.ReplyCode[0] != '2') {
-                        throw new global::CalsaFen.ServerResponseException(this.ReplyCode, this.ReplyText) {
-                            smtpServer = this.Client.smtpConversation.ToString(), lastCmdResp = this.Client.currentServer.Copy(), lastClientCmd = this.Client.fromAddress
+                        throw new global::CalsaFen.SmtpException(this.ReplyCode, this.ReplyText) {
+                            Conversation = this.Client.smtpConversation.ToString(), Server = this.Client.currentServer.Copy(), Command = this.Client.fromAddress
                         };
                     }
                 }
@@ -234,10 +234,10 @@ namespace CalsaFen {
                         this.ReplyCode = this.Response.Code;
                         this.ReplyText = this.Response.Text;
                         // After AUTH PLAIN, a 2xx or 3xx reply lets the credentials follow. Any
-                        // other leading digit stops the exchange with a ServerResponseException.
+                        // other leading digit stops the exchange with a SmtpException.
                         if (this.ReplyCode[0] != '3' && this.ReplyCode[0] != '2') {
-                            throw new global::CalsaFen.ServerResponseException(this.ReplyCode, this.ReplyText) {
-                                smtpServer = this.Owner.smtpConversation.ToString(), lastCmdResp = this.Owner.currentServer.Copy(), lastClientCmd = this.Owner.fromAddress
+                            throw new global::CalsaFen.SmtpException(this.ReplyCode, this.ReplyText) {
+                                Conversation = this.Owner.smtpConversation.ToString(), Server = this.Owner.currentServer.Copy(), Command = this.Owner.fromAddress
                             };
                         }
                         this.UserNameBytes = global::System.Text.Encoding.UTF8.GetBytes(this.UserName);
@@ -291,11 +291,11 @@ namespace CalsaFen {
                     this.ReplyCode = this.Response.Code;
                     this.ReplyText = this.Response.Text;
                     // The credentials are accepted on a 2xx or 3xx reply. Any other reply raises a
-                    // ServerResponseException carrying the conversation so far and the Base64 line
+                    // SmtpException carrying the conversation so far and the Base64 line
                     // that was sent.
                     if (this.ReplyCode[0] != '3' && this.ReplyCode[0] != '2') {
-                        throw new global::CalsaFen.ServerResponseException(this.ReplyCode, this.ReplyText) {
-                            smtpServer = this.Owner.smtpConversation.ToString(), lastCmdResp = this.Owner.currentServer.Copy(), lastClientCmd = this.Owner.fromAddress
+                        throw new global::CalsaFen.SmtpException(this.ReplyCode, this.ReplyText) {
+                            Conversation = this.Owner.smtpConversation.ToString(), Server = this.Owner.currentServer.Copy(), Command = this.Owner.fromAddress
                         };
                     }
                 }
@@ -377,8 +377,8 @@ namespace CalsaFen {
                         // Unlike authentication, only a 2xx reply is accepted here. A 3xx reply to
                         // RSET is treated as a failure.
                         if (this.ReplyCode[0] != '2') {
-                            throw new global::CalsaFen.ServerResponseException(this.ReplyCode, this.ReplyText) {
-                                smtpServer = this.Owner.smtpConversation.ToString(), lastCmdResp = this.Owner.currentServer.Copy(), lastClientCmd = this.Owner.fromAddress
+                            throw new global::CalsaFen.SmtpException(this.ReplyCode, this.ReplyText) {
+                                Conversation = this.Owner.smtpConversation.ToString(), Server = this.Owner.currentServer.Copy(), Command = this.Owner.fromAddress
                             };
                         }
                     }
@@ -503,7 +503,7 @@ namespace CalsaFen {
         private sealed class ConnectClosure {
             public SmtpClientCore Owner;
             public SmtpServer2 Request;
-            public SmtpMail2 Callback;
+            public MailMessageImpl Callback;
 
             /// <summary>
             /// greeting is cleared and the token is stored before the recipient test starts. This
@@ -521,6 +521,7 @@ namespace CalsaFen {
 
 
         #region SendMessageState
+#if REPEATED_AS_SENDRAWDATAASYNC
         private partial struct SendMessageState : global::System.Runtime.CompilerServices.IAsyncStateMachine {
             /// <summary>
             /// Holds the state that survives across awaits while a message is sent. State follows
@@ -553,6 +554,7 @@ namespace CalsaFen {
             private global::System.Runtime.CompilerServices.TaskAwaiter<SmtpResponse> pendingResultAwaiter;
         }
 
+#endif
         #endregion SendMessageState
 
         #endregion Asynchronous methods

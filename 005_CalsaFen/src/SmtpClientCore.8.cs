@@ -38,7 +38,7 @@ namespace CalsaFen
         {
             public SmtpClientCore Owner;
             public SmtpServer2 Settings;
-            public SmtpMail2 Message;
+            public MailMessageImpl Message;
 
             /// <summary>
             /// As in RunSend, the shared greeting and token are reset on the owner before the send
@@ -52,7 +52,7 @@ namespace CalsaFen
             }
         }
 
-        private async Task SendMessageInternalAsync(SmtpMail2 mail)
+        private async Task SendMessageInternalAsync(MailMessageImpl mail)
         {
             try
             {
@@ -62,7 +62,7 @@ namespace CalsaFen
                 if (currentServer != null)
                 {
                     savedNotification = currentServer.DeliveryNotification;
-                    currentServer.DeliveryNotification = mail.DeliveryNotification;
+                    currentServer.DeliveryNotification = (DsnNotifyOptions)mail.DeliveryNotification;
                 }
                 // An empty return-path address means the From address becomes the envelope sender.
                 await SendRawDataAsync(mail.EncodedContent, mail.ReturnPath.Address.Length == 0 ? mail.From : mail.ReturnPath, mail.Recipients);
@@ -82,7 +82,7 @@ namespace CalsaFen
         /// Opens its own session, sends MAIL FROM and RCPT TO with no data, then quits. Any failure
         /// stores its message in the greeting and is rethrown.
         /// </summary>
-        private async Task TestRecipientsAsync(SmtpServer2 server, SmtpMail2 mail)
+        private async Task TestRecipientsWithServerAsync(SmtpServer2 server, MailMessageImpl mail)
         {
             try
             {
@@ -119,7 +119,7 @@ namespace CalsaFen
             }
         }
 
-        private async Task SendMailWithServerAsync(SmtpServer2 server, SmtpMail2 mail)
+        private async Task SendMailWithServerAsync(SmtpServer2 server, MailMessageImpl mail)
         {
             Exception error = null;
             try
@@ -131,12 +131,12 @@ namespace CalsaFen
                     server.Validate();
                     if (server.Protocol == ServerProtocol.ExchangeEWS)
                     {
-                        await SendPayloadAsync(server, mail.u_EncodedContent(ServerProtocol.ExchangeEWS));
+                        await SendPayloadAsync(server, mail.u_EncodedContent(MailProtocol.ExchangeEWS));
                         return;
                     }
                     if (server.Protocol == ServerProtocol.ExchangeWebDav)
                     {
-                        await SendMessageAsync(server, mail.u_EncodedContent(ServerProtocol.ExchangeWebDav));
+                        await SendMessageAsync(server, mail.u_EncodedContent(MailProtocol.ExchangeWebDav));
                         return;
                     }
                 }
@@ -148,7 +148,7 @@ namespace CalsaFen
                 // The delivery-notice option is set on a copy, so the caller's server object is
                 // never changed.
                 SmtpServer2 copiedSettings = server.Copy();
-                copiedSettings.DeliveryNotification = mail.DeliveryNotification;
+                copiedSettings.DeliveryNotification = (DsnNotifyOptions)mail.DeliveryNotification;
                 await OpenSessionAsync(copiedSettings);
                 await SendMessageInternalAsync(mail);
                 await QuitInternalAsync();
@@ -242,9 +242,9 @@ namespace CalsaFen
                 // Only the first digit of the code is checked, so the code must not be empty.
                 if (replyCode[0] != '2')
                 {
-                    throw new ServerResponseException(replyCode, replyText)
+                    throw new SmtpException(replyCode, replyText)
                     {
-                        Log = smtpConversation.ToString(),
+                        Conversation = smtpConversation.ToString(),
                         Server = currentServer.Copy(),
                         Command = fromAddress
                     };
@@ -320,8 +320,8 @@ namespace CalsaFen
                     // Each rejected recipient is recorded as a copy, with the exception for its
                     // reply kept in InnerTag.
                     MailAddress2 failedRecipient = recipient.Copy();
-                    ServerResponseException rcptError = new ServerResponseException(replyCode, replyText);
-                    rcptError.Log = smtpConversation.ToString();
+                    SmtpException rcptError = new SmtpException(replyCode, replyText);
+                    rcptError.Conversation = smtpConversation.ToString();
                     rcptError.Server = currentServer.Copy();
                     rcptError.Command = fromAddress;
                     failedRecipient.InnerTag = rcptError;
@@ -334,13 +334,13 @@ namespace CalsaFen
                     if (handler != null && index < recipients.Count - 1)
                     {
                         RcptErrorEventArgs args = new RcptErrorEventArgs();
-                        args.Error = replyText;
-                        args.Rcpt = recipient.Address;
+                        args.put_Error(replyText);
+                        args.put_Rcpt(recipient.Address);
                         // The handler starts from continueOnRcptError and may change SendNext to
                         // stop or go on.
-                        args.SendNext = continueOnRcptError;
+                        args.put_SendNext(continueOnRcptError);
                         handler(this, args);
-                        if (!args.SendNext)
+                        if (!args.get_SendNext())
                         {
                             throw rcptError;
                         }
@@ -362,9 +362,9 @@ namespace CalsaFen
             {
                 if (acceptedCount == 0)
                 {
-                    throw new ServerResponseException(replyCode, replyText)
+                    throw new SmtpException(replyCode, replyText)
                     {
-                        Log = smtpConversation.ToString(),
+                        Conversation = smtpConversation.ToString(),
                         Server = currentServer.Copy(),
                         Command = fromAddress
                     };
@@ -394,9 +394,9 @@ namespace CalsaFen
                 // Either 3xx (such as 354) or 2xx is accepted after DATA.
                 if (replyCode[0] != '3' && replyCode[0] != '2')
                 {
-                    throw new ServerResponseException(replyCode, replyText)
+                    throw new SmtpException(replyCode, replyText)
                     {
-                        Log = smtpConversation.ToString(),
+                        Conversation = smtpConversation.ToString(),
                         Server = currentServer.Copy(),
                         Command = fromAddress
                     };
@@ -423,9 +423,9 @@ namespace CalsaFen
             replyText = reply.Text;
             if (replyCode[0] != '3' && replyCode[0] != '2')
             {
-                throw new ServerResponseException(replyCode, replyText)
+                throw new SmtpException(replyCode, replyText)
                 {
-                    Log = smtpConversation.ToString(),
+                    Conversation = smtpConversation.ToString(),
                     Server = currentServer.Copy(),
                     Command = fromAddress
                 };

@@ -33,7 +33,7 @@ namespace CalsaFen
 	        [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                return EventRegistrationTokenTable<EventHandler<StatusEventArgs>>
+                EventRegistrationTokenTable<EventHandler<StatusEventArgs>>
                    .GetOrCreateEventRegistrationTokenTable(ref connectedTokens).AddEventHandler(value);
             }
 
@@ -52,7 +52,7 @@ namespace CalsaFen
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                return EventRegistrationTokenTable<EventHandler<StatusEventArgs>>
+                EventRegistrationTokenTable<EventHandler<StatusEventArgs>>
                    .GetOrCreateEventRegistrationTokenTable(ref disconnectingTokens).AddEventHandler(value);
             }
 
@@ -71,7 +71,7 @@ namespace CalsaFen
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                return EventRegistrationTokenTable<EventHandler<StatusEventArgs>>
+                EventRegistrationTokenTable<EventHandler<StatusEventArgs>>
                    .GetOrCreateEventRegistrationTokenTable(ref securingTokens).AddEventHandler(value);
             }
 
@@ -89,7 +89,7 @@ namespace CalsaFen
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                return EventRegistrationTokenTable<EventHandler<StatusEventArgs>>
+                EventRegistrationTokenTable<EventHandler<StatusEventArgs>>
                    .GetOrCreateEventRegistrationTokenTable(ref authorizedTokens).AddEventHandler(value);
             }
 
@@ -108,7 +108,7 @@ namespace CalsaFen
 	        [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                return EventRegistrationTokenTable<EventHandler<SmtpDataStreamEventArgs>>
+                EventRegistrationTokenTable<EventHandler<SmtpDataStreamEventArgs>>
                    .GetOrCreateEventRegistrationTokenTable(ref sendingDataStreamTokens).AddEventHandler(value);
             }
 
@@ -127,7 +127,7 @@ namespace CalsaFen
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                return EventRegistrationTokenTable<EventHandler<RcptErrorEventArgs>>
+                EventRegistrationTokenTable<EventHandler<RcptErrorEventArgs>>
                    .GetOrCreateEventRegistrationTokenTable(ref rcptToErrorTokens).AddEventHandler(value);
             }
 
@@ -486,14 +486,14 @@ namespace CalsaFen
 
         public Windows.Foundation.IAsyncAction SendMailAsync(
             SmtpServer2 server,
-            SmtpMail2 mail)
+            MailMessageImpl mail)
         {
             return AsyncInfo.Run(token => SendMailWithServerAsync(server, mail));
         }
 
         public Windows.Foundation.IAsyncAction TestRecipientsAsync(
             SmtpServer2 server,
-            SmtpMail2 mail)
+            MailMessageImpl mail)
         {
             return AsyncInfo.Run(token => TestRecipientsWithServerAsync(server, mail));
         }
@@ -501,14 +501,14 @@ namespace CalsaFen
         /// <summary>
         /// This overload takes no server argument.
         /// </summary>
-        public Windows.Foundation.IAsyncAction SendMailAsync(SmtpMail2 mail)
+        public Windows.Foundation.IAsyncAction SendMailAsync(MailMessageImpl mail)
         {
             return AsyncInfo.Run(token => SendMessageInternalAsync(mail));
         }
         
         public Windows.Foundation.IAsyncAction PostToRemoteQueueAsync(
             SmtpServer2 server,
-            SmtpMail2 mail,
+            MailMessageImpl mail,
             string instance,
             string url,
             string user,

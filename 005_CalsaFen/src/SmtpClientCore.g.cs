@@ -198,7 +198,7 @@ namespace CalsaFen
 
         private async global::System.Threading.Tasks.Task PostToRemoteQueueInternalAsync(
             SmtpServer2 server,
-            SmtpMail2 mail,
+            MailMessageImpl mail,
             string instance,
             string querierUrl,
             string username,
@@ -246,7 +246,7 @@ namespace CalsaFen
                     strMsg = ((Windows.Data.Xml.Dom.IXmlNode)xNodeList).InnerText;
                 }
 
-                throw new ServerResponseException(strRespCode, strMsg);
+                throw new SmtpException(strRespCode, strMsg);
             }
         }
     }

@@ -4,7 +4,7 @@ namespace CalsaFen
     /// <summary>
     /// Reports upload progress as bytes sent out of a total.
     /// </summary>
-    sealed class SmtpDataStreamEventArgs : ISmtpDataStreamEventArgsClass
+    public sealed class SmtpDataStreamEventArgs : ISmtpDataStreamEventArgsClass
     {
 		private int sent;
 		private int total;
