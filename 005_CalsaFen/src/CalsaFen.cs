@@ -22,17 +22,6 @@ namespace CalsaFen
         IAsyncAction SaveAsAsync([In] string fileName, [In] bool bOverwrite);
     }
     //
-    // CalsaFen.ISmtpClientClass
-    //
-    [Guid(113651389u, 875, 21862, 74, 51, 133, 126, 143, 192, 106, 16), ExclusiveTo(typeof(SmtpClient)), Version(117637123u)]
-    internal interface ISmtpClientClass
-    {
-        void Close();
-        IAsyncAction QuitAsync();
-        IAsyncAction ResetAsync();
-        void Shutdown();
-    }
-    //
     // CalsaFen.MailAddress
     //
     [Version(117637123u)]
