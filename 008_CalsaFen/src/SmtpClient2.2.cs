@@ -17,7 +17,7 @@ namespace CalsaFen
         /// encoded message. A null server skips validation and the server header and encodes as
         /// plain SMTP.
         /// </summary>
-        private static System.Byte[] BuildMessageBytes(SmtpClient2 client, SmtpServer2 server, SmtpMail2 mail)
+        private static System.Byte[] BuildMessageBytes(SmtpClient2 client, SmtpServer2 server, MailMessageImpl mail)
         {
             if (server != null)
             {
@@ -36,7 +36,7 @@ namespace CalsaFen
             MailProtocol protocol = MailProtocol.SMTP;
             if (server != null)
             {
-                protocol = server.Protocol;
+                protocol = (MailProtocol)server.Protocol;
             }
             // Encoding must happen while X-DK-File is blank; moving this call after the restore
             // would put the header into the content as well as into the prefix.
@@ -60,7 +60,7 @@ namespace CalsaFen
             byte[] serverHeader = null;
             if (server != null)
             {
-                serverHeader = BuildServerConfigHeader(server);
+                serverHeader = BuildDeliveryServerHeader(server);
             }
 
             string senderText = "";
@@ -168,6 +168,7 @@ namespace CalsaFen
         /// means not yet started. The builder is copied to a local for Start, and the Task is then
         /// read back from the struct field.
         /// </summary>
+#if REPEATED_IN_008
         private System.Threading.Tasks.Task SendDataAsync(SmtpServer2 account, System.Byte[] messageBytes)
         {
             SendDataStateMachine2 stateMachine = default(SendDataStateMachine2);
@@ -263,6 +264,7 @@ namespace CalsaFen
             builder.Start(ref stateMachine);
             return stateMachine.Builder.Task;
         }
+#endif
 
         /// <summary>
         /// Public entry point that wraps the cancellable connect task as a Windows Runtime
@@ -276,6 +278,7 @@ namespace CalsaFen
             return System.Runtime.InteropServices.WindowsRuntime.AsyncInfo.Run(new System.Func<System.Threading.CancellationToken, System.Threading.Tasks.Task>(starter.RunWithToken));
         }
 
+#if REPEATED_IN_008
         private System.Threading.Tasks.Task NegotiateAsync(SmtpServer2 server)
         {
             ConnectStateMachine stateMachine = default(ConnectStateMachine);
@@ -298,6 +301,7 @@ namespace CalsaFen
             builder.Start(ref stateMachine);
             return stateMachine.Builder.Task;
         }
+#endif
 
         /// <summary>
         /// The getter and setter do nothing but store and return the value. Nothing here checks its
@@ -309,6 +313,7 @@ namespace CalsaFen
             set { timeout = value; }
         }
 
+#if REPEATED_IN_008
         private System.Threading.Tasks.Task SendCommandAsync(System.String host, System.Int32 port)
         {
             ConnectStateMachine2 stateMachine = default(ConnectStateMachine2);
@@ -344,6 +349,7 @@ namespace CalsaFen
             builder.Start(ref stateMachine);
             return stateMachine.Builder.Task;
         }
+#endif
 
         /// <summary>
         /// Returns a Windows Runtime action rather than a Task, so callers can cancel it through
@@ -357,6 +363,7 @@ namespace CalsaFen
             return System.Runtime.InteropServices.WindowsRuntime.AsyncInfo.Run(new System.Func<System.Threading.CancellationToken, System.Threading.Tasks.Task>(context.Run));
         }
 
+#if REPEATED_IN_008
         private Windows.Foundation.IAsyncAction SendBytesAsync(System.Byte[] data)
         {
             SendBytesContext context = new SendBytesContext();
@@ -399,6 +406,7 @@ namespace CalsaFen
             builder.Start(ref stateMachine);
             return stateMachine.Builder.Task;
         }
+#endif
         #endregion
 
         #region SendEmail
@@ -459,6 +467,7 @@ namespace CalsaFen
         }
         #endregion
 
+#if REPEATED_IN_008
         [StructLayout(LayoutKind.Auto)]
         private partial struct AuthenticateStateMachine : IAsyncStateMachine
         {
@@ -484,5 +493,6 @@ namespace CalsaFen
             private object pendingState;
             private TaskAwaiter<SmtpResponse> responseAwaiter;
         }
+#endif
     }
 }

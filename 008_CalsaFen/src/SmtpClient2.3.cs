@@ -25,7 +25,7 @@ namespace CalsaFen
 
 			string code = "";
 			string text = "";
-			SmtpResponse reply = await ReadSmtpResponseAsync();
+			SmtpResponse reply = await ReadResponseAsync();
 			code = reply.Code;
 			text = reply.Text;
 			if (code[0] != '2')
@@ -34,7 +34,7 @@ namespace CalsaFen
 				{
 					Conversation = smtpConversation.ToString(),
 					Server = currentSmtpServer.Copy(),
-					ServerName = serverName
+					Command = serverName
 				};
 			}
 
@@ -45,16 +45,16 @@ namespace CalsaFen
 
 			string upperText = text.ToUpper();
 			int index = upperText.IndexOf("AUTH ");
-			AuthenticationType authType = config.AuthType;
+			AuthMethod authType = config.AuthType;
 			if (index == -1)
 			{
-				if (authType == AuthenticationType.AuthAuto)
+				if (authType == AuthMethod.AuthAuto)
 				{
 					throw new SmtpException("500", "No supported authentication marshal found!")
 					{
 						Conversation = smtpConversation.ToString(),
 						Server = currentSmtpServer.Copy(),
-						ServerName = serverName
+						Command = serverName
 					};
 				}
 			}
@@ -68,27 +68,27 @@ namespace CalsaFen
 				}
 			}
 
-			if (authType == AuthenticationType.AuthAuto)
+			if (authType == AuthMethod.AuthAuto)
 			{
 				if (upperText.IndexOf("LOGIN") != -1)
 				{
-					authType = AuthenticationType.AuthLogin;
+					authType = AuthMethod.AuthLogin;
 				}
 				else if (upperText.IndexOf("CRAM-MD5") != -1)
 				{
-					authType = AuthenticationType.AuthCRAM5;
+					authType = AuthMethod.AuthCRAM5;
 				}
 				else if (upperText.IndexOf("NTLM") != -1)
 				{
-					authType = AuthenticationType.AuthNTLM;
+					authType = AuthMethod.AuthNTLM;
 				}
 				else if (upperText.IndexOf("PLAIN") != -1)
 				{
-					authType = AuthenticationType.AuthPlain;
+					authType = AuthMethod.AuthPlain;
 				}
 				else if (upperText.IndexOf("MSN") != -1)
 				{
-					authType = AuthenticationType.AuthMSN;
+					authType = AuthMethod.AuthMSN;
 				}
 				else
 				{
@@ -100,22 +100,22 @@ namespace CalsaFen
 			string password = config.Password;
 			switch (authType)
 			{
-				case AuthenticationType.AuthLogin:
+				case AuthMethod.AuthLogin:
 					await AuthenticateAsync(user, password);
 					break;
-				case AuthenticationType.AuthCRAM5:
-					await SendCommandAsync(user, password, null);
+				case AuthMethod.AuthCRAM5:
+					await AuthenticateCramMd5Async(user, password);
 					break;
-				case AuthenticationType.AuthPlain:
+				case AuthMethod.AuthPlain:
 					await ExecuteCommandAsync(user, password, null, null);
 					break;
-				case AuthenticationType.AuthNTLM:
+				case AuthMethod.AuthNTLM:
 					throw new SmtpException("500", "No supported authentication marshal found - NTLM!");
-				case AuthenticationType.AuthMSN:
+				case AuthMethod.AuthMSN:
 					throw new SmtpException("500", "No supported authentication marshal found - MSN!");
 			}
 
-			EventHandler<SmtpStatusEventArgs> handlers = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref authorizedTokens).InvocationList;
+			EventHandler<SmtpStatusEventArgs> handlers = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref _Authorized).InvocationList;
 			if (handlers != null)
 			{
 				handlers(this, new SmtpStatusEventArgs { Status = "Authorized" });
@@ -132,7 +132,7 @@ namespace CalsaFen
 				MailProtocol protocol = MailProtocol.SMTP;
 				if (config != null)
 				{
-					protocol = config.Protocol;
+					protocol = (MailProtocol)config.Protocol;
 				}
 				if (protocol == MailProtocol.ExchangeEWS)
 				{
@@ -145,26 +145,26 @@ namespace CalsaFen
 
 				currentSmtpServer = config.Copy();
 				isSecured = false;
-				await SendCommandAsync(currentSmtpServer.Server, currentSmtpServer.Port);
+				await ConnectServerAsync(currentSmtpServer.Server, currentSmtpServer.Port);
 
-				ConnectionSecurity connectType = currentSmtpServer.ConnectType;
-				if (connectType == ConnectionSecurity.ConnectNormal)
+				ConnectionMode connectType = currentSmtpServer.ConnectType;
+				if (connectType == ConnectionMode.ConnectNormal)
 				{
-					await DisconnectAsync();
+					await GetResponse();
 					await SetupConnectionAsync(currentSmtpServer, true);
 					return;
 				}
 
-				if (connectType == ConnectionSecurity.ConnectSSLAuto)
+				if (connectType == ConnectionMode.ConnectSSLAuto)
 				{
 					connectType = (currentSmtpServer.Port == 25 || currentSmtpServer.Port == 587)
-						? ConnectionSecurity.ConnectSTARTTLS
-						: ConnectionSecurity.ConnectDirectSSL;
+						? ConnectionMode.ConnectSTARTTLS
+						: ConnectionMode.ConnectDirectSSL;
 				}
 
-				if (connectType == ConnectionSecurity.ConnectDirectSSL)
+				if (connectType == ConnectionMode.ConnectDirectSSL)
 				{
-					EventHandler<SmtpStatusEventArgs> handlers = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref securingTokens).InvocationList;
+					EventHandler<SmtpStatusEventArgs> handlers = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref _Securing).InvocationList;
 					if (handlers != null)
 					{
 						handlers(this, new SmtpStatusEventArgs { Status = "Securing ..." });
@@ -194,19 +194,19 @@ namespace CalsaFen
 					}
 
 					isAuthorized = true;
-					await DisconnectAsync();
+					await GetResponse();
 					await SetupConnectionAsync(currentSmtpServer, true);
 				}
-				else if (connectType == ConnectionSecurity.ConnectSTARTTLS)
+				else if (connectType == ConnectionMode.ConnectSTARTTLS)
 				{
-					await DisconnectAsync();
+					await GetResponse();
 					currentSmtpServer.EHLO = true;
 					await SetupConnectionAsync(currentSmtpServer, false);
 
 					string code = "";
 					string text = "";
-					await SendTextAsync("");
-					SmtpResponse reply = await ReadSmtpResponseAsync();
+					await SendTextAsync("STARTTLS\r\n");
+					SmtpResponse reply = await ReadResponseAsync();
 					code = reply.Code;
 					text = reply.Text;
 					if (code[0] != '2')
@@ -215,11 +215,11 @@ namespace CalsaFen
 						{
 							Conversation = smtpConversation.ToString(),
 							Server = currentSmtpServer.Copy(),
-							ServerName = serverName
+							Command = serverName
 						};
 					}
 
-					EventHandler<SmtpStatusEventArgs> handlers = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref securingTokens).InvocationList;
+					EventHandler<SmtpStatusEventArgs> handlers = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref _Securing).InvocationList;
 					if (handlers != null)
 					{
 						handlers(this, new SmtpStatusEventArgs { Status = "Securing ..." });

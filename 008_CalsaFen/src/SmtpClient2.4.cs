@@ -4,6 +4,7 @@ using System.Net;
 using System.IO;
 using System.Threading.Tasks;
 using System.Threading;
+using System.Runtime.InteropServices.WindowsRuntime;
 
 namespace CalsaFen
 {
@@ -63,7 +64,7 @@ namespace CalsaFen
 
 				// Reads the handler into a local first, so a handler removed after the null check
 				// is not called as null.
-				EventHandler<SmtpStatusEventArgs> statusHandlers = connectedTokens;
+				EventHandler<SmtpStatusEventArgs> statusHandlers = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref _Connected).InvocationList;
 				if (statusHandlers != null)
 				{
 					statusHandlers(this, new SmtpStatusEventArgs { Status = "Connected" });
@@ -78,7 +79,7 @@ namespace CalsaFen
 				int maxBytes = SO_MAX_MSG_SIZE;
 				int sendBytes = 0;
 
-				statusHandlers = authorizedTokens;
+				statusHandlers = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref _Authorized).InvocationList;
 				if (statusHandlers != null)
 				{
 					statusHandlers(this, new SmtpStatusEventArgs { Status = "Authorized" });
@@ -122,7 +123,7 @@ namespace CalsaFen
 					totalSent += sendBytes;
 					remain = remain - sendBytes;
 
-					EventHandler<SmtpDataStreamEventArgs> progressHandlers = sendingDataStreamTokens;
+					EventHandler<SmtpDataStreamEventArgs> progressHandlers = EventRegistrationTokenTable<EventHandler<SmtpDataStreamEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref _SendingDataStream).InvocationList;
 					if (progressHandlers != null)
 					{
 						progressHandlers(this, new SmtpDataStreamEventArgs { Sent = totalSent, Total = data.Length });
@@ -137,7 +138,7 @@ namespace CalsaFen
 	
 				stream.Dispose();
 				stream = response.GetResponseStream();
-				byte[] buffer = await ReadBytesAsync(stream, 0);
+				byte[] buffer = await ReadStreamAsync(stream, 0);
 				string readStream = System.Text.Encoding.UTF8.GetString(buffer, 0, buffer.Length);
 					
 				smtpConversation.Append(readStream);
@@ -231,7 +232,7 @@ namespace CalsaFen
 
 					stream.Dispose();
 					stream = response.GetResponseStream();
-					buffer = await ReadBytesAsync(stream, 0);
+					buffer = await ReadStreamAsync(stream, 0);
 
 					smtpConversation.Append("End to Add Bcc" + Environment.NewLine);
 					await ApplyConfigurationAsync("End to Add Bcc" + Environment.NewLine);
@@ -269,7 +270,7 @@ namespace CalsaFen
 				await ApplyConfigurationAsync("End to Move" + Environment.NewLine);
 
 				stream = response.GetResponseStream();
-				buffer = await ReadBytesAsync(stream, 0);
+				buffer = await ReadStreamAsync(stream, 0);
 				readStream = System.Text.Encoding.UTF8.GetString(buffer, 0, buffer.Length);
 					
 				smtpConversation.Append(readStream);

@@ -64,7 +64,7 @@ namespace CalsaFen
                     await ApplyConfigurationAsync("Ready to post data\r\n");
                     Stream stream = await req.GetRequestStreamAsync();
 
-                    EventHandler<SmtpStatusEventArgs> connected = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref connectedTokens).InvocationList;
+                    EventHandler<SmtpStatusEventArgs> connected = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref _Connected).InvocationList;
                     if (connected != null)
                     {
                         // Connected and Authorized are both raised together once the request
@@ -72,7 +72,7 @@ namespace CalsaFen
                         connected(this, new SmtpStatusEventArgs { Status = "Connected" });
                     }
 
-                    EventHandler<SmtpStatusEventArgs> authorized = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref authorizedTokens).InvocationList;
+                    EventHandler<SmtpStatusEventArgs> authorized = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref _Authorized).InvocationList;
                     if (authorized != null)
                     {
                         authorized(this, new SmtpStatusEventArgs { Status = "Authorized" });
@@ -129,7 +129,7 @@ namespace CalsaFen
                         nWrite += nSomeSize;
                         nWriteSize -= nSomeSize;
 
-                        EventHandler<SmtpDataStreamEventArgs> sending = EventRegistrationTokenTable<EventHandler<SmtpDataStreamEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref sendingDataStreamTokens).InvocationList;
+                        EventHandler<SmtpDataStreamEventArgs> sending = EventRegistrationTokenTable<EventHandler<SmtpDataStreamEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref _SendingDataStream).InvocationList;
                         if (sending != null)
                         {
                             // Sent and Total count bytes of the whole SOAP request, base64 body
@@ -153,7 +153,7 @@ namespace CalsaFen
                     stream.Dispose();
                     stream = resp.GetResponseStream();
 
-                    byte[] buffer = await ReadBytesAsync(stream, 0);
+                    byte[] buffer = await ReadStreamAsync(stream, 0);
                     string sOut = System.Text.Encoding.UTF8.GetString(buffer, 0, buffer.Length);
                     smtpConversation.Append(sOut);
                     await ApplyConfigurationAsync(sOut);
@@ -173,7 +173,7 @@ namespace CalsaFen
         /// <summary>
         /// This method send a mail to SMTP server
         /// </summary>
-        private async Task EASendMail(SmtpServer2 oServer, byte[] mimeBytes)
+        private async Task SendMessageAsync(SmtpServer2 oServer, byte[] mimeBytes)
             {
                 currentSmtpServer = oServer.Copy();
 
@@ -264,7 +264,7 @@ namespace CalsaFen
 
                 // Raised before the reply is parsed, so it fires even when the server reports an
                 // error.
-                EventHandler<SmtpStatusEventArgs> disconnecting = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref disconnectingTokens).InvocationList;
+                EventHandler<SmtpStatusEventArgs> disconnecting = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref StatusChanged).InvocationList;
                 if (disconnecting != null)
                 {
                     disconnecting(this, new SmtpStatusEventArgs { Status = "Disconnecting ..." });
@@ -313,7 +313,7 @@ namespace CalsaFen
                 string sLine = "";
                 string sPart = "";
 
-                SmtpResponse smtpRes = await ReadSmtpResponseAsync();
+                SmtpResponse smtpRes = await ReadResponseAsync();
                 sLine = smtpRes.Code;
                 sPart = smtpRes.Text;
                 // Only the first digit is checked; any 2xx code passes. An empty code throws
@@ -323,9 +323,9 @@ namespace CalsaFen
                     SmtpException oe = new SmtpException(sLine, sPart);
                     // The exception carries the whole conversation so far and a copy of the server
                     // settings used.
-                    oe.SMTPResponse = smtpConversation.ToString();
-                    oe.ConnectInfo = this.currentSmtpServer.Copy();
-                    oe.ErrorString = serverName;
+                    oe.Conversation = smtpConversation.ToString();
+                    oe.Server = this.currentSmtpServer.Copy();
+                    oe.Command = serverName;
                     throw oe;
                 }
             }

@@ -89,7 +89,7 @@ namespace CalsaFen
 
             // Check connection event listener and fire the notification if any
             EventHandler<SmtpStatusEventArgs> handler =
-                EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref this.connectedTokens).InvocationList;
+                EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref this._Connected).InvocationList;
 
             // The Connected event fires only after ConnectAsync succeeds; any failure throws
             // before this point.
@@ -293,7 +293,7 @@ namespace CalsaFen
                     }
                     // Check progress event listener and fire the notification if any
                     EventHandler<SmtpDataStreamEventArgs> handler =
-                        EventRegistrationTokenTable<EventHandler<SmtpDataStreamEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref this.sendingDataStreamTokens).InvocationList;
+                        EventRegistrationTokenTable<EventHandler<SmtpDataStreamEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref this._SendingDataStream).InvocationList;
 
                     if (null != handler)
                     {

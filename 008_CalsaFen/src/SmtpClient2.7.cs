@@ -10,13 +10,13 @@ namespace CalsaFen
 
     sealed partial class SmtpClient2 : ISmtpClientClass
     {
-        private async Task ValidateRecipientsAsync(SmtpServer2 server, SmtpMail2 mail)
+        private async Task ValidateRecipientsAsync(SmtpServer2 server, MailMessageImpl mail)
         {
             try
             {
                 MailProtocol protocol = MailProtocol.SMTP;
                 if (server != null)
-                    protocol = server.Protocol;
+                    protocol = (MailProtocol)server.Protocol;
 
                 // Exchange protocols are rejected before the server check. A null server defaults
                 // to SMTP and then fails at the check below.
@@ -41,7 +41,7 @@ namespace CalsaFen
 
                 // No body is passed. The envelope sender is ReturnPath when its address is
                 // non-empty, otherwise From.
-                await SendRawDataAsync(null, mail.ReturnPath.Address.Length == 0 ? mail.From : mail.ReturnPath, mail.Recipients);
+                await SendCommonAsync(null, mail.ReturnPath.Address.Length == 0 ? mail.From : mail.ReturnPath, mail.Recipients);
 
                 await QuitInternalAsync();
             }
@@ -62,7 +62,7 @@ namespace CalsaFen
                 MailProtocol protocol = MailProtocol.SMTP;
                 if (smtpServer != null)
                 {
-                    protocol = smtpServer.Protocol;
+                    protocol = (MailProtocol)smtpServer.Protocol;
                     smtpServer.Validate();
                 }
 
@@ -74,8 +74,8 @@ namespace CalsaFen
 
                 if (protocol == MailProtocol.ExchangeWebDav)
                 {
-                    // This calls the two-argument SendDataAsync overload, not this method.
-                    await SendDataAsync(smtpServer, eMailBody);
+                    // This calls the WebDAV upload, not this method.
+                    await SmtpConnectCommon(smtpServer, eMailBody);
                     return;
                 }
 
@@ -155,7 +155,7 @@ namespace CalsaFen
 
                 await NegotiateAsync(smtpServer);
 
-                await SendRawDataAsync(eMailBody, from, recipients);
+                await SendCommonAsync(eMailBody, from, recipients);
 
                 await QuitInternalAsync();
             }
@@ -166,7 +166,7 @@ namespace CalsaFen
             }
         }
 
-        private async Task ConnectAndSendAsync(SmtpServer2 server, SmtpMail2 mail)
+        private async Task ConnectAndSendAsync(SmtpServer2 server, MailMessageImpl mail)
         {
             Exception pendingError = null;
             try
@@ -177,15 +177,15 @@ namespace CalsaFen
                 {
                     server.Validate();
 
-                    if (server.Protocol == MailProtocol.ExchangeEWS)
+                    if (server.Protocol == ServerProtocol.ExchangeEWS)
                     {
                         await SendMessageAsync(server, mail.u_EncodedContent(MailProtocol.ExchangeEWS));
                         return;
                     }
 
-                    if (server.Protocol == MailProtocol.ExchangeWebDav)
+                    if (server.Protocol == ServerProtocol.ExchangeWebDav)
                     {
-                        await SendDataAsync(server, mail.u_EncodedContent(MailProtocol.ExchangeWebDav));
+                        await SmtpConnectCommon(server, mail.u_EncodedContent(MailProtocol.ExchangeWebDav));
                         return;
                     }
                 }
@@ -199,7 +199,7 @@ namespace CalsaFen
                 // DeliveryNotification is set on the object returned by Copy, not on the caller's
                 // server.
                 SmtpServer2 smtpserver = server.Copy();
-                smtpserver.DeliveryNotification = mail.DeliveryNotification;
+                smtpserver.DeliveryNotification = (DsnNotifyOptions)mail.DeliveryNotification;
 
                 await NegotiateAsync(smtpserver);
 
@@ -304,7 +304,7 @@ namespace CalsaFen
         {
             public SmtpClient2 Client;
             public SmtpServer2 Server;
-            public SmtpMail2 Message;
+            public MailMessageImpl Message;
 
             public Task SendAsync(CancellationToken token)
             {
@@ -318,7 +318,7 @@ namespace CalsaFen
         {
             public SmtpClient2 Client;
             public SmtpServer2 Server;
-            public SmtpMail2 Message;
+            public MailMessageImpl Message;
 
             public Task SendViaServerAsync(CancellationToken token)
             {

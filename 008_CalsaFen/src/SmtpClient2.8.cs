@@ -95,7 +95,7 @@ namespace CalsaFen
 
             await SendTextAsync(serverName);
 
-            SmtpResponse response = await ReadSmtpResponseAsync();
+            SmtpResponse response = await ReadResponseAsync();
 
             statusCode = response.Code;
             statusDescription = response.Text;
@@ -116,28 +116,28 @@ namespace CalsaFen
                 serverName = addr.ToRcptToString();
 
                 // dsn for single recipient
-                if (addr.Additional.Length == 0 && this.currentSmtpServer.DeliveryNotification != DsnNotification.Default)
+                if (addr.Additional.Length == 0 && this.currentSmtpServer.DeliveryNotification != DsnNotifyOptions.None)
                 {
                     string notifyValue = "";
                     // Never takes precedence over every other flag. With OnSuccess and Delay both
                     // set, the result is "NOTIFY=SUCCESS,DELAY".
-                    if ((this.currentSmtpServer.DeliveryNotification & DsnNotification.Never) == DsnNotification.Never)
+                    if ((this.currentSmtpServer.DeliveryNotification & DsnNotifyOptions.Never) == DsnNotifyOptions.Never)
                     {
                         notifyValue = "NOTIFY=NEVER";
                     }
                     else
                     {
-                        if ((this.currentSmtpServer.DeliveryNotification & DsnNotification.OnSuccess) == DsnNotification.OnSuccess)
+                        if ((this.currentSmtpServer.DeliveryNotification & DsnNotifyOptions.OnSuccess) == DsnNotifyOptions.OnSuccess)
                         {
                             notifyValue = "SUCCESS,";
                         }
 
-                        if ((this.currentSmtpServer.DeliveryNotification & DsnNotification.OnFailure) == DsnNotification.OnFailure)
+                        if ((this.currentSmtpServer.DeliveryNotification & DsnNotifyOptions.OnFailure) == DsnNotifyOptions.OnFailure)
                         {
                             notifyValue += "FAILURE,";
                         }
 
-                        if ((this.currentSmtpServer.DeliveryNotification & DsnNotification.Delay) == DsnNotification.Delay)
+                        if ((this.currentSmtpServer.DeliveryNotification & DsnNotifyOptions.Delay) == DsnNotifyOptions.Delay)
                         {
                             notifyValue += "DELAY,";
                         }
@@ -161,7 +161,7 @@ namespace CalsaFen
 
                 await SendTextAsync(serverName);
 
-                response = await ReadSmtpResponseAsync();
+                response = await ReadResponseAsync();
 
                 statusCode = response.Code;
                 statusDescription = response.Text;
@@ -184,15 +184,15 @@ namespace CalsaFen
                     // one. It starts from rcptToErrorContinue and can change SendNext to decide
                     // whether to keep going. For the last recipient, or when no handler is
                     // registered, only rcptToErrorContinue decides.
-                    if (EventRegistrationTokenTable<EventHandler<RcptErrorEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref rcptToErrorTokens).InvocationList != null && ii < recipients.Count - 1)
+                    if (EventRegistrationTokenTable<EventHandler<RcptErrorEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref RecipientError).InvocationList != null && ii < recipients.Count - 1)
                     {
                         bool bSendNext = rcptToErrorContinue;
                         RcptErrorEventArgs args = new RcptErrorEventArgs();
-                        args.Error = statusDescription;
-                        args.Rcpt = addr.Address;
-                        args.SendNext = bSendNext;
-                        EventRegistrationTokenTable<EventHandler<RcptErrorEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref rcptToErrorTokens).InvocationList(this, args);
-                        bSendNext = args.SendNext;
+                        args.put_Error(statusDescription);
+                        args.put_Rcpt(addr.Address);
+                        args.put_SendNext(bSendNext);
+                        EventRegistrationTokenTable<EventHandler<RcptErrorEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref RecipientError).InvocationList(this, args);
+                        bSendNext = args.get_SendNext();
 
                         if (bSendNext == false)
                         {
@@ -227,7 +227,7 @@ namespace CalsaFen
             serverName = "DATA\r\n";
             await SendTextAsync(serverName);
 
-            response = await ReadSmtpResponseAsync();
+            response = await ReadResponseAsync();
 
             statusCode = response.Code;
             statusDescription = response.Text;
@@ -249,12 +249,12 @@ namespace CalsaFen
             serverName = String.Format("[Data Stream: {0}]\r\n", pData.Length);
             smtpConversation.Append(serverName);
             await ApplyConfigurationAsync(serverName);
-            await SendBytesAsync(pData);
+            await SendDataAsync(pData);
 
-            // The reset is skipped if SendBytesAsync throws.
+            // The reset is skipped if SendDataAsync throws.
             isSecured = false;
 
-            response = await ReadSmtpResponseAsync();
+            response = await ReadResponseAsync();
 
             statusCode = response.Code;
             statusDescription = response.Text;
@@ -273,7 +273,7 @@ namespace CalsaFen
         /// </summary>
         async private Task PostToRemoteQueueCoreAsync(
             SmtpServer2 account,
-            SmtpMail2 message,
+            MailMessageImpl message,
             string instance,
             string serverUrl,
             string userName,
@@ -357,7 +357,7 @@ namespace CalsaFen
             }
 
             string input = "";
-            QuotingStyle style = default(QuotingStyle);
+            ReplyQuoteStyle style = default(ReplyQuoteStyle);
             long dt = DateTime.Now.Ticks;
             // The counter passed to the id generator wraps to 0 after it goes past 90.
             input = MimeHelper.GenerateMessageId(input, style, dt, pendingOperations++);
@@ -434,10 +434,10 @@ namespace CalsaFen
             await ApplyConfigurationAsync(serverName);
             await ApplyConfigurationAsync("\r\n");
 
-            EventHandler<SmtpStatusEventArgs> eventHandler = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref disconnectingTokens).InvocationList;
+            EventHandler<SmtpStatusEventArgs> eventHandler = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref StatusChanged).InvocationList;
             try
             {
-                await this.AuthenticateAsync(serverName, this.currentSmtpServer.User, this.currentSmtpServer.Password, messageBytes, subUrl);
+                await this.uploadMail(serverName, this.currentSmtpServer.User, this.currentSmtpServer.Password, messageBytes, subUrl);
                 if (eventHandler != null)
                 {
                     SmtpStatusEventArgs ge = new SmtpStatusEventArgs();
@@ -454,7 +454,7 @@ namespace CalsaFen
                     throw exp;
                 }
 
-                // Only HTTP 440 falls through to SendLineAsync and a single retry. Every other web
+                // Only HTTP 440 falls through to the form-based login and a single retry. Every other web
                 // error, or an error with no response, is rethrown.
                 if (webResp.StatusCode != (HttpStatusCode)440)
                 {
@@ -462,8 +462,8 @@ namespace CalsaFen
                 }
             }
 
-            await SendLineAsync(account, serverName);
-            await this.AuthenticateAsync(serverName, this.currentSmtpServer.User, this.currentSmtpServer.Password, messageBytes, subUrl);
+            await TryFormBasedAuthentication(account, serverName);
+            await this.uploadMail(serverName, this.currentSmtpServer.User, this.currentSmtpServer.Password, messageBytes, subUrl);
 
             if (eventHandler != null)
             {

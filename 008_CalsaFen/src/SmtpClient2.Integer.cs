@@ -82,9 +82,9 @@ namespace CalsaFen
             return returnBuffer1;
         }
 
-        internal async Task SendMailCoreAsync(SmtpMail2 aqr)
+        internal async Task SendMailCoreAsync(MailMessageImpl aqr)
         {
-            DsnNotification tempNotify = DsnNotification.None;
+            DsnNotifyOptions tempNotify = DsnNotifyOptions.None;
 
             // The message's own notification setting replaces the server's for this send and is
             // put back in finally, even when sending fails.
@@ -94,14 +94,14 @@ namespace CalsaFen
                 //the delivery notify params in e-mail will not work
                 //we must overwrite it.
                 tempNotify = currentSmtpServer.DeliveryNotification;
-                currentSmtpServer.DeliveryNotification = aqr.DeliveryNotification;
+                currentSmtpServer.DeliveryNotification = (DsnNotifyOptions)aqr.DeliveryNotification;
             }
 
             try
             {
                 // An empty return-path address falls back to the From address as the envelope
                 // sender.
-                await SendRawDataAsync(aqr.EncodedContent, aqr.ReturnPath.Address.Length == 0 ? aqr.From : aqr.ReturnPath, aqr.Recipients);
+                await SendCommonAsync(aqr.EncodedContent, aqr.ReturnPath.Address.Length == 0 ? aqr.From : aqr.ReturnPath, aqr.Recipients);
             }
             catch (System.Exception ep)
             {
@@ -121,7 +121,7 @@ namespace CalsaFen
         private sealed class SendClosure
         {
             internal SmtpClient2 Owner;
-            internal SmtpMail2 Message;
+            internal MailMessageImpl Message;
 
             /// <summary>
             /// Clears the previous error and installs the caller's token before sending, because
@@ -139,7 +139,7 @@ namespace CalsaFen
         {
             internal SmtpClient2 Owner;
             internal SmtpServer2 Server;
-            internal SmtpMail2 Message;
+            internal MailMessageImpl Message;
             internal string Host;
             internal string UserName;
             internal string Password;
@@ -164,16 +164,16 @@ namespace CalsaFen
             serverName = "AUTH CRAM-MD5\r\n";
             await this.SendTextAsync(serverName);
 
-            SmtpResponse response = await this.ReadSmtpResponseAsync();
+            SmtpResponse response = await this.ReadResponseAsync();
             // The server may reply with 3xx or 2xx; anything else ends the login with the full
             // conversation attached.
             if (response.Code[0] != '3' && response.Code[0] != '2')
-                throw new SmtpException(response.Code, response.Text) { LastResponse = (smtpConversation).ToString(), LastSent = (currentSmtpServer).Copy(), LastCmd = serverName };
+                throw new SmtpException(response.Code, response.Text) { Conversation = (smtpConversation).ToString(), Server = (currentSmtpServer).Copy(), Command = serverName };
             // The challenge is the base64 text after the first space of the reply; a reply without
             // a space cannot carry one.
             int pos = response.Text.IndexOf(' ');
             if (pos == -1)
-                throw new SmtpException(response.Code, response.Text) { LastResponse = (smtpConversation).ToString(), LastSent = (currentSmtpServer).Copy(), LastCmd = serverName };
+                throw new SmtpException(response.Code, response.Text) { Conversation = (smtpConversation).ToString(), Server = (currentSmtpServer).Copy(), Command = serverName };
             string challenge = response.Text.Substring(pos + 1).Trim(" \r\n".ToCharArray());
             byte[] bChallenge = Convert.FromBase64String(challenge);
 
@@ -194,9 +194,9 @@ namespace CalsaFen
             serverName = String.Format("{0}\r\n", Convert.ToBase64String(bPass));
             await this.SendTextAsync(serverName);
 
-            response = await this.ReadSmtpResponseAsync();
+            response = await this.ReadResponseAsync();
             if (response.Code[0] != '3' && response.Code[0] != '2')
-                throw new SmtpException(response.Code, response.Text) { LastResponse = (smtpConversation).ToString(), LastSent = (currentSmtpServer).Copy(), LastCmd = serverName };
+                throw new SmtpException(response.Code, response.Text) { Conversation = (smtpConversation).ToString(), Server = (currentSmtpServer).Copy(), Command = serverName };
         }
 
         private async Task<byte[]> ReadDataAsync()

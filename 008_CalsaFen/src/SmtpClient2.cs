@@ -94,26 +94,26 @@ namespace CalsaFen
             System.Runtime.InteropServices.WindowsRuntime.EventRegistrationTokenTable<EventHandler<CalsaFen.RcptErrorEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref this.RecipientError).RemoveEventHandler(value);
         }
         private const int SO_MAX_MSG_SIZE = 0x1fff;
-        private int _ConnectTimeout = 60;        
-        private Windows.Networking.Sockets.StreamSocket Connection = null;
-        private int BytesSent = 0;
-        private int BytesTotal = 0;
-        private int MessageCounter = 0;
-        private bool _bHaveSecurePart = false;
+        private int timeout = 60;        
+        private Windows.Networking.Sockets.StreamSocket socket = null;
+        private int readyStage = 0;
+        private int retryCount = 0;
+        private int pendingOperations = 0;
+        private bool isSecured = false;
         private bool _bAborted = false;
-        private bool IsBusy = false;
-        private StringBuilder Log = new StringBuilder();
-        private string _LogFileName = "";
-        private string _LastError = "";
-        private SmtpServer2 Account = null;
+        private bool isAuthorized = false;
+        private StringBuilder smtpConversation = new StringBuilder();
+        private string logFileName = "";
+        private string lastErrorMessage = "";
+        private SmtpServer2 currentSmtpServer = null;
         byte[] _SendDataBuffer = new byte[0];
-        private string LastCommand = "";
+        private string serverName = "";
         private string _CustomResp = "";
-        private bool ContinueOnError = false;
-        private AddressCollection2 FailedRecipients = new AddressCollection2();
+        private bool rcptToErrorContinue = false;
+        private AddressCollection2 recipientsFailed = new AddressCollection2();
         private object _Tag = null;
-        private CancellationToken _CancellationToken = CancellationToken.None;
-        System.Net.CookieCollection _Cookies = null;
+        private CancellationToken cancellationToken = CancellationToken.None;
+        System.Net.CookieCollection cookies = null;
 
         internal string ResolveLocalPath(string subpath)
         {
@@ -186,19 +186,19 @@ namespace CalsaFen
 
         public string get_LastErrorMessage()
         {
-            return _LastError;
+            return lastErrorMessage;
         }
         public string get_SmtpConversation()
         {
-            return Log.ToString();
+            return smtpConversation.ToString();
         }
         public string get_LogFileName()
         {
-            return _LogFileName;
+            return logFileName;
         }
         public void put_LogFileName(string value)
         {
-            _LogFileName = value;
+            logFileName = value;
         }
 
         public object get_Tag()
@@ -211,19 +211,19 @@ namespace CalsaFen
         }
         public AddressCollection2 get_RecipientsFailed()
         {
-            return FailedRecipients;
+            return recipientsFailed;
         }
         public bool get_RcptToErrorContinue()
         {
-            return ContinueOnError;
+            return rcptToErrorContinue;
         }
         public void put_RcptToErrorContinue(bool value)
         {
-            ContinueOnError = value;
+            rcptToErrorContinue = value;
         }
         public SmtpServer2 get_CurrentSmtpServer()
         {
-            return Account;
+            return currentSmtpServer;
         }
 
         public Windows.Foundation.IAsyncAction ResetAsync()
@@ -280,32 +280,32 @@ namespace CalsaFen
         {
             SendRawMailState state = new SendRawMailState();
             state.Server = server;
-            state.Data = mail;
+            state.RawContent = mail;
             state.Sender = from;
             state.Recipients = recipients;
-            state.Owner = this;
-            return AsyncInfo.Run(new Func<CancellationToken, Task>(state.RunAsync));
+            state.Client = this;
+            return AsyncInfo.Run(new Func<CancellationToken, Task>(state.SendRawAsync));
         }
 
-        public Windows.Foundation.IAsyncAction SendMailAsync(SmtpServer2 server, SmtpMail2 mail)
+        public Windows.Foundation.IAsyncAction SendMailAsync(SmtpServer2 server, MailMessageImpl mail)
         {
             SendMailState state = new SendMailState();
             state.Server = server;
             state.Message = mail;
-            state.Owner = this;
-            return AsyncInfo.Run(new Func<CancellationToken, Task>(state.RunAsync));
+            state.Client = this;
+            return AsyncInfo.Run(new Func<CancellationToken, Task>(state.SendAsync));
         }
 
-        public Windows.Foundation.IAsyncAction TestRecipientsAsync(SmtpServer2 server, SmtpMail2 mail)
+        public Windows.Foundation.IAsyncAction TestRecipientsAsync(SmtpServer2 server, MailMessageImpl mail)
         {
             TestRecipientsState state = new TestRecipientsState();
             state.Server = server;
             state.Message = mail;
-            state.Owner = this;
-            return AsyncInfo.Run(new Func<CancellationToken, Task>(state.RunAsync));
+            state.Client = this;
+            return AsyncInfo.Run(new Func<CancellationToken, Task>(state.SendViaServerAsync));
         }
 
-        public Windows.Foundation.IAsyncAction SendMailAsync(SmtpMail2 mail)
+        public Windows.Foundation.IAsyncAction SendMailAsync(MailMessageImpl mail)
         {
             SendClosure state = new SendClosure();
             state.Message = mail;
@@ -313,7 +313,7 @@ namespace CalsaFen
             return AsyncInfo.Run(new Func<CancellationToken, Task>(state.SendAsync));
         }
 
-        public Windows.Foundation.IAsyncAction PostToRemoteQueueAsync(SmtpServer2 server, SmtpMail2 mail, string instance, string url, string user, string password)
+        public Windows.Foundation.IAsyncAction PostToRemoteQueueAsync(SmtpServer2 server, MailMessageImpl mail, string instance, string url, string user, string password)
         {
             PostToRemoteQueueState state = new PostToRemoteQueueState();
             state.Server = server;
