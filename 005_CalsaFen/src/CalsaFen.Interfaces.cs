@@ -92,17 +92,6 @@ namespace CalsaFen
         MailAddress FromString([In] string v);
     }
     //
-    // CalsaFen.ISmtpClientClass
-    //
-    [Guid(113651389u, 875, 21862, 74, 51, 133, 126, 143, 192, 106, 16), ExclusiveTo(typeof(SmtpClient)), Version(117637123u)]
-    internal interface ISmtpClientClass
-    {
-        void Close();
-        IAsyncAction QuitAsync();
-        IAsyncAction ResetAsync();
-        void Shutdown();
-    }
-    //
     // CalsaFen.IMimePartCollectionClass
     //
     [Guid(4075699332u, 12691, 23400, 108, 192, 80, 243, 101, 201, 31, 116), ExclusiveTo(typeof(MimePartCollection)), Version(117637123u)]
@@ -114,6 +103,17 @@ namespace CalsaFen
         /// </summary>
         int ExistAttachment([In] string fileName);
         int ExistSource([In] string source);
+    }
+    //
+    // CalsaFen.ISmtpClientClass
+    //
+    [Guid(113651389u, 875, 21862, 74, 51, 133, 126, 143, 192, 106, 16), ExclusiveTo(typeof(SmtpClient)), Version(117637123u)]
+    internal interface ISmtpClientClass
+    {
+        void Close();
+        IAsyncAction QuitAsync();
+        IAsyncAction ResetAsync();
+        void Shutdown();
     }
     //
     // CalsaFen.ISmtpMailClass
