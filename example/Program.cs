@@ -19,7 +19,7 @@ static class Program
         }
 
         SmtpServer server = new SmtpServer(args[0], int.Parse(args[1]));
-        AddressCollection recipients = new AddressCollection("\"Smith, Ann\" <ann@example.org>; bob@example.net");
+        AddressCollection recipients = new AddressCollection("Ann Smith <ann@example.org>; bob@example.net");
         MailAddress from = new MailAddress("Example", "example@example.com");
         byte[] message = Encoding.UTF8.GetBytes(
             "From: " + from + "\r\nTo: " + recipients + "\r\nSubject: Hello\r\n\r\nHello from the example.\r\n");

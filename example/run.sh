@@ -15,7 +15,7 @@ done
 sleep infinity | dotnet stubs/SmtpStandIn/bin/Debug/net10.0/SmtpStandIn.dll --port "$port" --folder "$work/smtp" > "$work/smtp.log" &
 dotnet stubs/MailServiceStandIn/bin/Debug/net10.0/MailServiceStandIn.dll "$work/service" "$instance" > "$work/service.log" &
 service=$!
-trap 'kill -INT $service 2>/dev/null; pkill -f "SmtpStandIn.dll --port $port" 2>/dev/null; pkill -P $$ sleep 2>/dev/null; rm -rf "$work"' EXIT
+trap 'kill $service 2>/dev/null; pkill -f "SmtpStandIn.dll --port $port" 2>/dev/null; pkill -P $$ sleep 2>/dev/null; rm -rf "$work"' EXIT
 for i in $(seq 50); do
     grep -q listening "$work/smtp.log" && grep -q listening "$work/service.log" && break
     sleep 0.2
