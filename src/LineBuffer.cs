@@ -46,6 +46,18 @@ namespace CalsaFen
             text.Append(value);
         }
 
+        /// <summary>Appends one character.</summary>
+        public void hp(char value)
+        {
+            text.Append(value);
+        }
+
+        /// <summary>The text held.</summary>
+        public override string ToString()
+        {
+            return text.ToString();
+        }
+
         /// <summary>Appends one byte as the character of the same code.</summary>
         public void hq(byte value)
         {

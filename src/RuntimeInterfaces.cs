@@ -17,4 +17,10 @@ namespace CalsaFen
     internal interface ICertificateClass { }
 
     internal interface IAttachmentClass { }
+
+    internal interface IHeaderItemClass { }
+
+    internal interface IHeaderItemFactory { }
+
+    internal interface IHeaderItemStatic { }
 }

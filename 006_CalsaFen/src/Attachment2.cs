@@ -15,9 +15,9 @@ namespace CalsaFen
         private string m_strPath;
         private bool m_bLoaded;
 
-        private HeaderList m_MimeHeader;
+        private HeaderCollection2 m_MimeHeader;
 
-        internal MimePartCollection mimePartStore;
+        internal MimePartCollection2 mimePartStore;
 
         private string m_strCharset;
         private bool m_bIsText;
@@ -26,7 +26,7 @@ namespace CalsaFen
 
         private byte[] m_bodyBlob;
 
-        private TransferEncoding m_encoding;
+        private BodyEncoding m_encoding;
 
         private TextEncodingMode m_HeaderEncoding;
 
@@ -41,21 +41,21 @@ namespace CalsaFen
         public Attachment2()
         {
             m_strPath = "";
-            m_MimeHeader = new HeaderList();
-            mimePartStore = new MimePartCollection();
+            m_MimeHeader = new HeaderCollection2();
+            mimePartStore = new MimePartCollection2();
             m_bLoaded = false;
             m_strCharset = ContentLoader.EmptyValue();
             m_strName = "";
             m_strContentID = "";
             m_bodyBlob = new byte[0];
-            m_encoding = TransferEncoding.EncodingBase64;
+            m_encoding = BodyEncoding.EncodingBase64;
             m_boundary = "";
             m_reportType = "";
             m_source = "";
 
             InitializeHeaders();
-            m_encoding = TransferEncoding.EncodingBase64;
-            Headers.ReplaceHeader(new HeaderItemImpl("Content-Transfer-Encoding", "base64"));
+            m_encoding = BodyEncoding.EncodingBase64;
+            Headers.ReplaceHeader(new HeaderItem2("Content-Transfer-Encoding", "base64"));
         }
 
         /// <summary>
@@ -74,7 +74,7 @@ namespace CalsaFen
             }
         }
 
-        public TransferEncoding TransferEncoding
+        public BodyEncoding TransferEncoding
         {
             get
             {
@@ -85,22 +85,22 @@ namespace CalsaFen
             {
                 switch (value)
                 {
-                    case TransferEncoding.Encoding8bitNoWrap:
+                    case BodyEncoding.Encoding8bitNoWrap:
                         {
-                            m_encoding = TransferEncoding.Encoding8bitNoWrap;
+                            m_encoding = BodyEncoding.Encoding8bitNoWrap;
                             Headers.ReplaceHeader("Content-Transfer-Encoding", "");
                             break;
                         }
-                    case TransferEncoding.EncodingQuotedPrintable:
+                    case BodyEncoding.EncodingQuotedPrintable:
                         {
-                            m_encoding = TransferEncoding.EncodingQuotedPrintable;
-                            Headers.ReplaceHeader(new HeaderItemImpl("Content-Transfer-Encoding", "quoted-printable"));
+                            m_encoding = BodyEncoding.EncodingQuotedPrintable;
+                            Headers.ReplaceHeader(new HeaderItem2("Content-Transfer-Encoding", "quoted-printable"));
                             break;
                         }
                     default:
                         {
-                            m_encoding = TransferEncoding.EncodingBase64;
-                            Headers.ReplaceHeader(new HeaderItemImpl("Content-Transfer-Encoding", "base64"));
+                            m_encoding = BodyEncoding.EncodingBase64;
+                            Headers.ReplaceHeader(new HeaderItem2("Content-Transfer-Encoding", "base64"));
                             break;
                         }
                 }
@@ -123,7 +123,7 @@ namespace CalsaFen
                     int index = m_MimeHeader.SearchKey("Content-Disposition");
                     if (index != -1)
                     {
-                        HeaderItemImpl fieldValue = m_MimeHeader[index];
+                        HeaderItem2 fieldValue = m_MimeHeader[index];
                         m_strName = fieldValue.SubValue("filename");
                     }
 
@@ -132,7 +132,7 @@ namespace CalsaFen
                         index = m_MimeHeader.SearchKey("Content-Type");
                         if (index != -1)
                         {
-                            HeaderItemImpl cp_ct = m_MimeHeader[index];
+                            HeaderItem2 cp_ct = m_MimeHeader[index];
                             m_strName = cp_ct.SubValue("name");
                         }
 
@@ -141,7 +141,7 @@ namespace CalsaFen
                             index = m_MimeHeader.SearchKey("Content-ID");
                             if (index != -1)
                             {
-                                HeaderItemImpl cpCid = m_MimeHeader[index];
+                                HeaderItem2 cpCid = m_MimeHeader[index];
                                 m_strName = cpCid.SubValue(null);
                             }
                         }
@@ -149,7 +149,7 @@ namespace CalsaFen
                     }
                     if (m_strName.Length > 0)
                     {
-                        m_strName = global::CalsaFen.ContentLoader.DecodeMimeText((ByteBuffer)m_strName, Charset);
+                        m_strName = global::CalsaFen.ContentLoader.DecodeMimeText((ByteCursor)m_strName, Charset);
 
                         int splitpos = m_strName.LastIndexOfAny("/\\".ToCharArray());
                         if (splitpos != -1)
@@ -184,10 +184,10 @@ namespace CalsaFen
                 string strContentType = string.Format("Content-Type: {0}; name=\"{1}{2}{1}\"", strName, ContentLoader.LineBreak, strName2);
                 
                 string strContentDisposition = string.Format(ResourceStrings.LookupString("", 61430), ResourceStrings.LookupString("", 60193), ContentLoader.LineBreak, strName2);
-                Headers.ReplaceHeader(new HeaderItemImpl("Content-Type", strContentType));
+                Headers.ReplaceHeader(new HeaderItem2("Content-Type", strContentType));
 
                 if (Headers.GetValueOfKey("Content-ID").Length == 0)
-                    Headers.ReplaceHeader(new HeaderItemImpl("Content-Disposition", strContentDisposition));            
+                    Headers.ReplaceHeader(new HeaderItem2("Content-Disposition", strContentDisposition));            
             }
         }
 
@@ -219,7 +219,7 @@ namespace CalsaFen
                     return;
 
                 string strContentID = string.Format(ResourceStrings.LookupString("", 58294), value);
-                Headers.ReplaceHeader(new HeaderItemImpl("Content-ID", strContentID));
+                Headers.ReplaceHeader(new HeaderItem2("Content-ID", strContentID));
                 Headers.RemoveKey("Content-Disposition");
                 m_strContentID = value;
             }
@@ -254,20 +254,20 @@ namespace CalsaFen
                 string encodedText = "";
                 switch (TransferEncoding)
                 {
-                    case TransferEncoding.EncodingQuotedPrintable:
+                    case BodyEncoding.EncodingQuotedPrintable:
                         encodedText = ContentLoader.EncodeFolded(m_bodyBlob, ContentLoader.ErrorCode, ContentLoader.ProductName, ContentEncodingKind.EncodingText);
                         break;
-                    case TransferEncoding.Encoding8bitNoWrap:
+                    case BodyEncoding.Encoding8bitNoWrap:
                         encodedContent = m_bodyBlob;
                         return encodedContent;
-                    case TransferEncoding.EncodingBase64:
+                    case BodyEncoding.EncodingBase64:
                         break;
                     default:
-                        TransferEncoding = TransferEncoding.EncodingBase64;
+                        TransferEncoding = BodyEncoding.EncodingBase64;
                         break;
                 }
 
-                if (TransferEncoding == TransferEncoding.EncodingBase64)
+                if (TransferEncoding == BodyEncoding.EncodingBase64)
                 {
                     encodedContent = ContentLoader.EncodeBase64(m_bodyBlob, ContentLoader.ErrorCode, ContentLoader.ProductName);
                     return encodedContent;
@@ -475,17 +475,17 @@ namespace CalsaFen
 
         private void InitializeHeaders()
         {
-            Headers.Add(new HeaderItemImpl("Content-Type", ""));
-            Headers.Add(new HeaderItemImpl("Content-Transfer-Encoding", ""));
-            Headers.Add(new HeaderItemImpl("Content-Disposition", ""));
-            Headers.Add(new HeaderItemImpl("Content-ID", ""));
-            Headers.Add(new HeaderItemImpl("Content-Description", ""));
+            Headers.Add(new HeaderItem2("Content-Type", ""));
+            Headers.Add(new HeaderItem2("Content-Transfer-Encoding", ""));
+            Headers.Add(new HeaderItem2("Content-Disposition", ""));
+            Headers.Add(new HeaderItem2("Content-ID", ""));
+            Headers.Add(new HeaderItem2("Content-Description", ""));
         }
 
         /// <summary>
         /// The mime header list of attachment.
         /// </summary>
-        public HeaderList Headers
+        public HeaderCollection2 Headers
         {
             get
             {
@@ -497,7 +497,7 @@ namespace CalsaFen
         /// <summary>
         /// The embeded mime objects within the parent mime object. For embedded email message, this property may contains all parts within it.
         /// </summary>
-        public MimePartCollection MimeParts
+        public MimePartCollection2 MimeParts
         {
             get
             {
@@ -531,7 +531,7 @@ namespace CalsaFen
 
                     if (string.Compare(strEncoding, 0, "base64", 0, "base64".Length, System.StringComparison.OrdinalIgnoreCase) == 0)
                     {
-                        m_encoding = TransferEncoding.EncodingBase64;
+                        m_encoding = BodyEncoding.EncodingBase64;
                         byte[] bDecoded = null;
                         int decodedLength = global::CalsaFen.ContentLoader.DecodeBase64Bytes(encodedContent, ref bDecoded);
                         bDecoded = new byte[decodedLength];
@@ -540,7 +540,7 @@ namespace CalsaFen
                     }
                     else if (string.Compare(strEncoding, 0, "quoted-printable", 0, "quoted-printable".Length, System.StringComparison.OrdinalIgnoreCase) == 0)
                     {
-                        m_encoding = TransferEncoding.EncodingQuotedPrintable;
+                        m_encoding = BodyEncoding.EncodingQuotedPrintable;
 
                         byte[] bDecoded = null;
                         int decodedLength = global::CalsaFen.ContentLoader.DecodeQuotedPrintable(encodedContent, ref bDecoded);
@@ -550,12 +550,12 @@ namespace CalsaFen
                     }
                     else if (string.Compare(strEncoding, 0, "7bit", 0, "7bit".Length, System.StringComparison.OrdinalIgnoreCase) == 0)
                     {
-                        m_encoding = TransferEncoding.Encoding7bit;
+                        m_encoding = BodyEncoding.Encoding7bit;
                         m_bodyBlob = encodedContent;
                     }
                     else
                     {
-                        m_encoding = TransferEncoding.Encoding8bit;
+                        m_encoding = BodyEncoding.Encoding8bit;
                         m_bodyBlob = encodedContent;
                     }
 
@@ -623,13 +623,13 @@ namespace CalsaFen
                 {
                     IMimePartPtr transport = MimeParts[nMimeCount];
 
-                    string contentType = ((HeaderList)transport.Headers).GetValueOfKey("Content-Type").ToLower();
+                    string contentType = ((HeaderCollection2)transport.Headers).GetValueOfKey("Content-Type").ToLower();
                     if (contentType.IndexOf("multipart/report") != -1)
                     {
                         strContentType = "multipart/report";
                         break;
                     }
-                    else if (((HeaderList)transport.Headers).GetValueOfKey("Content-ID").Trim().Length > 0)
+                    else if (((HeaderCollection2)transport.Headers).GetValueOfKey("Content-ID").Trim().Length > 0)
                     {
                         strContentType = "multipart/related";
                         break;
@@ -639,7 +639,7 @@ namespace CalsaFen
                         for (int i = nMimeCount + 1; i < transportCount; i++)
                         {
                             IMimePartPtr transport2 = MimeParts[i];
-                            string contentType2 = ((HeaderList)transport2.Headers).GetValueOfKey("Content-Type").ToLower();
+                            string contentType2 = ((HeaderCollection2)transport2.Headers).GetValueOfKey("Content-Type").ToLower();
                             if (contentType2.IndexOf("text/html") != -1 || contentType2.IndexOf("multipart/") != -1)
                             {
                                 strContentType = "multipart/alternative";
@@ -653,7 +653,7 @@ namespace CalsaFen
                         for (int i = nMimeCount + 1; i < transportCount; i++)
                         {
                             IMimePartPtr transport2 = MimeParts[i];
-                            string contentType2 = ((HeaderList)transport2.Headers).GetValueOfKey("Content-Type").ToLower();
+                            string contentType2 = ((HeaderCollection2)transport2.Headers).GetValueOfKey("Content-Type").ToLower();
                             if (contentType2.IndexOf("multipart/") != -1)
                             {
                                 strContentType = "multipart/alternative";
@@ -671,7 +671,7 @@ namespace CalsaFen
 
                 string contentTypeValue = string.Format(ResourceStrings.LookupString("", 63555), strContentType, ContentLoader.LineBreak, m_boundary);
 
-                Headers.ReplaceHeader(new HeaderItemImpl("Content-Type", contentTypeValue));
+                Headers.ReplaceHeader(new HeaderItem2("Content-Type", contentTypeValue));
             }
         }
 

@@ -14,6 +14,7 @@ using System.Threading;
 using System.Threading.Tasks;
 namespace CalsaFen
 {
+#if REPEATED_IN_005
     //
     // Mail Address Class，Email地址类。
     //
@@ -220,6 +221,7 @@ namespace CalsaFen
             return string.Format(ResourceStrings.LookupString("", 61778), ContentLoader.EncodeHeader(displayName, charset, encodingType), emailAddress);
         }
     }
+#endif
     internal sealed partial class SmtpSender : ISmtpClientClass
     {
         //
@@ -277,6 +279,7 @@ namespace CalsaFen
             return buffer;
         }
     }
+#if REPEATED_IN_008
     [VersionAttribute(117440515)]
     [ActivatableAttribute(117440515)]
     internal sealed class SmtpStatusEventArgs : ISmtpStatusEventArgsClass
@@ -295,4 +298,5 @@ namespace CalsaFen
         }
 
     }
+#endif
 }

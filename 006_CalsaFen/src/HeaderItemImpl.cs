@@ -121,11 +121,11 @@ namespace CalsaFen
             string strSubValue = "";
             if (subKey == null)
             {
-                ContentLoader.TryReadValueUntilSemicolon((ByteBuffer)m_value, ref strSubValue);
+                ContentLoader.TryReadValueUntilSemicolon((ByteCursor)m_value, ref strSubValue);
             }
             else
             {
-                ContentLoader.TryGetParameter((ByteBuffer)m_value, subKey, ref strSubValue);
+                ContentLoader.TryGetParameter((ByteCursor)m_value, subKey, ref strSubValue);
             }
 
             return strSubValue;

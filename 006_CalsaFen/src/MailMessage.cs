@@ -245,65 +245,65 @@ namespace CalsaFen
 			this.licenseValid = ContentLoader.IsValidLicenseLength(this.licenseCode, this.licenseTag, this.stepOne && this.stepTwo && this.stepThree && this.stepFour && this.stepFive);
 		}
 
-		private MimePart ParseUuencodedParts(ByteBuffer data, Exception error, ref bool found)
+		private MimePart2 ParseUuencodedParts(ByteCursor data, Exception error, ref bool found)
 		{
-			MimePart result = new MimePart();
-			ByteBuffer marker = data.du();
+			MimePart2 result = new MimePart2();
+			ByteCursor marker = data.FindNextLineStart();
 			found = false;
 			if (marker == null)
 			{
 				return result;
 			}
-			ByteBuffer bodyStart = data.dv();
+			ByteCursor bodyStart = data.FindNextLineStartCompact();
 			if (bodyStart == null)
 			{
 				return result;
 			}
-			ByteBuffer begin = ByteBuffer.ee(data, ResourceStrings.LookupString("", 57758));
+			ByteCursor begin = ByteCursor.SeekString(data, ResourceStrings.LookupString("", 57758));
 			if (begin == null)
 			{
 				return result;
 			}
-			if (begin.art < bodyStart.art)
+			if (begin.Offset < bodyStart.Offset)
 			{
 				return result;
 			}
-			ByteBuffer textEnd = begin.dj();
-			ByteBuffer pos = begin.dj();
-			ByteBuffer end = null;
-			while ((end = ByteBuffer.ee(pos, ResourceStrings.LookupString("", 58896))) != null)
+			ByteCursor textEnd = begin.Clone();
+			ByteCursor pos = begin.Clone();
+			ByteCursor end = null;
+			while ((end = ByteCursor.SeekString(pos, ResourceStrings.LookupString("", 58896))) != null)
 			{
 				end += ResourceStrings.LookupString("", 61504).Length;
 				pos += ResourceStrings.LookupString("", 57758).Length;
 				Attachment2 attachment = new Attachment2();
-				while (pos.aru == 32)
+				while (pos.Current == 32)
 				{
 					pos++;
 				}
-				ByteBuffer next = pos.dr(ResourceStrings.LookupString("", 63441));
-				if (next != null && next.aru != 110)
+				ByteCursor next = pos.FindString(ResourceStrings.LookupString("", 63441));
+				if (next != null && next.Current != 110)
 				{
-					pos = next.dj();
+					pos = next.Clone();
 				}
-				next = pos.dp(10);
+				next = pos.FindByte(10);
 				if (next == null)
 				{
 					return result;
 				}
-				string fileName = pos.eh(next - pos).Trim(ResourceStrings.LookupString("", 62649).ToCharArray());
+				string fileName = pos.ReadString(next - pos).Trim(ResourceStrings.LookupString("", 62649).ToCharArray());
 				next++;
-				pos = next.dj();
+				pos = next.Clone();
 				byte[] content = null;
-				int size = ContentLoader.DecodeUuLine(pos.arq, pos.art, end - pos, ref content);
+				int size = ContentLoader.DecodeUuLine(pos.Bytes, pos.Offset, end - pos, ref content);
 				content = new byte[size];
-				size = ContentLoader.DecodeUuLine(pos.arq, pos.art, end - pos, ref content);
+				size = ContentLoader.DecodeUuLine(pos.Bytes, pos.Offset, end - pos, ref content);
 				attachment.Load(fileName, content);
 				result.MimeParts.Add(attachment);
-				if (pos.art > end.art)
+				if (pos.Offset > end.Offset)
 				{
 					break;
 				}
-				pos = ByteBuffer.ee(end, ResourceStrings.LookupString("", 61941));
+				pos = ByteCursor.SeekString(end, ResourceStrings.LookupString("", 61941));
 				if (pos == null)
 				{
 					break;
@@ -320,8 +320,8 @@ namespace CalsaFen
 				return result;
 			}
 			byte[] text = new byte[textLength];
-			System.Buffer.BlockCopy(data.arq, bodyStart.art, text, 0, textLength);
-			MimePart textPart = new MimePart();
+			System.Buffer.BlockCopy(data.Bytes, bodyStart.Offset, text, 0, textLength);
+			MimePart2 textPart = new MimePart2();
 			textPart.UnencodeContent = text;
 			textPart.Headers.ReplaceHeader(ResourceStrings.LookupString("", 61328), ResourceStrings.LookupString("", 59957));
 			result.MimeParts.Insert(0, textPart);
@@ -331,9 +331,9 @@ namespace CalsaFen
 		private HeaderList ParseHeaders(byte[] data, int offset)
 		{
 			HeaderList result = new HeaderList();
-			ByteBuffer start = (ByteBuffer)data;
+			ByteCursor start = (ByteCursor)data;
 			start = start + offset;
-			ByteBuffer bodyStart = start.dv();
+			ByteCursor bodyStart = start.FindNextLineStartCompact();
 			byte[] copy = null;
 			int maxLength = 1048576;
 			if (bodyStart != null)
@@ -344,22 +344,22 @@ namespace CalsaFen
 					length = maxLength;
 				}
 				copy = new byte[length];
-				System.Buffer.BlockCopy(data, start.art, copy, 0, length);
-				start = (ByteBuffer)copy;
+				System.Buffer.BlockCopy(data, start.Offset, copy, 0, length);
+				start = (ByteCursor)copy;
 			}
-			if (start.arw > maxLength)
+			if (start.Remaining > maxLength)
 			{
 				copy = new byte[maxLength];
-				System.Buffer.BlockCopy(start.arq, start.art, copy, 0, maxLength);
-				start = (ByteBuffer)copy;
+				System.Buffer.BlockCopy(start.Bytes, start.Offset, copy, 0, maxLength);
+				start = (ByteCursor)copy;
 			}
-			ByteBuffer lineStart = start.dj();
-			ByteBuffer pos = lineStart.dj();
-			while ((pos = pos.ds()) != null)
+			ByteCursor lineStart = start.Clone();
+			ByteCursor pos = lineStart.Clone();
+			while ((pos = pos.FindLineBreak()) != null)
 			{
-				if (pos.aru != 32 && pos.aru != 9)
+				if (pos.Current != 32 && pos.Current != 9)
 				{
-					string text = lineStart.eh(pos - lineStart).Trim(ResourceStrings.LookupString("", 63635).ToCharArray());
+					string text = lineStart.ReadString(pos - lineStart).Trim(ResourceStrings.LookupString("", 63635).ToCharArray());
 					if (text.Length > 0 && text.IndexOf(ResourceStrings.LookupString("", 62584)) != -1)
 					{
 						result.Add(new HeaderItemImpl(text));
@@ -383,7 +383,7 @@ namespace CalsaFen
 		{
 			DateTime dateTime = DateTime.Now;
 			valid = false;
-			ByteBuffer buffer = (ByteBuffer)text;
+			ByteCursor buffer = (ByteCursor)text;
 			try
 			{
 				int day = dateTime.Day;
@@ -392,25 +392,25 @@ namespace CalsaFen
 				int hour = dateTime.Hour;
 				int minute = dateTime.Minute;
 				int second = dateTime.Second;
-				ByteBuffer pos = buffer.dm(';');
+				ByteCursor pos = buffer.FindCharBackward(';');
 				if (pos == null)
 				{
-					pos = buffer.dj();
+					pos = buffer.Clone();
 				}
 				else
 				{
 					pos++;
 				}
-				ByteBuffer start = pos.dj();
-				if ((pos = start.dl(',')) == null)
+				ByteCursor start = pos.Clone();
+				if ((pos = start.FindChar(',')) == null)
 				{
-					pos = start.dj();
+					pos = start.Clone();
 				}
 				else
 				{
 					pos++;
 				}
-				while (pos.aru == 32)
+				while (pos.Current == 32)
 				{
 					pos++;
 				}
@@ -467,55 +467,55 @@ namespace CalsaFen
 				second = int.Parse(value);
 				dateTime = new DateTime(year, month, day, hour, minute, second, DateTimeKind.Utc);
 				pos += index;
-				while (pos.aru == 32)
+				while (pos.Current == 32)
 				{
 					pos++;
 				}
 				bool hasZone = true;
-				if (pos.aru == 43)
+				if (pos.Current == 43)
 				{
 					pos++;
-					if (pos.arw >= 2)
+					if (pos.Remaining >= 2)
 					{
-						value = pos.eh(2);
+						value = pos.ReadString(2);
 						num = int.Parse(value);
 						dateTime = dateTime.AddHours((double)(-num));
 						offset = offset + num * 60;
 						pos += 2;
-						if (pos.arw >= 2)
+						if (pos.Remaining >= 2)
 						{
-							value = pos.eh(2);
+							value = pos.ReadString(2);
 							num = int.Parse(value);
 							dateTime = dateTime.AddMinutes((double)(-num));
 							offset = offset + num;
 						}
 					}
 				}
-				else if (pos.aru == 45)
+				else if (pos.Current == 45)
 				{
 					pos++;
-					if (pos.arw >= 2)
+					if (pos.Remaining >= 2)
 					{
-						value = pos.eh(2);
+						value = pos.ReadString(2);
 						num = int.Parse(value);
 						dateTime = dateTime.AddHours((double)num);
 						offset = offset - num * 60;
 						pos += 2;
-						if (pos.arw >= 2)
+						if (pos.Remaining >= 2)
 						{
-							value = pos.eh(2);
+							value = pos.ReadString(2);
 							num = int.Parse(value);
 							dateTime = dateTime.AddMinutes((double)num);
 							offset = offset - num;
 						}
 					}
 				}
-				else if (ByteBuffer.ed(pos, ResourceStrings.LookupString("", 61673), ResourceStrings.LookupString("", 61673).Length) == 0)
+				else if (ByteCursor.ComparePrefixStringIgnoreCase(pos, ResourceStrings.LookupString("", 61673), ResourceStrings.LookupString("", 61673).Length) == 0)
 				{
 					dateTime = dateTime.AddHours(-5.0);
 					offset = -300;
 				}
-				else if (ByteBuffer.ed(pos, ResourceStrings.LookupString("", 63146), ResourceStrings.LookupString("", 63146).Length) == 0)
+				else if (ByteCursor.ComparePrefixStringIgnoreCase(pos, ResourceStrings.LookupString("", 63146), ResourceStrings.LookupString("", 63146).Length) == 0)
 				{
 					dateTime = dateTime.AddHours(-6.0);
 					offset = -360;
@@ -564,7 +564,7 @@ namespace CalsaFen
 		{
 			this.Reset();
 			int level = 1;
-			ByteBuffer buffer = (ByteBuffer)data;
+			ByteCursor buffer = (ByteCursor)data;
 			IMimePartPtr root = null;
 			string value = "";
 			int start = 0;
@@ -584,7 +584,7 @@ namespace CalsaFen
 			}
 			this.mimeParts = root.MimeParts;
 			this.ExtractBody();
-			MimePartCollection flatParts = new MimePartCollection();
+			MimePartCollection2 flatParts = new MimePartCollection2();
 			this.FlattenParts(flatParts, this.mimeParts);
 			this.mimeParts = flatParts;
 			int offset = 0;
@@ -595,7 +595,7 @@ namespace CalsaFen
 			HeaderList parsedHeaders = this.ParseHeaders(data, offset);
 			if (ContentLoader.TryReadNamedHeader(buffer, ResourceStrings.LookupString("", 60000), ref value, ref start, ref length))
 			{
-				this.subject = ContentLoader.DecodeMimeText((ByteBuffer)value, this.charset);
+				this.subject = ContentLoader.DecodeMimeText((ByteCursor)value, this.charset);
 			}
 			bool hasDate = false;
 			for (int i = parsedHeaders.Count - 1; i >= 0; i--)
@@ -660,20 +660,20 @@ namespace CalsaFen
 			if (ContentLoader.TryReadNamedHeader(buffer, ResourceStrings.LookupString("", 59119), ref value, ref start, ref length))
 			{
 				this.sender = new MailAddress2(value);
-				this.sender.Name = ContentLoader.DecodeMimeText((ByteBuffer)this.sender.Name, this.charset);
+				this.sender.Name = ContentLoader.DecodeMimeText((ByteCursor)this.sender.Name, this.charset);
 			}
 			if (ContentLoader.TryReadNamedHeader(buffer, ResourceStrings.LookupString("", 58356), ref value, ref start, ref length))
 			{
 				this.from = new MailAddress2(value);
-				this.from.Name = ContentLoader.DecodeMimeText((ByteBuffer)this.from.Name, this.charset);
+				this.from.Name = ContentLoader.DecodeMimeText((ByteCursor)this.from.Name, this.charset);
 			}
 			if (ContentLoader.TryReadNamedHeader(buffer, ResourceStrings.LookupString("", 58651), ref value, ref start, ref length))
 			{
 				this.replyTo = new MailAddress2(value);
-				this.replyTo.Name = ContentLoader.DecodeMimeText((ByteBuffer)this.replyTo.Name, this.charset);
+				this.replyTo.Name = ContentLoader.DecodeMimeText((ByteCursor)this.replyTo.Name, this.charset);
 			}
 			StringBuilder stringBuilder = new StringBuilder();
-			ByteBuffer pos = buffer.dj();
+			ByteCursor pos = buffer.Clone();
 			while (ContentLoader.TryReadNamedHeader(pos, ResourceStrings.LookupString("", 62726), ref value, ref start, ref length))
 			{
 				pos += length;
@@ -684,7 +684,7 @@ namespace CalsaFen
 			}
 			this.to = new AddressCollection2(stringBuilder.ToString(), true);
 			stringBuilder.Remove(0, stringBuilder.Length);
-			pos = buffer.dj();
+			pos = buffer.Clone();
 			while (ContentLoader.TryReadNamedHeader(pos, ResourceStrings.LookupString("", 62494), ref value, ref start, ref length))
 			{
 				pos += length;
@@ -695,7 +695,7 @@ namespace CalsaFen
 			}
 			this.cc = new AddressCollection2(stringBuilder.ToString(), true);
 			stringBuilder.Remove(0, stringBuilder.Length);
-			pos = buffer.dj();
+			pos = buffer.Clone();
 			while (ContentLoader.TryReadNamedHeader(pos, ResourceStrings.LookupString("", 61746), ref value, ref start, ref length))
 			{
 				pos += length;
@@ -709,19 +709,19 @@ namespace CalsaFen
 			for (int j = 0; j < count; j++)
 			{
 				MailAddress2 address = this.to[j];
-				address.Name = ContentLoader.DecodeMimeText((ByteBuffer)address.Name, this.charset);
+				address.Name = ContentLoader.DecodeMimeText((ByteCursor)address.Name, this.charset);
 			}
 			count = this.cc.Count;
 			for (int k = 0; k < count; k++)
 			{
 				MailAddress2 address2 = this.cc[k];
-				address2.Name = ContentLoader.DecodeMimeText((ByteBuffer)address2.Name, this.charset);
+				address2.Name = ContentLoader.DecodeMimeText((ByteCursor)address2.Name, this.charset);
 			}
 			count = this.bcc.Count;
 			for (int l = 0; l < count; l++)
 			{
 				MailAddress2 address3 = this.bcc[l];
-				address3.Name = ContentLoader.DecodeMimeText((ByteBuffer)address3.Name, this.charset);
+				address3.Name = ContentLoader.DecodeMimeText((ByteCursor)address3.Name, this.charset);
 			}
 		}
 
@@ -762,7 +762,7 @@ namespace CalsaFen
 			}
 		}
 
-		private void FlattenParts(MimePartCollection target, MimePartCollection source)
+		private void FlattenParts(MimePartCollection2 target, MimePartCollection2 source)
 		{
 			int count = source.Count;
 			for (int i = 0; i < count; i++)
@@ -779,7 +779,7 @@ namespace CalsaFen
 			}
 		}
 
-		private void ExtractBodyText(MimePartCollection parts)
+		private void ExtractBodyText(MimePartCollection2 parts)
 		{
 			int count = parts.Count;
 			Encoding encoding = Encoding.GetEncoding(this.charset);
@@ -806,7 +806,7 @@ namespace CalsaFen
 						}
 					}
 					string partCharset = "";
-					ContentLoader.TryGetParameter((ByteBuffer)contentType, ResourceStrings.LookupString("", 61262), ref partCharset);
+					ContentLoader.TryGetParameter((ByteCursor)contentType, ResourceStrings.LookupString("", 61262), ref partCharset);
 					if (partCharset.Length > 0)
 					{
 						try
@@ -902,13 +902,13 @@ namespace CalsaFen
 			}
 		}
 
-		private MimePart CreateBodyPart(ByteBuffer data, ByteBuffer boundaryEndPos, string contentType)
+		private MimePart2 CreateBodyPart(ByteCursor data, ByteCursor boundaryEndPos, string contentType)
 		{
-			MimePart part = new MimePart();
+			MimePart2 part = new MimePart2();
 			string value = contentType;
 			if (boundaryEndPos == null)
 			{
-				boundaryEndPos = data.di(data.arw);
+				boundaryEndPos = data.CloneAdvanced(data.Remaining);
 			}
 			part.Headers.ReplaceHeader(ResourceStrings.LookupString("", 61328), value);
 			int start = 0;
@@ -917,18 +917,18 @@ namespace CalsaFen
 			{
 				part.Headers.ReplaceHeader(ResourceStrings.LookupString("", 60229), value);
 			}
-			ByteBuffer body = data.dv();
+			ByteCursor body = data.FindNextLineStartCompact();
 			byte[] content = null;
-			int size = data.arw;
+			int size = data.Remaining;
 			if (body != null)
 			{
 				size = boundaryEndPos - body;
 				boundaryEndPos--;
-				if (boundaryEndPos.aru == 10)
+				if (boundaryEndPos.Current == 10)
 				{
 					size--;
 					boundaryEndPos--;
-					if (boundaryEndPos.aru == 13)
+					if (boundaryEndPos.Current == 13)
 					{
 						size--;
 					}
@@ -940,23 +940,23 @@ namespace CalsaFen
 					return part;
 				}
 				content = new byte[size];
-				System.Buffer.BlockCopy(body.arq, body.art, content, 0, size);
-				part.encodedContent = content;
+				System.Buffer.BlockCopy(body.Bytes, body.Offset, content, 0, size);
+				part.encodedBytes = content;
 				return part;
 			}
 			content = new byte[size];
-			System.Buffer.BlockCopy(data.arq, data.art, content, 0, size);
-			part.encodedContent = content;
+			System.Buffer.BlockCopy(data.Bytes, data.Offset, content, 0, size);
+			part.encodedBytes = content;
 			return part;
 		}
 
-		private IMimePartPtr CreateAttachmentPart(ByteBuffer data, ByteBuffer boundaryEndPos, string contentType, object state)
+		private IMimePartPtr CreateAttachmentPart(ByteCursor data, ByteCursor boundaryEndPos, string contentType, object state)
 		{
 			Attachment2 attachment = new Attachment2();
 			string value = contentType;
 			if (boundaryEndPos == null)
 			{
-				boundaryEndPos = data.di(data.arw);
+				boundaryEndPos = data.CloneAdvanced(data.Remaining);
 			}
 			attachment.Headers.ReplaceHeader(ResourceStrings.LookupString("", 61328), value);
 			int start = 0;
@@ -978,25 +978,25 @@ namespace CalsaFen
 				attachment.Headers.ReplaceHeader(ResourceStrings.LookupString("", 60229), value);
 				if (string.Compare(value, ResourceStrings.LookupString("", 60483), StringComparison.OrdinalIgnoreCase) == 0)
 				{
-					attachment.TransferEncoding = TransferEncoding.EncodingQuotedPrintable;
+					attachment.TransferEncoding = BodyEncoding.EncodingQuotedPrintable;
 				}
 			}
 			else
 			{
-				attachment.TransferEncoding = TransferEncoding.Encoding8bitNoWrap;
+				attachment.TransferEncoding = BodyEncoding.Encoding8bitNoWrap;
 			}
-			ByteBuffer body = data.dv();
+			ByteCursor body = data.FindNextLineStartCompact();
 			byte[] content = null;
-			int size = data.arw;
+			int size = data.Remaining;
 			if (body != null)
 			{
 				size = boundaryEndPos - body;
 				boundaryEndPos--;
-				if (boundaryEndPos.aru == 10)
+				if (boundaryEndPos.Current == 10)
 				{
 					size--;
 					boundaryEndPos--;
-					if (boundaryEndPos.aru == 13)
+					if (boundaryEndPos.Current == 13)
 					{
 						size--;
 					}
@@ -1008,17 +1008,17 @@ namespace CalsaFen
 					return attachment;
 				}
 				content = new byte[size];
-				System.Buffer.BlockCopy(body.arq, body.art, content, 0, size);
+				System.Buffer.BlockCopy(body.Bytes, body.Offset, content, 0, size);
 				attachment.encodedContent = content;
 				return attachment;
 			}
 			content = new byte[size];
-			System.Buffer.BlockCopy(data.arq, data.art, content, 0, size);
+			System.Buffer.BlockCopy(data.Bytes, data.Offset, content, 0, size);
 			attachment.encodedContent = content;
 			return attachment;
 		}
 
-		private bool IsAttachmentPart(ByteBuffer data)
+		private bool IsAttachmentPart(ByteCursor data)
 		{
 			string value = "";
 			int start = 0;
@@ -1027,7 +1027,7 @@ namespace CalsaFen
 			{
 				return true;
 			}
-			if (ContentLoader.TryReadNamedHeader(data, ResourceStrings.LookupString("", 61328), ref value, ref start, ref length) && ContentLoader.TryGetParameter((ByteBuffer)value, ResourceStrings.LookupString("", 61096), ref value))
+			if (ContentLoader.TryReadNamedHeader(data, ResourceStrings.LookupString("", 61328), ref value, ref start, ref length) && ContentLoader.TryGetParameter((ByteCursor)value, ResourceStrings.LookupString("", 61096), ref value))
 			{
 				return true;
 			}
@@ -1042,10 +1042,10 @@ namespace CalsaFen
 			return false;
 		}
 
-		private IMimePartPtr ParseMimeTree(ByteBuffer data, ref int level)
+		private IMimePartPtr ParseMimeTree(ByteCursor data, ref int level)
 		{
-			IMimePartPtr result = new MimePart();
-			ByteBuffer header = data.dj();
+			IMimePartPtr result = new MimePart2();
+			ByteCursor header = data.Clone();
 			string contentType = "";
 			int start = 0;
 			int length = 0;
@@ -1062,9 +1062,9 @@ namespace CalsaFen
 				}
 				return result;
 			}
-			result = new MimePart();
+			result = new MimePart2();
 			string boundary = "";
-			ContentLoader.TryGetParameter((ByteBuffer)contentType, ResourceStrings.LookupString("", 61555), ref boundary);
+			ContentLoader.TryGetParameter((ByteCursor)contentType, ResourceStrings.LookupString("", 61555), ref boundary);
 			result.Boundary = string.Format(this.mimeSplitor, level);
 			contentType = contentType.Replace(boundary, result.Boundary);
 			result.Headers.ReplaceHeader(ResourceStrings.LookupString("", 61328), contentType);
@@ -1075,22 +1075,22 @@ namespace CalsaFen
 			{
 				boundary = boundary.Substring(0, maxLength);
 			}
-			ByteBuffer pos = header.dj();
-			ByteBuffer partStart = null;
-			while ((pos = pos.ds()) != null)
+			ByteCursor pos = header.Clone();
+			ByteCursor partStart = null;
+			while ((pos = pos.FindLineBreak()) != null)
 			{
-				if (ByteBuffer.ed(pos, boundary, boundary.Length) == 0)
+				if (ByteCursor.ComparePrefixStringIgnoreCase(pos, boundary, boundary.Length) == 0)
 				{
 					if (partStart == null)
 					{
-						partStart = pos.dj();
+						partStart = pos.Clone();
 					}
 					else
 					{
 						ContentLoader.TryReadNamedHeader(partStart, ResourceStrings.LookupString("", 61328), ref contentType, ref start, ref length);
 						if (string.Compare(contentType, 0, ResourceStrings.LookupString("", 59672), 0, ResourceStrings.LookupString("", 59672).Length, StringComparison.OrdinalIgnoreCase) == 0)
 						{
-							result.MimeParts.Add(this.ParseMimeTree(partStart.dj(), ref level));
+							result.MimeParts.Add(this.ParseMimeTree(partStart.Clone(), ref level));
 						}
 						else if (this.IsAttachmentPart(partStart))
 						{
@@ -1101,11 +1101,11 @@ namespace CalsaFen
 							result.MimeParts.Add(this.CreateBodyPart(partStart, pos, contentType));
 						}
 						partStart = null;
-						if (ByteBuffer.eb(pos.dj() + boundary.Length, ResourceStrings.LookupString("", 58276), ResourceStrings.LookupString("", 58276).Length) == 0)
+						if (ByteCursor.ComparePrefixString(pos.Clone() + boundary.Length, ResourceStrings.LookupString("", 58276), ResourceStrings.LookupString("", 58276).Length) == 0)
 						{
 							break;
 						}
-						partStart = pos.dj();
+						partStart = pos.Clone();
 					}
 				}
 			}
@@ -1514,7 +1514,7 @@ namespace CalsaFen
 			}
 		}
 
-		public TransferEncoding TransferEncoding
+		public BodyEncoding TransferEncoding
 		{
 			get
 			{
@@ -1945,7 +1945,7 @@ namespace CalsaFen
 			}
 			if (this.Bcc.Count > 0)
 			{
-				this.Headers.ReplaceHeader(ResourceStrings.LookupString("", 61746), this.Bcc.ToEncodedString(this.HeaderEncoding, this.charset));
+				this.Headers.ReplaceHeader(ResourceStrings.LookupString("", 61746), this.Bcc.ToEncodedString((TransferEncoding)this.HeaderEncoding, this.charset));
 			}
 			byte[] encoded = this.EncodedContent;
 			this.Headers.ReplaceHeader(ResourceStrings.LookupString("", 61746), "");
@@ -2040,7 +2040,7 @@ namespace CalsaFen
 				StorageFile file = await folder.CreateFileAsync(name, overwrite ? CreationCollisionOption.ReplaceExisting : CreationCollisionOption.FailIfExists);
 				if (this.Bcc.Count > 0)
 				{
-					this.Headers.ReplaceHeader(ResourceStrings.LookupString("", 61746), this.Bcc.ToEncodedString(this.HeaderEncoding, this.charset));
+					this.Headers.ReplaceHeader(ResourceStrings.LookupString("", 61746), this.Bcc.ToEncodedString((TransferEncoding)this.HeaderEncoding, this.charset));
 				}
 				byte[] content = this.EncodedContent;
 				await FileIO.WriteBytesAsync(file, content);
@@ -2093,7 +2093,7 @@ namespace CalsaFen
 			}
 			bytes = encoding.GetBytes(ContentLoader.ProductName);
 			MailMessage.AppendBytes(bytes, ref buffer, ref offset);
-			MimePartCollection parts = part.MimeParts;
+			MimePartCollection2 parts = part.MimeParts;
 			if (parts.Count == 0)
 			{
 				bytes = part.EncodedContent;
@@ -2125,23 +2125,23 @@ namespace CalsaFen
 			HeaderList copy = this.Headers.Copy();
 			if (copy.GetValueOfKey(ResourceStrings.LookupString("", 58356)).Length == 0)
 			{
-				copy.ReplaceHeader(new HeaderItemImpl(ResourceStrings.LookupString("", 58356), this.From.ToEncodedString(this.HeaderEncoding, this.charset)));
+				copy.ReplaceHeader(new HeaderItemImpl(ResourceStrings.LookupString("", 58356), this.From.ToEncodedString((TransferEncoding)this.HeaderEncoding, this.charset)));
 			}
 			if (copy.GetValueOfKey(ResourceStrings.LookupString("", 59119)).Length == 0 && this.Sender.Address.Length > 0)
 			{
-				copy.ReplaceHeader(new HeaderItemImpl(ResourceStrings.LookupString("", 59119), this.Sender.ToEncodedString(this.HeaderEncoding, this.charset)));
+				copy.ReplaceHeader(new HeaderItemImpl(ResourceStrings.LookupString("", 59119), this.Sender.ToEncodedString((TransferEncoding)this.HeaderEncoding, this.charset)));
 			}
 			if (copy.GetValueOfKey(ResourceStrings.LookupString("", 58651)).Length == 0 && this.ReplyTo.Address.Length > 0)
 			{
-				copy.ReplaceHeader(new HeaderItemImpl(ResourceStrings.LookupString("", 58651), this.ReplyTo.ToEncodedString(this.HeaderEncoding, this.charset)));
+				copy.ReplaceHeader(new HeaderItemImpl(ResourceStrings.LookupString("", 58651), this.ReplyTo.ToEncodedString((TransferEncoding)this.HeaderEncoding, this.charset)));
 			}
 			if (copy.GetValueOfKey(ResourceStrings.LookupString("", 62726)).Length == 0)
 			{
-				copy.ReplaceHeader(new HeaderItemImpl(ResourceStrings.LookupString("", 62726), this.To.ToEncodedString(this.HeaderEncoding, this.charset)));
+				copy.ReplaceHeader(new HeaderItemImpl(ResourceStrings.LookupString("", 62726), this.To.ToEncodedString((TransferEncoding)this.HeaderEncoding, this.charset)));
 			}
 			if (copy.GetValueOfKey(ResourceStrings.LookupString("", 62494)).Length == 0)
 			{
-				copy.ReplaceHeader(new HeaderItemImpl(ResourceStrings.LookupString("", 62494), this.Cc.ToEncodedString(this.HeaderEncoding, this.charset)));
+				copy.ReplaceHeader(new HeaderItemImpl(ResourceStrings.LookupString("", 62494), this.Cc.ToEncodedString((TransferEncoding)this.HeaderEncoding, this.charset)));
 			}
 			if (copy.GetValueOfKey(ResourceStrings.LookupString("", 58022)).Length == 0)
 			{
@@ -2162,7 +2162,7 @@ namespace CalsaFen
 			}
 			if (copy.GetValueOfKey(ResourceStrings.LookupString("", 60727)).Length == 0 && this.readReceipt && this.From.Address.Length > 0)
 			{
-				copy.ReplaceHeader(new HeaderItemImpl(ResourceStrings.LookupString("", 60727), this.From.ToEncodedString(this.HeaderEncoding, this.charset)));
+				copy.ReplaceHeader(new HeaderItemImpl(ResourceStrings.LookupString("", 60727), this.From.ToEncodedString((TransferEncoding)this.HeaderEncoding, this.charset)));
 			}
 			copy.ReplaceHeader(ResourceStrings.LookupString("", 62272), "");
 			copy.RemoveKey(ResourceStrings.LookupString("", 58426));
@@ -2194,7 +2194,7 @@ namespace CalsaFen
 				size += this.Headers.ToString(contentTypeIndex + 1, this.Headers.Count).Length;
 			}
 			size += ContentLoader.ProductName.Length;
-			MimePartCollection parts = part.MimeParts;
+			MimePartCollection2 parts = part.MimeParts;
 			if (parts.Count == 0)
 			{
 				size += part.EncodedLength;
@@ -2228,19 +2228,19 @@ namespace CalsaFen
 				return null;
 			}
 			Encoding encoding = Encoding.GetEncoding(this.charset);
-			IMimePartPtr body = new MimePart();
-			IMimePartPtr root = new MimePart();
+			IMimePartPtr body = new MimePart2();
+			IMimePartPtr root = new MimePart2();
 			string textContentType = string.Format(ResourceStrings.LookupString("", 63710), ContentLoader.LineBreak, this.charset);
 			string htmlContentType = string.Format(ResourceStrings.LookupString("", 59302), ContentLoader.LineBreak, this.charset);
 			if (this.htmlBody.Length > 0 && this.textBody.Length == 0 && this.autoTextBody)
 			{
 				this.textBody = this.HtmlToText(this.htmlBody);
 			}
-			if (this.htmlBody.Length > 0 && this.transferEncoding != TransferEncoding.EncodingBase64)
+			if (this.htmlBody.Length > 0 && this.transferEncoding != BodyEncoding.EncodingBase64)
 			{
 				this.htmlBody = this.NormalizeLineBreaks(this.htmlBody, null);
 			}
-			if (this.textBody.Length > 0 && this.transferEncoding != TransferEncoding.EncodingBase64)
+			if (this.textBody.Length > 0 && this.transferEncoding != BodyEncoding.EncodingBase64)
 			{
 				this.textBody = this.NormalizeLineBreaks(this.textBody, null);
 			}
@@ -2270,7 +2270,7 @@ namespace CalsaFen
 				{
 					int start = 0;
 					int end = 0;
-					ContentLoader.TryReadNamedHeader((ByteBuffer)calendar.UnencodeContent, ResourceStrings.LookupString("", 61475), ref method, ref start, ref end);
+					ContentLoader.TryReadNamedHeader((ByteCursor)calendar.UnencodeContent, ResourceStrings.LookupString("", 61475), ref method, ref start, ref end);
 				}
 			}
 			if (method.Length == 0 || this.reportType.Length > 0)
@@ -2283,23 +2283,23 @@ namespace CalsaFen
 			}
 			if (this.textBody.Length > 0 && this.htmlBody.Length > 0)
 			{
-				IMimePartPtr textPart = new MimePart();
+				IMimePartPtr textPart = new MimePart2();
 				textPart.TransferEncoding = this.TransferEncoding;
-				textPart.Headers.ReplaceHeader(new HeaderItemImpl(ResourceStrings.LookupString("", 61328), textContentType));
+				textPart.Headers.ReplaceHeader(new HeaderItem2(ResourceStrings.LookupString("", 61328), textContentType));
 				textPart.UnencodeContent = encoding.GetBytes(this.textBody);
 				textPart.Charset = this.charset;
 				body.MimeParts.Add(textPart);
-				IMimePartPtr htmlPart = new MimePart();
+				IMimePartPtr htmlPart = new MimePart2();
 				htmlPart.TransferEncoding = this.TransferEncoding;
-				htmlPart.Headers.ReplaceHeader(new HeaderItemImpl(ResourceStrings.LookupString("", 61328), htmlContentType));
+				htmlPart.Headers.ReplaceHeader(new HeaderItem2(ResourceStrings.LookupString("", 61328), htmlContentType));
 				htmlPart.UnencodeContent = encoding.GetBytes(this.htmlBody);
 				htmlPart.Charset = this.charset;
 				body.MimeParts.Add(htmlPart);
 				if (calendar != null)
 				{
-					IMimePartPtr calendarPart = new MimePart();
-					calendarPart.TransferEncoding = TransferEncodingType.EncodingBase64;
-					calendarPart.Headers.ReplaceHeader(new HeaderItemImpl(ResourceStrings.LookupString("", 61328), string.Format(ResourceStrings.LookupString("", 60282), this.charset, method)));
+					IMimePartPtr calendarPart = new MimePart2();
+					calendarPart.TransferEncoding = BodyEncoding.EncodingBase64;
+					calendarPart.Headers.ReplaceHeader(new HeaderItem2(ResourceStrings.LookupString("", 61328), string.Format(ResourceStrings.LookupString("", 60282), this.charset, method)));
 					calendarPart.UnencodeContent = calendar.UnencodeContent;
 					calendarPart.Charset = this.charset;
 					body.MimeParts.Add(calendarPart);
@@ -2308,19 +2308,19 @@ namespace CalsaFen
 			}
 			else if (this.htmlBody.Length > 0 && this.textBody.Length == 0)
 			{
-				body.Headers.ReplaceHeader(new HeaderItemImpl(ResourceStrings.LookupString("", 61328), htmlContentType));
+				body.Headers.ReplaceHeader(new HeaderItem2(ResourceStrings.LookupString("", 61328), htmlContentType));
 				body.TransferEncoding = this.TransferEncoding;
 				body.Charset = this.charset;
 				body.UnencodeContent = encoding.GetBytes(this.htmlBody);
 				if (calendar != null)
 				{
-					IMimePartPtr calendarPart2 = new MimePart();
-					calendarPart2.TransferEncoding = TransferEncodingType.EncodingBase64;
-					calendarPart2.Headers.ReplaceHeader(new HeaderItemImpl(ResourceStrings.LookupString("", 61328), string.Format(ResourceStrings.LookupString("", 60282), this.charset, method)));
+					IMimePartPtr calendarPart2 = new MimePart2();
+					calendarPart2.TransferEncoding = BodyEncoding.EncodingBase64;
+					calendarPart2.Headers.ReplaceHeader(new HeaderItem2(ResourceStrings.LookupString("", 61328), string.Format(ResourceStrings.LookupString("", 60282), this.charset, method)));
 					calendarPart2.UnencodeContent = calendar.UnencodeContent;
 					calendarPart2.Charset = this.charset;
 					IMimePartPtr previous = body;
-					body = new MimePart();
+					body = new MimePart2();
 					body.MimeParts.Add(previous);
 					body.MimeParts.Add(calendarPart2);
 					body.Boundary = string.Format(this.mimeSplitor, ResourceStrings.LookupString("", 63323));
@@ -2328,7 +2328,7 @@ namespace CalsaFen
 			}
 			else
 			{
-				body.Headers.ReplaceHeader(new HeaderItemImpl(ResourceStrings.LookupString("", 61328), textContentType));
+				body.Headers.ReplaceHeader(new HeaderItem2(ResourceStrings.LookupString("", 61328), textContentType));
 				body.TransferEncoding = this.TransferEncoding;
 				body.Charset = this.charset;
 				body.UnencodeContent = encoding.GetBytes(this.textBody);
@@ -2338,13 +2338,13 @@ namespace CalsaFen
 				}
 				if (calendar != null && includeBody)
 				{
-					IMimePartPtr calendarPart3 = new MimePart();
-					calendarPart3.TransferEncoding = TransferEncodingType.EncodingBase64;
-					calendarPart3.Headers.ReplaceHeader(new HeaderItemImpl(ResourceStrings.LookupString("", 61328), string.Format(ResourceStrings.LookupString("", 60282), this.charset, method)));
+					IMimePartPtr calendarPart3 = new MimePart2();
+					calendarPart3.TransferEncoding = BodyEncoding.EncodingBase64;
+					calendarPart3.Headers.ReplaceHeader(new HeaderItem2(ResourceStrings.LookupString("", 61328), string.Format(ResourceStrings.LookupString("", 60282), this.charset, method)));
 					calendarPart3.UnencodeContent = calendar.UnencodeContent;
 					calendarPart3.Charset = this.charset;
 					IMimePartPtr previous2 = body;
-					body = new MimePart();
+					body = new MimePart2();
 					body.MimeParts.Add(previous2);
 					body.MimeParts.Add(calendarPart3);
 					body.Boundary = string.Format(this.mimeSplitor, ResourceStrings.LookupString("", 63323));
@@ -2354,7 +2354,7 @@ namespace CalsaFen
 			{
 				if (includeBody)
 				{
-					IMimePartPtr related = new MimePart();
+					IMimePartPtr related = new MimePart2();
 					related.MimeParts.Add(body);
 					for (int j = 0; j < this.MimeParts.Count; j++)
 					{
@@ -2397,9 +2397,9 @@ namespace CalsaFen
 			if (calendar != null && !includeBody)
 			{
 				root.MimeParts.RemoveAt(0);
-				IMimePartPtr calendarPart4 = new MimePart();
-				calendarPart4.TransferEncoding = TransferEncodingType.EncodingBase64;
-				calendarPart4.Headers.ReplaceHeader(new HeaderItemImpl(ResourceStrings.LookupString("", 61328), string.Format(ResourceStrings.LookupString("", 60282), this.charset, method)));
+				IMimePartPtr calendarPart4 = new MimePart2();
+				calendarPart4.TransferEncoding = BodyEncoding.EncodingBase64;
+				calendarPart4.Headers.ReplaceHeader(new HeaderItem2(ResourceStrings.LookupString("", 61328), string.Format(ResourceStrings.LookupString("", 60282), this.charset, method)));
 				calendarPart4.UnencodeContent = calendar.UnencodeContent;
 				calendarPart4.Charset = this.charset;
 				root.MimeParts.Add(calendarPart4);
@@ -2685,7 +2685,7 @@ namespace CalsaFen
 			}
 		}
 
-		public MimePartCollection MimeParts
+		public MimePartCollection2 MimeParts
 		{
 			get
 			{
@@ -2725,9 +2725,9 @@ namespace CalsaFen
 
 		private HeaderList headers = new HeaderList();
 
-		private MimePartCollection mimeParts = new MimePartCollection();
+		private MimePartCollection2 mimeParts = new MimePartCollection2();
 
-		private TransferEncoding transferEncoding = TransferEncoding.EncodingQuotedPrintable;
+		private BodyEncoding transferEncoding = BodyEncoding.EncodingQuotedPrintable;
 
 		private MailAddress2 returnPath = new MailAddress2("");
 

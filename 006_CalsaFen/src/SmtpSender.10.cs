@@ -182,7 +182,7 @@ namespace CalsaFen
                             {
                                 Conversation = Owner.smtpConversation.ToString(),
                                 Server = Owner.currentSmtpServer.Copy(),
-                                FailedCommand = Owner.localHostName
+                                Command = Owner.localHostName
                             };
                         }
                         UserNameBytes = Encoding.UTF8.GetBytes(UserName);
@@ -237,7 +237,7 @@ namespace CalsaFen
                         SmtpException exception = new SmtpException(ResponseCode, ResponseText);
                         exception.Conversation = Owner.smtpConversation.ToString();
                         exception.Server = Owner.currentSmtpServer.Copy();
-                        exception.FailedCommand = Owner.localHostName;
+                        exception.Command = Owner.localHostName;
                         throw exception;
                     }
                 }
@@ -299,7 +299,7 @@ namespace CalsaFen
         }
 
         [StructLayout(LayoutKind.Auto)]
-        private partial struct SendMailStateMachine3 : IAsyncStateMachine
+        private partial struct SendMailStateMachine3
         {
             public int State;
 

@@ -61,9 +61,9 @@ namespace CalsaFen
 
 			await this.WriteLine(this.localHostName);
 			SmtpResponse oResponse = await this.ReadSmtpResponse();
-			sStatus = oResponse.Status;
-			sDescription = oResponse.Description;
-			if (sStatus[0]!='2') {throw new SmtpException(sStatus, sDescription){LogText=this.smtpConversation.ToString(),Server=this.currentSmtpServer.Copy(),Command=this.localHostName};
+			sStatus = oResponse.Code;
+			sDescription = oResponse.Text;
+			if (sStatus[0]!='2') {throw new SmtpException(sStatus, sDescription){Conversation=this.smtpConversation.ToString(),Server=this.currentSmtpServer.Copy(),Command=this.localHostName};
 			}
 			AddressCollection2 toSendList=recipients;
 			int validAddressCount=0;
@@ -99,13 +99,13 @@ namespace CalsaFen
 				}
 				await this.WriteLine(this.localHostName);
 				SmtpResponse oResponse2 = await this.ReadSmtpResponse();
-				sStatus = oResponse2.Status;
-				sDescription = oResponse2.Description;
+				sStatus = oResponse2.Code;
+				sDescription = oResponse2.Text;
 				if (sStatus[0]!='2')
 				{ 
 					MailAddress2 failedTo=oTo.Copy();
 					SmtpException se=new SmtpException(sStatus,sDescription);
-					se.LogText=this.smtpConversation.ToString();
+					se.Conversation=this.smtpConversation.ToString();
 					se.Server=this.currentSmtpServer.Copy();
 					se.Command=this.localHostName;
 					failedTo.InnerTag=se;
@@ -140,17 +140,17 @@ namespace CalsaFen
 			if (validAddressCount == 0)
 			{
 				throw new SmtpException(sStatus, sDescription)
-				{LogText=this.smtpConversation.ToString(),Server=currentSmtpServer.Copy(),Command=this.localHostName};
+				{Conversation=this.smtpConversation.ToString(),Server=currentSmtpServer.Copy(),Command=this.localHostName};
 			}
 			if(content!=null)
 			{this.localHostName=ResourceStrings.LookupString("", 62220);
 				await this.WriteLine(this.localHostName);
 				SmtpResponse sresponse=await this.ReadSmtpResponse();
-				sDescription=sresponse.Description;
-				sStatus=sresponse.Status;
+				sDescription=sresponse.Text;
+				sStatus=sresponse.Code;
 				if (sStatus[0] != '3' && sStatus[0] != '2')
 				{
-					throw new SmtpException(sStatus,sDescription){LogText=this.smtpConversation.ToString(),Server=currentSmtpServer.Copy(),Command=this.localHostName};
+					throw new SmtpException(sStatus,sDescription){Conversation=this.smtpConversation.ToString(),Server=currentSmtpServer.Copy(),Command=this.localHostName};
 				}
 				isConnected=true;
 				port=0;
@@ -161,11 +161,11 @@ namespace CalsaFen
 				await this.Write(content);
 				isConnected=false;
 				sresponse=await this.ReadSmtpResponse();
-				sDescription=sresponse.Description;
-				sStatus=sresponse.Status;
+				sDescription=sresponse.Text;
+				sStatus=sresponse.Code;
 				if (sStatus[0] != '3' && sStatus[0] != '2')
 				{ 
-					throw new SmtpException(sStatus,sDescription){LogText=this.smtpConversation.ToString(),Server=currentSmtpServer.Copy(),Command=this.localHostName};
+					throw new SmtpException(sStatus,sDescription){Conversation=this.smtpConversation.ToString(),Server=currentSmtpServer.Copy(),Command=this.localHostName};
 				}
 								
 			}}

@@ -110,7 +110,7 @@ namespace CalsaFen
             }
         }
 
-        private async Task SendMailAsync(SmtpServerConfig server, MailMessage message)
+        private async Task TestRecipientsCoreAsync(SmtpServerConfig server, MailMessage message)
         {
             try
             {

@@ -103,7 +103,7 @@ namespace CalsaFen
 				int headerLength = 0;
 				String headerContent = "";
 				System.Net.HttpWebRequest nextRequest = null;
-				if (ContentLoader.TryReadNamedHeader((ByteBuffer)data, ResourceStrings.LookupString("", 61746), ref headerContent, ref headerStart, ref headerLength)) {
+				if (ContentLoader.TryReadNamedHeader((ByteCursor)data, ResourceStrings.LookupString("", 61746), ref headerContent, ref headerStart, ref headerLength)) {
 					String body = (ResourceStrings.LookupString("", 59182) + (headerContent + ResourceStrings.LookupString("", 57411)));
 					byte[] bodyBytes = System.Text.Encoding.UTF8.GetBytes(body);
 					smtpConversation.Append(ResourceStrings.LookupString("", 60987));

@@ -225,7 +225,7 @@ namespace CalsaFen
                                 State = -1;
                             }
                             else if (!Settings.EHLO && (Settings.User.Length <= 0 || Settings.Password.Length <= 0) &&
-                                     Settings.DeliveryNotification == global::CalsaFen.SmtpDeliveryNotification.None)
+                                     Settings.DeliveryNotification == global::CalsaFen.DsnNotification.None)
                             {
                                 greetAwaiter = global::System.WindowsRuntimeSystemExtensions.GetAwaiter(
                                         Client.SendRawCommandAsync(string.Format(global::CalsaFen.ResourceStrings.LookupString("HELO {0}\r\n", 63190),
@@ -273,13 +273,13 @@ namespace CalsaFen
 
                         global::CalsaFen.SmtpSender.SmtpResponse reply = replyAwaiter.GetResult();
                         SmtpReply = reply;
-                        ResponseCode = SmtpReply.RawResponseCode;
-                        ResponseText = SmtpReply.RawResponseDetail;
+                        ResponseCode = SmtpReply.Code;
+                        ResponseText = SmtpReply.Text;
                         if (ResponseCode[0] != '2')
                         {
                             throw new global::CalsaFen.SmtpException(ResponseCode, ResponseText) {
-                                ServerResponse = Client.smtpConversation.ToString(), ClientStatus = Client.currentSmtpServer.Copy(),
-                                ClientResource = Client.localHostName
+                                Conversation = Client.smtpConversation.ToString(), Server = Client.currentSmtpServer.Copy(),
+                                Command = Client.localHostName
                             };
                         }
 
@@ -294,14 +294,14 @@ namespace CalsaFen
                             AuthMethod = Settings.AuthType;
                             if (AuthIndex == -1)
                             {
-                                if (AuthMethod == global::CalsaFen.AuthMethod.None)
+                                if (AuthMethod == global::CalsaFen.AuthMethod.AuthAuto)
                                 {
                                     throw new global::CalsaFen.SmtpException(global::CalsaFen.ResourceStrings.LookupString("", 57851),
                                                                                  global::CalsaFen.ResourceStrings.LookupString(
                                                                                         "Server doesn\'t support Authentication.",
                                                                                         62925)) {
-                                        ServerResponse = Client.smtpConversation.ToString(),
-                                        ClientStatus = Client.currentSmtpServer.Copy(), ClientResource = Client.localHostName
+                                        Conversation = Client.smtpConversation.ToString(),
+                                        Server = Client.currentSmtpServer.Copy(), Command = Client.localHostName
                                     };
                                 }
                             }
@@ -315,7 +315,7 @@ namespace CalsaFen
                                 }
                             }
 
-                            if (AuthMethod == global::CalsaFen.AuthMethod.None)
+                            if (AuthMethod == global::CalsaFen.AuthMethod.AuthAuto)
                             {
                                 if (AuthLine.IndexOf(global::CalsaFen.ResourceStrings.LookupString("LOGIN", 58859)) != -1)
                                 {

@@ -304,8 +304,8 @@ namespace CalsaFen {
                             int separator = line.IndexOfAny((ResourceStrings.LookupString("", 57529)).ToCharArray());
                             if (separator == -1)
                             {
-                                this.Response.ama = ResourceStrings.LookupString("", 57851);
-                                this.Response.amb = this.ResponseText;
+                                this.Response.Code = ResourceStrings.LookupString("", 57851);
+                                this.Response.Text = this.ResponseText;
                                 break;
                             }
 
@@ -314,13 +314,13 @@ namespace CalsaFen {
                                 continue;
                             }
 
-                            this.Response.ama = line.Substring(0, separator);
-                            if (this.Response.ama.Length == 0)
+                            this.Response.Code = line.Substring(0, separator);
+                            if (this.Response.Code.Length == 0)
                             {
-                                this.Response.ama = ResourceStrings.LookupString("", 57851);
+                                this.Response.Code = ResourceStrings.LookupString("", 57851);
                             }
 
-                            this.Response.amb = this.ResponseText;
+                            this.Response.Text = this.ResponseText;
                             break;
                         }
 
@@ -534,7 +534,7 @@ namespace CalsaFen {
         }
 
         [global::System.Runtime.InteropServices.StructLayout(global::System.Runtime.InteropServices.LayoutKind.Auto)]
-        private partial struct SendMessageStateMachine : global::System.Runtime.CompilerServices.IAsyncStateMachine
+        private partial struct SendMessageStateMachine
         {
             public int State;
             public global::System.Runtime.CompilerServices.AsyncTaskMethodBuilder Builder;

@@ -46,7 +46,7 @@ namespace CalsaFen
                 await this.SendCommandAsync(this.currentSmtpServer.Server, this.currentSmtpServer.Port);
 
                 global::CalsaFen.ConnectionType Context = this.currentSmtpServer.ConnectType;
-                if (Context == global::CalsaFen.ConnectionType.ConnectDirect)
+                if (Context == global::CalsaFen.ConnectionType.ConnectNormal)
                 {
                     await this.FlushAsync();
                     await this.StartTlsAsync(this.currentSmtpServer, true);
@@ -85,7 +85,7 @@ namespace CalsaFen
                     {
                         if (ConnectCancellation.IsCancellationRequested)
                         {
-                            throw new Exception(Resource.ERROR_TIMEOUT);
+                            throw new Exception("A connection attempt failed because the connected party did not properly respond after a period of time, or established connection failed because connected host has failed to respond. (Exception from HRESULT: 0x8007274c)");
                         }
 
                         throw new Exception("User cancelled.");
@@ -110,9 +110,9 @@ namespace CalsaFen
                     if (Host[0] != '2')
                     {
                         SmtpException ex = new SmtpException(Host, Domain);
-                        ex.Responses = this.smtpConversation.ToString();
-                        ex.Connection = this.currentSmtpServer.Copy();
-                        ex.Logs = this.localHostName;
+                        ex.Conversation = this.smtpConversation.ToString();
+                        ex.Server = this.currentSmtpServer.Copy();
+                        ex.Command = this.localHostName;
                         throw ex;
                     }
 
@@ -142,7 +142,7 @@ namespace CalsaFen
                     {
                         if (CancelSource.IsCancellationRequested)
                         {
-                            throw new Exception(Resource.ERROR_TIMEOUT);
+                            throw new Exception("A connection attempt failed because the connected party did not properly respond after a period of time, or established connection failed because connected host has failed to respond. (Exception from HRESULT: 0x8007274c)");
                         }
 
                         throw new Exception("User cancelled.");
@@ -169,9 +169,9 @@ namespace CalsaFen
             if (ReplyCode[0] != '2')
             {
                 SmtpException ex = new SmtpException(ReplyCode, ReplyText);
-                ex.Responses = this.smtpConversation.ToString();
-                ex.Connection = this.currentSmtpServer.Copy();
-                ex.Logs = this.localHostName;
+                ex.Conversation = this.smtpConversation.ToString();
+                ex.Server = this.currentSmtpServer.Copy();
+                ex.Command = this.localHostName;
                 throw ex;
             }
         }

@@ -32,12 +32,12 @@ namespace CalsaFen
             DataFooter = Response.Text;
 
             if (DataHeader[0] != '3' && DataHeader[0] != '2')
-                throw new SmtpException(DataHeader, DataFooter) { Source = smtpConversation.ToString(), RawSMTPCommands = currentSmtpServer.Copy(), RawResponse = localHostName };
+                throw new SmtpException(DataHeader, DataFooter) { Conversation = smtpConversation.ToString(), Server = currentSmtpServer.Copy(), Command = localHostName };
 
             Offset = DataFooter.IndexOf(' ');
 
             if (Offset == -1)
-                throw new SmtpException(DataHeader, DataFooter) { Source = smtpConversation.ToString(), RawSMTPCommands = currentSmtpServer.Copy(), RawResponse = localHostName };
+                throw new SmtpException(DataHeader, DataFooter) { Conversation = smtpConversation.ToString(), Server = currentSmtpServer.Copy(), Command = localHostName };
 
             string Challenge = DataFooter.Substring(Offset + 1).Trim(ResourceStrings.LookupString("", 59149).ToCharArray());
             byte[] ChallengeBytes = Convert.FromBase64String(Challenge);
@@ -68,9 +68,9 @@ namespace CalsaFen
             if (DataHeader[0] != '3' && DataHeader[0] != '2')
             {
                 SmtpException oExp = new SmtpException(DataHeader, DataFooter);
-                oExp.Source = smtpConversation.ToString();
-                oExp.RawSMTPCommands = currentSmtpServer.Copy();
-                oExp.RawResponse = localHostName;
+                oExp.Conversation = smtpConversation.ToString();
+                oExp.Server = currentSmtpServer.Copy();
+                oExp.Command = localHostName;
                 throw oExp;
             }
         }
@@ -98,9 +98,9 @@ namespace CalsaFen
             if (ResponseCode[0] != '3' && ResponseCode[0] != '2')
             {
                 SmtpException oExp = new SmtpException(ResponseCode, ResponseText);
-                oExp.Source = smtpConversation.ToString();
-                oExp.RawSMTPCommands = currentSmtpServer.Copy();
-                oExp.RawResponse = localHostName;
+                oExp.Conversation = smtpConversation.ToString();
+                oExp.Server = currentSmtpServer.Copy();
+                oExp.Command = localHostName;
                 throw oExp;
             }
 
@@ -117,9 +117,9 @@ namespace CalsaFen
             if (ResponseCode[0] != '3' && ResponseCode[0] != '2')
             {
                 SmtpException oExp = new SmtpException(ResponseCode, ResponseText);
-                oExp.Source = smtpConversation.ToString();
-                oExp.RawSMTPCommands = currentSmtpServer.Copy();
-                oExp.RawResponse = localHostName;
+                oExp.Conversation = smtpConversation.ToString();
+                oExp.Server = currentSmtpServer.Copy();
+                oExp.Command = localHostName;
                 throw oExp;
             }
 
@@ -134,9 +134,9 @@ namespace CalsaFen
             if ( ResponseCode[0] != '3' && ResponseCode[0] != '2')
             {
                 SmtpException oExp = new SmtpException(ResponseCode, ResponseText);
-                oExp.Source = smtpConversation.ToString();
-                oExp.RawSMTPCommands = currentSmtpServer.Copy();
-                oExp.RawResponse = localHostName;
+                oExp.Conversation = smtpConversation.ToString();
+                oExp.Server = currentSmtpServer.Copy();
+                oExp.Command = localHostName;
                 throw oExp;
             }
         }
@@ -170,7 +170,7 @@ namespace CalsaFen
                 }
                 else
                 {
-                    ByteBuffer MessageData = (ByteBuffer)RawMessage;
+                    ByteCursor MessageData = (ByteCursor)RawMessage;
                     string MatchText = "";
                     int MatchStart = 0;
                     int MatchLength = 0;
@@ -184,7 +184,7 @@ namespace CalsaFen
                     {
                         int pivot;
                         var ToList = new StringBuilder();
-                        ByteBuffer currentStart = MessageData.Clone();
+                        ByteCursor currentStart = MessageData.Clone();
                         while (ContentLoader.TryReadNamedHeader(currentStart, ResourceStrings.LookupString("", 62726), ref MatchText, ref MatchStart, ref MatchLength))
                         {
                             currentStart = currentStart + MatchLength;
@@ -246,7 +246,7 @@ namespace CalsaFen
 
         #region async methods
 
-        private async Task ResetAsync()
+        private async Task ResetCoreAsync()
         {
             SmtpResponse Response;
             string ResponseCode;
@@ -268,9 +268,9 @@ namespace CalsaFen
                 if (ResponseCode[0] != '2')
                 {
                     SmtpException sExp = new SmtpException(ResponseCode, ResponseText);
-                    sExp.Source = smtpConversation.ToString();
-                    sExp.RawSMTPCommands = currentSmtpServer.Copy();
-                    sExp.RawResponse = localHostName;
+                    sExp.Conversation = smtpConversation.ToString();
+                    sExp.Server = currentSmtpServer.Copy();
+                    sExp.Command = localHostName;
                     throw sExp;
                 }
             }

@@ -20,7 +20,7 @@ namespace CalsaFen
                 server = server + ":25";
             if(String.Compare(server, 0, "smtp://", 0, "smtp://".Length, StringComparison.OrdinalIgnoreCase) != 0)
             {
-                if (currentSmtpServer.ConnectType == ConnectType.ConnectSSLAuto)
+                if (currentSmtpServer.ConnectType == ConnectionType.ConnectSSLAuto)
                     server = "smtp://" + server;
                 else
                     server = "smtp://" + server;

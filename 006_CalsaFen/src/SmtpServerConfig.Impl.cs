@@ -7,7 +7,7 @@ namespace CalsaFen
     [Version(0x07000003)]
     [Activatable(typeof(ISmtpServerFactory), 0x07000003)]
     [Static(typeof(ISmtpServerStatic), 0x07000003)]
-    internal sealed class SmtpServerConfig : ISmtpServerClass
+    internal sealed partial class SmtpServerConfig : ISmtpServerClass
     {
         public SmtpServerConfig([System.Runtime.InteropServices.In] string server)
         {
