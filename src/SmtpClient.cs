@@ -6,8 +6,8 @@ namespace CalsaFen
 {
     /// <summary>
     /// The public SMTP client. It holds folder 005's SmtpClientCore, which does the work, and
-    /// forwards to it; the public SmtpServer, MailAddress and AddressCollection are handed on as
-    /// the SmtpServer2, MailAddress2 and AddressCollection2 the client reads.
+    /// forwards to it; the public SmtpServer, SmtpMail, MailAddress and AddressCollection are
+    /// handed on as the SmtpServer2, MailMessageImpl, MailAddress2 and AddressCollection2 it reads.
     /// </summary>
     public sealed class SmtpClient : ISmtpClientClass
     {
@@ -29,7 +29,7 @@ namespace CalsaFen
         public IAsyncAction ResetAsync() { return Core.ResetAsync(); }
 
         /// <summary>Connects, secures, greets and signs in; the session then stays open.</summary>
-        public IAsyncAction ConnectAsync(SmtpServer server) { return Core.ConnectAsync(server.Settings); }
+        public IAsyncAction ConnectAsync(SmtpServer server) { return Core.ConnectAsync(ToInternal(server)); }
 
         /// <summary>
         /// Sends message bytes as they are. A null from or recipients is read from the message's
@@ -37,17 +37,25 @@ namespace CalsaFen
         /// </summary>
         public IAsyncAction SendRawMailAsync(SmtpServer server, [ReadOnlyArray()] byte[] data, MailAddress from, AddressCollection recipients)
         {
-            AddressCollection2 list = null;
-            if (recipients != null)
-            {
-                list = new AddressCollection2();
-                foreach (MailAddress address in recipients)
-                {
-                    list.Add(new MailAddress2(address.Name, address.Address));
-                }
-            }
-            return Core.SendRawMailAsync(server.Settings, data, from == null ? null : new MailAddress2(from.Name, from.Address), list);
+            return Core.SendRawMailAsync(ToInternal(server), data, from == null ? null : SmtpMail.ToInternal(from), recipients == null ? null : SmtpMail.ToInternal(recipients));
         }
+
+        /// <summary>A whole session: connect, send the mail, quit (or by EWS/WebDAV, as the server says).</summary>
+        public IAsyncAction SendMailAsync(SmtpServer server, SmtpMail mail) { return Core.SendMailAsync(ToInternal(server), mail.Message); }
+
+        /// <summary>Sends the mail on the session ConnectAsync opened.</summary>
+        public IAsyncAction SendMailAsync(SmtpMail mail) { return Core.SendMailAsync(mail.Message); }
+
+        /// <summary>MAIL FROM and RCPT TO for each recipient, no DATA.</summary>
+        public IAsyncAction TestRecipientsAsync(SmtpServer server, SmtpMail mail) { return Core.TestRecipientsAsync(ToInternal(server), mail.Message); }
+
+        /// <summary>Posts the mail with the server settings to an HTTP queue at url.</summary>
+        public IAsyncAction PostToRemoteQueueAsync(SmtpServer server, SmtpMail mail, string instance, string url, string user, string password)
+        {
+            return Core.PostToRemoteQueueAsync(ToInternal(server), mail.Message, instance, url, user, password);
+        }
+
+        private static SmtpServer2 ToInternal(SmtpServer server) { return server == null ? null : server.Settings; }
 
         /// <summary>Seconds allowed for each connect, read and write.</summary>
         public int Timeout { get { return Core.get_Timeout(); } set { Core.put_Timeout(value); } }
@@ -67,18 +75,7 @@ namespace CalsaFen
         public bool SaveCopy { get { return Core.SaveCopy; } set { Core.SaveCopy = value; } }
 
         /// <summary>The recipients the server refused in the last send.</summary>
-        public AddressCollection RecipientsFailed
-        {
-            get
-            {
-                AddressCollection failed = new AddressCollection();
-                foreach (MailAddress2 address in Core.RecipientsFailed)
-                {
-                    failed.Add(new MailAddress(address.Name, address.Address));
-                }
-                return failed;
-            }
-        }
+        public AddressCollection RecipientsFailed { get { return SmtpMail.ToPublic(Core.RecipientsFailed); } }
 
         public SmtpServer CurrentSmtpServer { get { return Core.CurrentSmtpServer == null ? null : new SmtpServer(Core.CurrentSmtpServer); } }
 

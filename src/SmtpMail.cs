@@ -100,17 +100,17 @@ namespace CalsaFen
             }
         }
 
-        private static MailAddress ToPublic(MailAddress2 address)
+        internal static MailAddress ToPublic(MailAddress2 address)
         {
             return new MailAddress(address.Name, address.Address);
         }
 
-        private static MailAddress2 ToInternal(MailAddress address)
+        internal static MailAddress2 ToInternal(MailAddress address)
         {
             return new MailAddress2(address.Name ?? "", address.Address);
         }
 
-        private static AddressCollection ToPublic(AddressCollection2 addresses)
+        internal static AddressCollection ToPublic(AddressCollection2 addresses)
         {
             AddressCollection list = new AddressCollection();
             foreach (MailAddress2 address in addresses)
@@ -120,7 +120,7 @@ namespace CalsaFen
             return list;
         }
 
-        private static AddressCollection2 ToInternal(AddressCollection addresses)
+        internal static AddressCollection2 ToInternal(AddressCollection addresses)
         {
             AddressCollection2 list = new AddressCollection2();
             foreach (MailAddress address in addresses)
