@@ -12,10 +12,15 @@ for p in example/Example.csproj stubs/SmtpStandIn/SmtpStandIn.csproj stubs/MailS
     dotnet build "$p" -nologo -v q >/dev/null
 done
 
-sleep infinity | dotnet stubs/SmtpStandIn/bin/Debug/net10.0/SmtpStandIn.dll --port "$port" --folder "$work/smtp" > "$work/smtp.log" &
+# The SMTP stand-in runs until its input ends; a sleep holds that input open through a FIFO.
+mkfifo "$work/input"
+sleep infinity > "$work/input" &
+sleeper=$!
+dotnet stubs/SmtpStandIn/bin/Debug/net10.0/SmtpStandIn.dll --port "$port" --folder "$work/smtp" < "$work/input" > "$work/smtp.log" &
+smtp=$!
 dotnet stubs/MailServiceStandIn/bin/Debug/net10.0/MailServiceStandIn.dll "$work/service" "$instance" > "$work/service.log" &
 service=$!
-trap 'kill $service 2>/dev/null; pkill -f "SmtpStandIn.dll --port $port" 2>/dev/null; pkill -P $$ sleep 2>/dev/null; rm -rf "$work"' EXIT
+trap 'kill $service $smtp $sleeper 2>/dev/null; rm -rf "$work"' EXIT
 for i in $(seq 50); do
     grep -q listening "$work/smtp.log" && grep -q listening "$work/service.log" && break
     sleep 0.2

@@ -9,7 +9,7 @@ namespace CalsaFen
     /// forwards to it; the public SmtpServer, SmtpMail, MailAddress and AddressCollection are
     /// handed on as the SmtpServer2, MailMessageImpl, MailAddress2 and AddressCollection2 it reads.
     /// </summary>
-    public sealed class SmtpClient : ISmtpClientClass
+    public sealed partial class SmtpClient : ISmtpClientClass
     {
         internal readonly SmtpClientCore Core = new SmtpClientCore();
 
@@ -17,8 +17,8 @@ namespace CalsaFen
         {
         }
 
-        /// <summary>Closes the connection at once; call it after QuitAsync or on an error.</summary>
-        public void Close() { Core.Close(); }
+        /// <summary>Closes the connection at once; Close (004 SmtpClient.cs) calls it.</summary>
+        internal void Disconnect() { Core.Close(); }
 
         public void Shutdown() { Core.Shutdown(); }
 
