@@ -17,35 +17,40 @@ namespace EASendMailSvcAgent
             PipeClient n = new PipeClient();
               // Open smtp service pipe
             n.Connect();
-
-            PipeClient.PipeMessage desitem;
-            // The service speaks first; its greeting must be consumed before any request is
-            // written.
-            desitem = n.ReadResponse();
-            if (instance != null && instance.Length > 0)
+            try
             {
-                n.SendInstance(instance);
+                PipeClient.PipeMessage desitem;
+                // The service speaks first; its greeting must be consumed before any request is
+                // written.
+                desitem = n.ReadResponse();
+                if (instance != null && instance.Length > 0)
+                {
+                    n.SendInstance(instance);
+                    desitem = n.ReadResponse();
+
+                    string txtContent = desitem.data;
+                    // The service answers the instance request with text; a reply containing ": no"
+                    // means the instance was refused.
+                    if (txtContent.IndexOf(": no") != -1)
+                    {
+                        throw new Exception("Invalid instance name");
+                    }
+                }
+
+                n.SendData(data);
+
+                // Wait for reply
                 desitem = n.ReadResponse();
 
-                string txtContent = desitem.data;
-                // The service answers the instance request with text; a reply containing ": no"
-                // means the instance was refused.
-                if (txtContent.IndexOf(": no") != -1)
-                {
-                    throw new Exception("Invalid instance name");
-                }
+                // Reuses the reply message as the closing response, changing only its type before
+                // echoing it back.
+                desitem.Header.Type = PipeClient.MessageType.Code5;
+                n.SendResponse(desitem);
             }
-
-            n.SendData(data);
-
-            // Wait for reply
-            desitem = n.ReadResponse();
-
-            // Reuses the reply message as the closing response, changing only its type before
-            // echoing it back.
-            desitem.Header.Type = PipeClient.MessageType.Code5;
-            n.SendResponse(desitem);
-            n.Disconnect();
+            finally
+            {
+                n.Disconnect();
+            }
         }
 
         public void Send(String instance, String base64Data)
