@@ -808,6 +808,7 @@ namespace CalsaFen
         public void LoadMessage([ReadOnlyArray] byte[] data)
         {
             Reset();
+            ResetHeaders(m_eStyle, null);
 
             int nPartIndex = 1;
             ByteCursor oCursor = (ByteCursor)data;
@@ -2815,10 +2816,11 @@ namespace CalsaFen
             // written as UTF-8.
             Encoding coder = Encoding.GetEncoding(m_charset);
             int nPos = -1;
+            HeaderCollection2 header = null;
 
             if (bRoot)
             {
-                HeaderCollection2 header = GetCopyHeaders();
+                header = GetCopyHeaders();
                 nPos = header.SearchKey("Content-Type");
 
                 if (nPos == -1)
@@ -2840,7 +2842,7 @@ namespace CalsaFen
             if (nPos != -1)
             {
                 //write other of content-type
-                AppendBytes(coder.GetBytes(Headers.ToString(nPos + 1, Headers.Count)), ref dst_buffer, ref iDstOffset);
+                AppendBytes(coder.GetBytes(header.ToString(nPos + 1, header.Count)), ref dst_buffer, ref iDstOffset);
             }
 
             AppendBytes(coder.GetBytes(MimeHelper.NewLine), ref dst_buffer, ref iDstOffset);
@@ -2952,10 +2954,11 @@ namespace CalsaFen
             Encoding coder = Encoding.GetEncoding(m_charset);
             int iHeadersLen = 0;
             int nPos = -1;
+            HeaderCollection2 header = null;
 
             if (bRoot)
             {
-                HeaderCollection2 header = GetCopyHeaders();
+                header = GetCopyHeaders();
                 nPos = header.SearchKey("Content-Type");
                 if (nPos == -1)
                 {
@@ -2977,7 +2980,7 @@ namespace CalsaFen
             // zero bytes are left when the count is long.
             if (nPos != -1)
             {
-                iHeadersLen = iHeadersLen + Headers.ToString(nPos + 1, Headers.Count).Length;
+                iHeadersLen = iHeadersLen + header.ToString(nPos + 1, header.Count).Length;
             }
 
             iHeadersLen = iHeadersLen + MimeHelper.NewLine.Length;
