@@ -61,6 +61,18 @@ namespace CalsaFen.Tests
         }
 
         [Fact]
+        public void AReadPartKeepsItsContentWhenItsEncodingChanges()
+        {
+            // As a loaded message leaves it: the base64 text as read, under its base64 header.
+            MimePart part = new MimePart();
+            part.EncodedBytes = Encoding.ASCII.GetBytes("Y2Fmw6kgYXUgbGFpdA==");
+            part.TransferEncoding = BodyEncoding.EncodingQuotedPrintable;
+            Assert.Equal("quoted-printable", part.Headers.GetValueOfKey("Content-Transfer-Encoding"));
+            Assert.Equal("caf=C3=A9 au lait", Encoding.ASCII.GetString(part.EncodedContent));
+            Assert.Equal("caf\u00e9 au lait", Encoding.UTF8.GetString(part.UnencodeContent));
+        }
+
+        [Fact]
         public void PartListsFindAttachmentsByNameIgnoringCase()
         {
             Attachment notes = new Attachment();

@@ -72,6 +72,9 @@ internal sealed class MimePart : CalsaFen.IMimePartPtr, CalsaFen.IAttachmentClas
         }
         set
         {
+            // Parsed encoded bytes are decoded with the current header before it is rewritten.
+            byte[] decoded = UnencodeContent;
+
             switch (value)
             {
                 case BodyEncoding.Encoding8bitNoWrap:
@@ -92,8 +95,8 @@ internal sealed class MimePart : CalsaFen.IMimePartPtr, CalsaFen.IAttachmentClas
                     break;
             }
 
-            // Only drops the cache when raw bytes exist; a part holding only parsed encoded bytes
-            // keeps them so UnencodeContent can still decode them.
+            // Only drops the cache when raw bytes exist; parsed encoded bytes were already
+            // decoded above, which cleared them.
             if (unencodecontent != null && unencodecontent.Length > 0)
             {
                 //invalidate original encodecontent. So in later get EncodedContent,
