@@ -166,8 +166,8 @@ namespace CalsaFen
                 // the item, so it has to be added afterwards as a mailheader property.
                 if (MimeHelper.ParseNamedHeader(data, "Bcc", ref bcc, ref bccStart, ref bccEnd))
                 {
-                    // The bcc value is placed into the XML as it stands, with no escaping.
-                    var bccXml = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><d:propertyupdate xmlns:d=\"DAV:\" xmlns:header=\"urn:schemas:mailheader:\" ><d:set><d:prop><header:bcc>" + bcc + "</header:bcc></d:prop></d:set></d:propertyupdate>";
+                    // The bcc value is placed into the XML with its markup characters escaped.
+                    var bccXml = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><d:propertyupdate xmlns:d=\"DAV:\" xmlns:header=\"urn:schemas:mailheader:\" ><d:set><d:prop><header:bcc>" + bcc.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;") + "</header:bcc></d:prop></d:set></d:propertyupdate>";
 
                     byte[] bccData = System.Text.Encoding.UTF8.GetBytes(bccXml);
 
