@@ -195,7 +195,7 @@ namespace CalsaFen
 
                 // The matched entry keeps its own key spelling and position; only the value is
                 // taken from item.
-                if (String.Compare(item.HeaderKey, currentItem.HeaderKey, StringComparison.CurrentCultureIgnoreCase) == 0)
+                if (String.Compare(item.HeaderKey, currentItem.HeaderKey, StringComparison.OrdinalIgnoreCase) == 0)
                 {
                     currentItem.HeaderValue = item.HeaderValue;
                     return;
@@ -211,7 +211,7 @@ namespace CalsaFen
             {
                 HeaderEntry currentItem = list[i];
 
-                if (String.Compare(currentItem.HeaderKey, headerKey, StringComparison.CurrentCultureIgnoreCase) == 0)
+                if (String.Compare(currentItem.HeaderKey, headerKey, StringComparison.OrdinalIgnoreCase) == 0)
                 {
                     currentItem.HeaderValue = headerValue;
                     return;
@@ -232,7 +232,7 @@ namespace CalsaFen
             {
                 HeaderEntry currentItem = list[i];
 
-                if (String.Compare(item.HeaderKey, currentItem.HeaderKey, StringComparison.CurrentCultureIgnoreCase) == 0)
+                if (String.Compare(item.HeaderKey, currentItem.HeaderKey, StringComparison.OrdinalIgnoreCase) == 0)
                 {
                     currentItem.HeaderValue = item.HeaderValue;
                     return;
@@ -251,7 +251,7 @@ namespace CalsaFen
             {
                 HeaderEntry currentItem = list[i];
 
-                if (String.Compare(currentItem.HeaderKey, headerKey, StringComparison.CurrentCultureIgnoreCase) == 0)
+                if (String.Compare(currentItem.HeaderKey, headerKey, StringComparison.OrdinalIgnoreCase) == 0)
                 {
                     return i;
                 }
