@@ -113,6 +113,8 @@ namespace CalsaFen
                 myPostStream.Dispose();
                 myPostStream = response.GetResponseStream();
                 byte[] recvBuffer = await ReadBlockAsync(myPostStream, 0);
+                myPostStream.Dispose();
+                response.Dispose();
                 string recvData = System.Text.Encoding.UTF8.GetString(recvBuffer, 0, recvBuffer.Length);
                 this.smtpConversation.Append(recvData);
                 await this.ConnectAsync2(recvData);
