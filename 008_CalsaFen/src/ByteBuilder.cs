@@ -286,8 +286,8 @@ namespace CalsaFen
 		/// </summary>
 		public void Reset()
 		{
-			// Afterwards Count is 1 with a 2-byte array, whereas Clear leaves Count at 0.
-			this.size = 1;
+			// Afterwards Count is 0 with a 2-byte array, whereas Clear keeps the existing array.
+			this.size = 0;
 			this.storage = null;
 			this.storage = new byte[2];
 		}
