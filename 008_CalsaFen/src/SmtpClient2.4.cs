@@ -157,7 +157,7 @@ namespace CalsaFen
 					string strPropUpdate = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" +
 						"<d:propertyupdate xmlns:d=\"DAV:\" xmlns:header=\"urn:schemas:mailheader:\" >" +
 						"<d:set><d:prop><header:bcc>" +
-						strBcc +
+						strBcc.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;") +
 						"</header:bcc></d:prop></d:set></d:propertyupdate>";
 
 					byte[] propData = Encoding.UTF8.GetBytes(strPropUpdate);
