@@ -265,12 +265,13 @@ namespace CalsaFen
                 string readString = Encoding.UTF8.GetString(buffer, 0, buffer.Length);
                 responseBuilder.Append(readString);
 
-                // The terminator is only checked against the newest chunk, so it counts only when
-                // it ends that chunk and the chunk is longer than it.
-                if (readString.Length <= fReturnCharLast.Length)
+                // The terminator is checked against everything received so far, so it counts
+                // when it ends the reply and the reply is longer than it.
+                string received = responseBuilder.ToString();
+                if (received.Length <= fReturnCharLast.Length)
                     continue;
 
-                response = readString.Substring(readString.Length - fReturnCharLast.Length);
+                response = received.Substring(received.Length - fReturnCharLast.Length);
                 if (String.Compare(response, fReturnCharLast) != 0)
                     continue;
 
