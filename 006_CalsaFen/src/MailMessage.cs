@@ -563,6 +563,7 @@ namespace CalsaFen
 		public void LoadMessage([ReadOnlyArray] byte[] data)
 		{
 			this.Reset();
+			this.InitializeHeaders(this.style, null);
 			int level = 1;
 			ByteCursor buffer = (ByteCursor)data;
 			IMimePartPtr root = null;
@@ -2070,9 +2071,10 @@ namespace CalsaFen
 			byte[] bytes = new byte[0];
 			Encoding encoding = Encoding.GetEncoding(this.charset);
 			int contentTypeIndex = -1;
+			HeaderList messageHeaders = null;
 			if (isRoot)
 			{
-				HeaderList messageHeaders = this.BuildHeaders();
+				messageHeaders = this.BuildHeaders();
 				contentTypeIndex = messageHeaders.SearchKey(ResourceStrings.LookupString("", 61328));
 				if (contentTypeIndex == -1)
 				{
@@ -2088,7 +2090,7 @@ namespace CalsaFen
 			MailMessage.AppendBytes(bytes, ref buffer, ref offset);
 			if (contentTypeIndex != -1)
 			{
-				bytes = encoding.GetBytes(this.Headers.ToString(contentTypeIndex + 1, this.Headers.Count));
+				bytes = encoding.GetBytes(messageHeaders.ToString(contentTypeIndex + 1, messageHeaders.Count));
 				MailMessage.AppendBytes(bytes, ref buffer, ref offset);
 			}
 			bytes = encoding.GetBytes(ContentLoader.ProductName);
@@ -2175,9 +2177,10 @@ namespace CalsaFen
 			Encoding encoding = Encoding.GetEncoding(this.charset);
 			int size = 0;
 			int contentTypeIndex = -1;
+			HeaderList messageHeaders = null;
 			if (isRoot)
 			{
-				HeaderList messageHeaders = this.BuildHeaders();
+				messageHeaders = this.BuildHeaders();
 				contentTypeIndex = messageHeaders.SearchKey(ResourceStrings.LookupString("", 61328));
 				if (contentTypeIndex == -1)
 				{
@@ -2191,7 +2194,7 @@ namespace CalsaFen
 			size += part.Headers.ToString().Length;
 			if (contentTypeIndex != -1)
 			{
-				size += this.Headers.ToString(contentTypeIndex + 1, this.Headers.Count).Length;
+				size += messageHeaders.ToString(contentTypeIndex + 1, messageHeaders.Count).Length;
 			}
 			size += ContentLoader.ProductName.Length;
 			MimePartCollection2 parts = part.MimeParts;
