@@ -387,6 +387,9 @@ namespace CalsaFen
             }
             set
             {
+                // Parsed encoded bytes are decoded with the current header before it is rewritten.
+                byte[] decoded = UnencodeContent;
+
                 int nCount = this.MimeParts.Count;
                 while (nCount-- > 0)
                 {
@@ -394,7 +397,7 @@ namespace CalsaFen
                 }
 
                 // ReplaceHeader keeps one Content-Transfer-Encoding header matching the new
-                // encoding, and encodedBytes is not cleared here.
+                // encoding; parsed encodedBytes were decoded above, which cleared them.
                 string sEncoding = MimeHelper.GetTransferEncodingName(value);
                 this.Headers.ReplaceHeader(new HeaderItem2("Content-Transfer-Encoding", sEncoding));
 

@@ -88,6 +88,8 @@ namespace CalsaFen
             }
             set
             {
+                // Received encoded bytes are decoded with the current header before it is rewritten.
+                byte[] decoded = UnencodeContent;
 
                 switch (value)
                 {
@@ -108,9 +110,8 @@ namespace CalsaFen
                         break;
                 }
 
-                // The cache is dropped only when there are raw bytes to encode again. If the raw
-                // array is empty, encodedContentBytes may hold received content not yet decoded,
-                // and it is kept.
+                // The cache is dropped only when there are raw bytes to encode again; received
+                // encoded bytes were already decoded above, which cleared them.
                 if (m_binDecodedContent != null)
                 {
                     if (m_binDecodedContent.Length > 0)

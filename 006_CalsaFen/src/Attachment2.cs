@@ -83,6 +83,7 @@ namespace CalsaFen
             }
             set
             {
+                byte[] decoded = UnencodeContent;
                 switch (value)
                 {
                     case BodyEncoding.Encoding8bitNoWrap:

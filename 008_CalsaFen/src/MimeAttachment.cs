@@ -108,6 +108,9 @@ public sealed class MimeAttachment : IMimePartPtr
 
 		set
 		{//3
+			// Received encoded bytes are decoded with the current header before it is rewritten.
+			byte[] decoded = UnencodeContent;
+
 			switch (value)
 			{//4
 				case MimeTransferEncoding.Encoding7bit:
@@ -139,8 +142,8 @@ public sealed class MimeAttachment : IMimePartPtr
 			}//4
     
 
-            // Clearing the cache makes EncodedContent re-encode under the new encoding. An empty
-            // buffer leaves the cache as it is.
+            // Clearing the cache makes EncodedContent re-encode under the new encoding. Received
+            // encoded bytes were already decoded above, which cleared them.
             if( m_ContentBuffer == null ) return;
             
 			if ( m_ContentBuffer.Length > 0)

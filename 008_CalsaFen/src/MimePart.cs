@@ -346,6 +346,9 @@ namespace CalsaFen
         {
             set
             {
+                // Parsed encoded bytes are decoded with the current header before it is rewritten.
+                byte[] decoded = UnencodeContent;
+
                 // Only removes the header when the part has children. ReplaceHeader then finds no
                 // key and adds nothing, so a multipart entity keeps no Content-Transfer-Encoding
                 // header.
