@@ -166,6 +166,8 @@ internal sealed partial class SmtpClient2 : ISmtpClientClass{
 
 
         byte[] data = await Read(requestStream, 0);
+        requestStream.Dispose();
+        objResponse.Dispose();
         String strResponse = Encoding.UTF8.GetString(data, 0, data.Length);
         log.Append(strResponse);
 

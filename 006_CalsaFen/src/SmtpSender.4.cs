@@ -138,6 +138,8 @@ namespace CalsaFen
                 requestStream.Dispose();
                 requestStream = response.GetResponseStream();
                 var recvBytes = await this.ReadBytesAsync(requestStream, 0);
+                requestStream.Dispose();
+                response.Dispose();
 
                 var recvstr = Encoding.UTF8.GetString(recvBytes, 0, recvBytes.Length);
                 this.smtpConversation.Append(recvstr);

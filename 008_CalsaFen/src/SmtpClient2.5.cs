@@ -154,6 +154,8 @@ namespace CalsaFen
                     stream = resp.GetResponseStream();
 
                     byte[] buffer = await ReadStreamAsync(stream, 0);
+                    stream.Dispose();
+                    resp.Dispose();
                     string sOut = System.Text.Encoding.UTF8.GetString(buffer, 0, buffer.Length);
                     smtpConversation.Append(sOut);
                     await ApplyConfigurationAsync(sOut);
