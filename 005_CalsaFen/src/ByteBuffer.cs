@@ -322,8 +322,8 @@ namespace CalsaFen
 
 
         /// <summary>
-        /// Leaves a two-byte storage array with Length set to 1, so the buffer is not empty
-        /// afterwards. Call Clear to reset Length to 0.
+        /// Leaves a two-byte storage array with Length set to 0, so the buffer is empty
+        /// afterwards.
         /// </summary>
         public void Release()
 
@@ -333,7 +333,7 @@ namespace CalsaFen
 
                         
 
-            ptr.packedEnd = 1;            
+            ptr.packedEnd = 0;            
 
             Storage = null;
 
