@@ -82,12 +82,13 @@ namespace CalsaFen
                 string line = Encoding.UTF8.GetString(chunk, 0, chunk.Length);
                 sb.Append(line);
 
-                if (line.Length <= terminator.Length)
+                string received = sb.ToString();
+                if (received.Length <= terminator.Length)
                 {
                     continue;
                 }
 
-                string strEnd = line.Substring(line.Length - terminator.Length);
+                string strEnd = received.Substring(received.Length - terminator.Length);
 
                 if (String.Compare(strEnd, terminator) == 0)
                 {
