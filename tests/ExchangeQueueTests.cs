@@ -12,7 +12,7 @@ using Xunit;
 namespace CalsaFen.Tests
 {
     /// <summary>
-    /// Job 9's Exchange paths, which a raw send reaches without a SmtpMail, against an HTTP peer
+    /// The Exchange paths of a send, which a raw send reaches without a SmtpMail, against an HTTP peer
     /// on this machine that records each request and answers with the given replies; and the
     /// settings header the HTTP queue posts.
     /// </summary>

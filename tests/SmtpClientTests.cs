@@ -14,7 +14,7 @@ using Xunit;
 namespace CalsaFen.Tests
 {
     /// <summary>
-    /// Jobs 10 and 11: the public SmtpClient against the SMTP stand-in (stubs/SmtpStandIn) and, for
+    /// Raw sends and session control: the public SmtpClient against the SMTP stand-in (stubs/SmtpStandIn) and, for
     /// what the stand-in lacks, against a scripted peer. One class, so that the tests, which point
     /// WINRT_TRUSTED_CERTS at each stand-in's certificate, run one after another.
     /// </summary>
