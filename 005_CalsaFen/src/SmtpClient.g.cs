@@ -90,7 +90,7 @@ namespace CalsaFen
                     CancellationTokenSource ChunkTimeout = new CancellationTokenSource();
                     try
                     {
-                        ChunkTimeout.CancelAfter(timeoutMs * 1000);
+                        ChunkTimeout.CancelAfter(timeoutSeconds * 1000);
                         if (cancellationToken == CancellationToken.None)
                         {
                             await RequestStream.WriteAsync(MessageBytes, BytesSent, BlockOffset, ChunkTimeout.Token);
@@ -187,7 +187,7 @@ namespace CalsaFen
                         CancellationTokenSource BccChunkTimeout = new CancellationTokenSource();
                         try
                         {
-                            BccChunkTimeout.CancelAfter(timeoutMs * 1000);
+                            BccChunkTimeout.CancelAfter(timeoutSeconds * 1000);
                             if (cancellationToken == CancellationToken.None)
                             {
                                 await RequestStream.WriteAsync(PropPatchBytes, BytesSent, BlockOffset, BccChunkTimeout.Token);

@@ -13,8 +13,8 @@ namespace CalsaFen
         }
 
         /// <summary>
-        /// Writes the message body in pieces of at most SO_MAX_MSG_SIZE bytes; while connected, the
-        /// final piece also carries the end-of-data terminator.
+        /// Writes the message body in pieces of at most SO_MAX_MSG_SIZE bytes; while isSendingData
+        /// is set, the final piece also carries the end-of-data terminator.
         /// </summary>
         private async Task SendDataChunksAsync(byte[] data)
         {
@@ -32,7 +32,7 @@ namespace CalsaFen
 
                 // True only for the final piece, since remaining never exceeds chunkSize anywhere
                 // else.
-                if (isConnected && remaining <= chunkSize)
+                if (isSendingData && remaining <= chunkSize)
                 {
                     // the last chunk carries the end-of-data marker
                     byte[] terminator = new byte[] { 13, 10, 46, 13, 10 };
@@ -60,13 +60,13 @@ namespace CalsaFen
                     remaining -= chunk.Length;
                 }
 
-                if (isConnected)
+                if (isSendingData)
                 {
-                    // Counts only payload bytes and is capped at portNumber, so Sent never reports
+                    // Counts only payload bytes and is capped at bytesTotal, so Sent never reports
                     // more than Total.
-                    connectAttempts += chunkSize;
-                    if (connectAttempts >= portNumber)
-                        connectAttempts = portNumber;
+                    bytesSent += chunkSize;
+                    if (bytesSent >= bytesTotal)
+                        bytesSent = bytesTotal;
 
                     // Reads the current handlers from the WinRT token table; a null list means
                     // nobody subscribed.
@@ -74,8 +74,8 @@ namespace CalsaFen
                     if (handler != null)
                     {
                         SmtpDataStreamEventArgs e = new SmtpDataStreamEventArgs();
-                        e.Sent = connectAttempts;
-                        e.Total = portNumber;
+                        e.Sent = bytesSent;
+                        e.Total = bytesTotal;
                         handler(this, e);
                     }
                 }

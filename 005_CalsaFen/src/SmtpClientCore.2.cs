@@ -137,12 +137,12 @@ namespace CalsaFen
 
         public int get_Timeout()
         {
-            return timeoutMs;
+            return timeoutSeconds;
         }
 
         public void put_Timeout(int value)
         {
-            timeoutMs = value;
+            timeoutSeconds = value;
         }
 
         /// <summary>
@@ -201,7 +201,7 @@ namespace CalsaFen
             String wCancelstr = "";
             cancellationToken = token;
 
-            greeting = wCancelstr;
+            lastErrorMessage = wCancelstr;
 
             return ResetInternalAsync();
         }

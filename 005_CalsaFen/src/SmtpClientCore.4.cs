@@ -28,9 +28,9 @@ internal sealed partial class SmtpClientCore : ISmtpClientClass
                 throw new Exception("Exchange WebDav does not support this method!");
             }
             currentServer = server.Copy();
-            isConnected = false;
+            isSendingData = false;
             isSslConnection = false;
-            isBusy = false;
+            isStartTlsSupported = false;
             await WriteLineAsync(currentServer.Server, currentServer.Port);
             ConnectionMode connectType = currentServer.ConnectType;
             if (connectType == ConnectionMode.ConnectNormal)
@@ -53,7 +53,7 @@ internal sealed partial class SmtpClientCore : ISmtpClientClass
                 CancellationTokenSource linkedCts = new CancellationTokenSource();
                 try
                 {
-                    linkedCts.CancelAfter(timeoutMs * 1000);
+                    linkedCts.CancelAfter(timeoutSeconds * 1000);
                     if (cancellationToken == CancellationToken.None)
                     {
                         await socket.UpgradeToSslAsync(SocketProtectionLevel.Ssl, new HostName(currentServer.Server)).AsTask(linkedCts.Token);
@@ -80,7 +80,7 @@ internal sealed partial class SmtpClientCore : ISmtpClientClass
                 currentServer.EHLO = true;
                 string rsp = await AuthenticateAsync(currentServer, false);
                 string starttls_greeting = rsp;
-                if (!isBusy && connectType == ConnectionMode.ConnectTryTLS)
+                if (!isStartTlsSupported && connectType == ConnectionMode.ConnectTryTLS)
                 {
                     await AuthenticateWithTokenAsync(currentServer, true, starttls_greeting);
                     return;
@@ -97,7 +97,7 @@ internal sealed partial class SmtpClientCore : ISmtpClientClass
                     {
                         Conversation = smtpConversation.ToString(),
                         Server = currentServer.Copy(),
-                        Command = fromAddress
+                        Command = lastCommand
                     };
                 }
                 EventHandler<StatusEventArgs> socketReaderEventHandler = EventRegistrationTokenTable<EventHandler<StatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref securingTokens).InvocationList;
@@ -108,7 +108,7 @@ internal sealed partial class SmtpClientCore : ISmtpClientClass
                 CancellationTokenSource linkedCts = new CancellationTokenSource();
                 try
                 {
-                    linkedCts.CancelAfter(timeoutMs * 1000);
+                    linkedCts.CancelAfter(timeoutSeconds * 1000);
                     if (cancellationToken == CancellationToken.None)
                     {
                         await socket.UpgradeToSslAsync(SocketProtectionLevel.Ssl, new HostName(currentServer.Server)).AsTask(linkedCts.Token);
@@ -130,7 +130,7 @@ internal sealed partial class SmtpClientCore : ISmtpClientClass
         }
         catch (Exception ex)
         {
-            greeting = ex.Message;
+            lastErrorMessage = ex.Message;
             throw ex;
         }
     }
@@ -154,11 +154,11 @@ internal sealed partial class SmtpClientCore : ISmtpClientClass
         DateTime timeCreated = DateTime.Now;
         long ticks = timeCreated.Ticks;
 
-        string strId = MimeHelper.GenerateMessageId(localID, (ReplyQuoteStyle)localPID, ticks, maxRetries++);
+        string strId = MimeHelper.GenerateMessageId(localID, (ReplyQuoteStyle)localPID, ticks, messageIdCounter++);
 
-        if (maxRetries > 90)
+        if (messageIdCounter > 90)
         {
-            maxRetries = 0;
+            messageIdCounter = 0;
         }
         strId = strId.Substring(1);
 
@@ -202,7 +202,7 @@ internal sealed partial class SmtpClientCore : ISmtpClientClass
         }
 
         smtpConversation.Remove(0, smtpConversation.Length);
-        fromAddress = "";
+        lastCommand = "";
         recipientsFailed.Clear();
         smtpConversation.Append("Resolving server ...\r\n");
         smtpConversation.Append(currentServer.ToConversationString());

@@ -66,7 +66,7 @@ namespace CalsaFen {
                                 if (firstCode.Length == 0) {
                                     firstCode = "500";
                                 }
-                                throw CreateError(firstCode, responseText, owner.fromAddress);
+                                throw CreateError(firstCode, responseText, owner.lastCommand);
                             }
                         }
                         // One reply is expected for MAIL FROM, one per recipient and one for DATA,
@@ -83,11 +83,11 @@ namespace CalsaFen {
                         string line = attachments[index];
                         int pos = line.IndexOf(" ");
                         if (pos == -1) {
-                            throw CreateError("500", responseText, owner.fromAddress);
+                            throw CreateError("500", responseText, owner.lastCommand);
                         }
                         string code = line.Substring(0, pos);
                         if (code.Length == 0) {
-                            throw CreateError("500", responseText, owner.fromAddress);
+                            throw CreateError("500", responseText, owner.lastCommand);
                         }
                         if (index == 0) {
                             if (code[0] == '2') {
@@ -112,7 +112,7 @@ namespace CalsaFen {
                         // The stored failed recipient is a copy carrying the error in InnerTag, so
                         // the caller's recipient object is left unchanged.
                         MailAddress2 failedRecipient = recipient.Copy();
-                        SmtpException error = CreateError(code, line, owner.fromAddress);
+                        SmtpException error = CreateError(code, line, owner.lastCommand);
                         failedRecipient.InnerTag = error;
                         owner.recipientsFailed.Add(failedRecipient);
                         System.EventHandler<RcptErrorEventArgs> handler = System.Runtime.InteropServices.WindowsRuntime.EventRegistrationTokenTable<System.EventHandler<RcptErrorEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref owner.rcptToErrorTokens).InvocationList;
@@ -194,7 +194,7 @@ namespace CalsaFen {
                         SmtpException error = new SmtpException(replyCode, replyMessage);
                         error.Conversation = owner.smtpConversation.ToString();
                         error.Server = owner.currentServer.Copy();
-                        error.Command = owner.fromAddress;
+                        error.Command = owner.lastCommand;
                         throw error;
                     }
                 } catch (System.Exception ex) {
@@ -268,10 +268,10 @@ namespace CalsaFen {
                                 serverUrl = string.Concat("https://", serverUrl);
                             }
                         }
-                        // The conversation log, sender and failed-recipient list are reset so
-                        // errors from this send carry only this send's data.
+                        // The conversation log, last command and failed-recipient list are reset
+                        // so errors from this send carry only this send's data.
                         owner.smtpConversation.Remove(0, owner.smtpConversation.Length);
-                        owner.fromAddress = "";
+                        owner.lastCommand = "";
                         owner.recipientsFailed.Clear();
                         owner.smtpConversation.Append("Resolving server ...\r\n");
                         owner.smtpConversation.Append(owner.currentServer.ToConversationString());
@@ -417,7 +417,7 @@ namespace CalsaFen {
                     int resumeFrom = state;
                     System.Runtime.CompilerServices.TaskAwaiter awaiter = default(System.Runtime.CompilerServices.TaskAwaiter);
                     if (resumeFrom < 0) {
-                        owner.isAuthenticated = false;
+                        owner.isPipeliningSupported = false;
                         string greeting;
                         int greetingState;
                         // EHLO is needed whenever extensions matter: when asked for, when a user
@@ -467,31 +467,31 @@ namespace CalsaFen {
                         replyCode = reply.Code;
                         replyText = reply.Text;
                         if (replyCode[0] != '2') {
-                            throw new SmtpException(replyCode, replyText) { Conversation = owner.smtpConversation.ToString(), Server = owner.currentServer.Copy(), Command = owner.fromAddress };
+                            throw new SmtpException(replyCode, replyText) { Conversation = owner.smtpConversation.ToString(), Server = owner.currentServer.Copy(), Command = owner.lastCommand };
                         }
                         // Extension names are matched on an upper-cased copy so the server's
                         // letter case does not matter.
                         upperReplyText = replyText.ToUpper();
                         if (upperReplyText.IndexOf("STARTTLS") != -1) {
-                            owner.isBusy = true;
+                            owner.isStartTlsSupported = true;
                         } else {
-                            owner.isBusy = false;
+                            owner.isStartTlsSupported = false;
                         }
                         if (upperReplyText.IndexOf("PIPELINING") != -1) {
-                            owner.isAuthenticated = true;
+                            owner.isPipeliningSupported = true;
                         } else {
-                            owner.isAuthenticated = false;
+                            owner.isPipeliningSupported = false;
                         }
                         // DSN is matched only when followed by a line break, so it must end a
                         // reply line; a name that only starts with DSN does not count.
                         if (upperReplyText.IndexOf("DSN\r\n") != -1) {
-                            owner.isQuitSent = true;
+                            owner.isDsnSupported = true;
                         } else {
-                            owner.isQuitSent = false;
+                            owner.isDsnSupported = false;
                             // Without DSN support a requested delivery notification is an error
                             // unless the settings say to ignore it.
                             if (settings.DeliveryNotification != 0 && !settings.IgnoreDeliveryNotificationError) {
-                                throw new SmtpException("500", "No supported DSN marshal found - Server does not support DeliveryNotification!") { Conversation = owner.smtpConversation.ToString(), Server = owner.currentServer.Copy(), Command = owner.fromAddress };
+                                throw new SmtpException("500", "No supported DSN marshal found - Server does not support DeliveryNotification!") { Conversation = owner.smtpConversation.ToString(), Server = owner.currentServer.Copy(), Command = owner.lastCommand };
                             }
                         }
                         // The upper-cased extension list is passed on so authentication can pick

@@ -47,7 +47,7 @@ namespace CalsaFen
 								{
 									Conversation = Client.smtpConversation.ToString(),
 									Server = Client.currentServer.Copy(),
-									Command = Client.fromAddress
+									Command = Client.lastCommand
 								};
 							}
 						}
@@ -201,10 +201,10 @@ namespace CalsaFen
 			{
 				SmtpClientCore owner = Owner;
 				string emptyText = "";
-				// The token and an empty greeting are set before the send starts. A failed send
-				// later replaces the greeting with the error message.
+				// The token and an empty last error message are set before the send starts. A
+				// failed send later replaces lastErrorMessage with the error message.
 				Owner.cancellationToken = cancellationToken;
-				owner.greeting = emptyText;
+				owner.lastErrorMessage = emptyText;
 				return Owner.SendMessageInternalAsync(Request);
 			}
 		}
@@ -256,10 +256,10 @@ namespace CalsaFen
 								parts[5] = Convert.ToChar(1);
 								Text = string.Concat(parts);
 								Bytes = Encoding.UTF8.GetBytes(Text);
-								// fromAddress holds the last command sent, and any error thrown
-								// later reports it as Command.
-								Client.fromAddress = string.Format("AUTH XOAUTH2 {0}\r\n", new object[] { Convert.ToBase64String(Bytes) });
-								awaiter = Client.SendTextAsync(Client.fromAddress).GetAwaiter();
+								// The command is kept in lastCommand, and any error thrown later
+								// reports it as Command.
+								Client.lastCommand = string.Format("AUTH XOAUTH2 {0}\r\n", new object[] { Convert.ToBase64String(Bytes) });
+								awaiter = Client.SendTextAsync(Client.lastCommand).GetAwaiter();
 								VoidAwaiter = awaiter;
 								if (!awaiter.IsCompleted)
 								{
@@ -335,7 +335,7 @@ namespace CalsaFen
 								Error = new SmtpException(ResponseCode, ResponseText);
 								Error.Conversation = Client.smtpConversation.ToString();
 								Error.Server = Client.currentServer.Copy();
-								Error.Command = Client.fromAddress;
+								Error.Command = Client.lastCommand;
 								throw Error;
 						}
 					}
@@ -387,9 +387,9 @@ namespace CalsaFen
 						{
 							default:
 								// Command for errors in the user-name step stays "AUTH LOGIN",
-								// because the user-name line is not stored in fromAddress.
-								Client.fromAddress = "AUTH LOGIN\r\n";
-								awaiter = Client.SendTextAsync(Client.fromAddress).GetAwaiter();
+								// because the user-name line is not stored in lastCommand.
+								Client.lastCommand = "AUTH LOGIN\r\n";
+								awaiter = Client.SendTextAsync(Client.lastCommand).GetAwaiter();
 								VoidAwaiter = awaiter;
 								if (!awaiter.IsCompleted)
 								{
@@ -430,7 +430,7 @@ namespace CalsaFen
 									{
 										Conversation = Client.smtpConversation.ToString(),
 										Server = Client.currentServer.Copy(),
-										Command = Client.fromAddress
+										Command = Client.lastCommand
 									};
 								}
 								// User and password are encoded as UTF-8 bytes and then Base64
@@ -474,11 +474,11 @@ namespace CalsaFen
 									{
 										Conversation = Client.smtpConversation.ToString(),
 										Server = Client.currentServer.Copy(),
-										Command = Client.fromAddress
+										Command = Client.lastCommand
 									};
 								}
-								Client.fromAddress = string.Format("{0}\r\n", new object[] { Convert.ToBase64String(PasswordBytes) });
-								awaiter = Client.SendTextAsync(Client.fromAddress).GetAwaiter();
+								Client.lastCommand = string.Format("{0}\r\n", new object[] { Convert.ToBase64String(PasswordBytes) });
+								awaiter = Client.SendTextAsync(Client.lastCommand).GetAwaiter();
 								VoidAwaiter = awaiter;
 								if (!awaiter.IsCompleted)
 								{
@@ -518,7 +518,7 @@ namespace CalsaFen
 								SmtpException error = new SmtpException(ResponseCode, ResponseText);
 								error.Conversation = Client.smtpConversation.ToString();
 								error.Server = Client.currentServer.Copy();
-								error.Command = Client.fromAddress;
+								error.Command = Client.lastCommand;
 								throw error;
 						}
 					}
@@ -742,9 +742,9 @@ namespace CalsaFen
 					}
 					catch (Exception ex)
 					{
-						// The failure text is stored in greeting before the exception is passed on
+						// The failure text is stored in lastErrorMessage before the exception is passed on
 						// to the task.
-						Client.greeting = ex.Message;
+						Client.lastErrorMessage = ex.Message;
 						throw ex;
 					}
 				}

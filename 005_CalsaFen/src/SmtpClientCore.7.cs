@@ -26,12 +26,12 @@ namespace CalsaFen {
                 try {
                     TaskAwaiter sendAwaiter = new TaskAwaiter();
                     TaskAwaiter<SmtpResponse> readAwaiter = new TaskAwaiter<SmtpResponse>();
-                    // On the first entry the state is negative. The command goes into fromAddress
+                    // On the first entry the state is negative. The command goes into lastCommand
                     // so that a SmtpException can report the last client line the server
                     // saw.
                     if (state < 0) {
-                        this.Client.fromAddress = "AUTH CRAM-MD5\r\n";
-                        sendAwaiter = global::System.WindowsRuntimeSystemExtensions.GetAwaiter(this.Client.SendTextAsync(this.Client.fromAddress));
+                        this.Client.lastCommand = "AUTH CRAM-MD5\r\n";
+                        sendAwaiter = global::System.WindowsRuntimeSystemExtensions.GetAwaiter(this.Client.SendTextAsync(this.Client.lastCommand));
                         if (!sendAwaiter.IsCompleted) {
                             this.State = 0;
                             this.VoidAwaiter = sendAwaiter;
@@ -74,7 +74,7 @@ namespace CalsaFen {
                             throw new global::CalsaFen.SmtpException(this.ReplyCode, this.ReplyText) {
                                 Conversation = this.Client.smtpConversation.ToString(),
                                 Server = this.Client.currentServer.Copy(),
-                                Command = this.Client.fromAddress
+                                Command = this.Client.lastCommand
                             };
                         }
                         // The challenge is taken as everything after the first space in the reply
@@ -84,7 +84,7 @@ namespace CalsaFen {
                             throw new global::CalsaFen.SmtpException(this.ReplyCode, this.ReplyText) {
                                 Conversation = this.Client.smtpConversation.ToString(),
                                 Server = this.Client.currentServer.Copy(),
-                                Command = this.Client.fromAddress
+                                Command = this.Client.lastCommand
                             };
                         }
                         // Only spaces, CR and LF are trimmed before decoding. Any other stray
@@ -108,8 +108,8 @@ namespace CalsaFen {
                         // then Base64 encoded, with a CRLF ending.
                         this.Credentials = global::System.String.Format("{0} {1}", this.UserAddress, this.DigestHex.ToString());
                         this.CredentialBytes = global::System.Text.Encoding.UTF8.GetBytes(this.Credentials);
-                        this.Client.fromAddress = global::System.String.Format("{0}\r\n", global::System.Convert.ToBase64String(this.CredentialBytes));
-                        sendAwaiter = global::System.WindowsRuntimeSystemExtensions.GetAwaiter(this.Client.SendTextAsync(this.Client.fromAddress));
+                        this.Client.lastCommand = global::System.String.Format("{0}\r\n", global::System.Convert.ToBase64String(this.CredentialBytes));
+                        sendAwaiter = global::System.WindowsRuntimeSystemExtensions.GetAwaiter(this.Client.SendTextAsync(this.Client.lastCommand));
                         if (!sendAwaiter.IsCompleted) {
                             this.State = 2;
                             this.VoidAwaiter = sendAwaiter;
@@ -146,7 +146,7 @@ namespace CalsaFen {
                     // the challenge reply.
                     if (this.ReplyCode[0] != '3' && this.ReplyCode[0] != '2') {
                         throw new global::CalsaFen.SmtpException(this.ReplyCode, this.ReplyText) {
-                            Conversation = this.Client.smtpConversation.ToString(), Server = this.Client.currentServer.Copy(), Command = this.Client.fromAddress
+                            Conversation = this.Client.smtpConversation.ToString(), Server = this.Client.currentServer.Copy(), Command = this.Client.lastCommand
                         };
                     }
                 }
@@ -194,10 +194,10 @@ namespace CalsaFen {
                     TaskAwaiter sendAwaiter = new TaskAwaiter();
                     TaskAwaiter<SmtpResponse> readAwaiter = new TaskAwaiter<SmtpResponse>();
                     if (state < 0) {
-                        // The command is kept in fromAddress so that a later exception can name
+                        // The command is kept in lastCommand so that a later exception can name
                         // the last client command.
-                        this.Owner.fromAddress = "AUTH PLAIN\r\n";
-                        sendAwaiter = global::System.WindowsRuntimeSystemExtensions.GetAwaiter(this.Owner.SendTextAsync(this.Owner.fromAddress));
+                        this.Owner.lastCommand = "AUTH PLAIN\r\n";
+                        sendAwaiter = global::System.WindowsRuntimeSystemExtensions.GetAwaiter(this.Owner.SendTextAsync(this.Owner.lastCommand));
                         if (!sendAwaiter.IsCompleted) {
                             this.State = 0;
                             this.commandAwaiter = sendAwaiter;
@@ -237,7 +237,7 @@ namespace CalsaFen {
                         // other leading digit stops the exchange with a SmtpException.
                         if (this.ReplyCode[0] != '3' && this.ReplyCode[0] != '2') {
                             throw new global::CalsaFen.SmtpException(this.ReplyCode, this.ReplyText) {
-                                Conversation = this.Owner.smtpConversation.ToString(), Server = this.Owner.currentServer.Copy(), Command = this.Owner.fromAddress
+                                Conversation = this.Owner.smtpConversation.ToString(), Server = this.Owner.currentServer.Copy(), Command = this.Owner.lastCommand
                             };
                         }
                         this.UserNameBytes = global::System.Text.Encoding.UTF8.GetBytes(this.UserName);
@@ -256,8 +256,8 @@ namespace CalsaFen {
                         global::System.Buffer.BlockCopy(this.PasswordBytes, 0, this.AuthBlob, 1 + (this.UserNameBytes.Length + 1), this.PasswordBytes.Length);
                         // The whole blob is sent as one Base64 line ending in CRLF.
                         this.AuthBase64 = global::System.Convert.ToBase64String(this.AuthBlob);
-                        this.Owner.fromAddress = global::System.String.Format("{0}\r\n", this.AuthBase64);
-                        sendAwaiter = global::System.WindowsRuntimeSystemExtensions.GetAwaiter(this.Owner.SendTextAsync(this.Owner.fromAddress));
+                        this.Owner.lastCommand = global::System.String.Format("{0}\r\n", this.AuthBase64);
+                        sendAwaiter = global::System.WindowsRuntimeSystemExtensions.GetAwaiter(this.Owner.SendTextAsync(this.Owner.lastCommand));
                         if (!sendAwaiter.IsCompleted) {
                             this.State = 2;
                             this.commandAwaiter = sendAwaiter;
@@ -295,7 +295,7 @@ namespace CalsaFen {
                     // that was sent.
                     if (this.ReplyCode[0] != '3' && this.ReplyCode[0] != '2') {
                         throw new global::CalsaFen.SmtpException(this.ReplyCode, this.ReplyText) {
-                            Conversation = this.Owner.smtpConversation.ToString(), Server = this.Owner.currentServer.Copy(), Command = this.Owner.fromAddress
+                            Conversation = this.Owner.smtpConversation.ToString(), Server = this.Owner.currentServer.Copy(), Command = this.Owner.lastCommand
                         };
                     }
                 }
@@ -338,8 +338,8 @@ namespace CalsaFen {
                         TaskAwaiter sendAwaiter = new TaskAwaiter();
                         TaskAwaiter<SmtpResponse> readAwaiter = new TaskAwaiter<SmtpResponse>();
                         if (state < 0) {
-                            this.Owner.fromAddress = "RSET\r\n";
-                            sendAwaiter = global::System.WindowsRuntimeSystemExtensions.GetAwaiter(this.Owner.SendTextAsync(this.Owner.fromAddress));
+                            this.Owner.lastCommand = "RSET\r\n";
+                            sendAwaiter = global::System.WindowsRuntimeSystemExtensions.GetAwaiter(this.Owner.SendTextAsync(this.Owner.lastCommand));
                             if (!sendAwaiter.IsCompleted) {
                                 this.State = 0;
                                 this.commandAwaiter = sendAwaiter;
@@ -378,15 +378,15 @@ namespace CalsaFen {
                         // RSET is treated as a failure.
                         if (this.ReplyCode[0] != '2') {
                             throw new global::CalsaFen.SmtpException(this.ReplyCode, this.ReplyText) {
-                                Conversation = this.Owner.smtpConversation.ToString(), Server = this.Owner.currentServer.Copy(), Command = this.Owner.fromAddress
+                                Conversation = this.Owner.smtpConversation.ToString(), Server = this.Owner.currentServer.Copy(), Command = this.Owner.lastCommand
                             };
                         }
                     }
                     catch (global::System.Exception error) {
-                        // The failure message is stored in greeting before the exception is
-                        // rethrown. Callers reading greeting afterwards therefore see why the
-                        // reset failed.
-                        this.Owner.greeting = error.Message;
+                        // The failure message is stored in lastErrorMessage before the exception
+                        // is rethrown. Callers reading LastErrorMessage afterwards therefore see
+                        // why the reset failed.
+                        this.Owner.lastErrorMessage = error.Message;
                         throw error;
                     }
                 }
@@ -438,7 +438,7 @@ namespace CalsaFen {
                         }
                         // The command is stored only on the first entry. Resumes at state 0 or 1
                         // skip this block so that listeners are not notified twice.
-                        this.Owner.fromAddress = "Quit\r\n";
+                        this.Owner.lastCommand = "Quit\r\n";
                     }
                     // Send and read errors during Quit are swallowed, because the connection is
                     // closed next in any case.
@@ -446,7 +446,7 @@ namespace CalsaFen {
                         TaskAwaiter sendAwaiter = new TaskAwaiter();
                         TaskAwaiter<SmtpResponse> readAwaiter = new TaskAwaiter<SmtpResponse>();
                         if (state < 0) {
-                            sendAwaiter = global::System.WindowsRuntimeSystemExtensions.GetAwaiter(this.Owner.SendTextAsync(this.Owner.fromAddress));
+                            sendAwaiter = global::System.WindowsRuntimeSystemExtensions.GetAwaiter(this.Owner.SendTextAsync(this.Owner.lastCommand));
                             if (!sendAwaiter.IsCompleted) {
                                 this.State = 0;
                                 this.commandAwaiter = sendAwaiter;
@@ -506,12 +506,12 @@ namespace CalsaFen {
             public MailMessageImpl Callback;
 
             /// <summary>
-            /// greeting is cleared and the token is stored before the recipient test starts. This
-            /// way the test sees this call's token, and no message left over from an earlier
-            /// session remains.
+            /// lastErrorMessage is cleared and the token is stored before the recipient test
+            /// starts. This way the test sees this call's token, and no message left over from an
+            /// earlier session remains.
             /// </summary>
             public Task ConnectAsync3(CancellationToken cancellationToken) {
-                this.Owner.greeting = "";
+                this.Owner.lastErrorMessage = "";
                 this.Owner.cancellationToken = cancellationToken;
                 return this.Owner.TestRecipientsWithServerAsync(this.Request, this.Callback);
             }

@@ -19,12 +19,12 @@ namespace CalsaFen
             public AddressCollection2 Recipients;
 
             /// <summary>
-            /// The greeting is cleared and the token stored on the owner before the send starts, so
-            /// the send reads the token for this run and not one left by an earlier run.
+            /// The last error message is cleared and the token stored on the owner before the send
+            /// starts, so the send reads the token for this run and not one left by an earlier run.
             /// </summary>
             public Task RunSend(CancellationToken cancellationToken)
             {
-                Owner.greeting = "";
+                Owner.lastErrorMessage = "";
                 Owner.cancellationToken = cancellationToken;
                 return Owner.SendRawMailInternalAsync(Settings, Data, From, Recipients);
             }
@@ -41,12 +41,12 @@ namespace CalsaFen
             public MailMessageImpl Message;
 
             /// <summary>
-            /// As in RunSend, the shared greeting and token are reset on the owner before the send
-            /// starts.
+            /// As in RunSend, the shared last error message and token are reset on the owner before
+            /// the send starts.
             /// </summary>
             public Task ExecuteAsync(CancellationToken cancellationToken)
             {
-                Owner.greeting = "";
+                Owner.lastErrorMessage = "";
                 Owner.cancellationToken = cancellationToken;
                 return Owner.SendMailWithServerAsync(Settings, Message);
             }
@@ -73,14 +73,14 @@ namespace CalsaFen
             }
             catch (Exception ex)
             {
-                greeting = ex.Message;
+                lastErrorMessage = ex.Message;
                 throw;
             }
         }
 
         /// <summary>
         /// Opens its own session, sends MAIL FROM and RCPT TO with no data, then quits. Any failure
-        /// stores its message in the greeting and is rethrown.
+        /// stores its message in lastErrorMessage and is rethrown.
         /// </summary>
         private async Task TestRecipientsWithServerAsync(SmtpServer2 server, MailMessageImpl mail)
         {
@@ -114,7 +114,7 @@ namespace CalsaFen
             }
             catch (Exception ex)
             {
-                greeting = ex.Message;
+                lastErrorMessage = ex.Message;
                 throw;
             }
         }
@@ -155,7 +155,7 @@ namespace CalsaFen
             }
             catch (Exception ex)
             {
-                greeting = ex.Message;
+                lastErrorMessage = ex.Message;
                 // With no log file name, or an empty one, the error is rethrown at once. Otherwise
                 // it is first passed to ConnectAsync2 and then thrown.
                 if (logFileName == null)
@@ -230,11 +230,11 @@ namespace CalsaFen
             }
 
             // MAIL FROM:
-            fromAddress = string.Format("MAIL FROM:{0}\r\n", mailFrom);
-            await SendTextAsync(fromAddress);
-            // When the session is authenticated and the server pipelines, replies are not read per
-            // command. Otherwise the MAIL FROM reply must be 2xx.
-            if (!isAuthenticated || !currentServer.PIPELINING)
+            lastCommand = string.Format("MAIL FROM:{0}\r\n", mailFrom);
+            await SendTextAsync(lastCommand);
+            // When the server advertised PIPELINING and the settings enable PIPELINING, replies are
+            // not read per command. Otherwise the MAIL FROM reply must be 2xx.
+            if (!isPipeliningSupported || !currentServer.PIPELINING)
             {
                 reply = await ReadResponseAsync();
                 replyCode = reply.Code;
@@ -246,15 +246,15 @@ namespace CalsaFen
                     {
                         Conversation = smtpConversation.ToString(),
                         Server = currentServer.Copy(),
-                        Command = fromAddress
+                        Command = lastCommand
                     };
                 }
             }
 
             DsnNotifyOptions notification = currentServer.DeliveryNotification;
             // This drops the NOTIFY parameters when IgnoreDeliveryNotificationError is set and
-            // isQuitSent is false.
-            if (!isQuitSent && currentServer.IgnoreDeliveryNotificationError)
+            // isDsnSupported is false.
+            if (!isDsnSupported && currentServer.IgnoreDeliveryNotificationError)
             {
                 notification = DsnNotifyOptions.None;
             }
@@ -264,7 +264,7 @@ namespace CalsaFen
             {
                 MailAddress2 recipient = recipients[index];
                 // RCPT TO:
-                fromAddress = recipient.ToRcptToString();
+                lastCommand = recipient.ToRcptToString();
                 // NOTIFY and ORCPT are added only for recipients with no Additional text.
                 // Otherwise the recipient's own RCPT TO string is sent unchanged.
                 if (recipient.Additional.Length == 0 && notification != 0)
@@ -300,14 +300,14 @@ namespace CalsaFen
                     }
                     if (notify.Length > 0)
                     {
-                        fromAddress = string.Format("RCPT TO:<{0}> {1} ORCPT=rfc822;{2}\r\n", recipient.Address, notify, recipient.Address);
+                        lastCommand = string.Format("RCPT TO:<{0}> {1} ORCPT=rfc822;{2}\r\n", recipient.Address, notify, recipient.Address);
                     }
                 }
 
-                await SendTextAsync(fromAddress);
+                await SendTextAsync(lastCommand);
                 // When pipelining, every RCPT is sent without reading its reply, so rejections and
                 // acceptedCount are not tracked here.
-                if (isAuthenticated && currentServer.PIPELINING)
+                if (isPipeliningSupported && currentServer.PIPELINING)
                 {
                     continue;
                 }
@@ -323,7 +323,7 @@ namespace CalsaFen
                     SmtpException rcptError = new SmtpException(replyCode, replyText);
                     rcptError.Conversation = smtpConversation.ToString();
                     rcptError.Server = currentServer.Copy();
-                    rcptError.Command = fromAddress;
+                    rcptError.Command = lastCommand;
                     failedRecipient.InnerTag = rcptError;
                     recipientsFailed.Add(failedRecipient);
 
@@ -358,7 +358,7 @@ namespace CalsaFen
 
             // If no recipient was accepted, the send fails with the last RCPT reply. This check
             // exists only without pipelining, because acceptedCount is only counted then.
-            if (!isAuthenticated || !currentServer.PIPELINING)
+            if (!isPipeliningSupported || !currentServer.PIPELINING)
             {
                 if (acceptedCount == 0)
                 {
@@ -366,7 +366,7 @@ namespace CalsaFen
                     {
                         Conversation = smtpConversation.ToString(),
                         Server = currentServer.Copy(),
-                        Command = fromAddress
+                        Command = lastCommand
                     };
                 }
             }
@@ -378,11 +378,11 @@ namespace CalsaFen
             }
 
             // DATA
-            fromAddress = "DATA\r\n";
-            await SendTextAsync(fromAddress);
+            lastCommand = "DATA\r\n";
+            await SendTextAsync(lastCommand);
             // When pipelining, the body is sent through SendBodyAsync without waiting for the DATA
             // reply.
-            if (isAuthenticated && currentServer.PIPELINING)
+            if (isPipeliningSupported && currentServer.PIPELINING)
             {
                 await SendBodyAsync(from, recipients);
             }
@@ -398,23 +398,23 @@ namespace CalsaFen
                     {
                         Conversation = smtpConversation.ToString(),
                         Server = currentServer.Copy(),
-                        Command = fromAddress
+                        Command = lastCommand
                     };
                 }
             }
 
-            // isConnected stays true only while the raw bytes are being written, and portNumber is
-            // set to the byte count.
-            isConnected = true;
-            connectAttempts = 0;
-            portNumber = data.Length;
+            // isSendingData stays true only while the raw bytes are being written; bytesSent starts
+            // at 0 and bytesTotal is set to the byte count.
+            isSendingData = true;
+            bytesSent = 0;
+            bytesTotal = data.Length;
             // The body is logged as its size only. For example, 1024 bytes are logged as "[Data
             // Stream: 1024]".
-            fromAddress = string.Format("[Data Stream: {0}]\r\n", data.Length);
-            smtpConversation.Append(fromAddress);
-            await ConnectAsync2(fromAddress);
+            lastCommand = string.Format("[Data Stream: {0}]\r\n", data.Length);
+            smtpConversation.Append(lastCommand);
+            await ConnectAsync2(lastCommand);
             await SendRawAsync(data);
-            isConnected = false;
+            isSendingData = false;
 
             // The reply after the data ends the transaction, and a 2xx or 3xx code counts as
             // accepted.
@@ -427,7 +427,7 @@ namespace CalsaFen
                 {
                     Conversation = smtpConversation.ToString(),
                     Server = currentServer.Copy(),
-                    Command = fromAddress
+                    Command = lastCommand
                 };
             }
         }

@@ -14,14 +14,14 @@ namespace CalsaFen
     internal sealed partial class SmtpClientCore
     {
         /// <summary>
-        /// Resets the log, sender and failed-recipient list before each attempt, so the
+        /// Resets the log, last command and failed-recipient list before each attempt, so the
         /// conversation log only ever covers the current connection.
         /// </summary>
         private async Task ConnectAsync(string host, int port)
         {
             Close();
             smtpConversation.Remove(0, smtpConversation.Length);
-            fromAddress = "";
+            lastCommand = "";
             recipientsFailed.Clear();
             smtpConversation.Append("Resolving server ...\r\n");
             smtpConversation.Append(currentServer.ToConversationString());
@@ -52,9 +52,9 @@ namespace CalsaFen
                 smtpConversation.Append(hostPortText);
                 await ConnectAsync2(hostPortText);
 
-                // timeoutMs is multiplied by 1000 before CancelAfter, so it holds seconds in spite
-                // of its name; 30 gives a 30000 ms limit.
-                timeoutSource.CancelAfter(timeoutMs * 1000);
+                // timeoutSeconds is multiplied by 1000 before CancelAfter; 30 gives a 30000 ms
+                // limit.
+                timeoutSource.CancelAfter(timeoutSeconds * 1000);
                 HostName remoteHost = new HostName(host);
                 if (cancellationToken == CancellationToken.None)
                 {
@@ -115,7 +115,7 @@ namespace CalsaFen
             uint bytesWritten = 0;
             try
             {
-                timeoutSource.CancelAfter(timeoutMs * 1000);
+                timeoutSource.CancelAfter(timeoutSeconds * 1000);
                 if (cancellationToken == CancellationToken.None)
                 {
                     bytesWritten = await socket.OutputStream.WriteAsync(writer.DetachBuffer()).AsTask(timeoutSource.Token);
@@ -140,9 +140,9 @@ namespace CalsaFen
                 throw new Exception("An existing connection was forcibly closed by the remote host. (Exception from HRESULT: 0x80072746)");
             }
 
-            // The conversation log and ConnectAsync2 get outgoing text only while isConnected is
-            // false; once it is set, writes are no longer recorded.
-            if (isConnected)
+            // The conversation log and ConnectAsync2 get outgoing text only while isSendingData is
+            // false; while it is set (the message body), writes are not recorded.
+            if (isSendingData)
             {
                 return;
             }
@@ -167,7 +167,7 @@ namespace CalsaFen
             CancellationTokenSource timeoutSource = new CancellationTokenSource();
             try
             {
-                timeoutSource.CancelAfter(timeoutMs * 1000);
+                timeoutSource.CancelAfter(timeoutSeconds * 1000);
                 if (cancellationToken == CancellationToken.None)
                 {
                     byteCount = await reader.LoadAsync(8192u).AsTask(timeoutSource.Token);

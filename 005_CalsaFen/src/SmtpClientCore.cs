@@ -140,17 +140,17 @@ namespace CalsaFen
         }
 
         private StreamSocket socket;
-        private int connectAttempts;
-        private int portNumber;
-        private int maxRetries;
-        private int timeoutMs = 60;
+        private int bytesSent;
+        private int bytesTotal;
+        private int messageIdCounter;
+        private int timeoutSeconds = 60;
         /// <summary>
         /// Accumulates the exchange with the server, and SmtpConversation returns it as a single
         /// string.
         /// </summary>
         private StringBuilder smtpConversation = new StringBuilder();
         private String logFileName = "";
-        private String greeting = "";
+        private String lastErrorMessage = "";
         private bool saveCopy = true;
 
         CancellationToken cancellationToken = CancellationToken.None;
@@ -161,12 +161,12 @@ namespace CalsaFen
         byte[] mailBytes = new byte[0];
 
         private bool isSslConnection = false;
-        private bool isAuthenticated;
-        private bool isQuitSent;
-        private bool isBusy;
-        private bool isConnected;
+        private bool isPipeliningSupported;
+        private bool isDsnSupported;
+        private bool isStartTlsSupported;
+        private bool isSendingData;
 
-        private String fromAddress = "";
+        private String lastCommand = "";
 
         private SmtpServer2 currentServer;
 
@@ -204,7 +204,7 @@ namespace CalsaFen
             [MethodImpl(MethodImplOptions.Synchronized)]
             get
             {
-                return greeting;
+                return lastErrorMessage;
             }
         }
 

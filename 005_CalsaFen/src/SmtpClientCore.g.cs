@@ -67,7 +67,7 @@ namespace CalsaFen
 
                     try
                     {
-                        cts0.CancelAfter(this.timeoutMs * 1000);
+                        cts0.CancelAfter(this.timeoutSeconds * 1000);
                         if (this.cancellationToken == global::System.Threading.CancellationToken.None)
                         {
                             t = myPostStream.WriteAsync(postData, sent, size, cts0.Token);
@@ -146,7 +146,7 @@ namespace CalsaFen
                 Task t;
                 try
                 {
-                    cts0.CancelAfter(this.timeoutMs * 1000);
+                    cts0.CancelAfter(this.timeoutSeconds * 1000);
                     if (this.cancellationToken == global::System.Threading.CancellationToken.None)
                     {
                         t = stm.ReadAsync(m_RecvBuffer, iRecvLen, SO_MAX_MSG_SIZE, cts0.Token);
@@ -222,9 +222,9 @@ namespace CalsaFen
             requestdata.Append(string.Format(@"</QueueRequest></EARequestBody>"));
             string soapxml = requestdata.ToString();
             postData = System.Text.Encoding.UTF8.GetBytes(soapxml);
-            this.isConnected = true;
+            this.isSendingData = true;
             string recvData = await this.SendDataAsync(querierUrl, username, password, postData);
-            this.isConnected = false;
+            this.isSendingData = false;
 
             // Get response code and detail error message
             Windows.Data.Xml.Dom.XmlDocument xDoc = new Windows.Data.Xml.Dom.XmlDocument();
