@@ -47,7 +47,7 @@ namespace CalsaFen
         }
 
         /// <summary>Reads the greeting (or any reply) and requires 2xx.</summary>
-        private Task FlushAsync()
+        private Task ReadGreetingAsync()
         {
             CloseStateMachine stateMachine = new CloseStateMachine();
             stateMachine.owner = this;
@@ -71,7 +71,7 @@ namespace CalsaFen
         }
 
         /// <summary>Picks the AUTH mechanism from the EHLO reply and signs in.</summary>
-        private Task<string> AuthenticateWithTokenAsync(SmtpServer2 server, bool authEnabled, string greeting)
+        private Task<string> SignInAsync(SmtpServer2 server, bool authEnabled, string greeting)
         {
             AuthenticateStateMachine2 stateMachine = new AuthenticateStateMachine2();
             stateMachine.Client = this;
@@ -85,7 +85,7 @@ namespace CalsaFen
         }
 
         /// <summary>AUTH LOGIN.</summary>
-        private Task SendLineAsync(string user, string password)
+        private Task AuthLoginAsync(string user, string password)
         {
             LoginStateMachine stateMachine = new LoginStateMachine();
             stateMachine.Client = this;
@@ -98,7 +98,7 @@ namespace CalsaFen
         }
 
         /// <summary>AUTH PLAIN.</summary>
-        private Task AuthenticateAsync(string user, string password, object unused1, object unused2)
+        private Task AuthPlainAsync(string user, string password, object unused1, object unused2)
         {
             AuthenticateState stateMachine = new AuthenticateState();
             stateMachine.Owner = this;
@@ -111,7 +111,7 @@ namespace CalsaFen
         }
 
         /// <summary>AUTH CRAM-MD5; the password is the HMAC key.</summary>
-        private Task LoginAsync(string user, string password, object unused)
+        private Task AuthCramMd5Async(string user, string password, object unused)
         {
             CramMd5Auth stateMachine = new CramMd5Auth();
             stateMachine.Client = this;
@@ -124,7 +124,7 @@ namespace CalsaFen
         }
 
         /// <summary>AUTH XOAUTH2; the password is the access token.</summary>
-        private Task SendCommandAsync(string user, string accessToken, object unused1, object unused2, object unused3)
+        private Task AuthXOAuth2Async(string user, string accessToken, object unused1, object unused2, object unused3)
         {
             OAuthLoginStateMachine stateMachine = new OAuthLoginStateMachine();
             stateMachine.Client = this;
@@ -137,7 +137,7 @@ namespace CalsaFen
         }
 
         /// <summary>Reads the pipelined replies to MAIL FROM, the RCPT TOs and DATA.</summary>
-        private Task SendBodyAsync(MailAddress2 from, AddressCollection2 recipients)
+        private Task ReadPipelinedRepliesAsync(MailAddress2 from, AddressCollection2 recipients)
         {
             BatchStateMachine stateMachine = new BatchStateMachine();
             stateMachine.owner = this;

@@ -196,7 +196,7 @@ namespace CalsaFen
 
         #region IServerConnection Members
 
-        private Task InitializeAsync(CancellationToken token)
+        private Task ResetCoreAsync(CancellationToken token)
         {
             String wCancelstr = "";
             cancellationToken = token;
@@ -206,7 +206,7 @@ namespace CalsaFen
             return ResetInternalAsync();
         }
 
-        private Task ConnectCoreAsync(CancellationToken token)
+        private Task QuitCoreAsync(CancellationToken token)
         {
             cancellationToken = CancellationToken.None;
             return QuitInternalAsync();

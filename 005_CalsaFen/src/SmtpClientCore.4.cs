@@ -35,7 +35,7 @@ internal sealed partial class SmtpClientCore : ISmtpClientClass
             ConnectionMode connectType = currentServer.ConnectType;
             if (connectType == ConnectionMode.ConnectNormal)
             {
-                await FlushAsync();
+                await ReadGreetingAsync();
                 await AuthenticateAsync(currentServer, true);
                 return;
             }
@@ -70,19 +70,19 @@ internal sealed partial class SmtpClientCore : ISmtpClientClass
                     else throw new Exception("Operation was cancelled!");
                 }
                 isSslConnection = true;
-                await FlushAsync();
+                await ReadGreetingAsync();
                 await AuthenticateAsync(currentServer, true);
                 return;
             }
             if (connectType == ConnectionMode.ConnectSTARTTLS || connectType == ConnectionMode.ConnectTryTLS)
             {
-                await FlushAsync();
+                await ReadGreetingAsync();
                 currentServer.EHLO = true;
                 string rsp = await AuthenticateAsync(currentServer, false);
                 string starttls_greeting = rsp;
                 if (!isStartTlsSupported && connectType == ConnectionMode.ConnectTryTLS)
                 {
-                    await AuthenticateWithTokenAsync(currentServer, true, starttls_greeting);
+                    await SignInAsync(currentServer, true, starttls_greeting);
                     return;
                 }
                 string extcap = "";

@@ -496,7 +496,7 @@ namespace CalsaFen {
                         }
                         // The upper-cased extension list is passed on so authentication can pick
                         // from the mechanisms the server advertised.
-                        authAwaiter = owner.AuthenticateWithTokenAsync(settings, isSecure, upperReplyText).GetAwaiter();
+                        authAwaiter = owner.SignInAsync(settings, isSecure, upperReplyText).GetAwaiter();
                         if (!authAwaiter.IsCompleted) {
                             state = 3;
                             stringAwaiter = authAwaiter;

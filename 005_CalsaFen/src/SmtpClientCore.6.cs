@@ -123,15 +123,15 @@ namespace CalsaFen
 						switch (AuthType)
 						{
 							case AuthMethod.AuthLogin:
-								awaiter = Client.SendLineAsync(UserName, Password).GetAwaiter();
+								awaiter = Client.AuthLoginAsync(UserName, Password).GetAwaiter();
 								nextState = 0;
 								break;
 							case AuthMethod.AuthCRAM5:
-								awaiter = Client.LoginAsync(UserName, Password, null).GetAwaiter();
+								awaiter = Client.AuthCramMd5Async(UserName, Password, null).GetAwaiter();
 								nextState = 1;
 								break;
 							case AuthMethod.AuthPlain:
-								awaiter = Client.AuthenticateAsync(UserName, Password, null, null).GetAwaiter();
+								awaiter = Client.AuthPlainAsync(UserName, Password, null, null).GetAwaiter();
 								nextState = 2;
 								break;
 							case AuthMethod.AuthNTLM:
@@ -139,7 +139,7 @@ namespace CalsaFen
 							case AuthMethod.AuthMSN:
 								throw new SmtpException("500", "No supported authentication marshal found - MSN!");
 							case AuthMethod.XOAUTH2:
-								awaiter = Client.SendCommandAsync(UserName, Password, null, null, null).GetAwaiter();
+								awaiter = Client.AuthXOAuth2Async(UserName, Password, null, null, null).GetAwaiter();
 								nextState = 3;
 								break;
 						}

@@ -380,11 +380,11 @@ namespace CalsaFen
             // DATA
             lastCommand = "DATA\r\n";
             await SendTextAsync(lastCommand);
-            // When pipelining, the body is sent through SendBodyAsync without waiting for the DATA
-            // reply.
+            // When pipelining, the replies to MAIL FROM, the RCPT TOs and DATA are read together by
+            // ReadPipelinedRepliesAsync; the body is sent below.
             if (isPipeliningSupported && currentServer.PIPELINING)
             {
-                await SendBodyAsync(from, recipients);
+                await ReadPipelinedRepliesAsync(from, recipients);
             }
             else
             {

@@ -410,12 +410,12 @@ namespace CalsaFen
         {
             // AsyncInfo.Run adapts the Task to IAsyncAction for Windows Runtime callers. The
             // cancellation token is passed on here.
-            return AsyncInfo.Run(token => InitializeAsync(token));
+            return AsyncInfo.Run(token => ResetCoreAsync(token));
         }
 
         public Windows.Foundation.IAsyncAction QuitAsync()
         {
-            return AsyncInfo.Run(token => ConnectCoreAsync(token));
+            return AsyncInfo.Run(token => QuitCoreAsync(token));
         }
 
         /// <summary>
