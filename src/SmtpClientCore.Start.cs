@@ -57,13 +57,13 @@ namespace CalsaFen
             return stateMachine.builder.Task;
         }
 
-        /// <summary>EHLO/HELO, the capabilities, then the sign-in when isSecure.</summary>
-        private Task<string> AuthenticateAsync(SmtpServer2 server, bool isSecure)
+        /// <summary>EHLO/HELO, the capabilities, then the sign-in when authEnabled.</summary>
+        private Task<string> AuthenticateAsync(SmtpServer2 server, bool authEnabled)
         {
             AuthenticateStateMachine stateMachine = new AuthenticateStateMachine();
             stateMachine.owner = this;
             stateMachine.settings = server;
-            stateMachine.isSecure = isSecure;
+            stateMachine.authEnabled = authEnabled;
             stateMachine.builder = AsyncTaskMethodBuilder<string>.Create();
             stateMachine.state = -1;
             stateMachine.builder.Start(ref stateMachine);
@@ -116,7 +116,7 @@ namespace CalsaFen
             CramMd5Auth stateMachine = new CramMd5Auth();
             stateMachine.Client = this;
             stateMachine.UserAddress = user;
-            stateMachine.Domain = password;
+            stateMachine.Password = password;
             stateMachine.Builder = AsyncTaskMethodBuilder.Create();
             stateMachine.State = -1;
             stateMachine.Builder.Start(ref stateMachine);
@@ -141,7 +141,7 @@ namespace CalsaFen
         {
             BatchStateMachine stateMachine = new BatchStateMachine();
             stateMachine.owner = this;
-            stateMachine.messageData = from;
+            stateMachine.sender = from;
             stateMachine.recipients = recipients;
             stateMachine.builder = AsyncTaskMethodBuilder.Create();
             stateMachine.state = -1;

@@ -4,12 +4,12 @@ namespace CalsaFen {
             public int state;
             public System.Runtime.CompilerServices.AsyncTaskMethodBuilder builder;
             public SmtpClientCore owner;
-            public MailAddress2 messageData;
+            public MailAddress2 sender;
             public AddressCollection2 recipients;
             public string responseText;
-            public string[] attachments;
+            public string[] replyLines;
             public bool checkedFirstLine;
-            public int lastRecipientIndex;
+            public int dataReplyIndex;
             private System.Runtime.CompilerServices.TaskAwaiter<string> lineAwaiter;
             private object awaitState;
             void System.Runtime.CompilerServices.IAsyncStateMachine.MoveNext() {
@@ -17,7 +17,7 @@ namespace CalsaFen {
                     bool resuming = state == 0;
                     if (!resuming) {
                         responseText = "";
-                        attachments = null;
+                        replyLines = null;
                         checkedFirstLine = false;
                     }
                     while (true) {
@@ -51,10 +51,10 @@ namespace CalsaFen {
                         // Replies are re-split from the whole accumulated text each pass, so a
                         // line that arrived in two reads is joined before it is split; empty
                         // entries from blank lines are dropped.
-                        attachments = responseText.Split("\n".ToCharArray(), System.StringSplitOptions.RemoveEmptyEntries);
+                        replyLines = responseText.Split("\n".ToCharArray(), System.StringSplitOptions.RemoveEmptyEntries);
                         if (!checkedFirstLine) {
                             checkedFirstLine = true;
-                            string firstLine = attachments[0];
+                            string firstLine = replyLines[0];
                             // A first line not starting with '2' means the server refused the
                             // sender, so fail at once rather than wait for the remaining pipelined
                             // replies that may never arrive.
@@ -72,15 +72,15 @@ namespace CalsaFen {
                         // One reply is expected for MAIL FROM, one per recipient and one for DATA,
                         // so with 3 recipients the loop reads until at least 5 non-empty lines are
                         // buffered.
-                        if (attachments.Length >= recipients.Count + 2) {
+                        if (replyLines.Length >= recipients.Count + 2) {
                             break;
                         }
                     }
                     // The DATA reply follows the MAIL FROM reply and one reply per recipient, so
                     // with 3 recipients it sits at index 4.
-                    lastRecipientIndex = recipients.Count + 1;
-                    for (int index = 0; index < attachments.Length; index++) {
-                        string line = attachments[index];
+                    dataReplyIndex = recipients.Count + 1;
+                    for (int index = 0; index < replyLines.Length; index++) {
+                        string line = replyLines[index];
                         int pos = line.IndexOf(" ");
                         if (pos == -1) {
                             throw CreateError("500", responseText, owner.lastCommand);
@@ -93,9 +93,9 @@ namespace CalsaFen {
                             if (code[0] == '2') {
                                 continue;
                             }
-                            throw CreateError(code, line, string.Format("MAIL FROM: <{0}>\r\n", new object[] { messageData.Address }));
+                            throw CreateError(code, line, string.Format("MAIL FROM: <{0}>\r\n", new object[] { sender.Address }));
                         }
-                        if (index == lastRecipientIndex) {
+                        if (index == dataReplyIndex) {
                             // DATA must be answered with a 3xx code to allow the message body;
                             // once it is seen, any extra lines after it are ignored.
                             if (code[0] == '3') {
@@ -402,7 +402,7 @@ namespace CalsaFen {
             public System.Runtime.CompilerServices.AsyncTaskMethodBuilder<string> builder;
             public SmtpClientCore owner;
             public SmtpServer2 settings;
-            public bool isSecure;
+            public bool authEnabled;
             public string replyCode;
             public string replyText;
             public SmtpClientCore.SmtpResponse reply;
@@ -496,7 +496,7 @@ namespace CalsaFen {
                         }
                         // The upper-cased extension list is passed on so authentication can pick
                         // from the mechanisms the server advertised.
-                        authAwaiter = owner.SignInAsync(settings, isSecure, upperReplyText).GetAwaiter();
+                        authAwaiter = owner.SignInAsync(settings, authEnabled, upperReplyText).GetAwaiter();
                         if (!authAwaiter.IsCompleted) {
                             state = 3;
                             stringAwaiter = authAwaiter;

@@ -195,7 +195,7 @@ namespace CalsaFen
 		{
 			public SmtpClientCore Owner;
 
-			public MailMessageImpl Request;
+			public MailMessageImpl Message;
 
 			public Task SendWithToken(CancellationToken cancellationToken)
 			{
@@ -205,7 +205,7 @@ namespace CalsaFen
 				// failed send later replaces lastErrorMessage with the error message.
 				Owner.cancellationToken = cancellationToken;
 				owner.lastErrorMessage = emptyText;
-				return Owner.SendMessageInternalAsync(Request);
+				return Owner.SendMessageInternalAsync(Message);
 			}
 		}
 
@@ -771,15 +771,15 @@ namespace CalsaFen
 			public AsyncTaskMethodBuilder Builder;
 			public SmtpClientCore Client;
 			public string UserAddress;
-			public string Domain;
+			public string Password;
 			public string ReplyCode;
 			public string ReplyText;
 			public SmtpResponse Response;
-			public int ResponseCode;
+			public int SpaceIndex;
 			public string Challenge;
-			public byte[] Buffer1;
-			public byte[] Buffer2;
-			public byte[] Buffer3;
+			public byte[] ChallengeBytes;
+			public byte[] PasswordBytes;
+			public byte[] Digest;
 			public StringBuilder DigestHex;
 			public string Credentials;
 			public byte[] CredentialBytes;

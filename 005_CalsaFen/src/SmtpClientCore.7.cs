@@ -79,8 +79,8 @@ namespace CalsaFen {
                         }
                         // The challenge is taken as everything after the first space in the reply
                         // text. A reply text with no space is rejected rather than decoded.
-                        this.ResponseCode = this.ReplyText.IndexOf(' ');
-                        if (this.ResponseCode == -1) {
+                        this.SpaceIndex = this.ReplyText.IndexOf(' ');
+                        if (this.SpaceIndex == -1) {
                             throw new global::CalsaFen.SmtpException(this.ReplyCode, this.ReplyText) {
                                 Conversation = this.Client.smtpConversation.ToString(),
                                 Server = this.Client.currentServer.Copy(),
@@ -90,18 +90,18 @@ namespace CalsaFen {
                         // Only spaces, CR and LF are trimmed before decoding. Any other stray
                         // character makes FromBase64String throw, and that becomes the task's
                         // exception.
-                        this.Challenge = this.ReplyText.Substring(this.ResponseCode + 1).Trim(" \r\n".ToCharArray());
-                        this.Buffer1 = global::System.Convert.FromBase64String(this.Challenge);
-                        this.Buffer2 = global::System.Text.Encoding.UTF8.GetBytes(this.Domain);
+                        this.Challenge = this.ReplyText.Substring(this.SpaceIndex + 1).Trim(" \r\n".ToCharArray());
+                        this.ChallengeBytes = global::System.Convert.FromBase64String(this.Challenge);
+                        this.PasswordBytes = global::System.Text.Encoding.UTF8.GetBytes(this.Password);
                         // The digest buffer is 16 bytes because HMAC-MD5 always yields 16 bytes.
                         // ComputeHmacMd5 fills this buffer in place.
-                        this.Buffer3 = new byte[16];
-                        this.Client.ComputeHmacMd5(this.Buffer1, this.Buffer2, this.Buffer3);
+                        this.Digest = new byte[16];
+                        this.Client.ComputeHmacMd5(this.ChallengeBytes, this.PasswordBytes, this.Digest);
                         this.DigestHex = new StringBuilder();
                         // Each byte becomes two lowercase hex digits, so the digest text is always
                         // 32 characters long. For example, 0x0A becomes "0a", never "a".
-                        for (int i = 0; i < this.Buffer3.Length; i++) {
-                            byte b = this.Buffer3[i];
+                        for (int i = 0; i < this.Digest.Length; i++) {
+                            byte b = this.Digest[i];
                             this.DigestHex.Append(b.ToString("x2"));
                         }
                         // The reply is the user, one space, then the hex digest, UTF-8 encoded and
@@ -498,22 +498,22 @@ namespace CalsaFen {
 
         #region ConnectClosure
         /// <summary>
-        /// Captures the owner, server and mail for a connect call that takes a cancellation token.
+        /// Captures the owner, server and mail for a recipient test that takes a cancellation token.
         /// </summary>
         private sealed class ConnectClosure {
             public SmtpClientCore Owner;
-            public SmtpServer2 Request;
-            public MailMessageImpl Callback;
+            public SmtpServer2 Settings;
+            public MailMessageImpl Message;
 
             /// <summary>
             /// lastErrorMessage is cleared and the token is stored before the recipient test
             /// starts. This way the test sees this call's token, and no message left over from an
             /// earlier session remains.
             /// </summary>
-            public Task ConnectAsync3(CancellationToken cancellationToken) {
+            public Task RunTest(CancellationToken cancellationToken) {
                 this.Owner.lastErrorMessage = "";
                 this.Owner.cancellationToken = cancellationToken;
-                return this.Owner.TestRecipientsWithServerAsync(this.Request, this.Callback);
+                return this.Owner.TestRecipientsWithServerAsync(this.Settings, this.Message);
             }
         }
 
