@@ -14,7 +14,7 @@ namespace CalsaFen
 
     internal sealed partial class SmtpClientCore : global::CalsaFen.ISmtpClientClass
     {
-        private async Task<string> SendMailByDavAsync(string Address, string Subject, string Body, byte[] MessageBytes, string ContentType)
+        private async Task<string> SendMailByDavAsync(string Address, string User, string Password, byte[] MessageBytes, string Destination)
         {
             try
             {
@@ -29,8 +29,8 @@ namespace CalsaFen
                     }
                 }
 
-                string Account = Subject;
-                string RequestText = Body;
+                string Account = User;
+                string AccountPassword = Password;
                 string Domain = "";
                 int DomainSeparatorIndex = Account.IndexOf("\\");
                 if (DomainSeparatorIndex != -1)
@@ -41,11 +41,11 @@ namespace CalsaFen
 
                 if (Domain.Length == 0)
                 {
-                    Request.Credentials = new NetworkCredential(Account, RequestText);
+                    Request.Credentials = new NetworkCredential(Account, AccountPassword);
                 }
                 else
                 {
-                    Request.Credentials = new NetworkCredential(Account, RequestText, Domain);
+                    Request.Credentials = new NetworkCredential(Account, AccountPassword, Domain);
                 }
 
                 Request.Method = "PUT";
@@ -55,36 +55,36 @@ namespace CalsaFen
 
                 Stream RequestStream = await Request.GetRequestStreamAsync();
 
-                EventHandler<StatusEventArgs> ProgressHandler = EventRegistrationTokenTable<EventHandler<StatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref connectedTokens).InvocationList;
-                if (ProgressHandler != null)
+                EventHandler<StatusEventArgs> StatusHandler = EventRegistrationTokenTable<EventHandler<StatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref connectedTokens).InvocationList;
+                if (StatusHandler != null)
                 {
                     StatusEventArgs connectedArgs = new StatusEventArgs();
                     connectedArgs.Status = "Connected";
-                    ProgressHandler(this, connectedArgs);
+                    StatusHandler(this, connectedArgs);
                 }
 
                 int BytesSent = 0;
-                int BytesTotal = MessageBytes.Length - BytesSent;
+                int BytesLeft = MessageBytes.Length - BytesSent;
                 int BlockSize = SO_MAX_MSG_SIZE;
-                int BlockOffset = 0;
+                int BlockLength = 0;
 
-                ProgressHandler = EventRegistrationTokenTable<EventHandler<StatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref authorizedTokens).InvocationList;
-                if (ProgressHandler != null)
+                StatusHandler = EventRegistrationTokenTable<EventHandler<StatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref authorizedTokens).InvocationList;
+                if (StatusHandler != null)
                 {
                     StatusEventArgs authorizedArgs = new StatusEventArgs();
                     authorizedArgs.Status = "Authorized";
-                    ProgressHandler(this, authorizedArgs);
+                    StatusHandler(this, authorizedArgs);
                 }
 
-                while (BytesTotal > 0)
+                while (BytesLeft > 0)
                 {
-                    if (BytesTotal > BlockSize)
+                    if (BytesLeft > BlockSize)
                     {
-                        BlockOffset = BlockSize;
+                        BlockLength = BlockSize;
                     }
                     else
                     {
-                        BlockOffset = BytesTotal;
+                        BlockLength = BytesLeft;
                     }
 
                     CancellationTokenSource ChunkTimeout = new CancellationTokenSource();
@@ -93,12 +93,12 @@ namespace CalsaFen
                         ChunkTimeout.CancelAfter(timeoutSeconds * 1000);
                         if (cancellationToken == CancellationToken.None)
                         {
-                            await RequestStream.WriteAsync(MessageBytes, BytesSent, BlockOffset, ChunkTimeout.Token);
+                            await RequestStream.WriteAsync(MessageBytes, BytesSent, BlockLength, ChunkTimeout.Token);
                         }
                         else
                         {
                             CancellationTokenSource LinkedTimeout = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, ChunkTimeout.Token);
-                            await RequestStream.WriteAsync(MessageBytes, BytesSent, BlockOffset, LinkedTimeout.Token);
+                            await RequestStream.WriteAsync(MessageBytes, BytesSent, BlockLength, LinkedTimeout.Token);
                         }
                     }
                     catch (TaskCanceledException)
@@ -110,16 +110,16 @@ namespace CalsaFen
                         throw new Exception("Operation was cancelled!");
                     }
 
-                    BytesSent += BlockOffset;
-                    BytesTotal -= BlockOffset;
+                    BytesSent += BlockLength;
+                    BytesLeft -= BlockLength;
 
-                    EventHandler<SmtpDataStreamEventArgs> CompletedHandler = EventRegistrationTokenTable<EventHandler<SmtpDataStreamEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref sendingDataStreamTokens).InvocationList;
-                    if (CompletedHandler != null)
+                    EventHandler<SmtpDataStreamEventArgs> DataStreamHandler = EventRegistrationTokenTable<EventHandler<SmtpDataStreamEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref sendingDataStreamTokens).InvocationList;
+                    if (DataStreamHandler != null)
                     {
                         SmtpDataStreamEventArgs streamArgs = new SmtpDataStreamEventArgs();
                         streamArgs.Sent = BytesSent;
                         streamArgs.Total = MessageBytes.Length;
-                        CompletedHandler(this, streamArgs);
+                        DataStreamHandler(this, streamArgs);
                     }
                 }
 
@@ -148,11 +148,11 @@ namespace CalsaFen
                     BccRequest = WebRequest.Create(Address) as HttpWebRequest;
                     if (Domain.Length == 0)
                     {
-                        BccRequest.Credentials = new NetworkCredential(Account, RequestText);
+                        BccRequest.Credentials = new NetworkCredential(Account, AccountPassword);
                     }
                     else
                     {
-                        BccRequest.Credentials = new NetworkCredential(Account, RequestText, Domain);
+                        BccRequest.Credentials = new NetworkCredential(Account, AccountPassword, Domain);
                     }
 
                     if (cookies != null)
@@ -170,18 +170,18 @@ namespace CalsaFen
                     RequestStream = await BccRequest.GetRequestStreamAsync();
 
                     BytesSent = 0;
-                    BytesTotal = PropPatchBytes.Length - BytesSent;
+                    BytesLeft = PropPatchBytes.Length - BytesSent;
                     BlockSize = SO_MAX_MSG_SIZE;
-                    BlockOffset = 0;
-                    while (BytesTotal > 0)
+                    BlockLength = 0;
+                    while (BytesLeft > 0)
                     {
-                        if (BytesTotal > BlockSize)
+                        if (BytesLeft > BlockSize)
                         {
-                            BlockOffset = BlockSize;
+                            BlockLength = BlockSize;
                         }
                         else
                         {
-                            BlockOffset = BytesTotal;
+                            BlockLength = BytesLeft;
                         }
 
                         CancellationTokenSource BccChunkTimeout = new CancellationTokenSource();
@@ -190,12 +190,12 @@ namespace CalsaFen
                             BccChunkTimeout.CancelAfter(timeoutSeconds * 1000);
                             if (cancellationToken == CancellationToken.None)
                             {
-                                await RequestStream.WriteAsync(PropPatchBytes, BytesSent, BlockOffset, BccChunkTimeout.Token);
+                                await RequestStream.WriteAsync(PropPatchBytes, BytesSent, BlockLength, BccChunkTimeout.Token);
                             }
                             else
                             {
                                 CancellationTokenSource BccLinkedTimeout = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, BccChunkTimeout.Token);
-                                await RequestStream.WriteAsync(PropPatchBytes, BytesSent, BlockOffset, BccLinkedTimeout.Token);
+                                await RequestStream.WriteAsync(PropPatchBytes, BytesSent, BlockLength, BccLinkedTimeout.Token);
                             }
                         }
                         catch (TaskCanceledException)
@@ -207,8 +207,8 @@ namespace CalsaFen
                             throw new Exception("Operation was cancelled!");
                         }
 
-                        BytesSent += BlockOffset;
-                        BytesTotal -= BlockOffset;
+                        BytesSent += BlockLength;
+                        BytesLeft -= BlockLength;
                     }
 
                     Response = await BccRequest.GetResponseAsync();
@@ -222,11 +222,11 @@ namespace CalsaFen
                 BccRequest = WebRequest.Create(Address) as HttpWebRequest;
                 if (Domain.Length == 0)
                 {
-                    BccRequest.Credentials = new NetworkCredential(Account, RequestText);
+                    BccRequest.Credentials = new NetworkCredential(Account, AccountPassword);
                 }
                 else
                 {
-                    BccRequest.Credentials = new NetworkCredential(Account, RequestText, Domain);
+                    BccRequest.Credentials = new NetworkCredential(Account, AccountPassword, Domain);
                 }
 
                 if (cookies != null)
@@ -239,7 +239,7 @@ namespace CalsaFen
                 }
 
                 BccRequest.Method = "MOVE";
-                BccRequest.Headers["Destination"] = ContentType;
+                BccRequest.Headers["Destination"] = Destination;
                 smtpConversation.Append("Ready to MOVE\r\n");
                 await ConnectAsync2("Ready to MOVE\r\n");
 

@@ -10,7 +10,7 @@ namespace CalsaFen
     using Windows.Foundation;
 
     /// <summary>
-    /// SmtpClient Class
+    /// The SMTP client implementation behind the public SmtpClient
     /// </summary>
     internal sealed partial class SmtpClientCore : ISmtpClientClass
     {

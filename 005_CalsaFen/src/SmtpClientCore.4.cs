@@ -45,28 +45,28 @@ internal sealed partial class SmtpClientCore : ISmtpClientClass
             }
             if (connectType == ConnectionMode.ConnectDirectSSL)
             {
-                EventHandler<StatusEventArgs> socketReaderEventHandler = EventRegistrationTokenTable<EventHandler<StatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref securingTokens).InvocationList;
-                if (socketReaderEventHandler != null)
+                EventHandler<StatusEventArgs> securingHandler = EventRegistrationTokenTable<EventHandler<StatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref securingTokens).InvocationList;
+                if (securingHandler != null)
                 {
-                    socketReaderEventHandler(this, new StatusEventArgs { Status = "Securing ..." });
+                    securingHandler(this, new StatusEventArgs { Status = "Securing ..." });
                 }
-                CancellationTokenSource linkedCts = new CancellationTokenSource();
+                CancellationTokenSource timeoutSource = new CancellationTokenSource();
                 try
                 {
-                    linkedCts.CancelAfter(timeoutSeconds * 1000);
+                    timeoutSource.CancelAfter(timeoutSeconds * 1000);
                     if (cancellationToken == CancellationToken.None)
                     {
-                        await socket.UpgradeToSslAsync(SocketProtectionLevel.Ssl, new HostName(currentServer.Server)).AsTask(linkedCts.Token);
+                        await socket.UpgradeToSslAsync(SocketProtectionLevel.Ssl, new HostName(currentServer.Server)).AsTask(timeoutSource.Token);
                     }
                     else
                     {
-                        CancellationTokenSource linkedCts2 = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, linkedCts.Token);
-                        await socket.UpgradeToSslAsync(SocketProtectionLevel.Ssl, new HostName(currentServer.Server)).AsTask(linkedCts2.Token);
+                        CancellationTokenSource linkedSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, timeoutSource.Token);
+                        await socket.UpgradeToSslAsync(SocketProtectionLevel.Ssl, new HostName(currentServer.Server)).AsTask(linkedSource.Token);
                     }
                 }
                 catch (TaskCanceledException)
                 {
-                    if (linkedCts.IsCancellationRequested) throw new Exception("A connection attempt failed because the connected party did not properly respond after a period of time, or established connection failed because connected host has failed to respond. (Exception from HRESULT: 0x8007274c)");
+                    if (timeoutSource.IsCancellationRequested) throw new Exception("A connection attempt failed because the connected party did not properly respond after a period of time, or established connection failed because connected host has failed to respond. (Exception from HRESULT: 0x8007274c)");
                     else throw new Exception("Operation was cancelled!");
                 }
                 isSslConnection = true;
@@ -85,43 +85,43 @@ internal sealed partial class SmtpClientCore : ISmtpClientClass
                     await SignInAsync(currentServer, true, starttls_greeting);
                     return;
                 }
-                string extcap = "";
-                string extdata = "";
+                string replyCode = "";
+                string replyText = "";
                 await SendTextAsync("STARTTLS\r\n");
                 SmtpResponse res = await ReadResponseAsync();
-                extcap = res.Code;
-                extdata = res.Text;
-                if (extcap[0] != '2')
+                replyCode = res.Code;
+                replyText = res.Text;
+                if (replyCode[0] != '2')
                 {
-                    throw new SmtpException(extcap, extdata)
+                    throw new SmtpException(replyCode, replyText)
                     {
                         Conversation = smtpConversation.ToString(),
                         Server = currentServer.Copy(),
                         Command = lastCommand
                     };
                 }
-                EventHandler<StatusEventArgs> socketReaderEventHandler = EventRegistrationTokenTable<EventHandler<StatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref securingTokens).InvocationList;
-                if (socketReaderEventHandler != null)
+                EventHandler<StatusEventArgs> securingHandler = EventRegistrationTokenTable<EventHandler<StatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref securingTokens).InvocationList;
+                if (securingHandler != null)
                 {
-                    socketReaderEventHandler(this, new StatusEventArgs { Status = "Securing ..." });
+                    securingHandler(this, new StatusEventArgs { Status = "Securing ..." });
                 }
-                CancellationTokenSource linkedCts = new CancellationTokenSource();
+                CancellationTokenSource timeoutSource = new CancellationTokenSource();
                 try
                 {
-                    linkedCts.CancelAfter(timeoutSeconds * 1000);
+                    timeoutSource.CancelAfter(timeoutSeconds * 1000);
                     if (cancellationToken == CancellationToken.None)
                     {
-                        await socket.UpgradeToSslAsync(SocketProtectionLevel.Ssl, new HostName(currentServer.Server)).AsTask(linkedCts.Token);
+                        await socket.UpgradeToSslAsync(SocketProtectionLevel.Ssl, new HostName(currentServer.Server)).AsTask(timeoutSource.Token);
                     }
                     else
                     {
-                        CancellationTokenSource linkedCts2 = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, linkedCts.Token);
-                        await socket.UpgradeToSslAsync(SocketProtectionLevel.Ssl, new HostName(currentServer.Server)).AsTask(linkedCts2.Token);
+                        CancellationTokenSource linkedSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, timeoutSource.Token);
+                        await socket.UpgradeToSslAsync(SocketProtectionLevel.Ssl, new HostName(currentServer.Server)).AsTask(linkedSource.Token);
                     }
                 }
                 catch (TaskCanceledException)
                 {
-                    if (linkedCts.IsCancellationRequested) throw new Exception("A connection attempt failed because the connected party did not properly respond after a period of time, or established connection failed because connected host has failed to respond. (Exception from HRESULT: 0x8007274c)");
+                    if (timeoutSource.IsCancellationRequested) throw new Exception("A connection attempt failed because the connected party did not properly respond after a period of time, or established connection failed because connected host has failed to respond. (Exception from HRESULT: 0x8007274c)");
                     else throw new Exception("Operation was cancelled!");
                 }
                 isSslConnection = true;
@@ -139,14 +139,14 @@ internal sealed partial class SmtpClientCore : ISmtpClientClass
     {
         cookies = null;
         currentServer = serverInfo.Copy();
-        string aliasTest = currentServer.Alias;
+        string alias = currentServer.Alias;
 
-        if (aliasTest.Length == 0)
-            aliasTest = currentServer.User;
+        if (alias.Length == 0)
+            alias = currentServer.User;
 
-        int domIndex = aliasTest.IndexOf("\\");
+        int domIndex = alias.IndexOf("\\");
         if (domIndex != -1)
-            aliasTest = aliasTest.Substring(domIndex + 1);
+            alias = alias.Substring(domIndex + 1);
 
         string localID = "";
         int localPID = 0;
@@ -168,7 +168,7 @@ internal sealed partial class SmtpClientCore : ISmtpClientClass
         else
             strId = strId.Substring(0, strId.Length - 1);
 
-        string server = currentServer.Server;
+        string url = currentServer.Server;
         string foldername = serverInfo.Drafts;
 
         if (foldername.Length == 0)
@@ -176,28 +176,28 @@ internal sealed partial class SmtpClientCore : ISmtpClientClass
             foldername = "drafts";
         }
 
-        if (server.IndexOf("/") == -1)
+        if (url.IndexOf("/") == -1)
         {
-            server = server + "/exchange/" + aliasTest + "/" + foldername + "/" + strId + ".eml";
+            url = url + "/exchange/" + alias + "/" + foldername + "/" + strId + ".eml";
         }
 
-        if (string.Compare(server, 0, "http", 0, "http".Length) != 0)
+        if (string.Compare(url, 0, "http", 0, "http".Length) != 0)
         {
             if (currentServer.ConnectType == ConnectionMode.ConnectNormal)
             {
-                server = "http://" + server;
+                url = "http://" + url;
             }
             else
             {
-                server = "https://" + server;
+                url = "https://" + url;
             }
         }
 
-        string submissionURI = server;
-        int index = server.IndexOf("/" + aliasTest + "/");
+        string submissionURI = url;
+        int index = url.IndexOf("/" + alias + "/");
         if (index != -1)
         {
-            submissionURI = server.Substring(0, index + aliasTest.Length + 2);
+            submissionURI = url.Substring(0, index + alias.Length + 2);
             submissionURI += "##DavMailSubmissionURI##/";
         }
 
@@ -212,20 +212,20 @@ internal sealed partial class SmtpClientCore : ISmtpClientClass
         smtpConversation.Append("Prepare PUT DATA\r\n");
         await ConnectAsync2("Prepare PUT DATA\r\n");
 
-        smtpConversation.Append(server);
+        smtpConversation.Append(url);
         smtpConversation.Append("\r\n");
-        await ConnectAsync2(server);
+        await ConnectAsync2(url);
         await ConnectAsync2("\r\n");
 
-        EventHandler<StatusEventArgs> socketReaderEventHandler = EventRegistrationTokenTable<EventHandler<StatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref disconnectingTokens).InvocationList;
+        EventHandler<StatusEventArgs> disconnectingHandler = EventRegistrationTokenTable<EventHandler<StatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref disconnectingTokens).InvocationList;
 
         try
         {
-            await SendMailAsync3(server, currentServer.User, currentServer.Password, buffer, submissionURI);
+            await SendMailAsync3(url, currentServer.User, currentServer.Password, buffer, submissionURI);
 
-            if (socketReaderEventHandler != null)
+            if (disconnectingHandler != null)
             {
-                socketReaderEventHandler(this, new StatusEventArgs { Status = "Disconnecting ..." });
+                disconnectingHandler(this, new StatusEventArgs { Status = "Disconnecting ..." });
             }
             return;
         }
@@ -239,12 +239,12 @@ internal sealed partial class SmtpClientCore : ISmtpClientClass
                 throw ex;
         }
 
-        await SendCommandAsync(serverInfo, server);
-        await SendMailAsync3(server, currentServer.User, currentServer.Password, buffer, submissionURI);
+        await SendCommandAsync(serverInfo, url);
+        await SendMailAsync3(url, currentServer.User, currentServer.Password, buffer, submissionURI);
 
-        if (socketReaderEventHandler != null)
+        if (disconnectingHandler != null)
         {
-            socketReaderEventHandler(this, new StatusEventArgs { Status = "Disconnecting ..." });
+            disconnectingHandler(this, new StatusEventArgs { Status = "Disconnecting ..." });
         }
     }
 }

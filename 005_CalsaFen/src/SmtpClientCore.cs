@@ -419,26 +419,26 @@ namespace CalsaFen
         }
 
         /// <summary>
-        /// Computes HMAC-MD5 as the code uses it: val is the HMAC key and key is the hashed text.
+        /// Computes HMAC-MD5 of data with key as the HMAC key.
         /// The first outbuf.Length bytes of the 16-byte digest are copied out, so outbuf must not
         /// be longer than 16 bytes.
         /// </summary>
-        void ComputeHmacMd5(byte[] key, byte[] val, byte[] outbuf)
+        void ComputeHmacMd5(byte[] data, byte[] key, byte[] outbuf)
         {
             byte[] innerpad = new byte[64];
             byte[] outerpad = new byte[64];
-            byte[] newkey = new byte[val.Length];
+            byte[] newkey = new byte[key.Length];
 
-            Buffer.BlockCopy(val, 0, newkey, 0, val.Length);
-            int newkeyLen = val.Length;
+            Buffer.BlockCopy(key, 0, newkey, 0, key.Length);
+            int newkeyLen = key.Length;
 
-            HashAlgorithmProvider oSHA1 = HashAlgorithmProvider.OpenAlgorithm(HashAlgorithmNames.Md5);
-            CryptographicHash myHash = oSHA1.CreateHash();
+            HashAlgorithmProvider md5Provider = HashAlgorithmProvider.OpenAlgorithm(HashAlgorithmNames.Md5);
+            CryptographicHash myHash = md5Provider.CreateHash();
             // A key longer than the 64-byte MD5 block is first replaced by its 16-byte MD5 digest.
             // A shorter key is zero-padded by the 64-byte pad arrays.
             if (newkeyLen > 64)
             {
-                myHash.Append(CryptographicBuffer.CreateFromByteArray(val));
+                myHash.Append(CryptographicBuffer.CreateFromByteArray(key));
                 newkey = null;
                 CryptographicBuffer.CopyToByteArray(myHash.GetValueAndReset(), out newkey);
                 newkeyLen = 16;
@@ -456,7 +456,7 @@ namespace CalsaFen
             }
 
             myHash.Append(CryptographicBuffer.CreateFromByteArray(innerpad));
-            myHash.Append(CryptographicBuffer.CreateFromByteArray(key));
+            myHash.Append(CryptographicBuffer.CreateFromByteArray(data));
             byte[] hashBuffer = null;
             // GetValueAndReset clears the hash, so the same object can be reused for the outer
             // pass.

@@ -129,13 +129,13 @@ namespace CalsaFen
 
         private async Task<byte[]> ReadBlockAsync(global::System.IO.Stream stm, int initDataLen)
         {
-            int SO_MAX_MSG_SIZE = 8192;
+            int readChunkLen = 8192;
 
             if (initDataLen <= 0)
-                initDataLen = SO_MAX_MSG_SIZE * 2;
+                initDataLen = readChunkLen * 2;
 
-            int thisCopyLen = initDataLen + SO_MAX_MSG_SIZE;
-            byte[] m_RecvBuffer = new byte[thisCopyLen + 1];
+            int thisCopyLen = initDataLen + readChunkLen;
+            byte[] recvBuffer = new byte[thisCopyLen + 1];
 
             int iRead = 0;
             int iRecvLen = 0;
@@ -149,13 +149,13 @@ namespace CalsaFen
                     cts0.CancelAfter(this.timeoutSeconds * 1000);
                     if (this.cancellationToken == global::System.Threading.CancellationToken.None)
                     {
-                        t = stm.ReadAsync(m_RecvBuffer, iRecvLen, SO_MAX_MSG_SIZE, cts0.Token);
+                        t = stm.ReadAsync(recvBuffer, iRecvLen, readChunkLen, cts0.Token);
                         iRead = await (global::System.Threading.Tasks.Task<int>)t;
                     }
                     else
                     {
                         global::System.Threading.CancellationTokenSource cts1 = global::System.Threading.CancellationTokenSource.CreateLinkedTokenSource(this.cancellationToken, cts0.Token);
-                        t = stm.ReadAsync(m_RecvBuffer, iRecvLen, SO_MAX_MSG_SIZE, cts1.Token);
+                        t = stm.ReadAsync(recvBuffer, iRecvLen, readChunkLen, cts1.Token);
                         iRead = await (global::System.Threading.Tasks.Task<int>)t;
                     }
                 }
@@ -175,25 +175,25 @@ namespace CalsaFen
                     break;
 
                 iRecvLen = iRecvLen + iRead;
-                if (thisCopyLen <= (SO_MAX_MSG_SIZE + iRecvLen))
+                if (thisCopyLen <= (readChunkLen + iRecvLen))
                 {
                     if (thisCopyLen < 1048576)
                     {
-                        thisCopyLen = thisCopyLen * 2 + SO_MAX_MSG_SIZE;
+                        thisCopyLen = thisCopyLen * 2 + readChunkLen;
                     }
                     else
                     {
-                        thisCopyLen = thisCopyLen + 1048576 + SO_MAX_MSG_SIZE;
+                        thisCopyLen = thisCopyLen + 1048576 + readChunkLen;
                     }
 
                     byte[] extBuffer = new byte[thisCopyLen];
-                    Buffer.BlockCopy(m_RecvBuffer, 0, extBuffer, 0, iRecvLen);
-                    m_RecvBuffer = extBuffer;
+                    Buffer.BlockCopy(recvBuffer, 0, extBuffer, 0, iRecvLen);
+                    recvBuffer = extBuffer;
                 }
             }
 
             byte[] recvData = new byte[iRecvLen];
-            Buffer.BlockCopy(m_RecvBuffer, 0, recvData, 0, iRecvLen);
+            Buffer.BlockCopy(recvBuffer, 0, recvData, 0, iRecvLen);
 
             return recvData;
         }
@@ -230,22 +230,22 @@ namespace CalsaFen
             Windows.Data.Xml.Dom.XmlDocument xDoc = new Windows.Data.Xml.Dom.XmlDocument();
             xDoc.LoadXml(recvData);
 
-            var xdocument = xDoc.DocumentElement;
-            var respCode = xdocument.SelectSingleNode("QueueResponse/ResponseCode");
+            var root = xDoc.DocumentElement;
+            var codeNode = root.SelectSingleNode("QueueResponse/ResponseCode");
             string strRespCode = "NoError";
-            if (respCode == null)
+            if (codeNode == null)
             {
                 throw new System.Exception("500 server internal error!");
             }
 
-            strRespCode = ((Windows.Data.Xml.Dom.IXmlNode)respCode).InnerText.Trim("\r\n \t".ToCharArray());
+            strRespCode = ((Windows.Data.Xml.Dom.IXmlNode)codeNode).InnerText.Trim("\r\n \t".ToCharArray());
             if (string.Compare(strRespCode, 0, "NoError", 0, "NoError".Length, System.StringComparison.OrdinalIgnoreCase) != 0)
             {
-                var xNodeList = xdocument.SelectSingleNode("QueueResponse/ResponseMessage");
+                var messageNode = root.SelectSingleNode("QueueResponse/ResponseMessage");
                 string strMsg = "Server Error";
-                if (xNodeList != null)
+                if (messageNode != null)
                 {
-                    strMsg = ((Windows.Data.Xml.Dom.IXmlNode)xNodeList).InnerText;
+                    strMsg = ((Windows.Data.Xml.Dom.IXmlNode)messageNode).InnerText;
                 }
 
                 throw new SmtpException(strRespCode, strMsg);
