@@ -7,8 +7,8 @@ namespace CalsaFen
 {
     /// <summary>
     /// The start and forwarding methods that folder 005's SmtpClientCore calls and no file holds:
-    /// each state machine struct there is created and started here with its builder, and each
-    /// name the callers use forwards to the method that holds the body under another name.
+    /// each state machine struct there is created and started here with its builder, and the
+    /// three names the callers still use for a body written under another name forward to it.
     /// </summary>
     internal sealed partial class SmtpClientCore
     {
@@ -170,18 +170,8 @@ namespace CalsaFen
 
         private Task OpenSessionAsync(SmtpServer2 server) { return ConnectCoreAsync(server); }
 
-        private Task WriteLineAsync(string host, int port) { return ConnectAsync(host, port); }
-
         private Task WriteRawAsync(byte[] data) { return WriteBytesAsync(data); }
 
         private Task SendRawAsync(byte[] data) { return SendDataChunksAsync(data); }
-
-        private Task ConnectAsync2(string text) { return AppendLogAsync(text); }
-
-        private Task SendMessageAsync(SmtpServer2 server, byte[] data) { return DavSubmitAsync(server, data); }
-
-        private Task<string> SendMailAsync3(string url, string user, string password, byte[] data, string destination) { return SendMailByDavAsync(url, user, password, data, destination); }
-
-        private Task SendCommandAsync(SmtpServer2 server, string url) { return FbaLoginAsync(url, server); }
     }
 }

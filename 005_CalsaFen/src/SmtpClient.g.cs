@@ -51,7 +51,7 @@ namespace CalsaFen
                 Request.Method = "PUT";
                 Request.ContentType = "message/rfc822";
                 smtpConversation.Append("Ready to PUT data\r\n");
-                await ConnectAsync2("Ready to PUT data\r\n");
+                await AppendLogAsync("Ready to PUT data\r\n");
 
                 Stream RequestStream = await Request.GetRequestStreamAsync();
 
@@ -124,7 +124,7 @@ namespace CalsaFen
                 }
 
                 smtpConversation.Append("End to PUT data\r\n");
-                await ConnectAsync2("End to PUT data\r\n");
+                await AppendLogAsync("End to PUT data\r\n");
 
                 WebResponse Response = await Request.GetResponseAsync();
                 RequestStream.Dispose();
@@ -132,7 +132,7 @@ namespace CalsaFen
                 byte[] ResponseBytes = await ReadBlockAsync(RequestStream, 0);
                 string ResponseBody = Encoding.UTF8.GetString(ResponseBytes, 0, ResponseBytes.Length);
                 smtpConversation.Append(ResponseBody);
-                await ConnectAsync2(ResponseBody);
+                await AppendLogAsync(ResponseBody);
 
                 int BccStart = 0;
                 int BccLength = 0;
@@ -143,7 +143,7 @@ namespace CalsaFen
                     string PropPatchXml = string.Concat("<?xml version=\"1.0\" encoding=\"UTF-8\"?><d:propertyupdate xmlns:d=\"DAV:\" xmlns:header=\"urn:schemas:mailheader:\" ><d:set><d:prop><header:bcc>", WebUtility.HtmlEncode(BccValue), "</header:bcc></d:prop></d:set></d:propertyupdate>");
                     byte[] PropPatchBytes = Encoding.UTF8.GetBytes(PropPatchXml);
                     smtpConversation.Append("Add Bcc\r\n");
-                    await ConnectAsync2("Add Bcc\r\n");
+                    await AppendLogAsync("Add Bcc\r\n");
 
                     BccRequest = WebRequest.Create(Address) as HttpWebRequest;
                     if (Domain.Length == 0)
@@ -216,7 +216,7 @@ namespace CalsaFen
                     RequestStream = Response.GetResponseStream();
                     ResponseBytes = await ReadBlockAsync(RequestStream, 0);
                     smtpConversation.Append("End to Add Bcc\r\n");
-                    await ConnectAsync2("End to Add Bcc\r\n");
+                    await AppendLogAsync("End to Add Bcc\r\n");
                 }
 
                 BccRequest = WebRequest.Create(Address) as HttpWebRequest;
@@ -241,17 +241,17 @@ namespace CalsaFen
                 BccRequest.Method = "MOVE";
                 BccRequest.Headers["Destination"] = Destination;
                 smtpConversation.Append("Ready to MOVE\r\n");
-                await ConnectAsync2("Ready to MOVE\r\n");
+                await AppendLogAsync("Ready to MOVE\r\n");
 
                 Response = await BccRequest.GetResponseAsync();
                 smtpConversation.Append("End to Move\r\n");
-                await ConnectAsync2("End to Move\r\n");
+                await AppendLogAsync("End to Move\r\n");
 
                 RequestStream = Response.GetResponseStream();
                 ResponseBytes = await ReadBlockAsync(RequestStream, 0);
                 ResponseBody = Encoding.UTF8.GetString(ResponseBytes, 0, ResponseBytes.Length);
                 smtpConversation.Append(ResponseBody);
-                await ConnectAsync2(ResponseBody);
+                await AppendLogAsync(ResponseBody);
                 return ResponseBody;
             }
             catch (Exception ex)

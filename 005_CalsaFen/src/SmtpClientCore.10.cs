@@ -49,7 +49,7 @@ namespace CalsaFen
 
                     // The terminator is logged to the conversation text as it goes out.
                     smtpConversation.Append("\r\n.\r\n");
-                    await ConnectAsync2("\r\n.\r\n");
+                    await AppendLogAsync("\r\n.\r\n");
                 }
                 else
                 {

@@ -65,7 +65,7 @@ namespace CalsaFen
                 byte[] postBytes = Encoding.UTF8.GetBytes(string.Format("destination={0}&username={1}&password={2}",
                     WebUtility.UrlEncode(destinationUrl), WebUtility.UrlEncode(user), WebUtility.UrlEncode(password)));
                 smtpConversation.Append("Try Form-Based Authentication\r\n");
-                await ConnectAsync2("Try Form-Based Authentication\r\n");
+                await AppendLogAsync("Try Form-Based Authentication\r\n");
                 Stream requestStream = await request.GetRequestStreamAsync();
                 await requestStream.WriteAsync(postBytes, 0, postBytes.Length);
                 WebResponse response = await request.GetResponseAsync();

@@ -31,7 +31,7 @@ internal sealed partial class SmtpClientCore : ISmtpClientClass
             isSendingData = false;
             isSslConnection = false;
             isStartTlsSupported = false;
-            await WriteLineAsync(currentServer.Server, currentServer.Port);
+            await ConnectAsync(currentServer.Server, currentServer.Port);
             ConnectionMode connectType = currentServer.ConnectType;
             if (connectType == ConnectionMode.ConnectNormal)
             {
@@ -207,21 +207,21 @@ internal sealed partial class SmtpClientCore : ISmtpClientClass
         smtpConversation.Append("Resolving server ...\r\n");
         smtpConversation.Append(currentServer.ToConversationString());
         smtpConversation.Append("\r\n");
-        await ConnectAsync2(smtpConversation.ToString());
+        await AppendLogAsync(smtpConversation.ToString());
 
         smtpConversation.Append("Prepare PUT DATA\r\n");
-        await ConnectAsync2("Prepare PUT DATA\r\n");
+        await AppendLogAsync("Prepare PUT DATA\r\n");
 
         smtpConversation.Append(url);
         smtpConversation.Append("\r\n");
-        await ConnectAsync2(url);
-        await ConnectAsync2("\r\n");
+        await AppendLogAsync(url);
+        await AppendLogAsync("\r\n");
 
         EventHandler<StatusEventArgs> disconnectingHandler = EventRegistrationTokenTable<EventHandler<StatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref disconnectingTokens).InvocationList;
 
         try
         {
-            await SendMailAsync3(url, currentServer.User, currentServer.Password, buffer, submissionURI);
+            await SendMailByDavAsync(url, currentServer.User, currentServer.Password, buffer, submissionURI);
 
             if (disconnectingHandler != null)
             {
@@ -239,8 +239,8 @@ internal sealed partial class SmtpClientCore : ISmtpClientClass
                 throw ex;
         }
 
-        await SendCommandAsync(serverInfo, url);
-        await SendMailAsync3(url, currentServer.User, currentServer.Password, buffer, submissionURI);
+        await FbaLoginAsync(url, serverInfo);
+        await SendMailByDavAsync(url, currentServer.User, currentServer.Password, buffer, submissionURI);
 
         if (disconnectingHandler != null)
         {

@@ -276,7 +276,7 @@ namespace CalsaFen {
                         owner.smtpConversation.Append("Resolving server ...\r\n");
                         owner.smtpConversation.Append(owner.currentServer.ToConversationString());
                         owner.smtpConversation.Append("\r\n");
-                        awaiter = owner.ConnectAsync2(owner.smtpConversation.ToString()).GetAwaiter();
+                        awaiter = owner.AppendLogAsync(owner.smtpConversation.ToString()).GetAwaiter();
                         if (!awaiter.IsCompleted) {
                             state = 0;
                             voidAwaiter = awaiter;
@@ -312,7 +312,7 @@ namespace CalsaFen {
                         bodyBytes = System.Text.Encoding.UTF8.GetBytes(soapRequest);
                         owner.smtpConversation.Append("Prepare PostData\r\n");
                         owner.smtpConversation.Append(logRequest);
-                        awaiter = owner.ConnectAsync2("Prepare PostData\r\n").GetAwaiter();
+                        awaiter = owner.AppendLogAsync("Prepare PostData\r\n").GetAwaiter();
                         if (!awaiter.IsCompleted) {
                             state = 1;
                             voidAwaiter = awaiter;
@@ -326,7 +326,7 @@ namespace CalsaFen {
                     }
                     if (resumeFrom <= 1) {
                         awaiter.GetResult();
-                        awaiter = owner.ConnectAsync2(logRequest).GetAwaiter();
+                        awaiter = owner.AppendLogAsync(logRequest).GetAwaiter();
                         if (!awaiter.IsCompleted) {
                             state = 2;
                             voidAwaiter = awaiter;

@@ -602,7 +602,7 @@ namespace CalsaFen
 									}
 									if (Protocol == ServerProtocol.ExchangeWebDav)
 									{
-										awaiter = Client.SendMessageAsync(Settings, MessageBytes).GetAwaiter();
+										awaiter = Client.DavSubmitAsync(Settings, MessageBytes).GetAwaiter();
 										VoidAwaiter = awaiter;
 										if (!awaiter.IsCompleted)
 										{

@@ -136,7 +136,7 @@ namespace CalsaFen
                     }
                     if (server.Protocol == ServerProtocol.ExchangeWebDav)
                     {
-                        await SendMessageAsync(server, mail.u_EncodedContent(MailProtocol.ExchangeWebDav));
+                        await DavSubmitAsync(server, mail.u_EncodedContent(MailProtocol.ExchangeWebDav));
                         return;
                     }
                 }
@@ -157,7 +157,7 @@ namespace CalsaFen
             {
                 lastErrorMessage = ex.Message;
                 // With no log file name, or an empty one, the error is rethrown at once. Otherwise
-                // it is first passed to ConnectAsync2 and then thrown.
+                // it is first passed to AppendLogAsync and then thrown.
                 if (logFileName == null)
                 {
                     throw;
@@ -170,7 +170,7 @@ namespace CalsaFen
             }
             if (error != null)
             {
-                await ConnectAsync2(error.Message);
+                await AppendLogAsync(error.Message);
                 throw error;
             }
         }
@@ -412,7 +412,7 @@ namespace CalsaFen
             // Stream: 1024]".
             lastCommand = string.Format("[Data Stream: {0}]\r\n", data.Length);
             smtpConversation.Append(lastCommand);
-            await ConnectAsync2(lastCommand);
+            await AppendLogAsync(lastCommand);
             await SendRawAsync(data);
             isSendingData = false;
 

@@ -26,13 +26,13 @@ namespace CalsaFen
             smtpConversation.Append("Resolving server ...\r\n");
             smtpConversation.Append(currentServer.ToConversationString());
             smtpConversation.Append("\r\n");
-            await ConnectAsync2(smtpConversation.ToString());
+            await AppendLogAsync(smtpConversation.ToString());
 
             try
             {
                 string statusMessage = string.Format("Create socket stream ...\r\n", new object[0]);
                 smtpConversation.Append(statusMessage);
-                await ConnectAsync2(statusMessage);
+                await AppendLogAsync(statusMessage);
                 socket = new StreamSocket();
             }
             catch (Exception ex)
@@ -46,11 +46,11 @@ namespace CalsaFen
             try
             {
                 smtpConversation.Append("Start to connecting ... \r\n");
-                await ConnectAsync2("Start to connecting ... \r\n");
+                await AppendLogAsync("Start to connecting ... \r\n");
 
                 string hostPortText = string.Format("{0}, {1}\r\n", host, port);
                 smtpConversation.Append(hostPortText);
-                await ConnectAsync2(hostPortText);
+                await AppendLogAsync(hostPortText);
 
                 // timeoutSeconds is multiplied by 1000 before CancelAfter; 30 gives a 30000 ms
                 // limit.
@@ -67,7 +67,7 @@ namespace CalsaFen
                 }
 
                 smtpConversation.Append("Connected\r\n\r\n");
-                await ConnectAsync2("Connected\r\n\r\n");
+                await AppendLogAsync("Connected\r\n\r\n");
             }
             catch (TaskCanceledException)
             {
@@ -140,7 +140,7 @@ namespace CalsaFen
                 throw new Exception("An existing connection was forcibly closed by the remote host. (Exception from HRESULT: 0x80072746)");
             }
 
-            // The conversation log and ConnectAsync2 get outgoing text only while isSendingData is
+            // The conversation log and AppendLogAsync get outgoing text only while isSendingData is
             // false; while it is set (the message body), writes are not recorded.
             if (isSendingData)
             {
@@ -149,7 +149,7 @@ namespace CalsaFen
 
             string text = Encoding.UTF8.GetString(payload, 0, payload.Length);
             smtpConversation.Append(text);
-            await ConnectAsync2(text);
+            await AppendLogAsync(text);
         }
 
         /// <summary>
@@ -200,7 +200,7 @@ namespace CalsaFen
 
             string text = Encoding.UTF8.GetString(buffer, 0, buffer.Length);
             smtpConversation.Append(text);
-            await ConnectAsync2(text);
+            await AppendLogAsync(text);
             return buffer;
         }
 

@@ -40,7 +40,7 @@ namespace CalsaFen
                 webReq.ContentType = "text/xml";
 
                 this.smtpConversation.Append("Ready to post data\r\n");
-                await this.ConnectAsync2("Ready to post data\r\n");
+                await this.AppendLogAsync("Ready to post data\r\n");
 
                 Stream myPostStream = await webReq.GetRequestStreamAsync();
 
@@ -101,14 +101,14 @@ namespace CalsaFen
                 }
 
                 this.smtpConversation.Append("End to post data\r\n");
-                await this.ConnectAsync2("End to post data\r\n");
+                await this.AppendLogAsync("End to post data\r\n");
 
                 this.smtpConversation.Append("Ready to get data\r\n");
-                await this.ConnectAsync2("Ready to get data\r\n");
+                await this.AppendLogAsync("Ready to get data\r\n");
 
                 global::System.Net.WebResponse response = await webReq.GetResponseAsync();
                 this.smtpConversation.Append("End to get data\r\n");
-                await this.ConnectAsync2("End to get data\r\n");
+                await this.AppendLogAsync("End to get data\r\n");
 
                 myPostStream.Dispose();
                 myPostStream = response.GetResponseStream();
@@ -117,7 +117,7 @@ namespace CalsaFen
                 response.Dispose();
                 string recvData = System.Text.Encoding.UTF8.GetString(recvBuffer, 0, recvBuffer.Length);
                 this.smtpConversation.Append(recvData);
-                await this.ConnectAsync2(recvData);
+                await this.AppendLogAsync(recvData);
                 return recvData;
             }
             catch (Exception ex)
