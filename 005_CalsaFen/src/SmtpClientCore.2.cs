@@ -198,10 +198,9 @@ namespace CalsaFen
 
         private Task ResetCoreAsync(CancellationToken token)
         {
-            String wCancelstr = "";
             cancellationToken = token;
 
-            lastErrorMessage = wCancelstr;
+            lastErrorMessage = "";
 
             return ResetInternalAsync();
         }

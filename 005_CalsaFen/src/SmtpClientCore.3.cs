@@ -22,8 +22,7 @@ namespace CalsaFen
 
             try
             {
-                string filePath = logFileName;
-                filePath = ResolveFilePath(filePath);
+                string filePath = ResolveFilePath(logFileName);
                 // The path is split at its last slash or backslash; a path with neither makes
                 // Substring throw, which is caught and drops the entry.
                 int separatorIndex = filePath.LastIndexOfAny("\\/".ToCharArray());

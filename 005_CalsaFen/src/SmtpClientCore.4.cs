@@ -78,8 +78,7 @@ internal sealed partial class SmtpClientCore : ISmtpClientClass
             {
                 await ReadGreetingAsync();
                 currentServer.EHLO = true;
-                string rsp = await AuthenticateAsync(currentServer, false);
-                string starttls_greeting = rsp;
+                string starttls_greeting = await AuthenticateAsync(currentServer, false);
                 if (!isStartTlsSupported && connectType == ConnectionMode.ConnectTryTLS)
                 {
                     await SignInAsync(currentServer, true, starttls_greeting);
@@ -149,12 +148,10 @@ internal sealed partial class SmtpClientCore : ISmtpClientClass
             alias = alias.Substring(domIndex + 1);
 
         string localID = "";
-        int localPID = 0;
 
-        DateTime timeCreated = DateTime.Now;
-        long ticks = timeCreated.Ticks;
+        long ticks = DateTime.Now.Ticks;
 
-        string strId = MimeHelper.GenerateMessageId(localID, (ReplyQuoteStyle)localPID, ticks, messageIdCounter++);
+        string strId = MimeHelper.GenerateMessageId(localID, ReplyQuoteStyle.EASendMailStyle, ticks, messageIdCounter++);
 
         if (messageIdCounter > 90)
         {

@@ -259,10 +259,10 @@ namespace CalsaFen {
                             serverUrl += "/ews/exchange.asmx";
                         }
                         // Only the first four characters are compared, so both "http" and "https"
-                        // addresses are kept as given; otherwise ConnectType 0 picks http and any
-                        // other value picks https.
+                        // addresses are kept as given; otherwise ConnectNormal picks http and any
+                        // other connection mode picks https.
                         if (string.Compare(serverUrl, 0, "http", 0, "http".Length, System.StringComparison.OrdinalIgnoreCase) != 0) {
-                            if (owner.currentServer.ConnectType == 0) {
+                            if (owner.currentServer.ConnectType == ConnectionMode.ConnectNormal) {
                                 serverUrl = string.Concat("http://", serverUrl);
                             } else {
                                 serverUrl = string.Concat("https://", serverUrl);
@@ -423,7 +423,7 @@ namespace CalsaFen {
                         // EHLO is needed whenever extensions matter: when asked for, when a user
                         // and password are both set, or when delivery notification is requested;
                         // otherwise plain HELO is sent.
-                        if (settings.EHLO || (settings.User.Length > 0 && settings.Password.Length > 0) || settings.DeliveryNotification != 0) {
+                        if (settings.EHLO || (settings.User.Length > 0 && settings.Password.Length > 0) || settings.DeliveryNotification != DsnNotifyOptions.None) {
                             greeting = string.Format("EHLO {0}\r\n", new object[] { settings.HeloDomain });
                             greetingState = 0;
                         } else {
@@ -490,7 +490,7 @@ namespace CalsaFen {
                             owner.isDsnSupported = false;
                             // Without DSN support a requested delivery notification is an error
                             // unless the settings say to ignore it.
-                            if (settings.DeliveryNotification != 0 && !settings.IgnoreDeliveryNotificationError) {
+                            if (settings.DeliveryNotification != DsnNotifyOptions.None && !settings.IgnoreDeliveryNotificationError) {
                                 throw new SmtpException("500", "No supported DSN marshal found - Server does not support DeliveryNotification!") { Conversation = owner.smtpConversation.ToString(), Server = owner.currentServer.Copy(), Command = owner.lastCommand };
                             }
                         }

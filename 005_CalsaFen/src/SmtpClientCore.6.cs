@@ -246,9 +246,8 @@ namespace CalsaFen
 								// t\x01\x01". That string is UTF-8 encoded and then Base64
 								// encoded.
 								Text = string.Format("user={0}", new object[] { UserName });
-								object user = Text;
 								object[] parts = new object[6];
-								parts[0] = user;
+								parts[0] = Text;
 								parts[1] = Convert.ToChar(1);
 								parts[2] = "auth=Bearer ";
 								parts[3] = AccessToken;

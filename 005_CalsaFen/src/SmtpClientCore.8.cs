@@ -267,7 +267,7 @@ namespace CalsaFen
                 lastCommand = recipient.ToRcptToString();
                 // NOTIFY and ORCPT are added only for recipients with no Additional text.
                 // Otherwise the recipient's own RCPT TO string is sent unchanged.
-                if (recipient.Additional.Length == 0 && notification != 0)
+                if (recipient.Additional.Length == 0 && notification != DsnNotifyOptions.None)
                 {
                     string notify = "";
                     // Never excludes every other option. For example, OnSuccess|Delay gives

@@ -63,21 +63,18 @@ namespace CalsaFen
                         size = remain;
 
                     System.Threading.CancellationTokenSource cts0 = new System.Threading.CancellationTokenSource();
-                    Task t;
 
                     try
                     {
                         cts0.CancelAfter(this.timeoutSeconds * 1000);
                         if (this.cancellationToken == global::System.Threading.CancellationToken.None)
                         {
-                            t = myPostStream.WriteAsync(postData, sent, size, cts0.Token);
-                            await t;
+                            await myPostStream.WriteAsync(postData, sent, size, cts0.Token);
                         }
                         else
                         {
                             System.Threading.CancellationTokenSource cts1 = System.Threading.CancellationTokenSource.CreateLinkedTokenSource(this.cancellationToken, cts0.Token);
-                            t = myPostStream.WriteAsync(postData, sent, size, cts1.Token);
-                            await t;
+                            await myPostStream.WriteAsync(postData, sent, size, cts1.Token);
                         }
                     }
                     catch (global::System.Threading.Tasks.TaskCanceledException)
@@ -143,20 +140,17 @@ namespace CalsaFen
             while (true)
             {
                 global::System.Threading.CancellationTokenSource cts0 = new global::System.Threading.CancellationTokenSource();
-                Task t;
                 try
                 {
                     cts0.CancelAfter(this.timeoutSeconds * 1000);
                     if (this.cancellationToken == global::System.Threading.CancellationToken.None)
                     {
-                        t = stm.ReadAsync(recvBuffer, iRecvLen, readChunkLen, cts0.Token);
-                        iRead = await (global::System.Threading.Tasks.Task<int>)t;
+                        iRead = await stm.ReadAsync(recvBuffer, iRecvLen, readChunkLen, cts0.Token);
                     }
                     else
                     {
                         global::System.Threading.CancellationTokenSource cts1 = global::System.Threading.CancellationTokenSource.CreateLinkedTokenSource(this.cancellationToken, cts0.Token);
-                        t = stm.ReadAsync(recvBuffer, iRecvLen, readChunkLen, cts1.Token);
-                        iRead = await (global::System.Threading.Tasks.Task<int>)t;
+                        iRead = await stm.ReadAsync(recvBuffer, iRecvLen, readChunkLen, cts1.Token);
                     }
                 }
                 catch (global::System.Threading.Tasks.TaskCanceledException)
@@ -216,12 +210,11 @@ namespace CalsaFen
             }
 
             requestdata.Append(@"<PostData>");
-            byte[] BASE64PostData = MimeHelper.EncodeBase64Lines(postData, 76, "\r\n");
+            byte[] BASE64PostData = MimeHelper.EncodeBase64Lines(postData, MimeHelper.LineLength, MimeHelper.NewLine);
             requestdata.Append(System.Text.Encoding.UTF8.GetString(BASE64PostData, 0, BASE64PostData.Length));
             requestdata.Append(@"</PostData>");
             requestdata.Append(string.Format(@"</QueueRequest></EARequestBody>"));
-            string soapxml = requestdata.ToString();
-            postData = System.Text.Encoding.UTF8.GetBytes(soapxml);
+            postData = System.Text.Encoding.UTF8.GetBytes(requestdata.ToString());
             this.isSendingData = true;
             string recvData = await this.SendDataAsync(querierUrl, username, password, postData);
             this.isSendingData = false;
@@ -238,14 +231,14 @@ namespace CalsaFen
                 throw new System.Exception("500 server internal error!");
             }
 
-            strRespCode = ((Windows.Data.Xml.Dom.IXmlNode)codeNode).InnerText.Trim("\r\n \t".ToCharArray());
+            strRespCode = codeNode.InnerText.Trim("\r\n \t".ToCharArray());
             if (string.Compare(strRespCode, 0, "NoError", 0, "NoError".Length, System.StringComparison.OrdinalIgnoreCase) != 0)
             {
                 var messageNode = root.SelectSingleNode("QueueResponse/ResponseMessage");
                 string strMsg = "Server Error";
                 if (messageNode != null)
                 {
-                    strMsg = ((Windows.Data.Xml.Dom.IXmlNode)messageNode).InnerText;
+                    strMsg = messageNode.InnerText;
                 }
 
                 throw new SmtpException(strRespCode, strMsg);
