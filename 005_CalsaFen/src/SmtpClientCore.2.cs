@@ -157,7 +157,7 @@ namespace CalsaFen
             });
         }
 
-        #region ISmtpClient Members
+        #region ISmtpClientClass Members
 
         /// <summary>
         /// Close connection with smtp server
@@ -194,7 +194,7 @@ namespace CalsaFen
 
         #endregion
 
-        #region IServerConnection Members
+        #region Reset and Quit
 
         private Task ResetCoreAsync(CancellationToken token)
         {
