@@ -411,8 +411,8 @@ namespace CalsaFen
 
         #region SendEmail
         /// <summary>
-        /// Also clears the authorized flag, so a later send has to authenticate again. Shutdown
-        /// releases only the socket and leaves that flag untouched.
+        /// Also clears isSslConnection, the flag set once the connection is upgraded to TLS.
+        /// Shutdown releases only the socket and leaves that flag untouched.
         /// </summary>
         public void Close()
         {
@@ -420,7 +420,7 @@ namespace CalsaFen
             // connect, does not throw. Socket is nulled so a repeated call skips disposal.
             try
             {
-                isAuthorized = false;
+                isSslConnection = false;
                 if (socket != null)
                 {
                     socket.Dispose();

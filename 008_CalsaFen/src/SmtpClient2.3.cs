@@ -34,7 +34,7 @@ namespace CalsaFen
 				{
 					Conversation = smtpConversation.ToString(),
 					Server = currentSmtpServer.Copy(),
-					Command = serverName
+					Command = lastCommand
 				};
 			}
 
@@ -54,7 +54,7 @@ namespace CalsaFen
 					{
 						Conversation = smtpConversation.ToString(),
 						Server = currentSmtpServer.Copy(),
-						Command = serverName
+						Command = lastCommand
 					};
 				}
 			}
@@ -144,7 +144,7 @@ namespace CalsaFen
 				}
 
 				currentSmtpServer = config.Copy();
-				isSecured = false;
+				isSendingData = false;
 				await ConnectServerAsync(currentSmtpServer.Server, currentSmtpServer.Port);
 
 				ConnectionMode connectType = currentSmtpServer.ConnectType;
@@ -193,7 +193,7 @@ namespace CalsaFen
 						throw new Exception("Operation was cancelled!");
 					}
 
-					isAuthorized = true;
+					isSslConnection = true;
 					await GetResponse();
 					await SetupConnectionAsync(currentSmtpServer, true);
 				}
@@ -215,7 +215,7 @@ namespace CalsaFen
 						{
 							Conversation = smtpConversation.ToString(),
 							Server = currentSmtpServer.Copy(),
-							Command = serverName
+							Command = lastCommand
 						};
 					}
 
@@ -248,7 +248,7 @@ namespace CalsaFen
 						throw new Exception("Operation was cancelled!");
 					}
 
-					isAuthorized = true;
+					isSslConnection = true;
 					await SetupConnectionAsync(currentSmtpServer, true);
 				}
 			}

@@ -197,9 +197,9 @@ namespace CalsaFen
                     }
                 }
 
-                // The log, server name and failed recipients are reset for every send.
+                // The log, the last command and the failed recipients are reset for every send.
                 smtpConversation.Remove(0, smtpConversation.Length);
-                serverName = "";
+                lastCommand = "";
                 recipientsFailed.Clear();
 
                 smtpConversation.Append("Resolving server ...\r\n");
@@ -266,7 +266,7 @@ namespace CalsaFen
 
                 // Raised before the reply is parsed, so it fires even when the server reports an
                 // error.
-                EventHandler<SmtpStatusEventArgs> disconnecting = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref StatusChanged).InvocationList;
+                EventHandler<SmtpStatusEventArgs> disconnecting = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref _Disconnecting).InvocationList;
                 if (disconnecting != null)
                 {
                     disconnecting(this, new SmtpStatusEventArgs { Status = "Disconnecting ..." });
@@ -327,7 +327,7 @@ namespace CalsaFen
                     // settings used.
                     oe.Conversation = smtpConversation.ToString();
                     oe.Server = this.currentSmtpServer.Copy();
-                    oe.Command = serverName;
+                    oe.Command = lastCommand;
                     throw oe;
                 }
             }

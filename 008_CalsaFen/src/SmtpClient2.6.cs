@@ -20,7 +20,7 @@ namespace CalsaFen
             // starts from an empty log and an empty failed-recipient list.
             this.Close();
             this.smtpConversation.Remove(0, this.smtpConversation.Length);
-            this.serverName = "";
+            this.lastCommand = "";
             this.recipientsFailed.Clear();
 
             this.smtpConversation.Append("Resolving server ...\r\n");
@@ -152,9 +152,9 @@ namespace CalsaFen
                     throw new System.Exception("An existing connection was forcibly closed by the remote host. (Exception from HRESULT: 0x80072746)");
                 }
 
-                // The raw bytes go into the conversation log only when isSecured is false, so data
-                // sent while it is set stays out of the log.
-                if (!this.isSecured)
+                // The raw bytes go into the conversation log only when isSendingData is false, so
+                // data sent while it is set stays out of the log.
+                if (!this.isSendingData)
                 {
                     string text = System.Text.Encoding.UTF8.GetString(buffer, 0, buffer.Length);
                     this.smtpConversation.Append(text);
@@ -249,9 +249,9 @@ namespace CalsaFen
                 else
                     thisSize = remain;
 
-                // The end-of-data marker "\r\n.\r\n" is added only when isSecured is set and this
-                // is the last chunk; otherwise the buffer goes out exactly as given.
-                if (this.isSecured && remain <= thisSize)
+                // The end-of-data marker "\r\n.\r\n" is added only when isSendingData is set and
+                // this is the last chunk; otherwise the buffer goes out exactly as given.
+                if (this.isSendingData && remain <= thisSize)
                 {
                     byte[] appendBuffer = { 13, 10, 46, 13, 10 };
 
@@ -282,14 +282,14 @@ namespace CalsaFen
                 }
 
                 // Progress event that reports the sent size
-                if (true == this.isSecured)
+                if (true == this.isSendingData)
                 {
                     // Progress counts body bytes only, without the 5 marker bytes, and is capped
-                    // at retryCount so Sent never goes above Total.
-                    this.readyStage += thisSize;
-                    if (this.readyStage >= this.retryCount)
+                    // at bytesTotal so Sent never goes above Total.
+                    this.bytesSent += thisSize;
+                    if (this.bytesSent >= this.bytesTotal)
                     {
-                        this.readyStage = this.retryCount;
+                        this.bytesSent = this.bytesTotal;
                     }
                     // Check progress event listener and fire the notification if any
                     EventHandler<SmtpDataStreamEventArgs> handler =
@@ -298,8 +298,8 @@ namespace CalsaFen
                     if (null != handler)
                     {
                         SmtpDataStreamEventArgs args = new SmtpDataStreamEventArgs();
-                        args.Sent = this.readyStage;
-                        args.Total = this.retryCount;
+                        args.Sent = this.bytesSent;
+                        args.Total = this.bytesTotal;
                         handler(this, args);
                     }
                 }

@@ -89,11 +89,10 @@ namespace CalsaFen
                 from = String.Format("<{0}>", from);
             }
 
-            // serverName holds the last command sent, which is attached to any SmtpException as
-            // Command.
-            serverName = String.Format("MAIL FROM:{0}\r\n", from);
+            // The last command sent is attached to any SmtpException as Command.
+            lastCommand = String.Format("MAIL FROM:{0}\r\n", from);
 
-            await SendTextAsync(serverName);
+            await SendTextAsync(lastCommand);
 
             SmtpResponse response = await ReadResponseAsync();
 
@@ -104,7 +103,7 @@ namespace CalsaFen
             // anything else ends the send.
             if (statusCode[0] != '2')
             {
-                throw new SmtpException(statusCode, statusDescription) { Conversation = smtpConversation.ToString(), Server = this.currentSmtpServer.Copy(), Command = serverName };
+                throw new SmtpException(statusCode, statusDescription) { Conversation = smtpConversation.ToString(), Server = this.currentSmtpServer.Copy(), Command = lastCommand };
             }
 
             CalsaFen.AddressCollection2 tmpRecipients = recipients;
@@ -113,7 +112,7 @@ namespace CalsaFen
             {
                 CalsaFen.MailAddress2 addr = tmpRecipients[ii];
 
-                serverName = addr.ToRcptToString();
+                lastCommand = addr.ToRcptToString();
 
                 // dsn for single recipient
                 if (addr.Additional.Length == 0 && this.currentSmtpServer.DeliveryNotification != DsnNotifyOptions.None)
@@ -154,12 +153,12 @@ namespace CalsaFen
 
                     if (notifyValue.Length > 0)
                     {
-                        serverName = String.Format("RCPT TO:<{0}> {1} ORCPT=rfc822;{2}\r\n",
+                        lastCommand = String.Format("RCPT TO:<{0}> {1} ORCPT=rfc822;{2}\r\n",
                             addr.Address, notifyValue, addr.Address);
                     }
                 } // end of dsn
 
-                await SendTextAsync(serverName);
+                await SendTextAsync(lastCommand);
 
                 response = await ReadResponseAsync();
 
@@ -176,7 +175,7 @@ namespace CalsaFen
                     SmtpException excpt = new SmtpException(statusCode, statusDescription);
                     excpt.Conversation = smtpConversation.ToString();
                     excpt.Server = this.currentSmtpServer.Copy();
-                    excpt.Command = serverName;
+                    excpt.Command = lastCommand;
                     clonedAddr.InnerTag = excpt;
                     recipientsFailed.Add(addr);
 
@@ -216,7 +215,7 @@ namespace CalsaFen
             // even when rcptToErrorContinue let the loop finish.
             if (successRecipientCount == 0)
             {
-                throw new SmtpException(statusCode, statusDescription) { Conversation = smtpConversation.ToString(), Server = this.currentSmtpServer.Copy(), Command = serverName };
+                throw new SmtpException(statusCode, statusDescription) { Conversation = smtpConversation.ToString(), Server = this.currentSmtpServer.Copy(), Command = lastCommand };
             }
 
             if (pData == null)
@@ -224,8 +223,8 @@ namespace CalsaFen
                 return;
             }
 
-            serverName = "DATA\r\n";
-            await SendTextAsync(serverName);
+            lastCommand = "DATA\r\n";
+            await SendTextAsync(lastCommand);
 
             response = await ReadResponseAsync();
 
@@ -235,24 +234,24 @@ namespace CalsaFen
             // Either a 3xx or a 2xx reply lets the data be sent. A 354 is the usual reply here.
             if (statusCode[0] != '3' && statusCode[0] != '2')
             {
-                throw new SmtpException(statusCode, statusDescription) { Conversation = smtpConversation.ToString(), Server = this.currentSmtpServer.Copy(), Command = serverName };
+                throw new SmtpException(statusCode, statusDescription) { Conversation = smtpConversation.ToString(), Server = this.currentSmtpServer.Copy(), Command = lastCommand };
             }
 
-            // These fields are set for the data transfer. retryCount holds the byte total, for
-            // example 2048 for a 2 KB message.
-            isSecured = true;
-            readyStage = 0;
-            retryCount = pData.Length;
+            // These fields are set for the data transfer. bytesTotal is, for example, 2048 for a
+            // 2 KB message.
+            isSendingData = true;
+            bytesSent = 0;
+            bytesTotal = pData.Length;
 
             // Only the length of the body is logged, as "[Data Stream: 2048]", not the body
             // itself.
-            serverName = String.Format("[Data Stream: {0}]\r\n", pData.Length);
-            smtpConversation.Append(serverName);
-            await ApplyConfigurationAsync(serverName);
+            lastCommand = String.Format("[Data Stream: {0}]\r\n", pData.Length);
+            smtpConversation.Append(lastCommand);
+            await ApplyConfigurationAsync(lastCommand);
             await SendDataAsync(pData);
 
             // The reset is skipped if SendDataAsync throws.
-            isSecured = false;
+            isSendingData = false;
 
             response = await ReadResponseAsync();
 
@@ -262,7 +261,7 @@ namespace CalsaFen
             // This checks the server's final reply after the message data.
             if (statusCode[0] != '3' && statusCode[0] != '2')
             {
-                throw new SmtpException(statusCode, statusDescription) { Conversation = smtpConversation.ToString(), Server = this.currentSmtpServer.Copy(), Command = serverName };
+                throw new SmtpException(statusCode, statusDescription) { Conversation = smtpConversation.ToString(), Server = this.currentSmtpServer.Copy(), Command = lastCommand };
             }
         }
 
@@ -299,9 +298,9 @@ namespace CalsaFen
             string requestXml = xmlBuilder.ToString();
             requestBytes = Encoding.UTF8.GetBytes(requestXml);
 
-            isSecured = true;
+            isSendingData = true;
             string responseXml = await SendRequestAsync(serverUrl, userName, password, requestBytes);
-            isSecured = false;
+            isSendingData = false;
 
             XmlDocument document = new XmlDocument();
             document.LoadXml(responseXml);
@@ -360,10 +359,10 @@ namespace CalsaFen
             ReplyQuoteStyle style = default(ReplyQuoteStyle);
             long dt = DateTime.Now.Ticks;
             // The counter passed to the id generator wraps to 0 after it goes past 90.
-            input = MimeHelper.GenerateMessageId(input, style, dt, pendingOperations++);
-            if (pendingOperations > 90)
+            input = MimeHelper.GenerateMessageId(input, style, dt, messageIdCounter++);
+            if (messageIdCounter > 90)
             {
-                pendingOperations = 0;
+                messageIdCounter = 0;
             }
 
             // The first character and everything from the character before '@' are removed from
@@ -379,7 +378,7 @@ namespace CalsaFen
                 input = input.Substring(0, input.Length - 1);
             }
 
-            string serverName = this.currentSmtpServer.Server;
+            string itemUrl = this.currentSmtpServer.Server;
             string folderName = account.Drafts;
             if (folderName.Length == 0)
             {
@@ -387,38 +386,38 @@ namespace CalsaFen
             }
 
             // A server value that already contains '/' is taken as a full URL and left as it is.
-            if (serverName.IndexOf("/") == -1)
+            if (itemUrl.IndexOf("/") == -1)
             {
-                serverName = serverName + "/exchange/" + alias + "/" + folderName + "/" + input + ".eml";
+                itemUrl = itemUrl + "/exchange/" + alias + "/" + folderName + "/" + input + ".eml";
             }
 
-            if (String.Compare(serverName, 0, "http", 0, "http".Length) != 0)
+            if (String.Compare(itemUrl, 0, "http", 0, "http".Length) != 0)
             {
                 // ConnectTryTLS selects plain http. Every other connect type uses https.
                 if (this.currentSmtpServer.ConnectType == ConnectionMode.ConnectTryTLS)
                 {
-                    serverName = "http://" + serverName;
+                    itemUrl = "http://" + itemUrl;
                 }
                 else
                 {
-                    serverName = "https://" + serverName;
+                    itemUrl = "https://" + itemUrl;
                 }
             }
 
-            string subUrl = serverName;
+            string subUrl = itemUrl;
             // The submission URL is the URL up to and including "/alias/", followed by the
             // DavMailSubmissionURI marker.
-            idx = serverName.IndexOf("/" + alias + "/");
+            idx = itemUrl.IndexOf("/" + alias + "/");
             if (idx != -1)
             {
-                subUrl = serverName.Substring(0, idx + alias.Length + 2);
+                subUrl = itemUrl.Substring(0, idx + alias.Length + 2);
                 subUrl += "##DavMailSubmissionURI##/";
             }
 
             // The log, the last command and the failed-recipient list are reset at the start of
             // each upload.
             smtpConversation.Remove(0, smtpConversation.Length);
-            this.serverName = "";
+            this.lastCommand = "";
             recipientsFailed.Clear();
 
             smtpConversation.Append("Resolving server ...\r\n");
@@ -429,15 +428,15 @@ namespace CalsaFen
             smtpConversation.Append("Prepare PUT DATA\r\n");
             await ApplyConfigurationAsync("Prepare PUT DATA\r\n");
 
-            smtpConversation.Append(serverName);
+            smtpConversation.Append(itemUrl);
             smtpConversation.Append("\r\n");
-            await ApplyConfigurationAsync(serverName);
+            await ApplyConfigurationAsync(itemUrl);
             await ApplyConfigurationAsync("\r\n");
 
-            EventHandler<SmtpStatusEventArgs> eventHandler = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref StatusChanged).InvocationList;
+            EventHandler<SmtpStatusEventArgs> eventHandler = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref _Disconnecting).InvocationList;
             try
             {
-                await this.uploadMail(serverName, this.currentSmtpServer.User, this.currentSmtpServer.Password, messageBytes, subUrl);
+                await this.uploadMail(itemUrl, this.currentSmtpServer.User, this.currentSmtpServer.Password, messageBytes, subUrl);
                 if (eventHandler != null)
                 {
                     SmtpStatusEventArgs ge = new SmtpStatusEventArgs();
@@ -462,8 +461,8 @@ namespace CalsaFen
                 }
             }
 
-            await TryFormBasedAuthentication(account, serverName);
-            await this.uploadMail(serverName, this.currentSmtpServer.User, this.currentSmtpServer.Password, messageBytes, subUrl);
+            await TryFormBasedAuthentication(account, itemUrl);
+            await this.uploadMail(itemUrl, this.currentSmtpServer.User, this.currentSmtpServer.Password, messageBytes, subUrl);
 
             if (eventHandler != null)
             {

@@ -27,8 +27,8 @@ namespace CalsaFen
 
                     if (state < 0)
                     {
-                        this.Owner.serverName = "AUTH LOGIN\r\n";
-                        sendOp = this.Owner.SendTextAsync(this.Owner.serverName).GetAwaiter();
+                        this.Owner.lastCommand = "AUTH LOGIN\r\n";
+                        sendOp = this.Owner.SendTextAsync(this.Owner.lastCommand).GetAwaiter();
                         if (!sendOp.IsCompleted)
                         {
                             this.State = 0;
@@ -85,7 +85,7 @@ namespace CalsaFen
                             // The exception carries the transcript so far, a copy of the account
                             // and the last command sent, so the caller can report the refused step
                             // without reading the client.
-                            throw new SmtpException(this.Challenge, this.Text) { Conversation = this.Owner.smtpConversation.ToString(), Server = this.Owner.currentSmtpServer.Copy(), Command = this.Owner.serverName };
+                            throw new SmtpException(this.Challenge, this.Text) { Conversation = this.Owner.smtpConversation.ToString(), Server = this.Owner.currentSmtpServer.Copy(), Command = this.Owner.lastCommand };
                         }
                         // Both credentials are encoded up front. UTF-8 lets non-ASCII names and
                         // passwords reach the server as their byte sequences before Base64.
@@ -136,10 +136,10 @@ namespace CalsaFen
                         this.Text = this.Response.Text;
                         if (this.Challenge[0] != '3' && this.Challenge[0] != '2')
                         {
-                            throw new SmtpException(this.Challenge, this.Text) { Conversation = this.Owner.smtpConversation.ToString(), Server = this.Owner.currentSmtpServer.Copy(), Command = this.Owner.serverName };
+                            throw new SmtpException(this.Challenge, this.Text) { Conversation = this.Owner.smtpConversation.ToString(), Server = this.Owner.currentSmtpServer.Copy(), Command = this.Owner.lastCommand };
                         }
-                        this.Owner.serverName = string.Format("{0}\r\n", Convert.ToBase64String(this.SecondBytes));
-                        sendOp = this.Owner.SendTextAsync(this.Owner.serverName).GetAwaiter();
+                        this.Owner.lastCommand = string.Format("{0}\r\n", Convert.ToBase64String(this.SecondBytes));
+                        sendOp = this.Owner.SendTextAsync(this.Owner.lastCommand).GetAwaiter();
                         if (!sendOp.IsCompleted)
                         {
                             this.State = 4;
@@ -181,7 +181,7 @@ namespace CalsaFen
                     this.Text = this.Response.Text;
                     if (this.Challenge[0] != '3' && this.Challenge[0] != '2')
                     {
-                        throw new SmtpException(this.Challenge, this.Text) { Conversation = this.Owner.smtpConversation.ToString(), Server = this.Owner.currentSmtpServer.Copy(), Command = this.Owner.serverName };
+                        throw new SmtpException(this.Challenge, this.Text) { Conversation = this.Owner.smtpConversation.ToString(), Server = this.Owner.currentSmtpServer.Copy(), Command = this.Owner.lastCommand };
                     }
                 }
                 catch (Exception exception)
@@ -232,8 +232,8 @@ namespace CalsaFen
 
                         if (state < 0)
                         {
-                            this.Client.serverName = "RSET\r\n";
-                            sendOp = this.Client.SendTextAsync(this.Client.serverName).GetAwaiter();
+                            this.Client.lastCommand = "RSET\r\n";
+                            sendOp = this.Client.SendTextAsync(this.Client.lastCommand).GetAwaiter();
                             if (!sendOp.IsCompleted)
                             {
                                 this.State = 0;
@@ -277,7 +277,7 @@ namespace CalsaFen
                         // 3xx reply is refused here.
                         if (this.ResponseCode[0] != '2')
                         {
-                            throw new SmtpException(this.ResponseCode, this.ResponseText) { Conversation = this.Client.smtpConversation.ToString(), Server = this.Client.currentSmtpServer.Copy(), Command = this.Client.serverName };
+                            throw new SmtpException(this.ResponseCode, this.ResponseText) { Conversation = this.Client.smtpConversation.ToString(), Server = this.Client.currentSmtpServer.Copy(), Command = this.Client.lastCommand };
                         }
                     }
                     catch (Exception unexpectedException)
@@ -466,8 +466,8 @@ namespace CalsaFen
                     {
                         // AUTH PLAIN carries both credentials in one Base64 line, sent after the
                         // server's prompt.
-                        this.Client.serverName = "AUTH PLAIN\r\n";
-                        sendOp = this.Client.SendTextAsync(this.Client.serverName).GetAwaiter();
+                        this.Client.lastCommand = "AUTH PLAIN\r\n";
+                        sendOp = this.Client.SendTextAsync(this.Client.lastCommand).GetAwaiter();
                         if (!sendOp.IsCompleted)
                         {
                             this.State = 0;
@@ -513,7 +513,7 @@ namespace CalsaFen
                         // continue.
                         if (this.ResponseCode[0] != '3' && this.ResponseCode[0] != '2')
                         {
-                            throw new SmtpException(this.ResponseCode, this.ResponseText) { Conversation = this.Client.smtpConversation.ToString(), Server = this.Client.currentSmtpServer.Copy(), Command = this.Client.serverName };
+                            throw new SmtpException(this.ResponseCode, this.ResponseText) { Conversation = this.Client.smtpConversation.ToString(), Server = this.Client.currentSmtpServer.Copy(), Command = this.Client.lastCommand };
                         }
                         this.UserNameBytes = Encoding.UTF8.GetBytes(this.UserName);
                         this.PasswordBytes = Encoding.UTF8.GetBytes(this.Password);
@@ -528,8 +528,8 @@ namespace CalsaFen
                         // userLength + 1, which is 4 for a 2-byte name.
                         Buffer.BlockCopy(this.PasswordBytes, 0, this.CredentialBytes, ((1 + this.UserNameBytes.Length) + 1), this.PasswordBytes.Length);
                         this.Base64Credentials = Convert.ToBase64String(this.CredentialBytes);
-                        this.Client.serverName = string.Format("{0}\r\n", this.Base64Credentials);
-                        sendOp = this.Client.SendTextAsync(this.Client.serverName).GetAwaiter();
+                        this.Client.lastCommand = string.Format("{0}\r\n", this.Base64Credentials);
+                        sendOp = this.Client.SendTextAsync(this.Client.lastCommand).GetAwaiter();
                         if (!sendOp.IsCompleted)
                         {
                             this.State = 2;
@@ -570,7 +570,7 @@ namespace CalsaFen
                     // The same 2xx/3xx test is applied to the reply to the credentials.
                     if (this.ResponseCode[0] != '3' && this.ResponseCode[0] != '2')
                     {
-                        throw new SmtpException(this.ResponseCode, this.ResponseText) { Conversation = this.Client.smtpConversation.ToString(), Server = this.Client.currentSmtpServer.Copy(), Command = this.Client.serverName };
+                        throw new SmtpException(this.ResponseCode, this.ResponseText) { Conversation = this.Client.smtpConversation.ToString(), Server = this.Client.currentSmtpServer.Copy(), Command = this.Client.lastCommand };
                     }
                 }
                 catch (Exception exception)
@@ -610,7 +610,7 @@ namespace CalsaFen
                     {
                         // The invocation list is null when no handler is registered, hence the
                         // check below.
-                        this.StatusHandler = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref this.Client.StatusChanged).InvocationList;
+                        this.StatusHandler = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref this.Client._Disconnecting).InvocationList;
                         if (this.StatusHandler != null)
                         {
                             // Handlers run before the inner try. An exception from one therefore
@@ -619,7 +619,7 @@ namespace CalsaFen
                         }
                         // SMTP commands are case-insensitive, so this mixed-case spelling is
                         // accepted as QUIT.
-                        this.Client.serverName = "Quit\r\n";
+                        this.Client.lastCommand = "Quit\r\n";
                     }
 
                     // A failure to send QUIT or read its reply is ignored, so a dead connection
@@ -631,7 +631,7 @@ namespace CalsaFen
 
                         if (state < 0)
                         {
-                            sendOp = this.Client.SendTextAsync(this.Client.serverName).GetAwaiter();
+                            sendOp = this.Client.SendTextAsync(this.Client.lastCommand).GetAwaiter();
                             if (!sendOp.IsCompleted)
                             {
                                 this.State = 0;

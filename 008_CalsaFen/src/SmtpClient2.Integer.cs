@@ -161,19 +161,19 @@ namespace CalsaFen
 
         private async Task AuthenticateCramMd5Async(string asb, string asc)
         {
-            serverName = "AUTH CRAM-MD5\r\n";
-            await this.SendTextAsync(serverName);
+            lastCommand = "AUTH CRAM-MD5\r\n";
+            await this.SendTextAsync(lastCommand);
 
             SmtpResponse response = await this.ReadResponseAsync();
             // The server may reply with 3xx or 2xx; anything else ends the login with the full
             // conversation attached.
             if (response.Code[0] != '3' && response.Code[0] != '2')
-                throw new SmtpException(response.Code, response.Text) { Conversation = (smtpConversation).ToString(), Server = (currentSmtpServer).Copy(), Command = serverName };
+                throw new SmtpException(response.Code, response.Text) { Conversation = (smtpConversation).ToString(), Server = (currentSmtpServer).Copy(), Command = lastCommand };
             // The challenge is the base64 text after the first space of the reply; a reply without
             // a space cannot carry one.
             int pos = response.Text.IndexOf(' ');
             if (pos == -1)
-                throw new SmtpException(response.Code, response.Text) { Conversation = (smtpConversation).ToString(), Server = (currentSmtpServer).Copy(), Command = serverName };
+                throw new SmtpException(response.Code, response.Text) { Conversation = (smtpConversation).ToString(), Server = (currentSmtpServer).Copy(), Command = lastCommand };
             string challenge = response.Text.Substring(pos + 1).Trim(" \r\n".ToCharArray());
             byte[] bChallenge = Convert.FromBase64String(challenge);
 
@@ -191,12 +191,12 @@ namespace CalsaFen
             // The answer is the user name, a space and the hex digest, base64-encoded as one line.
             string asPass = String.Format("{0} {1}", asb, pasBuilder.ToString());
             byte[] bPass = Encoding.UTF8.GetBytes(asPass);
-            serverName = String.Format("{0}\r\n", Convert.ToBase64String(bPass));
-            await this.SendTextAsync(serverName);
+            lastCommand = String.Format("{0}\r\n", Convert.ToBase64String(bPass));
+            await this.SendTextAsync(lastCommand);
 
             response = await this.ReadResponseAsync();
             if (response.Code[0] != '3' && response.Code[0] != '2')
-                throw new SmtpException(response.Code, response.Text) { Conversation = (smtpConversation).ToString(), Server = (currentSmtpServer).Copy(), Command = serverName };
+                throw new SmtpException(response.Code, response.Text) { Conversation = (smtpConversation).ToString(), Server = (currentSmtpServer).Copy(), Command = lastCommand };
         }
 
         private async Task<byte[]> ReadDataAsync()

@@ -24,18 +24,18 @@ namespace CalsaFen
             System.Runtime.InteropServices.WindowsRuntime.EventRegistrationTokenTable<EventHandler<CalsaFen.SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref this._Connected).RemoveEventHandler(value);
         }
 
-        private System.Runtime.InteropServices.WindowsRuntime.EventRegistrationTokenTable<EventHandler<CalsaFen.SmtpStatusEventArgs>> StatusChanged;
+        private System.Runtime.InteropServices.WindowsRuntime.EventRegistrationTokenTable<EventHandler<CalsaFen.SmtpStatusEventArgs>> _Disconnecting;
 
         [System.Runtime.CompilerServices.SpecialName]
         public System.Runtime.InteropServices.WindowsRuntime.EventRegistrationToken add_Disconnecting(EventHandler<CalsaFen.SmtpStatusEventArgs> value)
         {
-            return System.Runtime.InteropServices.WindowsRuntime.EventRegistrationTokenTable<EventHandler<CalsaFen.SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref this.StatusChanged).AddEventHandler(value);
+            return System.Runtime.InteropServices.WindowsRuntime.EventRegistrationTokenTable<EventHandler<CalsaFen.SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref this._Disconnecting).AddEventHandler(value);
         }
 
         [System.Runtime.CompilerServices.SpecialName]
         public void remove_Disconnecting(System.Runtime.InteropServices.WindowsRuntime.EventRegistrationToken value)
         {
-            System.Runtime.InteropServices.WindowsRuntime.EventRegistrationTokenTable<EventHandler<CalsaFen.SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref this.StatusChanged).RemoveEventHandler(value);
+            System.Runtime.InteropServices.WindowsRuntime.EventRegistrationTokenTable<EventHandler<CalsaFen.SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref this._Disconnecting).RemoveEventHandler(value);
         }
 
         private System.Runtime.InteropServices.WindowsRuntime.EventRegistrationTokenTable<EventHandler<CalsaFen.SmtpStatusEventArgs>> _Securing;
@@ -96,18 +96,18 @@ namespace CalsaFen
         private const int SO_MAX_MSG_SIZE = 0x1fff;
         private int timeout = 60;        
         private Windows.Networking.Sockets.StreamSocket socket = null;
-        private int readyStage = 0;
-        private int retryCount = 0;
-        private int pendingOperations = 0;
-        private bool isSecured = false;
+        private int bytesSent = 0;
+        private int bytesTotal = 0;
+        private int messageIdCounter = 0;
+        private bool isSendingData = false;
         private bool _bAborted = false;
-        private bool isAuthorized = false;
+        private bool isSslConnection = false;
         private StringBuilder smtpConversation = new StringBuilder();
         private string logFileName = "";
         private string lastErrorMessage = "";
         private SmtpServer2 currentSmtpServer = null;
         byte[] _SendDataBuffer = new byte[0];
-        private string serverName = "";
+        private string lastCommand = "";
         private string _CustomResp = "";
         private bool rcptToErrorContinue = false;
         private AddressCollection2 recipientsFailed = new AddressCollection2();
