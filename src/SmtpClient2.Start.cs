@@ -39,7 +39,7 @@ namespace CalsaFen
         }
 
         /// <summary>AUTH PLAIN; the two last arguments are passed as null and not read.</summary>
-        private System.Threading.Tasks.Task ExecuteCommandAsync(System.String userName, System.String password, object unused1, object unused2)
+        private System.Threading.Tasks.Task AuthenticatePlainAsync(System.String userName, System.String password, object unused1, object unused2)
         {
             ExecuteCommandState stateMachine = default(ExecuteCommandState);
             stateMachine.Client = this;
@@ -53,7 +53,7 @@ namespace CalsaFen
         }
 
         /// <summary>AUTH LOGIN.</summary>
-        private System.Threading.Tasks.Task AuthenticateAsync(System.String userName, System.String password)
+        private System.Threading.Tasks.Task AuthenticateLoginAsync(System.String userName, System.String password)
         {
             AuthenticateState stateMachine = default(AuthenticateState);
             stateMachine.Owner = this;
@@ -67,7 +67,7 @@ namespace CalsaFen
         }
 
         /// <summary>Appends the text to the log file named by logFileName, if any.</summary>
-        private System.Threading.Tasks.Task ApplyConfigurationAsync(System.String content)
+        private System.Threading.Tasks.Task AppendLogAsync(System.String content)
         {
             ApplyConfigState stateMachine = default(ApplyConfigState);
             stateMachine.Client = this;

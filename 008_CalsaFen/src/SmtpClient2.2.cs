@@ -451,14 +451,14 @@ namespace CalsaFen
         /// Clears the last error and stores the token before the reset runs, so the reset and any
         /// later steps see the new token instead of one left over from a previous call.
         /// </summary>
-        private System.Threading.Tasks.Task OpenAsync(System.Threading.CancellationToken token)
+        private System.Threading.Tasks.Task RunResetAsync(System.Threading.CancellationToken token)
         {
             lastErrorMessage = "";
             cancellationToken = token;
             return ResetInternalAsync();
         }
 
-        private System.Threading.Tasks.Task StopAsync(System.Threading.CancellationToken token)
+        private System.Threading.Tasks.Task RunQuitAsync(System.Threading.CancellationToken token)
         {
             // The quit sequence runs with no token, so a cancelled caller still gets a disconnect
             // attempt.

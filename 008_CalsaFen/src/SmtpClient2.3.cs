@@ -101,13 +101,13 @@ namespace CalsaFen
 			switch (authType)
 			{
 				case AuthMethod.AuthLogin:
-					await AuthenticateAsync(user, password);
+					await AuthenticateLoginAsync(user, password);
 					break;
 				case AuthMethod.AuthCRAM5:
 					await AuthenticateCramMd5Async(user, password);
 					break;
 				case AuthMethod.AuthPlain:
-					await ExecuteCommandAsync(user, password, null, null);
+					await AuthenticatePlainAsync(user, password, null, null);
 					break;
 				case AuthMethod.AuthNTLM:
 					throw new SmtpException("500", "No supported authentication marshal found - NTLM!");

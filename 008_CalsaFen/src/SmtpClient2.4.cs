@@ -58,7 +58,7 @@ namespace CalsaFen
 				request.ContentType = "message/rfc822";
 
 				smtpConversation.Append("Ready to PUT data" + Environment.NewLine);
-				await ApplyConfigurationAsync("Ready to PUT data" + Environment.NewLine);
+				await AppendLogAsync("Ready to PUT data" + Environment.NewLine);
 
 				Stream stream = await request.GetRequestStreamAsync();
 
@@ -131,7 +131,7 @@ namespace CalsaFen
 				}
 
 				smtpConversation.Append("End to PUT data" + Environment.NewLine);
-				await ApplyConfigurationAsync("End to PUT data" + Environment.NewLine);
+				await AppendLogAsync("End to PUT data" + Environment.NewLine);
 				 
 				// The PUT reply is only logged. The method returns the MOVE reply instead.
 				WebResponse response = await request.GetResponseAsync();
@@ -142,7 +142,7 @@ namespace CalsaFen
 				string readStream = System.Text.Encoding.UTF8.GetString(buffer, 0, buffer.Length);
 					
 				smtpConversation.Append(readStream);
-				await ApplyConfigurationAsync(readStream);
+				await AppendLogAsync(readStream);
 
 				// Add Bcc
 				int szBcc = 0;
@@ -163,7 +163,7 @@ namespace CalsaFen
 					byte[] propData = Encoding.UTF8.GetBytes(strPropUpdate);
 
 					smtpConversation.Append("Add Bcc" + Environment.NewLine);
-					await ApplyConfigurationAsync("Add Bcc" + Environment.NewLine);
+					await AppendLogAsync("Add Bcc" + Environment.NewLine);
 
 					navDoc = WebRequest.Create(imapurl) as HttpWebRequest;
 
@@ -235,7 +235,7 @@ namespace CalsaFen
 					buffer = await ReadStreamAsync(stream, 0);
 
 					smtpConversation.Append("End to Add Bcc" + Environment.NewLine);
-					await ApplyConfigurationAsync("End to Add Bcc" + Environment.NewLine);
+					await AppendLogAsync("End to Add Bcc" + Environment.NewLine);
 				}
 
 				// The MOVE is sent whether or not a Bcc was set. The Destination header names the
@@ -262,19 +262,19 @@ namespace CalsaFen
 				navDoc.Headers["Destination"] = mailbox;
 
 				smtpConversation.Append("Ready to MOVE" + Environment.NewLine);
-				await ApplyConfigurationAsync("Ready to MOVE" + Environment.NewLine);
+				await AppendLogAsync("Ready to MOVE" + Environment.NewLine);
 		
 				response = await navDoc.GetResponseAsync();
 
 				smtpConversation.Append("End to Move" + Environment.NewLine);
-				await ApplyConfigurationAsync("End to Move" + Environment.NewLine);
+				await AppendLogAsync("End to Move" + Environment.NewLine);
 
 				stream = response.GetResponseStream();
 				buffer = await ReadStreamAsync(stream, 0);
 				readStream = System.Text.Encoding.UTF8.GetString(buffer, 0, buffer.Length);
 					
 				smtpConversation.Append(readStream);
-				await ApplyConfigurationAsync(readStream);
+				await AppendLogAsync(readStream);
 
 				return readStream;
 			}

@@ -61,7 +61,7 @@ namespace CalsaFen
 
                     // get a reference to the inputstream
                     smtpConversation.Append("Ready to post data\r\n");
-                    await ApplyConfigurationAsync("Ready to post data\r\n");
+                    await AppendLogAsync("Ready to post data\r\n");
                     Stream stream = await req.GetRequestStreamAsync();
 
                     EventHandler<SmtpStatusEventArgs> connected = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref _Connected).InvocationList;
@@ -140,14 +140,14 @@ namespace CalsaFen
                     }
 
                     smtpConversation.Append("End to post data\r\n");
-                    await ApplyConfigurationAsync("End to post data\r\n");
+                    await AppendLogAsync("End to post data\r\n");
                  
                     smtpConversation.Append("Ready to get data\r\n");
-                    await ApplyConfigurationAsync("Ready to get data\r\n");
+                    await AppendLogAsync("Ready to get data\r\n");
                     WebResponse resp = await req.GetResponseAsync();
 
                     smtpConversation.Append("End to get data\r\n");
-                    await ApplyConfigurationAsync("End to get data\r\n");
+                    await AppendLogAsync("End to get data\r\n");
 
                     // convert the data to a string
                     stream.Dispose();
@@ -158,7 +158,7 @@ namespace CalsaFen
                     resp.Dispose();
                     string sOut = System.Text.Encoding.UTF8.GetString(buffer, 0, buffer.Length);
                     smtpConversation.Append(sOut);
-                    await ApplyConfigurationAsync(sOut);
+                    await AppendLogAsync(sOut);
 
                     return sOut;
                 }
@@ -205,7 +205,7 @@ namespace CalsaFen
                 smtpConversation.Append("Resolving server ...\r\n");
                 smtpConversation.Append(this.currentSmtpServer.ToConversationString());
                 smtpConversation.Append("\r\n");
-                await ApplyConfigurationAsync(smtpConversation.ToString());
+                await AppendLogAsync(smtpConversation.ToString());
 
                 // Get the MIME content of the mail.
                 string sMessageBegin =
@@ -259,8 +259,8 @@ namespace CalsaFen
 
                 smtpConversation.Append("Prepare PostData\r\n");
                 smtpConversation.Append(sDisplayPostData);
-                await ApplyConfigurationAsync("Prepare PostData\r\n");
-                await ApplyConfigurationAsync(sDisplayPostData);
+                await AppendLogAsync("Prepare PostData\r\n");
+                await AppendLogAsync(sDisplayPostData);
 
                 string hrp = await SendRequestAsync(server, currentSmtpServer.User, currentSmtpServer.Password, bytes);
 

@@ -26,13 +26,13 @@ namespace CalsaFen
             this.smtpConversation.Append("Resolving server ...\r\n");
             this.smtpConversation.Append(this.currentSmtpServer.ToConversationString());
             this.smtpConversation.Append("\r\n");
-            await this.ApplyConfigurationAsync(this.smtpConversation.ToString());
+            await this.AppendLogAsync(this.smtpConversation.ToString());
 
             try
             {
                 string log = string.Format("Create socket stream ...\r\n");
                 this.smtpConversation.Append(log);
-                await this.ApplyConfigurationAsync(log);
+                await this.AppendLogAsync(log);
                 this.socket = new StreamSocket();
             }
             catch (Exception ep)
@@ -46,11 +46,11 @@ namespace CalsaFen
             try
             {
                 this.smtpConversation.Append("Start to connecting ... \r\n");
-                await this.ApplyConfigurationAsync("Start to connecting ... \r\n");
+                await this.AppendLogAsync("Start to connecting ... \r\n");
 
                 { string log = String.Format("{0}, {1}\r\n", hostname, port);
                     this.smtpConversation.Append(log);
-                    await this.ApplyConfigurationAsync(log); }
+                    await this.AppendLogAsync(log); }
 
                 // The timer starts only after the log lines are written, so the timeout covers
                 // just ConnectAsync.
@@ -67,7 +67,7 @@ namespace CalsaFen
                 }
 
                 this.smtpConversation.Append("Connected\r\n\r\n");
-                await this.ApplyConfigurationAsync("Connected\r\n\r\n");
+                await this.AppendLogAsync("Connected\r\n\r\n");
             }
             catch (TaskCanceledException)
             {
@@ -158,7 +158,7 @@ namespace CalsaFen
                 {
                     string text = System.Text.Encoding.UTF8.GetString(buffer, 0, buffer.Length);
                     this.smtpConversation.Append(text);
-                    await this.ApplyConfigurationAsync(text);
+                    await this.AppendLogAsync(text);
                 }
                 // A single WriteAsync of the whole detached buffer is taken as complete, so the
                 // loop always runs once.
@@ -269,7 +269,7 @@ namespace CalsaFen
                     remain = remain - alldataBuffer.Length;
 
                     this.smtpConversation.Append("\r\n.\r\n");
-                    await this.ApplyConfigurationAsync("\r\n.\r\n");
+                    await this.AppendLogAsync("\r\n.\r\n");
 
                 }
                 else

@@ -52,7 +52,7 @@ namespace CalsaFen
             }
         }
 
-        private async Task SendDataAsync(SmtpServer2 smtpServer, byte[] eMailBody, MailAddress2 from, AddressCollection2 recipients)
+        private async Task SendRawMailCoreAsync(SmtpServer2 smtpServer, byte[] eMailBody, MailAddress2 from, AddressCollection2 recipients)
         {
             try
             {
@@ -74,8 +74,7 @@ namespace CalsaFen
 
                 if (protocol == MailProtocol.ExchangeWebDav)
                 {
-                    // This calls the WebDAV upload, not this method.
-                    await SmtpConnectCommon(smtpServer, eMailBody);
+                    await SendByWebDavAsync(smtpServer, eMailBody);
                     return;
                 }
 
@@ -185,7 +184,7 @@ namespace CalsaFen
 
                     if (server.Protocol == ServerProtocol.ExchangeWebDav)
                     {
-                        await SmtpConnectCommon(server, mail.u_EncodedContent(MailProtocol.ExchangeWebDav));
+                        await SendByWebDavAsync(server, mail.u_EncodedContent(MailProtocol.ExchangeWebDav));
                         return;
                     }
                 }
@@ -226,9 +225,9 @@ namespace CalsaFen
 
             if (pendingError != null)
             {
-                // The message goes to ApplyConfigurationAsync first, then the original exception
+                // The message goes to AppendLogAsync first, then the original exception
                 // is rethrown.
-                await ApplyConfigurationAsync(pendingError.Message);
+                await AppendLogAsync(pendingError.Message);
                 throw pendingError;
             }
         }
@@ -267,7 +266,7 @@ namespace CalsaFen
                             WebUtility.UrlEncode(destination), WebUtility.UrlEncode(username), WebUtility.UrlEncode(password)));
 
                 smtpConversation.Append("Try Form-Based Authentication\r\n");
-                await ApplyConfigurationAsync("Try Form-Based Authentication\r\n");
+                await AppendLogAsync("Try Form-Based Authentication\r\n");
 
                 Stream requestStream = await request.GetRequestStreamAsync();
 
@@ -340,7 +339,7 @@ namespace CalsaFen
             {
                 Client.lastErrorMessage = "";
                 Client.cancellationToken = token;
-                return Client.SendDataAsync(Server, RawContent, Sender, Recipients);
+                return Client.SendRawMailCoreAsync(Server, RawContent, Sender, Recipients);
             }
         }
     }

@@ -247,7 +247,7 @@ namespace CalsaFen
             // itself.
             lastCommand = String.Format("[Data Stream: {0}]\r\n", pData.Length);
             smtpConversation.Append(lastCommand);
-            await ApplyConfigurationAsync(lastCommand);
+            await AppendLogAsync(lastCommand);
             await SendDataAsync(pData);
 
             // The reset is skipped if SendDataAsync throws.
@@ -337,7 +337,7 @@ namespace CalsaFen
         /// Uploads the message as an .eml file to an Exchange folder over WebDAV. The URL is built
         /// as server/exchange/alias/folder/id.eml.
         /// </summary>
-        async private Task SmtpConnectCommon(SmtpServer2 account, byte[] messageBytes)
+        async private Task SendByWebDavAsync(SmtpServer2 account, byte[] messageBytes)
         {
             cookies = null;
             this.currentSmtpServer = account.Copy();
@@ -423,15 +423,15 @@ namespace CalsaFen
             smtpConversation.Append("Resolving server ...\r\n");
             smtpConversation.Append(this.currentSmtpServer.ToConversationString());
             smtpConversation.Append("\r\n");
-            await ApplyConfigurationAsync(smtpConversation.ToString());
+            await AppendLogAsync(smtpConversation.ToString());
 
             smtpConversation.Append("Prepare PUT DATA\r\n");
-            await ApplyConfigurationAsync("Prepare PUT DATA\r\n");
+            await AppendLogAsync("Prepare PUT DATA\r\n");
 
             smtpConversation.Append(itemUrl);
             smtpConversation.Append("\r\n");
-            await ApplyConfigurationAsync(itemUrl);
-            await ApplyConfigurationAsync("\r\n");
+            await AppendLogAsync(itemUrl);
+            await AppendLogAsync("\r\n");
 
             EventHandler<SmtpStatusEventArgs> eventHandler = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref _Disconnecting).InvocationList;
             try

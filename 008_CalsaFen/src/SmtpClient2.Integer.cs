@@ -245,11 +245,11 @@ namespace CalsaFen
             // the reader own it.
             reader.DetachStream();
 
-            // Every chunk is logged to the conversation and passed to ApplyConfigurationAsync
+            // Every chunk is logged to the conversation and passed to AppendLogAsync
             // before it is returned.
             string readString = Encoding.UTF8.GetString(buffer, 0, buffer.Length);
             smtpConversation.Append(readString);
-            await ApplyConfigurationAsync(readString);
+            await AppendLogAsync(readString);
 
             return buffer;
         }

@@ -228,12 +228,12 @@ namespace CalsaFen
 
         public Windows.Foundation.IAsyncAction ResetAsync()
         {
-            return AsyncInfo.Run(new Func<CancellationToken, Task>(OpenAsync));
+            return AsyncInfo.Run(new Func<CancellationToken, Task>(RunResetAsync));
         }
 
         public Windows.Foundation.IAsyncAction QuitAsync()
         {
-            return AsyncInfo.Run(new Func<CancellationToken, Task>(StopAsync));
+            return AsyncInfo.Run(new Func<CancellationToken, Task>(RunQuitAsync));
         }
 
         private void ComputeHmacMd5(byte[] data, byte[] key, byte[] output)
