@@ -101,7 +101,7 @@ namespace CalsaFen
             internal SmtpClient2 Owner;
             internal string Text;
 
-            public Task Run(CancellationToken v)
+            public Task Run(CancellationToken token)
             {
                 return Owner.WriteBufferAsync(Encoding.UTF8.GetBytes(Text));
             }
@@ -116,10 +116,10 @@ namespace CalsaFen
             internal SmtpClient2 Owner;
             internal SmtpServer2 Config;
 
-            public Task RunWithToken(CancellationToken v)
+            public Task RunWithToken(CancellationToken token)
             {
                 Owner.lastErrorMessage = "";
-                Owner.cancellationToken = v;
+                Owner.cancellationToken = token;
                 return Owner.NegotiateAsync(Config);
             }
         }

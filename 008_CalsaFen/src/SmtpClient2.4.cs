@@ -14,16 +14,16 @@ namespace CalsaFen
 	sealed partial class SmtpClient2 : ISmtpClientClass
 	{
 		/// <summary>
-		/// Stores data at imapurl with PUT, sets Bcc with PROPPATCH when the message has a Bcc
+		/// Stores data at itemUrl with PUT, sets Bcc with PROPPATCH when the message has a Bcc
 		/// header, then MOVEs the item to mailbox. Each request gets the same credentials and
 		/// cookies, and the MOVE reply text is returned.
 		/// </summary>
-		private async Task<string> uploadMail(string imapurl, string user, string pwd, byte[] data, string mailbox)
+		private async Task<string> uploadMail(string itemUrl, string user, string pwd, byte[] data, string mailbox)
 		{
 			try
 			{
-				HttpWebRequest request = WebRequest.Create(imapurl) as HttpWebRequest;
-				string host = imapurl.Substring(0, imapurl.IndexOf("/", 8));
+				HttpWebRequest request = WebRequest.Create(itemUrl) as HttpWebRequest;
+				string host = itemUrl.Substring(0, itemUrl.IndexOf("/", 8));
 
                 if (this.cookies != null)
                 {
@@ -94,19 +94,19 @@ namespace CalsaFen
 
                     // A new source per chunk gives every chunk its own timeout, in seconds,
                     // instead of one deadline for the whole body.
-                    CancellationTokenSource performSendTask = new CancellationTokenSource();
+                    CancellationTokenSource timeoutSource = new CancellationTokenSource();
 
 					try
 					{
-                        performSendTask.CancelAfter(timeout * 1000);
+                        timeoutSource.CancelAfter(timeout * 1000);
 
                         if (cancellationToken == CancellationToken.None)
                         {    
-                            await stream.WriteAsync(data, totalSent, sendBytes, performSendTask.Token);
+                            await stream.WriteAsync(data, totalSent, sendBytes, timeoutSource.Token);
                         }
                         else
                         {               
-                            CancellationTokenSource linkToken = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, performSendTask.Token);
+                            CancellationTokenSource linkToken = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, timeoutSource.Token);
                             await stream.WriteAsync(data, totalSent, sendBytes, linkToken.Token);
                         }
                     }
@@ -114,7 +114,7 @@ namespace CalsaFen
 					{
                         // Only the local timer tells a timeout apart from the caller's token. If
                         // it has not fired, the caller cancelled.
-                        if(performSendTask.IsCancellationRequested)
+                        if(timeoutSource.IsCancellationRequested)
                             throw new Exception("A connection attempt failed because the connected party did not properly respond after a period of time, or established connection failed because connected host has failed to respond. (Exception from HRESULT: 0x8007274c)");
                         else
                             throw new Exception("Operation was cancelled!");
@@ -139,19 +139,19 @@ namespace CalsaFen
 				stream.Dispose();
 				stream = response.GetResponseStream();
 				byte[] buffer = await ReadStreamAsync(stream, 0);
-				string readStream = System.Text.Encoding.UTF8.GetString(buffer, 0, buffer.Length);
+				string responseText = System.Text.Encoding.UTF8.GetString(buffer, 0, buffer.Length);
 					
-				smtpConversation.Append(readStream);
-				await AppendLogAsync(readStream);
+				smtpConversation.Append(responseText);
+				await AppendLogAsync(responseText);
 
 				// Add Bcc
-				int szBcc = 0;
-				int szBccPos = 0;
+				int bccStart = 0;
+				int bccEnd = 0;
 				string strBcc = "";
-				HttpWebRequest navDoc = null;
+				HttpWebRequest davRequest = null;
 				// The Bcc value comes from the message bytes and is set as a separate property
 				// after the upload.
-				if (MimeHelper.ParseNamedHeader((ByteCursor)data, "Bcc", ref strBcc, ref szBcc, ref szBccPos))
+				if (MimeHelper.ParseNamedHeader((ByteCursor)data, "Bcc", ref strBcc, ref bccStart, ref bccEnd))
 				{
 					// Add Bcc
 					string strPropUpdate = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" +
@@ -165,30 +165,30 @@ namespace CalsaFen
 					smtpConversation.Append("Add Bcc" + Environment.NewLine);
 					await AppendLogAsync("Add Bcc" + Environment.NewLine);
 
-					navDoc = WebRequest.Create(imapurl) as HttpWebRequest;
+					davRequest = WebRequest.Create(itemUrl) as HttpWebRequest;
 
 					if (domain.Length == 0)
-						navDoc.Credentials = new NetworkCredential(strUser, pwd);
+						davRequest.Credentials = new NetworkCredential(strUser, pwd);
 					else
-						navDoc.Credentials = new NetworkCredential(strUser, pwd, domain);
+						davRequest.Credentials = new NetworkCredential(strUser, pwd, domain);
 
                     if (this.cookies != null)
                     {
-                        navDoc.CookieContainer = new CookieContainer();
+                        davRequest.CookieContainer = new CookieContainer();
 
                         foreach (Cookie cookie in this.cookies)
                         {
-                            navDoc.CookieContainer.Add(new Uri(host), cookie);
+                            davRequest.CookieContainer.Add(new Uri(host), cookie);
                         }
                     }
   
-					navDoc.Method = "PROPPATCH";
-					navDoc.ContentType = "text/xml";
+					davRequest.Method = "PROPPATCH";
+					davRequest.ContentType = "text/xml";
 
 					// Releases the PUT response stream before the variable is reused for the
 					// PROPPATCH body.
 					stream.Dispose();
-					stream = await navDoc.GetRequestStreamAsync();
+					stream = await davRequest.GetRequestStreamAsync();
 					totalSent = 0;
 					remain = propData.Length - totalSent;
 
@@ -199,25 +199,25 @@ namespace CalsaFen
 						else
 							sendBytes = remain;
 
-                        CancellationTokenSource performSendTask = new CancellationTokenSource();
+                        CancellationTokenSource timeoutSource = new CancellationTokenSource();
 
 						try
 						{
-                            performSendTask.CancelAfter(timeout * 1000);
+                            timeoutSource.CancelAfter(timeout * 1000);
 
                             if (cancellationToken == CancellationToken.None)
                             {   
-                                 await stream.WriteAsync(propData, totalSent, sendBytes, performSendTask.Token);
+                                 await stream.WriteAsync(propData, totalSent, sendBytes, timeoutSource.Token);
                             }
                             else
                             {
-                                CancellationTokenSource linkToken = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, performSendTask.Token);
+                                CancellationTokenSource linkToken = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, timeoutSource.Token);
                                 await stream.WriteAsync(propData, totalSent, sendBytes, linkToken.Token);
                             }
 						}
 						catch (TaskCanceledException)
 						{
-                            if(performSendTask.IsCancellationRequested)
+                            if(timeoutSource.IsCancellationRequested)
                                 throw new Exception("A connection attempt failed because the connected party did not properly respond after a period of time, or established connection failed because connected host has failed to respond. (Exception from HRESULT: 0x8007274c)");
                             else
                                 throw new Exception("Operation was cancelled!");
@@ -228,7 +228,7 @@ namespace CalsaFen
 					}
 
 					// The PROPPATCH reply is read but not used.
-					response = await navDoc.GetResponseAsync();
+					response = await davRequest.GetResponseAsync();
 
 					stream.Dispose();
 					stream = response.GetResponseStream();
@@ -240,43 +240,43 @@ namespace CalsaFen
 
 				// The MOVE is sent whether or not a Bcc was set. The Destination header names the
 				// target mailbox.
-				navDoc = WebRequest.Create(imapurl) as HttpWebRequest;
+				davRequest = WebRequest.Create(itemUrl) as HttpWebRequest;
 
 				if (domain.Length == 0)
-					navDoc.Credentials = new NetworkCredential(strUser, pwd);
+					davRequest.Credentials = new NetworkCredential(strUser, pwd);
 				else
-					navDoc.Credentials = new NetworkCredential(strUser, pwd, domain);
+					davRequest.Credentials = new NetworkCredential(strUser, pwd, domain);
 
                 if (this.cookies != null)
                 {
-                    navDoc.CookieContainer = new CookieContainer();
+                    davRequest.CookieContainer = new CookieContainer();
 
                     foreach (Cookie cookie in this.cookies)
                     {
-                        navDoc.CookieContainer.Add(new Uri(host), cookie);
+                        davRequest.CookieContainer.Add(new Uri(host), cookie);
                     }
                 }
  
-				navDoc.Method = "MOVE";
+				davRequest.Method = "MOVE";
 
-				navDoc.Headers["Destination"] = mailbox;
+				davRequest.Headers["Destination"] = mailbox;
 
 				smtpConversation.Append("Ready to MOVE" + Environment.NewLine);
 				await AppendLogAsync("Ready to MOVE" + Environment.NewLine);
 		
-				response = await navDoc.GetResponseAsync();
+				response = await davRequest.GetResponseAsync();
 
 				smtpConversation.Append("End to Move" + Environment.NewLine);
 				await AppendLogAsync("End to Move" + Environment.NewLine);
 
 				stream = response.GetResponseStream();
 				buffer = await ReadStreamAsync(stream, 0);
-				readStream = System.Text.Encoding.UTF8.GetString(buffer, 0, buffer.Length);
+				responseText = System.Text.Encoding.UTF8.GetString(buffer, 0, buffer.Length);
 					
-				smtpConversation.Append(readStream);
-				await AppendLogAsync(readStream);
+				smtpConversation.Append(responseText);
+				await AppendLogAsync(responseText);
 
-				return readStream;
+				return responseText;
 			}
 			catch (Exception ep)
 			{

@@ -18,16 +18,16 @@ namespace CalsaFen
             /// This method send a raw content mail to SMTP server
             /// </summary>
             private async Task<string> SendRequestAsync(
-                string server,
-                string fromAddr,
-                string to,
+                string url,
+                string user,
+                string password,
                 byte[] dataBuffer)
             {
                 try
                 {
-                    HttpWebRequest req = WebRequest.Create(server) as HttpWebRequest;
-                    string sUser = fromAddr;
-                    string sPassword = to;
+                    HttpWebRequest req = WebRequest.Create(url) as HttpWebRequest;
+                    string sUser = user;
+                    string sPassword = password;
                     string sDomain = "";
                     // user might specify domain\user as username
                     var nSlash = sUser.IndexOf("\\");
@@ -80,41 +80,41 @@ namespace CalsaFen
 
                     var nWrite = 0;
                     var lTotalSize = dataBuffer.Length;
-                    var nWriteSize = lTotalSize - nWrite;
-                    var lSmallestPackageSize =  SO_MAX_MSG_SIZE;
-                    var nSomeSize = 0;
+                    var remaining = lTotalSize - nWrite;
+                    var maxChunkSize =  SO_MAX_MSG_SIZE;
+                    var chunkSize = 0;
 
                     // Writes in chunks of at most SO_MAX_MSG_SIZE so progress can be reported.
                     // With a 20000-byte request and a cap of 8192, the chunks are 8192, 8192 and
                     // 3616.
-                    while (nWriteSize > 0)
+                    while (remaining > 0)
                     {
-                        if (nWriteSize > lSmallestPackageSize)
+                        if (remaining > maxChunkSize)
                         {
-                            nSomeSize = lSmallestPackageSize;
+                            chunkSize = maxChunkSize;
                         }
                         else
                         {
-                            nSomeSize = nWriteSize;
+                            chunkSize = remaining;
                         }
 
-                        CancellationTokenSource m_cts = new CancellationTokenSource();
+                        CancellationTokenSource timeoutSource = new CancellationTokenSource();
                         try
                         {
-                            m_cts.CancelAfter(timeout * 1000);
+                            timeoutSource.CancelAfter(timeout * 1000);
                             if (cancellationToken == CancellationToken.None)
                             {
-                                await stream.WriteAsync(dataBuffer, nWrite, nSomeSize, m_cts.Token);
+                                await stream.WriteAsync(dataBuffer, nWrite, chunkSize, timeoutSource.Token);
                             }
                             else
                             {
-                                var cts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, m_cts.Token);
-                                await stream.WriteAsync(dataBuffer, nWrite, nSomeSize, cts.Token);
+                                var linkedSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, timeoutSource.Token);
+                                await stream.WriteAsync(dataBuffer, nWrite, chunkSize, linkedSource.Token);
                             }
                         }
                         catch (TaskCanceledException)
                         {
-                            if (m_cts.IsCancellationRequested)
+                            if (timeoutSource.IsCancellationRequested)
                             {
                                 throw new System.Exception("A connection attempt failed because the connected party did not properly respond after a period of time, or established connection failed because connected host has failed to respond. (Exception from HRESULT: 0x8007274c)");
                             }
@@ -126,8 +126,8 @@ namespace CalsaFen
                             }
                         }
 
-                        nWrite += nSomeSize;
-                        nWriteSize -= nSomeSize;
+                        nWrite += chunkSize;
+                        remaining -= chunkSize;
 
                         EventHandler<SmtpDataStreamEventArgs> sending = EventRegistrationTokenTable<EventHandler<SmtpDataStreamEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref _SendingDataStream).InvocationList;
                         if (sending != null)
@@ -262,7 +262,7 @@ namespace CalsaFen
                 await AppendLogAsync("Prepare PostData\r\n");
                 await AppendLogAsync(sDisplayPostData);
 
-                string hrp = await SendRequestAsync(server, currentSmtpServer.User, currentSmtpServer.Password, bytes);
+                string responseXml = await SendRequestAsync(server, currentSmtpServer.User, currentSmtpServer.Password, bytes);
 
                 // Raised before the reply is parsed, so it fires even when the server reports an
                 // error.
@@ -274,7 +274,7 @@ namespace CalsaFen
 
                 Windows.Data.Xml.Dom.XmlDocument doc = new Windows.Data.Xml.Dom.XmlDocument();
                 // LoadXml throws if the reply body is not well-formed XML.
-                doc.LoadXml(hrp);
+                doc.LoadXml(responseXml);
 
                 PropertySet properties = new PropertySet();
                 // These prefixes belong to the XPath queries below and need not match the prefixes
@@ -312,23 +312,23 @@ namespace CalsaFen
             /// </summary>
             private async Task GetResponse()
             {
-                string sLine = "";
-                string sPart = "";
+                string code = "";
+                string text = "";
 
                 SmtpResponse smtpRes = await ReadResponseAsync();
-                sLine = smtpRes.Code;
-                sPart = smtpRes.Text;
+                code = smtpRes.Code;
+                text = smtpRes.Text;
                 // Only the first digit is checked; any 2xx code passes. An empty code throws
                 // IndexOutOfRangeException here.
-                if (sLine[0] != '2')
+                if (code[0] != '2')
                 {
-                    SmtpException oe = new SmtpException(sLine, sPart);
+                    SmtpException exception = new SmtpException(code, text);
                     // The exception carries the whole conversation so far and a copy of the server
                     // settings used.
-                    oe.Conversation = smtpConversation.ToString();
-                    oe.Server = this.currentSmtpServer.Copy();
-                    oe.Command = lastCommand;
-                    throw oe;
+                    exception.Conversation = smtpConversation.ToString();
+                    exception.Server = this.currentSmtpServer.Copy();
+                    exception.Command = lastCommand;
+                    throw exception;
                 }
             }
         }

@@ -355,11 +355,11 @@ namespace CalsaFen
                 alias = alias.Substring(idx + 1);
             }
 
-            string input = "";
+            string itemName = "";
             ReplyQuoteStyle style = default(ReplyQuoteStyle);
             long dt = DateTime.Now.Ticks;
             // The counter passed to the id generator wraps to 0 after it goes past 90.
-            input = MimeHelper.GenerateMessageId(input, style, dt, messageIdCounter++);
+            itemName = MimeHelper.GenerateMessageId(itemName, style, dt, messageIdCounter++);
             if (messageIdCounter > 90)
             {
                 messageIdCounter = 0;
@@ -367,15 +367,15 @@ namespace CalsaFen
 
             // The first character and everything from the character before '@' are removed from
             // the generated id, and the rest becomes the file name.
-            input = input.Substring(1);
-            idx = input.LastIndexOf('@');
+            itemName = itemName.Substring(1);
+            idx = itemName.LastIndexOf('@');
             if (idx != -1)
             {
-                input = input.Substring(0, idx - 1);
+                itemName = itemName.Substring(0, idx - 1);
             }
             else
             {
-                input = input.Substring(0, input.Length - 1);
+                itemName = itemName.Substring(0, itemName.Length - 1);
             }
 
             string itemUrl = this.currentSmtpServer.Server;
@@ -388,7 +388,7 @@ namespace CalsaFen
             // A server value that already contains '/' is taken as a full URL and left as it is.
             if (itemUrl.IndexOf("/") == -1)
             {
-                itemUrl = itemUrl + "/exchange/" + alias + "/" + folderName + "/" + input + ".eml";
+                itemUrl = itemUrl + "/exchange/" + alias + "/" + folderName + "/" + itemName + ".eml";
             }
 
             if (String.Compare(itemUrl, 0, "http", 0, "http".Length) != 0)
@@ -439,9 +439,9 @@ namespace CalsaFen
                 await this.uploadMail(itemUrl, this.currentSmtpServer.User, this.currentSmtpServer.Password, messageBytes, subUrl);
                 if (eventHandler != null)
                 {
-                    SmtpStatusEventArgs ge = new SmtpStatusEventArgs();
-                    ge.Status = "Disconnecting ...";
-                    eventHandler(this, ge);
+                    SmtpStatusEventArgs args = new SmtpStatusEventArgs();
+                    args.Status = "Disconnecting ...";
+                    eventHandler(this, args);
                 }
                 return;
             }
@@ -466,9 +466,9 @@ namespace CalsaFen
 
             if (eventHandler != null)
             {
-                SmtpStatusEventArgs ge = new SmtpStatusEventArgs();
-                ge.Status = "Disconnecting ...";
-                eventHandler(this, ge);
+                SmtpStatusEventArgs args = new SmtpStatusEventArgs();
+                args.Status = "Disconnecting ...";
+                eventHandler(this, args);
             }
         }
     }

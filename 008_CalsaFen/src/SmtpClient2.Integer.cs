@@ -82,7 +82,7 @@ namespace CalsaFen
             return returnBuffer1;
         }
 
-        internal async Task SendMailCoreAsync(MailMessageImpl aqr)
+        internal async Task SendMailCoreAsync(MailMessageImpl mail)
         {
             DsnNotifyOptions tempNotify = DsnNotifyOptions.None;
 
@@ -94,14 +94,14 @@ namespace CalsaFen
                 //the delivery notify params in e-mail will not work
                 //we must overwrite it.
                 tempNotify = currentSmtpServer.DeliveryNotification;
-                currentSmtpServer.DeliveryNotification = (DsnNotifyOptions)aqr.DeliveryNotification;
+                currentSmtpServer.DeliveryNotification = (DsnNotifyOptions)mail.DeliveryNotification;
             }
 
             try
             {
                 // An empty return-path address falls back to the From address as the envelope
                 // sender.
-                await SendCommonAsync(aqr.EncodedContent, aqr.ReturnPath.Address.Length == 0 ? aqr.From : aqr.ReturnPath, aqr.Recipients);
+                await SendCommonAsync(mail.EncodedContent, mail.ReturnPath.Address.Length == 0 ? mail.From : mail.ReturnPath, mail.Recipients);
             }
             catch (System.Exception ep)
             {
@@ -127,10 +127,10 @@ namespace CalsaFen
             /// Clears the previous error and installs the caller's token before sending, because
             /// the reads pick up the token from the owner.
             /// </summary>
-            public Task SendAsync(CancellationToken v)
+            public Task SendAsync(CancellationToken token)
             {
                 Owner.lastErrorMessage = "";
-                Owner.cancellationToken = v;
+                Owner.cancellationToken = token;
                 return Owner.SendMailCoreAsync(Message);
             }
         }
@@ -145,10 +145,10 @@ namespace CalsaFen
             internal string Password;
             internal string AuthMethod;
 
-            public Task SendWithCredentialsAsync(CancellationToken v)
+            public Task SendWithCredentialsAsync(CancellationToken token)
             {
                 Owner.lastErrorMessage = "";
-                Owner.cancellationToken = v;
+                Owner.cancellationToken = token;
                 return Owner.PostToRemoteQueueCoreAsync(Server, Message, Host, UserName, Password, AuthMethod);
             }
         }
@@ -159,7 +159,7 @@ namespace CalsaFen
             public string Text = "";
         }
 
-        private async Task AuthenticateCramMd5Async(string asb, string asc)
+        private async Task AuthenticateCramMd5Async(string user, string password)
         {
             lastCommand = "AUTH CRAM-MD5\r\n";
             await this.SendTextAsync(lastCommand);
@@ -179,19 +179,19 @@ namespace CalsaFen
 
             // The password, as UTF-8, is the HMAC key and the decoded challenge is the data; the
             // 16-byte digest is sent as 32 lowercase hex digits.
-            byte[] cKey = Encoding.UTF8.GetBytes(asc);
+            byte[] cKey = Encoding.UTF8.GetBytes(password);
 
             byte[] hash = new byte[16];
             ComputeHmacMd5(bChallenge, cKey, hash);
 
-            StringBuilder pasBuilder = new StringBuilder();
+            StringBuilder digestHex = new StringBuilder();
             for (int i = 0; i < hash.Length; i++)
-                pasBuilder.Append(hash[i].ToString("x2"));
+                digestHex.Append(hash[i].ToString("x2"));
 
             // The answer is the user name, a space and the hex digest, base64-encoded as one line.
-            string asPass = String.Format("{0} {1}", asb, pasBuilder.ToString());
-            byte[] bPass = Encoding.UTF8.GetBytes(asPass);
-            lastCommand = String.Format("{0}\r\n", Convert.ToBase64String(bPass));
+            string answer = String.Format("{0} {1}", user, digestHex.ToString());
+            byte[] answerBytes = Encoding.UTF8.GetBytes(answer);
+            lastCommand = String.Format("{0}\r\n", Convert.ToBase64String(answerBytes));
             await this.SendTextAsync(lastCommand);
 
             response = await this.ReadResponseAsync();
@@ -254,10 +254,10 @@ namespace CalsaFen
             return buffer;
         }
 
-        private async Task<string> ReadTextAsync(string fReturnCharLast)
+        private async Task<string> ReadTextAsync(string terminator)
         {
             StringBuilder responseBuilder = new StringBuilder();
-            string response;
+            string tail;
 
             while (true)
             {
@@ -268,11 +268,11 @@ namespace CalsaFen
                 // The terminator is checked against everything received so far, so it counts
                 // when it ends the reply and the reply is longer than it.
                 string received = responseBuilder.ToString();
-                if (received.Length <= fReturnCharLast.Length)
+                if (received.Length <= terminator.Length)
                     continue;
 
-                response = received.Substring(received.Length - fReturnCharLast.Length);
-                if (String.Compare(response, fReturnCharLast) != 0)
+                tail = received.Substring(received.Length - terminator.Length);
+                if (String.Compare(tail, terminator) != 0)
                     continue;
 
                 break;
