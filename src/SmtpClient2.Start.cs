@@ -86,11 +86,11 @@ namespace CalsaFen
             public SmtpClient2 Owner;
             public string UserName;
             public string Password;
-            public string Challenge;
-            public string Text;
+            public string ResponseCode;
+            public string ResponseText;
             public SmtpClient2.SmtpResponse Response;
-            public byte[] FirstBytes;
-            public byte[] SecondBytes;
+            public byte[] UserNameBytes;
+            public byte[] PasswordBytes;
             private TaskAwaiter SendAwaiter;
             private TaskAwaiter<SmtpClient2.SmtpResponse> ResponseAwaiter;
         }

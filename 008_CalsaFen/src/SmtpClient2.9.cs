@@ -54,8 +54,8 @@ namespace CalsaFen
                         sendOp.GetResult();
                         // Cleared before the read, so if the read throws, no code from an earlier
                         // reply is left behind.
-                        this.Challenge = "";
-                        this.Text = "";
+                        this.ResponseCode = "";
+                        this.ResponseText = "";
                         responseOp = this.Owner.ReadResponseAsync().GetAwaiter();
                         if (!responseOp.IsCompleted)
                         {
@@ -75,26 +75,26 @@ namespace CalsaFen
                     if (state < 2)
                     {
                         this.Response = responseOp.GetResult();
-                        this.Challenge = this.Response.Code;
-                        this.Text = this.Response.Text;
+                        this.ResponseCode = this.Response.Code;
+                        this.ResponseText = this.Response.Text;
                         // Both 3xx (such as the 334 prompt for the next credential) and 2xx are
                         // accepted as progress. An empty Code makes the index throw
                         // IndexOutOfRangeException instead of SmtpException.
-                        if (this.Challenge[0] != '3' && this.Challenge[0] != '2')
+                        if (this.ResponseCode[0] != '3' && this.ResponseCode[0] != '2')
                         {
                             // The exception carries the transcript so far, a copy of the account
                             // and the last command sent, so the caller can report the refused step
                             // without reading the client.
-                            throw new SmtpException(this.Challenge, this.Text) { Conversation = this.Owner.smtpConversation.ToString(), Server = this.Owner.currentSmtpServer.Copy(), Command = this.Owner.lastCommand };
+                            throw new SmtpException(this.ResponseCode, this.ResponseText) { Conversation = this.Owner.smtpConversation.ToString(), Server = this.Owner.currentSmtpServer.Copy(), Command = this.Owner.lastCommand };
                         }
                         // Both credentials are encoded up front. UTF-8 lets non-ASCII names and
                         // passwords reach the server as their byte sequences before Base64.
-                        this.FirstBytes = Encoding.UTF8.GetBytes(this.UserName);
-                        this.SecondBytes = Encoding.UTF8.GetBytes(this.Password);
+                        this.UserNameBytes = Encoding.UTF8.GetBytes(this.UserName);
+                        this.PasswordBytes = Encoding.UTF8.GetBytes(this.Password);
                         // AUTH LOGIN sends the user name and the password as separate Base64
                         // lines, each answering its own server prompt. For example, a 2-byte name
                         // becomes 4 Base64 characters.
-                        sendOp = this.Owner.SendTextAsync(string.Format("{0}\r\n", Convert.ToBase64String(this.FirstBytes))).GetAwaiter();
+                        sendOp = this.Owner.SendTextAsync(string.Format("{0}\r\n", Convert.ToBase64String(this.UserNameBytes))).GetAwaiter();
                         if (!sendOp.IsCompleted)
                         {
                             this.State = 2;
@@ -132,13 +132,13 @@ namespace CalsaFen
                     if (state < 4)
                     {
                         this.Response = responseOp.GetResult();
-                        this.Challenge = this.Response.Code;
-                        this.Text = this.Response.Text;
-                        if (this.Challenge[0] != '3' && this.Challenge[0] != '2')
+                        this.ResponseCode = this.Response.Code;
+                        this.ResponseText = this.Response.Text;
+                        if (this.ResponseCode[0] != '3' && this.ResponseCode[0] != '2')
                         {
-                            throw new SmtpException(this.Challenge, this.Text) { Conversation = this.Owner.smtpConversation.ToString(), Server = this.Owner.currentSmtpServer.Copy(), Command = this.Owner.lastCommand };
+                            throw new SmtpException(this.ResponseCode, this.ResponseText) { Conversation = this.Owner.smtpConversation.ToString(), Server = this.Owner.currentSmtpServer.Copy(), Command = this.Owner.lastCommand };
                         }
-                        this.Owner.lastCommand = string.Format("{0}\r\n", Convert.ToBase64String(this.SecondBytes));
+                        this.Owner.lastCommand = string.Format("{0}\r\n", Convert.ToBase64String(this.PasswordBytes));
                         sendOp = this.Owner.SendTextAsync(this.Owner.lastCommand).GetAwaiter();
                         if (!sendOp.IsCompleted)
                         {
@@ -177,11 +177,11 @@ namespace CalsaFen
                     // The final reply is checked with the same 2xx/3xx test as the earlier
                     // prompts.
                     this.Response = responseOp.GetResult();
-                    this.Challenge = this.Response.Code;
-                    this.Text = this.Response.Text;
-                    if (this.Challenge[0] != '3' && this.Challenge[0] != '2')
+                    this.ResponseCode = this.Response.Code;
+                    this.ResponseText = this.Response.Text;
+                    if (this.ResponseCode[0] != '3' && this.ResponseCode[0] != '2')
                     {
-                        throw new SmtpException(this.Challenge, this.Text) { Conversation = this.Owner.smtpConversation.ToString(), Server = this.Owner.currentSmtpServer.Copy(), Command = this.Owner.lastCommand };
+                        throw new SmtpException(this.ResponseCode, this.ResponseText) { Conversation = this.Owner.smtpConversation.ToString(), Server = this.Owner.currentSmtpServer.Copy(), Command = this.Owner.lastCommand };
                     }
                 }
                 catch (Exception exception)

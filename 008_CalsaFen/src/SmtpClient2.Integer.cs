@@ -140,16 +140,16 @@ namespace CalsaFen
             internal SmtpClient2 Owner;
             internal SmtpServer2 Server;
             internal MailMessageImpl Message;
-            internal string Host;
-            internal string UserName;
+            internal string Instance;
+            internal string Url;
+            internal string User;
             internal string Password;
-            internal string AuthMethod;
 
             public Task SendWithCredentialsAsync(CancellationToken token)
             {
                 Owner.lastErrorMessage = "";
                 Owner.cancellationToken = token;
-                return Owner.PostToRemoteQueueCoreAsync(Server, Message, Host, UserName, Password, AuthMethod);
+                return Owner.PostToRemoteQueueCoreAsync(Server, Message, Instance, Url, User, Password);
             }
         }
 

@@ -318,10 +318,10 @@ namespace CalsaFen
             PostToRemoteQueueState state = new PostToRemoteQueueState();
             state.Server = server;
             state.Message = mail;
-            state.Host = instance;
-            state.UserName = url;
-            state.Password = user;
-            state.AuthMethod = password;
+            state.Instance = instance;
+            state.Url = url;
+            state.User = user;
+            state.Password = password;
             state.Owner = this;
             return AsyncInfo.Run(new Func<CancellationToken, Task>(state.SendWithCredentialsAsync));
         }
