@@ -15,7 +15,8 @@ namespace CalsaFen
         internal sealed partial class SmtpClient2 : ISmtpClientClass
         {
             /// <summary>
-            /// This method send a raw content mail to SMTP server
+            /// Posts the request bytes to url over HTTP (POST, text/xml) with the user's
+            /// credentials and returns the reply body as text.
             /// </summary>
             private async Task<string> SendRequestAsync(
                 string url,
@@ -85,8 +86,8 @@ namespace CalsaFen
                     var chunkSize = 0;
 
                     // Writes in chunks of at most SO_MAX_MSG_SIZE so progress can be reported.
-                    // With a 20000-byte request and a cap of 8192, the chunks are 8192, 8192 and
-                    // 3616.
+                    // With a 20000-byte request and a cap of 8191, the chunks are 8191, 8191 and
+                    // 3618.
                     while (remaining > 0)
                     {
                         if (remaining > maxChunkSize)
@@ -173,7 +174,8 @@ namespace CalsaFen
 
 
         /// <summary>
-        /// This method send a mail to SMTP server
+        /// Sends the mail through Exchange Web Services: posts its MIME content in a CreateItem
+        /// (SendAndSaveCopy) SOAP request and checks the ResponseCode of the reply.
         /// </summary>
         private async Task SendMessageAsync(SmtpServer2 oServer, byte[] mimeBytes)
             {
@@ -308,7 +310,7 @@ namespace CalsaFen
             }
 
             /// <summary>
-            /// This procedure to save the SMTP response information.
+            /// Reads one SMTP reply and throws an SmtpException unless its code is 2xx.
             /// </summary>
             private async Task GetResponse()
             {

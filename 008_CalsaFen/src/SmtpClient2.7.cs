@@ -78,7 +78,7 @@ namespace CalsaFen
                     return;
                 }
 
-                // Get address info from email, it's used to authenticate smtp account
+                // Get address info from email: the envelope sender and the recipients
                 ByteCursor buffer = (ByteCursor)eMailBody;
                 string address = "";
                 int offset = 0;

@@ -106,11 +106,10 @@ namespace CalsaFen
                 throw new SmtpException(statusCode, statusDescription) { Conversation = smtpConversation.ToString(), Server = this.currentSmtpServer.Copy(), Command = lastCommand };
             }
 
-            CalsaFen.AddressCollection2 tmpRecipients = recipients;
             int successRecipientCount = 0;
-            for (int ii = 0; ii < tmpRecipients.Count; ii++)
+            for (int ii = 0; ii < recipients.Count; ii++)
             {
-                CalsaFen.MailAddress2 addr = tmpRecipients[ii];
+                CalsaFen.MailAddress2 addr = recipients[ii];
 
                 lastCommand = addr.ToRcptToString();
 
@@ -295,8 +294,7 @@ namespace CalsaFen
             xmlBuilder.Append("</PostData>");
             xmlBuilder.Append("</QueueRequest></EARequestBody>");
 
-            string requestXml = xmlBuilder.ToString();
-            requestBytes = Encoding.UTF8.GetBytes(requestXml);
+            requestBytes = Encoding.UTF8.GetBytes(xmlBuilder.ToString());
 
             isSendingData = true;
             string responseXml = await SendRequestAsync(serverUrl, userName, password, requestBytes);
