@@ -39,7 +39,7 @@ namespace CalsaFen
         }
 
         /// <summary>AUTH PLAIN; the two last arguments are passed as null and not read.</summary>
-        private System.Threading.Tasks.Task ExecuteCommandAsync(System.String userName, System.String password, object unused1, object unused2)
+        private System.Threading.Tasks.Task AuthenticatePlainAsync(System.String userName, System.String password, object unused1, object unused2)
         {
             ExecuteCommandState stateMachine = default(ExecuteCommandState);
             stateMachine.Client = this;
@@ -53,7 +53,7 @@ namespace CalsaFen
         }
 
         /// <summary>AUTH LOGIN.</summary>
-        private System.Threading.Tasks.Task AuthenticateAsync(System.String userName, System.String password)
+        private System.Threading.Tasks.Task AuthenticateLoginAsync(System.String userName, System.String password)
         {
             AuthenticateState stateMachine = default(AuthenticateState);
             stateMachine.Owner = this;
@@ -67,7 +67,7 @@ namespace CalsaFen
         }
 
         /// <summary>Appends the text to the log file named by logFileName, if any.</summary>
-        private System.Threading.Tasks.Task ApplyConfigurationAsync(System.String content)
+        private System.Threading.Tasks.Task AppendLogAsync(System.String content)
         {
             ApplyConfigState stateMachine = default(ApplyConfigState);
             stateMachine.Client = this;
@@ -86,11 +86,11 @@ namespace CalsaFen
             public SmtpClient2 Owner;
             public string UserName;
             public string Password;
-            public string Challenge;
-            public string Text;
+            public string ResponseCode;
+            public string ResponseText;
             public SmtpClient2.SmtpResponse Response;
-            public byte[] FirstBytes;
-            public byte[] SecondBytes;
+            public byte[] UserNameBytes;
+            public byte[] PasswordBytes;
             private TaskAwaiter SendAwaiter;
             private TaskAwaiter<SmtpClient2.SmtpResponse> ResponseAwaiter;
         }
@@ -101,7 +101,7 @@ namespace CalsaFen
             internal SmtpClient2 Owner;
             internal string Text;
 
-            public Task Run(CancellationToken v)
+            public Task Run(CancellationToken token)
             {
                 return Owner.WriteBufferAsync(Encoding.UTF8.GetBytes(Text));
             }
@@ -116,10 +116,10 @@ namespace CalsaFen
             internal SmtpClient2 Owner;
             internal SmtpServer2 Config;
 
-            public Task RunWithToken(CancellationToken v)
+            public Task RunWithToken(CancellationToken token)
             {
                 Owner.lastErrorMessage = "";
-                Owner.cancellationToken = v;
+                Owner.cancellationToken = token;
                 return Owner.NegotiateAsync(Config);
             }
         }

@@ -15,19 +15,20 @@ namespace CalsaFen
         internal sealed partial class SmtpClient2 : ISmtpClientClass
         {
             /// <summary>
-            /// This method send a raw content mail to SMTP server
+            /// Posts the request bytes to url over HTTP (POST, text/xml) with the user's
+            /// credentials and returns the reply body as text.
             /// </summary>
             private async Task<string> SendRequestAsync(
-                string server,
-                string fromAddr,
-                string to,
+                string url,
+                string user,
+                string password,
                 byte[] dataBuffer)
             {
                 try
                 {
-                    HttpWebRequest req = WebRequest.Create(server) as HttpWebRequest;
-                    string sUser = fromAddr;
-                    string sPassword = to;
+                    HttpWebRequest req = WebRequest.Create(url) as HttpWebRequest;
+                    string sUser = user;
+                    string sPassword = password;
                     string sDomain = "";
                     // user might specify domain\user as username
                     var nSlash = sUser.IndexOf("\\");
@@ -61,7 +62,7 @@ namespace CalsaFen
 
                     // get a reference to the inputstream
                     smtpConversation.Append("Ready to post data\r\n");
-                    await ApplyConfigurationAsync("Ready to post data\r\n");
+                    await AppendLogAsync("Ready to post data\r\n");
                     Stream stream = await req.GetRequestStreamAsync();
 
                     EventHandler<SmtpStatusEventArgs> connected = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref _Connected).InvocationList;
@@ -80,41 +81,41 @@ namespace CalsaFen
 
                     var nWrite = 0;
                     var lTotalSize = dataBuffer.Length;
-                    var nWriteSize = lTotalSize - nWrite;
-                    var lSmallestPackageSize =  SO_MAX_MSG_SIZE;
-                    var nSomeSize = 0;
+                    var remaining = lTotalSize - nWrite;
+                    var maxChunkSize =  SO_MAX_MSG_SIZE;
+                    var chunkSize = 0;
 
                     // Writes in chunks of at most SO_MAX_MSG_SIZE so progress can be reported.
-                    // With a 20000-byte request and a cap of 8192, the chunks are 8192, 8192 and
-                    // 3616.
-                    while (nWriteSize > 0)
+                    // With a 20000-byte request and a cap of 8191, the chunks are 8191, 8191 and
+                    // 3618.
+                    while (remaining > 0)
                     {
-                        if (nWriteSize > lSmallestPackageSize)
+                        if (remaining > maxChunkSize)
                         {
-                            nSomeSize = lSmallestPackageSize;
+                            chunkSize = maxChunkSize;
                         }
                         else
                         {
-                            nSomeSize = nWriteSize;
+                            chunkSize = remaining;
                         }
 
-                        CancellationTokenSource m_cts = new CancellationTokenSource();
+                        CancellationTokenSource timeoutSource = new CancellationTokenSource();
                         try
                         {
-                            m_cts.CancelAfter(timeout * 1000);
+                            timeoutSource.CancelAfter(timeout * 1000);
                             if (cancellationToken == CancellationToken.None)
                             {
-                                await stream.WriteAsync(dataBuffer, nWrite, nSomeSize, m_cts.Token);
+                                await stream.WriteAsync(dataBuffer, nWrite, chunkSize, timeoutSource.Token);
                             }
                             else
                             {
-                                var cts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, m_cts.Token);
-                                await stream.WriteAsync(dataBuffer, nWrite, nSomeSize, cts.Token);
+                                var linkedSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, timeoutSource.Token);
+                                await stream.WriteAsync(dataBuffer, nWrite, chunkSize, linkedSource.Token);
                             }
                         }
                         catch (TaskCanceledException)
                         {
-                            if (m_cts.IsCancellationRequested)
+                            if (timeoutSource.IsCancellationRequested)
                             {
                                 throw new System.Exception("A connection attempt failed because the connected party did not properly respond after a period of time, or established connection failed because connected host has failed to respond. (Exception from HRESULT: 0x8007274c)");
                             }
@@ -126,8 +127,8 @@ namespace CalsaFen
                             }
                         }
 
-                        nWrite += nSomeSize;
-                        nWriteSize -= nSomeSize;
+                        nWrite += chunkSize;
+                        remaining -= chunkSize;
 
                         EventHandler<SmtpDataStreamEventArgs> sending = EventRegistrationTokenTable<EventHandler<SmtpDataStreamEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref _SendingDataStream).InvocationList;
                         if (sending != null)
@@ -140,14 +141,14 @@ namespace CalsaFen
                     }
 
                     smtpConversation.Append("End to post data\r\n");
-                    await ApplyConfigurationAsync("End to post data\r\n");
+                    await AppendLogAsync("End to post data\r\n");
                  
                     smtpConversation.Append("Ready to get data\r\n");
-                    await ApplyConfigurationAsync("Ready to get data\r\n");
+                    await AppendLogAsync("Ready to get data\r\n");
                     WebResponse resp = await req.GetResponseAsync();
 
                     smtpConversation.Append("End to get data\r\n");
-                    await ApplyConfigurationAsync("End to get data\r\n");
+                    await AppendLogAsync("End to get data\r\n");
 
                     // convert the data to a string
                     stream.Dispose();
@@ -158,7 +159,7 @@ namespace CalsaFen
                     resp.Dispose();
                     string sOut = System.Text.Encoding.UTF8.GetString(buffer, 0, buffer.Length);
                     smtpConversation.Append(sOut);
-                    await ApplyConfigurationAsync(sOut);
+                    await AppendLogAsync(sOut);
 
                     return sOut;
                 }
@@ -173,7 +174,8 @@ namespace CalsaFen
 
 
         /// <summary>
-        /// This method send a mail to SMTP server
+        /// Sends the mail through Exchange Web Services: posts its MIME content in a CreateItem
+        /// (SendAndSaveCopy) SOAP request and checks the ResponseCode of the reply.
         /// </summary>
         private async Task SendMessageAsync(SmtpServer2 oServer, byte[] mimeBytes)
             {
@@ -197,15 +199,15 @@ namespace CalsaFen
                     }
                 }
 
-                // The log, server name and failed recipients are reset for every send.
+                // The log, the last command and the failed recipients are reset for every send.
                 smtpConversation.Remove(0, smtpConversation.Length);
-                serverName = "";
+                lastCommand = "";
                 recipientsFailed.Clear();
 
                 smtpConversation.Append("Resolving server ...\r\n");
                 smtpConversation.Append(this.currentSmtpServer.ToConversationString());
                 smtpConversation.Append("\r\n");
-                await ApplyConfigurationAsync(smtpConversation.ToString());
+                await AppendLogAsync(smtpConversation.ToString());
 
                 // Get the MIME content of the mail.
                 string sMessageBegin =
@@ -259,14 +261,14 @@ namespace CalsaFen
 
                 smtpConversation.Append("Prepare PostData\r\n");
                 smtpConversation.Append(sDisplayPostData);
-                await ApplyConfigurationAsync("Prepare PostData\r\n");
-                await ApplyConfigurationAsync(sDisplayPostData);
+                await AppendLogAsync("Prepare PostData\r\n");
+                await AppendLogAsync(sDisplayPostData);
 
-                string hrp = await SendRequestAsync(server, currentSmtpServer.User, currentSmtpServer.Password, bytes);
+                string responseXml = await SendRequestAsync(server, currentSmtpServer.User, currentSmtpServer.Password, bytes);
 
                 // Raised before the reply is parsed, so it fires even when the server reports an
                 // error.
-                EventHandler<SmtpStatusEventArgs> disconnecting = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref StatusChanged).InvocationList;
+                EventHandler<SmtpStatusEventArgs> disconnecting = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref _Disconnecting).InvocationList;
                 if (disconnecting != null)
                 {
                     disconnecting(this, new SmtpStatusEventArgs { Status = "Disconnecting ..." });
@@ -274,7 +276,7 @@ namespace CalsaFen
 
                 Windows.Data.Xml.Dom.XmlDocument doc = new Windows.Data.Xml.Dom.XmlDocument();
                 // LoadXml throws if the reply body is not well-formed XML.
-                doc.LoadXml(hrp);
+                doc.LoadXml(responseXml);
 
                 PropertySet properties = new PropertySet();
                 // These prefixes belong to the XPath queries below and need not match the prefixes
@@ -308,27 +310,27 @@ namespace CalsaFen
             }
 
             /// <summary>
-            /// This procedure to save the SMTP response information.
+            /// Reads one SMTP reply and throws an SmtpException unless its code is 2xx.
             /// </summary>
             private async Task GetResponse()
             {
-                string sLine = "";
-                string sPart = "";
+                string code = "";
+                string text = "";
 
                 SmtpResponse smtpRes = await ReadResponseAsync();
-                sLine = smtpRes.Code;
-                sPart = smtpRes.Text;
+                code = smtpRes.Code;
+                text = smtpRes.Text;
                 // Only the first digit is checked; any 2xx code passes. An empty code throws
                 // IndexOutOfRangeException here.
-                if (sLine[0] != '2')
+                if (code[0] != '2')
                 {
-                    SmtpException oe = new SmtpException(sLine, sPart);
+                    SmtpException exception = new SmtpException(code, text);
                     // The exception carries the whole conversation so far and a copy of the server
                     // settings used.
-                    oe.Conversation = smtpConversation.ToString();
-                    oe.Server = this.currentSmtpServer.Copy();
-                    oe.Command = serverName;
-                    throw oe;
+                    exception.Conversation = smtpConversation.ToString();
+                    exception.Server = this.currentSmtpServer.Copy();
+                    exception.Command = lastCommand;
+                    throw exception;
                 }
             }
         }

@@ -20,19 +20,19 @@ namespace CalsaFen
             // starts from an empty log and an empty failed-recipient list.
             this.Close();
             this.smtpConversation.Remove(0, this.smtpConversation.Length);
-            this.serverName = "";
+            this.lastCommand = "";
             this.recipientsFailed.Clear();
 
             this.smtpConversation.Append("Resolving server ...\r\n");
             this.smtpConversation.Append(this.currentSmtpServer.ToConversationString());
             this.smtpConversation.Append("\r\n");
-            await this.ApplyConfigurationAsync(this.smtpConversation.ToString());
+            await this.AppendLogAsync(this.smtpConversation.ToString());
 
             try
             {
                 string log = string.Format("Create socket stream ...\r\n");
                 this.smtpConversation.Append(log);
-                await this.ApplyConfigurationAsync(log);
+                await this.AppendLogAsync(log);
                 this.socket = new StreamSocket();
             }
             catch (Exception ep)
@@ -46,11 +46,11 @@ namespace CalsaFen
             try
             {
                 this.smtpConversation.Append("Start to connecting ... \r\n");
-                await this.ApplyConfigurationAsync("Start to connecting ... \r\n");
+                await this.AppendLogAsync("Start to connecting ... \r\n");
 
                 { string log = String.Format("{0}, {1}\r\n", hostname, port);
                     this.smtpConversation.Append(log);
-                    await this.ApplyConfigurationAsync(log); }
+                    await this.AppendLogAsync(log); }
 
                 // The timer starts only after the log lines are written, so the timeout covers
                 // just ConnectAsync.
@@ -67,7 +67,7 @@ namespace CalsaFen
                 }
 
                 this.smtpConversation.Append("Connected\r\n\r\n");
-                await this.ApplyConfigurationAsync("Connected\r\n\r\n");
+                await this.AppendLogAsync("Connected\r\n\r\n");
             }
             catch (TaskCanceledException)
             {
@@ -152,13 +152,13 @@ namespace CalsaFen
                     throw new System.Exception("An existing connection was forcibly closed by the remote host. (Exception from HRESULT: 0x80072746)");
                 }
 
-                // The raw bytes go into the conversation log only when isSecured is false, so data
-                // sent while it is set stays out of the log.
-                if (!this.isSecured)
+                // The raw bytes go into the conversation log only when isSendingData is false, so
+                // data sent while it is set stays out of the log.
+                if (!this.isSendingData)
                 {
                     string text = System.Text.Encoding.UTF8.GetString(buffer, 0, buffer.Length);
                     this.smtpConversation.Append(text);
-                    await this.ApplyConfigurationAsync(text);
+                    await this.AppendLogAsync(text);
                 }
                 // A single WriteAsync of the whole detached buffer is taken as complete, so the
                 // loop always runs once.
@@ -249,9 +249,9 @@ namespace CalsaFen
                 else
                     thisSize = remain;
 
-                // The end-of-data marker "\r\n.\r\n" is added only when isSecured is set and this
-                // is the last chunk; otherwise the buffer goes out exactly as given.
-                if (this.isSecured && remain <= thisSize)
+                // The end-of-data marker "\r\n.\r\n" is added only when isSendingData is set and
+                // this is the last chunk; otherwise the buffer goes out exactly as given.
+                if (this.isSendingData && remain <= thisSize)
                 {
                     byte[] appendBuffer = { 13, 10, 46, 13, 10 };
 
@@ -269,7 +269,7 @@ namespace CalsaFen
                     remain = remain - alldataBuffer.Length;
 
                     this.smtpConversation.Append("\r\n.\r\n");
-                    await this.ApplyConfigurationAsync("\r\n.\r\n");
+                    await this.AppendLogAsync("\r\n.\r\n");
 
                 }
                 else
@@ -282,14 +282,14 @@ namespace CalsaFen
                 }
 
                 // Progress event that reports the sent size
-                if (true == this.isSecured)
+                if (true == this.isSendingData)
                 {
                     // Progress counts body bytes only, without the 5 marker bytes, and is capped
-                    // at retryCount so Sent never goes above Total.
-                    this.readyStage += thisSize;
-                    if (this.readyStage >= this.retryCount)
+                    // at bytesTotal so Sent never goes above Total.
+                    this.bytesSent += thisSize;
+                    if (this.bytesSent >= this.bytesTotal)
                     {
-                        this.readyStage = this.retryCount;
+                        this.bytesSent = this.bytesTotal;
                     }
                     // Check progress event listener and fire the notification if any
                     EventHandler<SmtpDataStreamEventArgs> handler =
@@ -298,8 +298,8 @@ namespace CalsaFen
                     if (null != handler)
                     {
                         SmtpDataStreamEventArgs args = new SmtpDataStreamEventArgs();
-                        args.Sent = this.readyStage;
-                        args.Total = this.retryCount;
+                        args.Sent = this.bytesSent;
+                        args.Total = this.bytesTotal;
                         handler(this, args);
                     }
                 }

@@ -27,8 +27,8 @@ namespace CalsaFen
 
                     if (state < 0)
                     {
-                        this.Owner.serverName = "AUTH LOGIN\r\n";
-                        sendOp = this.Owner.SendTextAsync(this.Owner.serverName).GetAwaiter();
+                        this.Owner.lastCommand = "AUTH LOGIN\r\n";
+                        sendOp = this.Owner.SendTextAsync(this.Owner.lastCommand).GetAwaiter();
                         if (!sendOp.IsCompleted)
                         {
                             this.State = 0;
@@ -54,8 +54,8 @@ namespace CalsaFen
                         sendOp.GetResult();
                         // Cleared before the read, so if the read throws, no code from an earlier
                         // reply is left behind.
-                        this.Challenge = "";
-                        this.Text = "";
+                        this.ResponseCode = "";
+                        this.ResponseText = "";
                         responseOp = this.Owner.ReadResponseAsync().GetAwaiter();
                         if (!responseOp.IsCompleted)
                         {
@@ -75,26 +75,26 @@ namespace CalsaFen
                     if (state < 2)
                     {
                         this.Response = responseOp.GetResult();
-                        this.Challenge = this.Response.Code;
-                        this.Text = this.Response.Text;
+                        this.ResponseCode = this.Response.Code;
+                        this.ResponseText = this.Response.Text;
                         // Both 3xx (such as the 334 prompt for the next credential) and 2xx are
                         // accepted as progress. An empty Code makes the index throw
                         // IndexOutOfRangeException instead of SmtpException.
-                        if (this.Challenge[0] != '3' && this.Challenge[0] != '2')
+                        if (this.ResponseCode[0] != '3' && this.ResponseCode[0] != '2')
                         {
                             // The exception carries the transcript so far, a copy of the account
                             // and the last command sent, so the caller can report the refused step
                             // without reading the client.
-                            throw new SmtpException(this.Challenge, this.Text) { Conversation = this.Owner.smtpConversation.ToString(), Server = this.Owner.currentSmtpServer.Copy(), Command = this.Owner.serverName };
+                            throw new SmtpException(this.ResponseCode, this.ResponseText) { Conversation = this.Owner.smtpConversation.ToString(), Server = this.Owner.currentSmtpServer.Copy(), Command = this.Owner.lastCommand };
                         }
                         // Both credentials are encoded up front. UTF-8 lets non-ASCII names and
                         // passwords reach the server as their byte sequences before Base64.
-                        this.FirstBytes = Encoding.UTF8.GetBytes(this.UserName);
-                        this.SecondBytes = Encoding.UTF8.GetBytes(this.Password);
+                        this.UserNameBytes = Encoding.UTF8.GetBytes(this.UserName);
+                        this.PasswordBytes = Encoding.UTF8.GetBytes(this.Password);
                         // AUTH LOGIN sends the user name and the password as separate Base64
                         // lines, each answering its own server prompt. For example, a 2-byte name
                         // becomes 4 Base64 characters.
-                        sendOp = this.Owner.SendTextAsync(string.Format("{0}\r\n", Convert.ToBase64String(this.FirstBytes))).GetAwaiter();
+                        sendOp = this.Owner.SendTextAsync(string.Format("{0}\r\n", Convert.ToBase64String(this.UserNameBytes))).GetAwaiter();
                         if (!sendOp.IsCompleted)
                         {
                             this.State = 2;
@@ -132,14 +132,14 @@ namespace CalsaFen
                     if (state < 4)
                     {
                         this.Response = responseOp.GetResult();
-                        this.Challenge = this.Response.Code;
-                        this.Text = this.Response.Text;
-                        if (this.Challenge[0] != '3' && this.Challenge[0] != '2')
+                        this.ResponseCode = this.Response.Code;
+                        this.ResponseText = this.Response.Text;
+                        if (this.ResponseCode[0] != '3' && this.ResponseCode[0] != '2')
                         {
-                            throw new SmtpException(this.Challenge, this.Text) { Conversation = this.Owner.smtpConversation.ToString(), Server = this.Owner.currentSmtpServer.Copy(), Command = this.Owner.serverName };
+                            throw new SmtpException(this.ResponseCode, this.ResponseText) { Conversation = this.Owner.smtpConversation.ToString(), Server = this.Owner.currentSmtpServer.Copy(), Command = this.Owner.lastCommand };
                         }
-                        this.Owner.serverName = string.Format("{0}\r\n", Convert.ToBase64String(this.SecondBytes));
-                        sendOp = this.Owner.SendTextAsync(this.Owner.serverName).GetAwaiter();
+                        this.Owner.lastCommand = string.Format("{0}\r\n", Convert.ToBase64String(this.PasswordBytes));
+                        sendOp = this.Owner.SendTextAsync(this.Owner.lastCommand).GetAwaiter();
                         if (!sendOp.IsCompleted)
                         {
                             this.State = 4;
@@ -177,11 +177,11 @@ namespace CalsaFen
                     // The final reply is checked with the same 2xx/3xx test as the earlier
                     // prompts.
                     this.Response = responseOp.GetResult();
-                    this.Challenge = this.Response.Code;
-                    this.Text = this.Response.Text;
-                    if (this.Challenge[0] != '3' && this.Challenge[0] != '2')
+                    this.ResponseCode = this.Response.Code;
+                    this.ResponseText = this.Response.Text;
+                    if (this.ResponseCode[0] != '3' && this.ResponseCode[0] != '2')
                     {
-                        throw new SmtpException(this.Challenge, this.Text) { Conversation = this.Owner.smtpConversation.ToString(), Server = this.Owner.currentSmtpServer.Copy(), Command = this.Owner.serverName };
+                        throw new SmtpException(this.ResponseCode, this.ResponseText) { Conversation = this.Owner.smtpConversation.ToString(), Server = this.Owner.currentSmtpServer.Copy(), Command = this.Owner.lastCommand };
                     }
                 }
                 catch (Exception exception)
@@ -232,8 +232,8 @@ namespace CalsaFen
 
                         if (state < 0)
                         {
-                            this.Client.serverName = "RSET\r\n";
-                            sendOp = this.Client.SendTextAsync(this.Client.serverName).GetAwaiter();
+                            this.Client.lastCommand = "RSET\r\n";
+                            sendOp = this.Client.SendTextAsync(this.Client.lastCommand).GetAwaiter();
                             if (!sendOp.IsCompleted)
                             {
                                 this.State = 0;
@@ -277,7 +277,7 @@ namespace CalsaFen
                         // 3xx reply is refused here.
                         if (this.ResponseCode[0] != '2')
                         {
-                            throw new SmtpException(this.ResponseCode, this.ResponseText) { Conversation = this.Client.smtpConversation.ToString(), Server = this.Client.currentSmtpServer.Copy(), Command = this.Client.serverName };
+                            throw new SmtpException(this.ResponseCode, this.ResponseText) { Conversation = this.Client.smtpConversation.ToString(), Server = this.Client.currentSmtpServer.Copy(), Command = this.Client.lastCommand };
                         }
                     }
                     catch (Exception unexpectedException)
@@ -466,8 +466,8 @@ namespace CalsaFen
                     {
                         // AUTH PLAIN carries both credentials in one Base64 line, sent after the
                         // server's prompt.
-                        this.Client.serverName = "AUTH PLAIN\r\n";
-                        sendOp = this.Client.SendTextAsync(this.Client.serverName).GetAwaiter();
+                        this.Client.lastCommand = "AUTH PLAIN\r\n";
+                        sendOp = this.Client.SendTextAsync(this.Client.lastCommand).GetAwaiter();
                         if (!sendOp.IsCompleted)
                         {
                             this.State = 0;
@@ -513,7 +513,7 @@ namespace CalsaFen
                         // continue.
                         if (this.ResponseCode[0] != '3' && this.ResponseCode[0] != '2')
                         {
-                            throw new SmtpException(this.ResponseCode, this.ResponseText) { Conversation = this.Client.smtpConversation.ToString(), Server = this.Client.currentSmtpServer.Copy(), Command = this.Client.serverName };
+                            throw new SmtpException(this.ResponseCode, this.ResponseText) { Conversation = this.Client.smtpConversation.ToString(), Server = this.Client.currentSmtpServer.Copy(), Command = this.Client.lastCommand };
                         }
                         this.UserNameBytes = Encoding.UTF8.GetBytes(this.UserName);
                         this.PasswordBytes = Encoding.UTF8.GetBytes(this.Password);
@@ -528,8 +528,8 @@ namespace CalsaFen
                         // userLength + 1, which is 4 for a 2-byte name.
                         Buffer.BlockCopy(this.PasswordBytes, 0, this.CredentialBytes, ((1 + this.UserNameBytes.Length) + 1), this.PasswordBytes.Length);
                         this.Base64Credentials = Convert.ToBase64String(this.CredentialBytes);
-                        this.Client.serverName = string.Format("{0}\r\n", this.Base64Credentials);
-                        sendOp = this.Client.SendTextAsync(this.Client.serverName).GetAwaiter();
+                        this.Client.lastCommand = string.Format("{0}\r\n", this.Base64Credentials);
+                        sendOp = this.Client.SendTextAsync(this.Client.lastCommand).GetAwaiter();
                         if (!sendOp.IsCompleted)
                         {
                             this.State = 2;
@@ -570,7 +570,7 @@ namespace CalsaFen
                     // The same 2xx/3xx test is applied to the reply to the credentials.
                     if (this.ResponseCode[0] != '3' && this.ResponseCode[0] != '2')
                     {
-                        throw new SmtpException(this.ResponseCode, this.ResponseText) { Conversation = this.Client.smtpConversation.ToString(), Server = this.Client.currentSmtpServer.Copy(), Command = this.Client.serverName };
+                        throw new SmtpException(this.ResponseCode, this.ResponseText) { Conversation = this.Client.smtpConversation.ToString(), Server = this.Client.currentSmtpServer.Copy(), Command = this.Client.lastCommand };
                     }
                 }
                 catch (Exception exception)
@@ -610,7 +610,7 @@ namespace CalsaFen
                     {
                         // The invocation list is null when no handler is registered, hence the
                         // check below.
-                        this.StatusHandler = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref this.Client.StatusChanged).InvocationList;
+                        this.StatusHandler = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref this.Client._Disconnecting).InvocationList;
                         if (this.StatusHandler != null)
                         {
                             // Handlers run before the inner try. An exception from one therefore
@@ -619,7 +619,7 @@ namespace CalsaFen
                         }
                         // SMTP commands are case-insensitive, so this mixed-case spelling is
                         // accepted as QUIT.
-                        this.Client.serverName = "Quit\r\n";
+                        this.Client.lastCommand = "Quit\r\n";
                     }
 
                     // A failure to send QUIT or read its reply is ignored, so a dead connection
@@ -631,7 +631,7 @@ namespace CalsaFen
 
                         if (state < 0)
                         {
-                            sendOp = this.Client.SendTextAsync(this.Client.serverName).GetAwaiter();
+                            sendOp = this.Client.SendTextAsync(this.Client.lastCommand).GetAwaiter();
                             if (!sendOp.IsCompleted)
                             {
                                 this.State = 0;
