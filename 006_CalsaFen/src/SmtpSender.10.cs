@@ -27,7 +27,7 @@ namespace CalsaFen
                             args.Status = ResourceStrings.LookupString("", 61616);
                             ProgressHandler(Client, args);
                         }
-                        Client.localHostName = ResourceStrings.LookupString("", 61450);
+                        Client.lastCommand = ResourceStrings.LookupString("", 61450);
                     }
                     try
                     {
@@ -43,7 +43,7 @@ namespace CalsaFen
                             }
                             else
                             {
-                                sendAwaiter = Client.SendTextAsync(Client.localHostName).GetAwaiter();
+                                sendAwaiter = Client.SendTextAsync(Client.lastCommand).GetAwaiter();
                                 if (!sendAwaiter.IsCompleted)
                                 {
                                     num = (State = 0);
@@ -140,8 +140,8 @@ namespace CalsaFen
                         }
                         else
                         {
-                            Owner.localHostName = ResourceStrings.LookupString("Str_C", 60711);
-                            sendAwaiter = Owner.SendTextAsync(Owner.localHostName).GetAwaiter();
+                            Owner.lastCommand = ResourceStrings.LookupString("Str_C", 60711);
+                            sendAwaiter = Owner.SendTextAsync(Owner.lastCommand).GetAwaiter();
                             if (!sendAwaiter.IsCompleted)
                             {
                                 num = (State = 0);
@@ -182,7 +182,7 @@ namespace CalsaFen
                             {
                                 Conversation = Owner.smtpConversation.ToString(),
                                 Server = Owner.currentSmtpServer.Copy(),
-                                Command = Owner.localHostName
+                                Command = Owner.lastCommand
                             };
                         }
                         UserNameBytes = Encoding.UTF8.GetBytes(UserName);
@@ -191,8 +191,8 @@ namespace CalsaFen
                         Buffer.BlockCopy(UserNameBytes, 0, CredentialBytes, 1, UserNameBytes.Length);
                         Buffer.BlockCopy(PasswordBytes, 0, CredentialBytes, 1 + UserNameBytes.Length + 1, PasswordBytes.Length);
                         EncodedCredentials = Convert.ToBase64String(CredentialBytes);
-                        Owner.localHostName = string.Format(ResourceStrings.LookupString("Str_D", 60920), EncodedCredentials);
-                        sendAwaiter = Owner.SendTextAsync(Owner.localHostName).GetAwaiter();
+                        Owner.lastCommand = string.Format(ResourceStrings.LookupString("Str_D", 60920), EncodedCredentials);
+                        sendAwaiter = Owner.SendTextAsync(Owner.lastCommand).GetAwaiter();
                         if (!sendAwaiter.IsCompleted)
                         {
                             num = (State = 2);
@@ -237,7 +237,7 @@ namespace CalsaFen
                         SmtpException exception = new SmtpException(ResponseCode, ResponseText);
                         exception.Conversation = Owner.smtpConversation.ToString();
                         exception.Server = Owner.currentSmtpServer.Copy();
-                        exception.Command = Owner.localHostName;
+                        exception.Command = Owner.lastCommand;
                         throw exception;
                     }
                 }

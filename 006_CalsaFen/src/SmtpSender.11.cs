@@ -56,21 +56,21 @@ namespace CalsaFen
 				sMailFrom=sMailFrom.Trim(ResourceStrings.LookupString("", 57421).ToCharArray());
 				sMailFrom = String.Format(ResourceStrings.LookupString("", 58294),sMailFrom);
 			}
-			this.localHostName=String.Format(ResourceStrings.LookupString("", 62311), sMailFrom);
+			this.lastCommand=String.Format(ResourceStrings.LookupString("", 62311), sMailFrom);
 
 
-			await this.WriteLine(this.localHostName);
+			await this.WriteLine(this.lastCommand);
 			SmtpResponse oResponse = await this.ReadSmtpResponse();
 			sStatus = oResponse.Code;
 			sDescription = oResponse.Text;
-			if (sStatus[0]!='2') {throw new SmtpException(sStatus, sDescription){Conversation=this.smtpConversation.ToString(),Server=this.currentSmtpServer.Copy(),Command=this.localHostName};
+			if (sStatus[0]!='2') {throw new SmtpException(sStatus, sDescription){Conversation=this.smtpConversation.ToString(),Server=this.currentSmtpServer.Copy(),Command=this.lastCommand};
 			}
 			AddressCollection2 toSendList=recipients;
 			int validAddressCount=0;
 			for (int i = 0; i<toSendList.Count; i++)
 			{
 				MailAddress2 oTo=toSendList[i];
-				this.localHostName=oTo.ToRcptToString();
+				this.lastCommand=oTo.ToRcptToString();
 				if(oTo.Additional.Length==0 && currentSmtpServer.DeliveryNotification!=DsnNotification.None)
 				{
 					string sNotify=ResourceStrings.LookupString("", 61551);
@@ -94,10 +94,10 @@ namespace CalsaFen
 					}
 					if(sNotify.Length>0)
 					{
-						this.localHostName = String.Format(ResourceStrings.LookupString("", 58426),oTo.Address,sNotify,oTo.Address);
+						this.lastCommand = String.Format(ResourceStrings.LookupString("", 58426),oTo.Address,sNotify,oTo.Address);
 					}
 				}
-				await this.WriteLine(this.localHostName);
+				await this.WriteLine(this.lastCommand);
 				SmtpResponse oResponse2 = await this.ReadSmtpResponse();
 				sStatus = oResponse2.Code;
 				sDescription = oResponse2.Text;
@@ -107,7 +107,7 @@ namespace CalsaFen
 					SmtpException se=new SmtpException(sStatus,sDescription);
 					se.Conversation=this.smtpConversation.ToString();
 					se.Server=this.currentSmtpServer.Copy();
-					se.Command=this.localHostName;
+					se.Command=this.lastCommand;
 					failedTo.InnerTag=se;
 					this.recipientsFailed.Add(failedTo);
 					if(EventRegistrationTokenTable<EventHandler<RecipientErrorEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref this.rcptToErrorHandlers).InvocationList!=null && i<toSendList.Count - 1)
@@ -140,32 +140,32 @@ namespace CalsaFen
 			if (validAddressCount == 0)
 			{
 				throw new SmtpException(sStatus, sDescription)
-				{Conversation=this.smtpConversation.ToString(),Server=currentSmtpServer.Copy(),Command=this.localHostName};
+				{Conversation=this.smtpConversation.ToString(),Server=currentSmtpServer.Copy(),Command=this.lastCommand};
 			}
 			if(content!=null)
-			{this.localHostName=ResourceStrings.LookupString("", 62220);
-				await this.WriteLine(this.localHostName);
+			{this.lastCommand=ResourceStrings.LookupString("", 62220);
+				await this.WriteLine(this.lastCommand);
 				SmtpResponse sresponse=await this.ReadSmtpResponse();
 				sDescription=sresponse.Text;
 				sStatus=sresponse.Code;
 				if (sStatus[0] != '3' && sStatus[0] != '2')
 				{
-					throw new SmtpException(sStatus,sDescription){Conversation=this.smtpConversation.ToString(),Server=currentSmtpServer.Copy(),Command=this.localHostName};
+					throw new SmtpException(sStatus,sDescription){Conversation=this.smtpConversation.ToString(),Server=currentSmtpServer.Copy(),Command=this.lastCommand};
 				}
-				isConnected=true;
-				port=0;
-				authMethod=content.Length;
-				this.localHostName = String.Format(ResourceStrings.LookupString("", 57436), content.Length);
-				this.smtpConversation.Append(this.localHostName);
-				await this.ReadResponseAsync(this.localHostName);
+				isSendingData=true;
+				bytesSent=0;
+				totalBytes=content.Length;
+				this.lastCommand = String.Format(ResourceStrings.LookupString("", 57436), content.Length);
+				this.smtpConversation.Append(this.lastCommand);
+				await this.ReadResponseAsync(this.lastCommand);
 				await this.Write(content);
-				isConnected=false;
+				isSendingData=false;
 				sresponse=await this.ReadSmtpResponse();
 				sDescription=sresponse.Text;
 				sStatus=sresponse.Code;
 				if (sStatus[0] != '3' && sStatus[0] != '2')
 				{ 
-					throw new SmtpException(sStatus,sDescription){Conversation=this.smtpConversation.ToString(),Server=currentSmtpServer.Copy(),Command=this.localHostName};
+					throw new SmtpException(sStatus,sDescription){Conversation=this.smtpConversation.ToString(),Server=currentSmtpServer.Copy(),Command=this.lastCommand};
 				}
 								
 			}}

@@ -60,7 +60,7 @@ namespace CalsaFen
                 throw new System.Exception(ResourceStrings.LookupString("@WriteNetworkStreamFailed", 58396));
             }
 
-            if (!this.isConnected)
+            if (!this.isSendingData)
             {
                 string str = Encoding.UTF8.GetString(data, 0, data.Length);
                 this.smtpConversation.Append(str);

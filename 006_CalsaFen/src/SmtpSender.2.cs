@@ -31,7 +31,7 @@ namespace CalsaFen
 		{
 			try
 			{
-				isAuthenticated = false;
+				isSslConnection = false;
 				if (socket != null)
 				{
 					socket.Dispose();

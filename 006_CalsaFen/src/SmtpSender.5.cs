@@ -30,9 +30,9 @@ namespace CalsaFen
             MailStyle _emailCategoryIndex = default(MailStyle);
             Int64 _lastTimeTicks = DateTime.Now.Ticks;
 
-            _emailId = ContentLoader.GenerateMessageId(_emailId, _emailCategoryIndex, _lastTimeTicks, this.retryCount++);
-            if (this.retryCount > 90)
-                this.retryCount = 0;
+            _emailId = ContentLoader.GenerateMessageId(_emailId, _emailCategoryIndex, _lastTimeTicks, this.messageIdCounter++);
+            if (this.messageIdCounter > 90)
+                this.messageIdCounter = 0;
 
             _emailId = _emailId.Substring(1);
             // remove @Server
@@ -82,7 +82,7 @@ namespace CalsaFen
             }
 
             this.smtpConversation.Remove(0, this.smtpConversation.Length);
-            this.localHostName = "";
+            this.lastCommand = "";
             this.recipientsFailed.Clear();
 
             this.smtpConversation.Append("POST ");

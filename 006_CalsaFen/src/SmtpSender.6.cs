@@ -279,7 +279,7 @@ namespace CalsaFen
                         {
                             throw new global::CalsaFen.SmtpException(ResponseCode, ResponseText) {
                                 Conversation = Client.smtpConversation.ToString(), Server = Client.currentSmtpServer.Copy(),
-                                Command = Client.localHostName
+                                Command = Client.lastCommand
                             };
                         }
 
@@ -301,7 +301,7 @@ namespace CalsaFen
                                                                                         "Server doesn\'t support Authentication.",
                                                                                         62925)) {
                                         Conversation = Client.smtpConversation.ToString(),
-                                        Server = Client.currentSmtpServer.Copy(), Command = Client.localHostName
+                                        Server = Client.currentSmtpServer.Copy(), Command = Client.lastCommand
                                     };
                                 }
                             }

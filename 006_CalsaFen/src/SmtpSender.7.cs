@@ -18,7 +18,7 @@ namespace CalsaFen {
                         {
                             this.Client.Close();
                             this.Client.smtpConversation.Remove(0, this.Client.smtpConversation.Length);
-                            this.Client.localHostName = "";
+                            this.Client.lastCommand = "";
                             this.Client.recipientsFailed.Clear();
                             this.Client.smtpConversation.Append(ResourceStrings.LookupString("", 59793));
                             this.Client.smtpConversation.Append(this.Client.currentSmtpServer.ToConversationString());
@@ -394,7 +394,7 @@ namespace CalsaFen {
                                 this.ChunkSize = this.Remaining;
                             }
 
-                            lastChunk = this.Owner.isConnected && this.Remaining <= this.ChunkSize;
+                            lastChunk = this.Owner.isSendingData && this.Remaining <= this.ChunkSize;
                         }
                         else
                         {
@@ -482,23 +482,23 @@ namespace CalsaFen {
                             this.Remaining -= this.ChunkBytes.Length;
                         }
 
-                        if (!this.Owner.isConnected)
+                        if (!this.Owner.isSendingData)
                         {
                             continue;
                         }
 
-                        this.Owner.port += this.ChunkSize;
-                        if (this.Owner.port >= this.Owner.authMethod)
+                        this.Owner.bytesSent += this.ChunkSize;
+                        if (this.Owner.bytesSent >= this.Owner.totalBytes)
                         {
-                            this.Owner.port = this.Owner.authMethod;
+                            this.Owner.bytesSent = this.Owner.totalBytes;
                         }
 
                         global::System.EventHandler<SmtpDataStreamProgressArgs> handler = global::System.Runtime.InteropServices.WindowsRuntime.EventRegistrationTokenTable<global::System.EventHandler<SmtpDataStreamProgressArgs>>.GetOrCreateEventRegistrationTokenTable(ref this.Owner.sendingDataStreamHandlers).InvocationList;
                         if (handler != null)
                         {
                             SmtpDataStreamProgressArgs args = new SmtpDataStreamProgressArgs();
-                            args.Sent = this.Owner.port;
-                            args.Total = this.Owner.authMethod;
+                            args.Sent = this.Owner.bytesSent;
+                            args.Total = this.Owner.totalBytes;
                             handler(this.Owner, args);
                         }
                     }

@@ -42,7 +42,7 @@ namespace CalsaFen
                 }
 
                 this.currentSmtpServer = Message.Copy();
-                this.isConnected = false;
+                this.isSendingData = false;
                 await this.SendCommandAsync(this.currentSmtpServer.Server, this.currentSmtpServer.Port);
 
                 global::CalsaFen.ConnectionType Context = this.currentSmtpServer.ConnectType;
@@ -91,7 +91,7 @@ namespace CalsaFen
                         throw new Exception("User cancelled.");
                     }
 
-                    this.isAuthenticated = true;
+                    this.isSslConnection = true;
                     await this.FlushAsync();
                     await this.StartTlsAsync(this.currentSmtpServer, true);
                 }
@@ -112,7 +112,7 @@ namespace CalsaFen
                         SmtpException ex = new SmtpException(Host, Domain);
                         ex.Conversation = this.smtpConversation.ToString();
                         ex.Server = this.currentSmtpServer.Copy();
-                        ex.Command = this.localHostName;
+                        ex.Command = this.lastCommand;
                         throw ex;
                     }
 
@@ -148,7 +148,7 @@ namespace CalsaFen
                         throw new Exception("User cancelled.");
                     }
 
-                    this.isAuthenticated = true;
+                    this.isSslConnection = true;
                     await this.StartTlsAsync(this.currentSmtpServer, true);
                 }
             }
@@ -171,7 +171,7 @@ namespace CalsaFen
                 SmtpException ex = new SmtpException(ReplyCode, ReplyText);
                 ex.Conversation = this.smtpConversation.ToString();
                 ex.Server = this.currentSmtpServer.Copy();
-                ex.Command = this.localHostName;
+                ex.Command = this.lastCommand;
                 throw ex;
             }
         }

@@ -20,8 +20,8 @@ namespace CalsaFen
             SmtpResponse Response;
             int Offset;
 
-            localHostName = ResourceStrings.LookupString("", 63274);
-            await SendTextAsync(localHostName);
+            lastCommand = ResourceStrings.LookupString("", 63274);
+            await SendTextAsync(lastCommand);
 
             DataHeader = "";
             DataFooter = "";
@@ -32,12 +32,12 @@ namespace CalsaFen
             DataFooter = Response.Text;
 
             if (DataHeader[0] != '3' && DataHeader[0] != '2')
-                throw new SmtpException(DataHeader, DataFooter) { Conversation = smtpConversation.ToString(), Server = currentSmtpServer.Copy(), Command = localHostName };
+                throw new SmtpException(DataHeader, DataFooter) { Conversation = smtpConversation.ToString(), Server = currentSmtpServer.Copy(), Command = lastCommand };
 
             Offset = DataFooter.IndexOf(' ');
 
             if (Offset == -1)
-                throw new SmtpException(DataHeader, DataFooter) { Conversation = smtpConversation.ToString(), Server = currentSmtpServer.Copy(), Command = localHostName };
+                throw new SmtpException(DataHeader, DataFooter) { Conversation = smtpConversation.ToString(), Server = currentSmtpServer.Copy(), Command = lastCommand };
 
             string Challenge = DataFooter.Substring(Offset + 1).Trim(ResourceStrings.LookupString("", 59149).ToCharArray());
             byte[] ChallengeBytes = Convert.FromBase64String(Challenge);
@@ -57,8 +57,8 @@ namespace CalsaFen
             string CramReply = String.Format(ResourceStrings.LookupString("", 63023), MailFrom, HexBuilder.ToString());
             byte[] ChunkBytes = Encoding.UTF8.GetBytes(CramReply);
 
-            localHostName = String.Format(ResourceStrings.LookupString("", 60920), Convert.ToBase64String(ChunkBytes));
-            await SendTextAsync(localHostName);
+            lastCommand = String.Format(ResourceStrings.LookupString("", 60920), Convert.ToBase64String(ChunkBytes));
+            await SendTextAsync(lastCommand);
 
             Response = await ReadResponseAsync();
 
@@ -70,7 +70,7 @@ namespace CalsaFen
                 SmtpException oExp = new SmtpException(DataHeader, DataFooter);
                 oExp.Conversation = smtpConversation.ToString();
                 oExp.Server = currentSmtpServer.Copy();
-                oExp.Command = localHostName;
+                oExp.Command = lastCommand;
                 throw oExp;
             }
         }
@@ -84,8 +84,8 @@ namespace CalsaFen
             byte[] UserNameBytes;
             byte[] PasswordBytes;
 
-            localHostName = ResourceStrings.LookupString("", 61522);
-            await SendTextAsync(localHostName);
+            lastCommand = ResourceStrings.LookupString("", 61522);
+            await SendTextAsync(lastCommand);
 
             ResponseCode = "";
             ResponseText = "";
@@ -100,7 +100,7 @@ namespace CalsaFen
                 SmtpException oExp = new SmtpException(ResponseCode, ResponseText);
                 oExp.Conversation = smtpConversation.ToString();
                 oExp.Server = currentSmtpServer.Copy();
-                oExp.Command = localHostName;
+                oExp.Command = lastCommand;
                 throw oExp;
             }
 
@@ -119,13 +119,13 @@ namespace CalsaFen
                 SmtpException oExp = new SmtpException(ResponseCode, ResponseText);
                 oExp.Conversation = smtpConversation.ToString();
                 oExp.Server = currentSmtpServer.Copy();
-                oExp.Command = localHostName;
+                oExp.Command = lastCommand;
                 throw oExp;
             }
 
-            localHostName = String.Format(ResourceStrings.LookupString("", 60920), Convert.ToBase64String(PasswordBytes));
+            lastCommand = String.Format(ResourceStrings.LookupString("", 60920), Convert.ToBase64String(PasswordBytes));
 
-            await SendTextAsync(localHostName);
+            await SendTextAsync(lastCommand);
             Response = await ReadResponseAsync();
 
             ResponseCode = Response.Code;
@@ -136,7 +136,7 @@ namespace CalsaFen
                 SmtpException oExp = new SmtpException(ResponseCode, ResponseText);
                 oExp.Conversation = smtpConversation.ToString();
                 oExp.Server = currentSmtpServer.Copy();
-                oExp.Command = localHostName;
+                oExp.Command = lastCommand;
                 throw oExp;
             }
         }
@@ -253,9 +253,9 @@ namespace CalsaFen
             string ResponseText;
             try
             {
-                localHostName = ResourceStrings.LookupString("", 63147);
+                lastCommand = ResourceStrings.LookupString("", 63147);
 
-                await SendTextAsync(localHostName);
+                await SendTextAsync(lastCommand);
 
                 ResponseCode = "";
                 ResponseText = "";
@@ -270,7 +270,7 @@ namespace CalsaFen
                     SmtpException sExp = new SmtpException(ResponseCode, ResponseText);
                     sExp.Conversation = smtpConversation.ToString();
                     sExp.Server = currentSmtpServer.Copy();
-                    sExp.Command = localHostName;
+                    sExp.Command = lastCommand;
                     throw sExp;
                 }
             }

@@ -39,7 +39,7 @@ namespace CalsaFen
                     server = "smtp://" + server;
             }
             smtpConversation.Remove(0, smtpConversation.Length);
-            localHostName = "";
+            lastCommand = "";
             recipientsFailed.Clear();
 
             smtpConversation.Append("EHLO ");

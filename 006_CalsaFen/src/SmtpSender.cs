@@ -26,11 +26,11 @@ namespace CalsaFen
         private EventRegistrationTokenTable<EventHandler<RecipientErrorEventArgs>> rcptToErrorHandlers;
 
         StreamSocket socket;
-        int port;
-        int authMethod;
-        int retryCount;
-        bool isConnected;
-        bool isAuthenticated;
+        int bytesSent;
+        int totalBytes;
+        int messageIdCounter;
+        bool isSendingData;
+        bool isSslConnection;
         bool rcptToErrorContinue;
 
         SmtpServerConfig currentSmtpServer;
@@ -46,7 +46,7 @@ namespace CalsaFen
         String logFileName = "";
         String lastErrorMessage = "";
         byte[] responseBuffer = new byte[0];
-        String localHostName = "";
+        String lastCommand = "";
         String userName = "";
 
         private AddressCollection2 recipientsFailed = new AddressCollection2();
