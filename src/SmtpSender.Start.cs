@@ -39,7 +39,7 @@ namespace CalsaFen
         }
 
         /// <summary>Opens the socket to host:port.</summary>
-        private Task SendCommandAsync(string host, int port)
+        private Task ConnectSocketAsync(string host, int port)
         {
             ConnectAndGreet stateMachine = new ConnectAndGreet();
             stateMachine.Client = this;
@@ -52,7 +52,7 @@ namespace CalsaFen
         }
 
         /// <summary>EHLO/HELO, then the sign-in when requiresAuth.</summary>
-        private Task StartTlsAsync(SmtpServerConfig server, bool requiresAuth)
+        private Task HelloAndAuthenticateAsync(SmtpServerConfig server, bool requiresAuth)
         {
             AuthenticateStateMachine stateMachine = new AuthenticateStateMachine();
             stateMachine.Client = this;
@@ -65,7 +65,7 @@ namespace CalsaFen
         }
 
         /// <summary>AUTH PLAIN.</summary>
-        private Task SendCommandAsync(string user, string password, object unused1, object unused2)
+        private Task AuthPlainAsync(string user, string password, object unused1, object unused2)
         {
             AuthenticateState stateMachine = new AuthenticateState();
             stateMachine.Owner = this;
@@ -78,7 +78,7 @@ namespace CalsaFen
         }
 
         /// <summary>Writes the message data in chunks, then the closing dot line.</summary>
-        private Task Write(byte[] data)
+        private Task SendDataChunksAsync(byte[] data)
         {
             SendDataChunks stateMachine = new SendDataChunks();
             stateMachine.Owner = this;
@@ -113,7 +113,7 @@ namespace CalsaFen
 
         private Task SendDataAsync(SmtpServerConfig server, byte[] data) { return SendMessageByEWS(server, data); }
 
-        private Task ReadResponseAsync(string text) { return WriteLineAsyncEx(text); }
+        private Task ReadResponseAsync(string text) { return AppendLogAsync(text); }
 
         private Task<SmtpResponse> ReadReplyAsync() { return ReadResponseAsync(); }
 

@@ -288,7 +288,7 @@ namespace CalsaFen
 
             public MailMessage Message;
 
-            public Task SendCommandAsync(CancellationToken cancellation)
+            public Task RunAsync(CancellationToken cancellation)
             {
                 SmtpSender sender = Client;
                 string text2 = "";

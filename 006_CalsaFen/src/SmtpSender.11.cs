@@ -158,7 +158,7 @@ namespace CalsaFen
 				this.lastCommand = String.Format(ResourceStrings.LookupString("", 57436), content.Length);
 				this.smtpConversation.Append(this.lastCommand);
 				await this.ReadResponseAsync(this.lastCommand);
-				await this.Write(content);
+				await this.SendDataChunksAsync(content);
 				isSendingData=false;
 				sresponse=await this.ReadSmtpResponse();
 				sDescription=sresponse.Text;

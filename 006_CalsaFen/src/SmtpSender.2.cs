@@ -24,7 +24,7 @@ namespace CalsaFen
 			TokenSendClosure closure = new TokenSendClosure();
 			closure.Message = server;
 			closure.Owner = this;
-			return System.Runtime.InteropServices.WindowsRuntime.AsyncInfo.Run(new Func<CancellationToken, Task>(closure.SendWithToken));
+			return System.Runtime.InteropServices.WindowsRuntime.AsyncInfo.Run(new Func<CancellationToken, Task>(closure.ConnectWithToken));
 		}
 
 		public void Close()
@@ -72,7 +72,7 @@ namespace CalsaFen
 			return QuitCoreAsync();
 		}
 
-		private async Task WriteLineAsyncEx(string content)
+		private async Task AppendLogAsync(string content)
 		{
 			if ((logFileName == null) || (logFileName.Length == 0))
 			{

@@ -376,7 +376,7 @@ namespace CalsaFen
                                     authAwaiter.GetResult();
                                     break;
                                 case global::CalsaFen.AuthMethod.AuthPlain:
-                                    authAwaiter = Client.SendCommandAsync(UserName, Password, null, null).GetAwaiter();
+                                    authAwaiter = Client.AuthPlainAsync(UserName, Password, null, null).GetAwaiter();
                                     if (!authAwaiter.IsCompleted)
                                     {
                                         State = 5;

@@ -526,7 +526,7 @@ namespace CalsaFen {
             public SmtpSender Owner;
             public SmtpServerConfig Message;
             public TokenSendClosure() { }
-            public global::System.Threading.Tasks.Task SendWithToken(global::System.Threading.CancellationToken v)
+            public global::System.Threading.Tasks.Task ConnectWithToken(global::System.Threading.CancellationToken v)
             {
                 this.Owner.cancellationToken = v;
                 return this.Owner.wx(this.Message);

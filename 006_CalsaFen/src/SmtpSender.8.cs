@@ -43,13 +43,13 @@ namespace CalsaFen
 
                 this.currentSmtpServer = Message.Copy();
                 this.isSendingData = false;
-                await this.SendCommandAsync(this.currentSmtpServer.Server, this.currentSmtpServer.Port);
+                await this.ConnectSocketAsync(this.currentSmtpServer.Server, this.currentSmtpServer.Port);
 
                 global::CalsaFen.ConnectionType Context = this.currentSmtpServer.ConnectType;
                 if (Context == global::CalsaFen.ConnectionType.ConnectNormal)
                 {
-                    await this.FlushAsync();
-                    await this.StartTlsAsync(this.currentSmtpServer, true);
+                    await this.ReadGreetingAsync();
+                    await this.HelloAndAuthenticateAsync(this.currentSmtpServer, true);
                 }
                 else if (Context == global::CalsaFen.ConnectionType.ConnectSSLAuto)
                 {
@@ -92,14 +92,14 @@ namespace CalsaFen
                     }
 
                     this.isSslConnection = true;
-                    await this.FlushAsync();
-                    await this.StartTlsAsync(this.currentSmtpServer, true);
+                    await this.ReadGreetingAsync();
+                    await this.HelloAndAuthenticateAsync(this.currentSmtpServer, true);
                 }
                 else if (Context == global::CalsaFen.ConnectionType.ConnectSTARTTLS)
                 {
-                    await this.FlushAsync();
+                    await this.ReadGreetingAsync();
                     this.currentSmtpServer.EHLO = true;
-                    await this.StartTlsAsync(this.currentSmtpServer, false);
+                    await this.HelloAndAuthenticateAsync(this.currentSmtpServer, false);
 
                     string Host = "";
                     string Domain = "";
@@ -149,7 +149,7 @@ namespace CalsaFen
                     }
 
                     this.isSslConnection = true;
-                    await this.StartTlsAsync(this.currentSmtpServer, true);
+                    await this.HelloAndAuthenticateAsync(this.currentSmtpServer, true);
                 }
             }
             catch (Exception ex)
@@ -159,7 +159,7 @@ namespace CalsaFen
             }
         }
 
-        async System.Threading.Tasks.Task FlushAsync()
+        async System.Threading.Tasks.Task ReadGreetingAsync()
         {
             string ReplyCode = "";
             string ReplyText = "";
