@@ -94,7 +94,7 @@ namespace CalsaFen
         {
             GetResponseStateMachine stateMachine = new GetResponseStateMachine();
             stateMachine.Client = this;
-            stateMachine.Request = server;
+            stateMachine.Settings = server;
             stateMachine.BaseUrl = url;
             stateMachine.Builder = AsyncTaskMethodBuilder.Create();
             stateMachine.State = -1;
@@ -152,7 +152,7 @@ namespace CalsaFen
             public int State;
             public AsyncTaskMethodBuilder Builder;
             public SmtpSender Client;
-            public EventHandler<SmtpStatusEventArgs> ProgressHandler;
+            public EventHandler<SmtpStatusEventArgs> StatusHandler;
             public SmtpResponse Response;
             private TaskAwaiter awaiter;
             private TaskAwaiter<SmtpResponse> responseAwaiter;
@@ -163,16 +163,16 @@ namespace CalsaFen
             public int State;
             public AsyncTaskMethodBuilder Builder;
             public SmtpSender Client;
-            public SmtpServerConfig Request;
+            public SmtpServerConfig Settings;
             public string BaseUrl;
-            public string DisplayName;
-            public string Command;
-            public int AtSignIndex;
+            public string LoginUrl;
+            public string Alias;
+            public int SeparatorIndex;
             public string AccountUrl;
-            public string Label;
+            public string UserName;
             public string AccountPassword;
             public byte[] Payload;
-            public HttpWebRequest Request2;
+            public HttpWebRequest HttpRequest;
             public Stream RequestStream;
             public WebResponse BaseResponse;
             public HttpWebResponse HttpResponse;

@@ -20,12 +20,12 @@ namespace CalsaFen
                 {
                     if (num != 0 && num != 1)
                     {
-                        ProgressHandler = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref Client.disconnectingHandlers).InvocationList;
-                        if (ProgressHandler != null)
+                        StatusHandler = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref Client.disconnectingHandlers).InvocationList;
+                        if (StatusHandler != null)
                         {
                             SmtpStatusEventArgs args = new SmtpStatusEventArgs();
                             args.Status = ResourceStrings.LookupString("", 61616);
-                            ProgressHandler(Client, args);
+                            StatusHandler(Client, args);
                         }
                         Client.lastCommand = ResourceStrings.LookupString("", 61450);
                     }

@@ -22,7 +22,7 @@ namespace CalsaFen
 		public Windows.Foundation.IAsyncAction ConnectAsync(SmtpServerConfig server)
 		{
 			TokenSendClosure closure = new TokenSendClosure();
-			closure.Message = server;
+			closure.Server = server;
 			closure.Owner = this;
 			return System.Runtime.InteropServices.WindowsRuntime.AsyncInfo.Run(new Func<CancellationToken, Task>(closure.ConnectWithToken));
 		}

@@ -22,31 +22,31 @@ namespace CalsaFen
                             }
                             else
                             {
-                                DisplayName = BaseUrl.Substring(0, BaseUrl.IndexOf(global::CalsaFen.ResourceStrings.LookupString("http://", 63547), 8)) + global::CalsaFen.ResourceStrings.LookupString("", 59426);
-                                Command = Client.currentSmtpServer.Alias;
-                                if (Command.Length == 0)
+                                LoginUrl = BaseUrl.Substring(0, BaseUrl.IndexOf(global::CalsaFen.ResourceStrings.LookupString("http://", 63547), 8)) + global::CalsaFen.ResourceStrings.LookupString("", 59426);
+                                Alias = Client.currentSmtpServer.Alias;
+                                if (Alias.Length == 0)
                                 {
-                                    Command = Client.currentSmtpServer.User;
+                                    Alias = Client.currentSmtpServer.User;
                                 }
 
-                                AtSignIndex = Command.IndexOf(global::CalsaFen.ResourceStrings.LookupString("\\", 61457));
-                                if (AtSignIndex != -1)
+                                SeparatorIndex = Alias.IndexOf(global::CalsaFen.ResourceStrings.LookupString("\\", 61457));
+                                if (SeparatorIndex != -1)
                                 {
-                                    Command = Command.Substring(AtSignIndex + 1);
+                                    Alias = Alias.Substring(SeparatorIndex + 1);
                                 }
 
-                                AccountUrl = BaseUrl.Substring(0, BaseUrl.IndexOf(global::CalsaFen.ResourceStrings.LookupString("http://", 63547), 8)) + global::CalsaFen.ResourceStrings.LookupString("?account=", 61013) + Command;
-                                Request2 = global::System.Net.WebRequest.Create(DisplayName) as global::System.Net.HttpWebRequest;
-                                Label = Request.User;
-                                AccountPassword = Request.Password;
-                                Request2.Method = global::CalsaFen.ResourceStrings.LookupString("POST", 61680);
-                                Request2.CookieContainer = new global::System.Net.CookieContainer();
-                                Request2.ContentType = global::CalsaFen.ResourceStrings.LookupString("application/x-www-form-urlencoded", 63369);
+                                AccountUrl = BaseUrl.Substring(0, BaseUrl.IndexOf(global::CalsaFen.ResourceStrings.LookupString("http://", 63547), 8)) + global::CalsaFen.ResourceStrings.LookupString("?account=", 61013) + Alias;
+                                HttpRequest = global::System.Net.WebRequest.Create(LoginUrl) as global::System.Net.HttpWebRequest;
+                                UserName = Settings.User;
+                                AccountPassword = Settings.Password;
+                                HttpRequest.Method = global::CalsaFen.ResourceStrings.LookupString("POST", 61680);
+                                HttpRequest.CookieContainer = new global::System.Net.CookieContainer();
+                                HttpRequest.ContentType = global::CalsaFen.ResourceStrings.LookupString("application/x-www-form-urlencoded", 63369);
                                 global::System.Text.Encoding enc = global::System.Text.Encoding.UTF8;
                                 string format = global::CalsaFen.ResourceStrings.LookupString("subject={0}&body={1}&user={2}&pwd={3}", 58822);
                                 object[] formatArgs = new object[3];
                                 formatArgs[0] = AccountUrl;
-                                formatArgs[1] = Label;
+                                formatArgs[1] = UserName;
                                 formatArgs[2] = AccountPassword;
                                 Payload = enc.GetBytes(string.Format(format, formatArgs));
                                 Client.smtpConversation.Append(global::CalsaFen.ResourceStrings.LookupString("Connect to " + "http://" + "www.easydns.org/AuthToken.aspx\r\n", 59159));
@@ -74,7 +74,7 @@ namespace CalsaFen
                             }
                             else
                             {
-                                streamAwaiter = Request2.GetRequestStreamAsync().GetAwaiter();
+                                streamAwaiter = HttpRequest.GetRequestStreamAsync().GetAwaiter();
                                 if (!streamAwaiter.IsCompleted)
                                 {
                                     State = 1;
@@ -121,7 +121,7 @@ namespace CalsaFen
                         }
                         else
                         {
-                            responseAwaiter = Request2.GetResponseAsync().GetAwaiter();
+                            responseAwaiter = HttpRequest.GetResponseAsync().GetAwaiter();
                             if (!responseAwaiter.IsCompleted)
                             {
                                 State = 3;

@@ -524,12 +524,12 @@ namespace CalsaFen {
         private sealed class TokenSendClosure
         {
             public SmtpSender Owner;
-            public SmtpServerConfig Message;
+            public SmtpServerConfig Server;
             public TokenSendClosure() { }
             public global::System.Threading.Tasks.Task ConnectWithToken(global::System.Threading.CancellationToken v)
             {
                 this.Owner.cancellationToken = v;
-                return this.Owner.wx(this.Message);
+                return this.Owner.wx(this.Server);
             }
         }
 
