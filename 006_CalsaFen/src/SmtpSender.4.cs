@@ -15,34 +15,34 @@ namespace CalsaFen
             try
             {
                 HttpWebRequest r = WebRequest.Create(address) as HttpWebRequest;
-                var httpAddr = user;
+                var httpUser = user;
                 var httpPass = password;
 
 
-                string username = "";
-                var idx = httpAddr.IndexOf("\\");
+                string domain = "";
+                var idx = httpUser.IndexOf("\\");
                 if (idx != -1)
                 {
-                    username = httpAddr.Substring(0, idx);
-                    httpAddr = httpAddr.Substring(idx + 1);
+                    domain = httpUser.Substring(0, idx);
+                    httpUser = httpUser.Substring(idx + 1);
                 }
 
-                if (username.Length == 0)
+                if (domain.Length == 0)
                 {
-                    r.Credentials = new NetworkCredential(httpAddr, httpPass);
+                    r.Credentials = new NetworkCredential(httpUser, httpPass);
                 }
                 else
                 {
-                    r.Credentials = new NetworkCredential(httpAddr, httpPass, username);
+                    r.Credentials = new NetworkCredential(httpUser, httpPass, domain);
                 }
 
-                if (username.Length == 0)
+                if (domain.Length == 0)
                 {
-                    r.Credentials = new NetworkCredential(httpAddr, httpPass);
+                    r.Credentials = new NetworkCredential(httpUser, httpPass);
                 }
                 else
                 {
-                    r.Credentials = new NetworkCredential(httpAddr, httpPass, username);
+                    r.Credentials = new NetworkCredential(httpUser, httpPass, domain);
                 }
                 r.Method = "POST";
                 r.ContentType = "text/xml";
@@ -83,25 +83,25 @@ namespace CalsaFen
                         sendSize = left;
                     }
 
-                    var ctsa = new CancellationTokenSource();
-                    CancellationTokenSource tokenSource3 = null;
+                    var timeoutSource = new CancellationTokenSource();
+                    CancellationTokenSource linkedSource = null;
 
                     try
                     {
-                        ctsa.CancelAfter(this.timeoutSeconds * 1000);
+                        timeoutSource.CancelAfter(this.timeoutSeconds * 1000);
                         if (this.cancellationToken == CancellationToken.None)
                         {
-                            await requestStream.WriteAsync(data, sent, sendSize, ctsa.Token);
+                            await requestStream.WriteAsync(data, sent, sendSize, timeoutSource.Token);
                         }
                         else
                         {
-                            tokenSource3 = CancellationTokenSource.CreateLinkedTokenSource(this.cancellationToken, ctsa.Token);
-                            await requestStream.WriteAsync(data, sent, sendSize, tokenSource3.Token);
+                            linkedSource = CancellationTokenSource.CreateLinkedTokenSource(this.cancellationToken, timeoutSource.Token);
+                            await requestStream.WriteAsync(data, sent, sendSize, linkedSource.Token);
                         }
                     }
                     catch (TaskCanceledException)
                     {
-                        if (ctsa.IsCancellationRequested)
+                        if (timeoutSource.IsCancellationRequested)
                         {
                             throw new Exception("Timeout");
                         }

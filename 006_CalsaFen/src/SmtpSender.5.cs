@@ -9,22 +9,22 @@ namespace CalsaFen
 {
     internal sealed partial class SmtpSender : ISmtpClientClass
     {
-        private async Task SaveMessageBase(SmtpServerConfig oMessage, byte[] array)
+        private async Task SaveMessageBase(SmtpServerConfig server, byte[] array)
         {
-            String c = null;
-            String str3 = null;
+            String alias = null;
+            String statusUrl = null;
             int indexAt = -1;
             this.cookies = null;
-            this.currentSmtpServer = oMessage.Copy();
-            c = this.currentSmtpServer.Alias;
-            if (c.Length == 0)
+            this.currentSmtpServer = server.Copy();
+            alias = this.currentSmtpServer.Alias;
+            if (alias.Length == 0)
             {
-                c = this.currentSmtpServer.User;
+                alias = this.currentSmtpServer.User;
             }
-            indexAt = c.IndexOf("@");
+            indexAt = alias.IndexOf("@");
             if (indexAt != -1)
             {
-                c = c.Substring(indexAt + 1);
+                alias = alias.Substring(indexAt + 1);
             }
             String _emailId = String.Empty;
             MailStyle _emailCategoryIndex = default(MailStyle);
@@ -47,7 +47,7 @@ namespace CalsaFen
             }
 
             String _serverName = this.currentSmtpServer.Server;
-            String _draftsFolder = oMessage.Drafts;
+            String _draftsFolder = server.Drafts;
             if (_draftsFolder.Length == 0)
             {
                 _draftsFolder = "Drafts";
@@ -56,7 +56,7 @@ namespace CalsaFen
             if (_serverName.IndexOf("/") == -1)
             {
                 String _oldServer = _serverName;
-                _serverName = _oldServer + "/Mail/" + c + "/" + _draftsFolder + "/" 
+                _serverName = _oldServer + "/Mail/" + alias + "/" + _draftsFolder + "/" 
                               + _emailId + ".eml";
             }
 
@@ -72,13 +72,13 @@ namespace CalsaFen
                 }
             }
 
-            str3 = _serverName;   
+            statusUrl = _serverName;   
 
-            indexAt = _serverName.IndexOf("/" + c + "/");
+            indexAt = _serverName.IndexOf("/" + alias + "/");
             if (indexAt != -1)
             {
-                str3 = _serverName.Substring(0, indexAt + c.Length + 2);
-                str3 += "/MailBoxStatus";
+                statusUrl = _serverName.Substring(0, indexAt + alias.Length + 2);
+                statusUrl += "/MailBoxStatus";
             }
 
             this.smtpConversation.Remove(0, this.smtpConversation.Length);
@@ -106,7 +106,7 @@ namespace CalsaFen
 
             try
             {
-                await this.PostMessageAsync(_serverName, this.currentSmtpServer.User, this.currentSmtpServer.Password, array, str3);
+                await this.PostMessageAsync(_serverName, this.currentSmtpServer.User, this.currentSmtpServer.Password, array, statusUrl);
                 if (handlers != null)
                 {
                     SmtpStatusEventArgs e = new SmtpStatusEventArgs();
@@ -117,20 +117,20 @@ namespace CalsaFen
             }
             catch (System.Net.WebException ex2)
             {
-                System.Net.HttpWebResponse obH = (System.Net.HttpWebResponse)ex2.Response;
-                if (obH == null)
+                System.Net.HttpWebResponse httpResponse = (System.Net.HttpWebResponse)ex2.Response;
+                if (httpResponse == null)
                 {
                     throw ex2;
                 }
-                else if ((int)obH.StatusCode != 440)
+                else if ((int)httpResponse.StatusCode != 440)
                 {
                     throw ex2;
                 }
             }
 
             // re-try if 440 timeout error
-            await this.RenewSessionAsync(oMessage, _serverName);
-            await this.PostMessageAsync(_serverName, this.currentSmtpServer.User, this.currentSmtpServer.Password, array, str3);
+            await this.RenewSessionAsync(server, _serverName);
+            await this.PostMessageAsync(_serverName, this.currentSmtpServer.User, this.currentSmtpServer.Password, array, statusUrl);
 
             if (handlers != null)
             {

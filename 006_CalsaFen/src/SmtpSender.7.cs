@@ -69,12 +69,12 @@ namespace CalsaFen {
                             awaiter.GetResult();
                             this.Client.socket = new global::Windows.Networking.Sockets.StreamSocket();
                         }
-                        catch (System.Exception v)
+                        catch (System.Exception ex)
                         {
-                            string message = (string.Format(ResourceStrings.LookupString("", 60920), v.Message));
+                            string message = (string.Format(ResourceStrings.LookupString("", 60920), ex.Message));
                             this.Client.smtpConversation.Append(message);
                             
-                            throw v;
+                            throw ex;
                         }
                         
                         this.ConnectCancellation = new global::System.Threading.CancellationTokenSource();
@@ -203,13 +203,13 @@ namespace CalsaFen {
                         throw new System.Exception(ResourceStrings.LookupString("", 63099));
                     }
 
-                    catch (System.Exception by)
+                    catch (System.Exception ex)
                     {
-                        string message = (string.Format(ResourceStrings.LookupString("", 60920), by.Message));
+                        string message = (string.Format(ResourceStrings.LookupString("", 60920), ex.Message));
 
                         this.Client.smtpConversation.Append(message);
 
-                        throw by;
+                        throw ex;
                     }
                     
                     this.StatusHandler = global::System.Runtime.InteropServices.WindowsRuntime.EventRegistrationTokenTable<global::System.EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref this.Client.connectedHandlers).InvocationList;
@@ -526,9 +526,9 @@ namespace CalsaFen {
             public SmtpSender Owner;
             public SmtpServerConfig Server;
             public TokenSendClosure() { }
-            public global::System.Threading.Tasks.Task ConnectWithToken(global::System.Threading.CancellationToken v)
+            public global::System.Threading.Tasks.Task ConnectWithToken(global::System.Threading.CancellationToken token)
             {
-                this.Owner.cancellationToken = v;
+                this.Owner.cancellationToken = token;
                 return this.Owner.wx(this.Server);
             }
         }

@@ -22,42 +22,42 @@ namespace CalsaFen
             }
         }
 
-        async System.Threading.Tasks.Task ConnectAsyncInner(global::CalsaFen.SmtpServerConfig Message)
+        async System.Threading.Tasks.Task ConnectAsyncInner(global::CalsaFen.SmtpServerConfig Settings)
         {
             try
             {
-                global::CalsaFen.ServerProtocol Options = global::CalsaFen.ServerProtocol.SMTP;
-                if (Message != null)
+                global::CalsaFen.ServerProtocol Protocol = global::CalsaFen.ServerProtocol.SMTP;
+                if (Settings != null)
                 {
-                    Options = Message.Protocol;
+                    Protocol = Settings.Protocol;
                 }
 
-                if (Options == global::CalsaFen.ServerProtocol.ExchangeEWS)
+                if (Protocol == global::CalsaFen.ServerProtocol.ExchangeEWS)
                 {
                     throw new Exception("Please invoke EWSClient.ConnectAsync.");
                 }
-                else if (Options == global::CalsaFen.ServerProtocol.ExchangeWebDav)
+                else if (Protocol == global::CalsaFen.ServerProtocol.ExchangeWebDav)
                 {
                     throw new Exception("Please invoke WebDavClient.ConnectAsync.");
                 }
 
-                this.currentSmtpServer = Message.Copy();
+                this.currentSmtpServer = Settings.Copy();
                 this.isSendingData = false;
                 await this.ConnectSocketAsync(this.currentSmtpServer.Server, this.currentSmtpServer.Port);
 
-                global::CalsaFen.ConnectionType Context = this.currentSmtpServer.ConnectType;
-                if (Context == global::CalsaFen.ConnectionType.ConnectNormal)
+                global::CalsaFen.ConnectionType ConnectMode = this.currentSmtpServer.ConnectType;
+                if (ConnectMode == global::CalsaFen.ConnectionType.ConnectNormal)
                 {
                     await this.ReadGreetingAsync();
                     await this.HelloAndAuthenticateAsync(this.currentSmtpServer, true);
                 }
-                else if (Context == global::CalsaFen.ConnectionType.ConnectSSLAuto)
+                else if (ConnectMode == global::CalsaFen.ConnectionType.ConnectSSLAuto)
                 {
-                    Context = ((this.currentSmtpServer.Port == 25) || (this.currentSmtpServer.Port == 587)) ? global::CalsaFen.ConnectionType.ConnectSTARTTLS : global::CalsaFen.ConnectionType.ConnectDirectSSL;
+                    ConnectMode = ((this.currentSmtpServer.Port == 25) || (this.currentSmtpServer.Port == 587)) ? global::CalsaFen.ConnectionType.ConnectSTARTTLS : global::CalsaFen.ConnectionType.ConnectDirectSSL;
                 }
 
 
-                if (Context == global::CalsaFen.ConnectionType.ConnectDirectSSL)
+                if (ConnectMode == global::CalsaFen.ConnectionType.ConnectDirectSSL)
                 {
                     EventHandler<SmtpStatusEventArgs> StatusHandlers = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref this.securingHandlers).InvocationList;
                     if (StatusHandlers != null)
@@ -95,21 +95,21 @@ namespace CalsaFen
                     await this.ReadGreetingAsync();
                     await this.HelloAndAuthenticateAsync(this.currentSmtpServer, true);
                 }
-                else if (Context == global::CalsaFen.ConnectionType.ConnectSTARTTLS)
+                else if (ConnectMode == global::CalsaFen.ConnectionType.ConnectSTARTTLS)
                 {
                     await this.ReadGreetingAsync();
                     this.currentSmtpServer.EHLO = true;
                     await this.HelloAndAuthenticateAsync(this.currentSmtpServer, false);
 
-                    string Host = "";
-                    string Domain = "";
+                    string ReplyCode = "";
+                    string ReplyText = "";
                     await this.SendTextAsync(global::CalsaFen.ResourceStrings.LookupString("", 60052));
                     SmtpResponse LastResponse = await this.ReadResponseAsync();
-                    Host = LastResponse.Code;
-                    Domain = LastResponse.Text;
-                    if (Host[0] != '2')
+                    ReplyCode = LastResponse.Code;
+                    ReplyText = LastResponse.Text;
+                    if (ReplyCode[0] != '2')
                     {
-                        SmtpException ex = new SmtpException(Host, Domain);
+                        SmtpException ex = new SmtpException(ReplyCode, ReplyText);
                         ex.Conversation = this.smtpConversation.ToString();
                         ex.Server = this.currentSmtpServer.Copy();
                         ex.Command = this.lastCommand;

@@ -13,61 +13,61 @@ namespace CalsaFen
     /// </summary>
     internal sealed partial class SmtpSender : ISmtpClientClass
     {
-        private async Task AuthCramMd5Async(string MailFrom, string Password)
+        private async Task AuthCramMd5Async(string UserName, string Password)
         {
-            string DataHeader;
-            string DataFooter;
+            string ResponseCode;
+            string ResponseText;
             SmtpResponse Response;
-            int Offset;
+            int SpaceIndex;
 
             lastCommand = ResourceStrings.LookupString("", 63274);
             await SendTextAsync(lastCommand);
 
-            DataHeader = "";
-            DataFooter = "";
+            ResponseCode = "";
+            ResponseText = "";
 
             Response = await ReadResponseAsync();
 
-            DataHeader = Response.Code;
-            DataFooter = Response.Text;
+            ResponseCode = Response.Code;
+            ResponseText = Response.Text;
 
-            if (DataHeader[0] != '3' && DataHeader[0] != '2')
-                throw new SmtpException(DataHeader, DataFooter) { Conversation = smtpConversation.ToString(), Server = currentSmtpServer.Copy(), Command = lastCommand };
+            if (ResponseCode[0] != '3' && ResponseCode[0] != '2')
+                throw new SmtpException(ResponseCode, ResponseText) { Conversation = smtpConversation.ToString(), Server = currentSmtpServer.Copy(), Command = lastCommand };
 
-            Offset = DataFooter.IndexOf(' ');
+            SpaceIndex = ResponseText.IndexOf(' ');
 
-            if (Offset == -1)
-                throw new SmtpException(DataHeader, DataFooter) { Conversation = smtpConversation.ToString(), Server = currentSmtpServer.Copy(), Command = lastCommand };
+            if (SpaceIndex == -1)
+                throw new SmtpException(ResponseCode, ResponseText) { Conversation = smtpConversation.ToString(), Server = currentSmtpServer.Copy(), Command = lastCommand };
 
-            string Challenge = DataFooter.Substring(Offset + 1).Trim(ResourceStrings.LookupString("", 59149).ToCharArray());
+            string Challenge = ResponseText.Substring(SpaceIndex + 1).Trim(ResourceStrings.LookupString("", 59149).ToCharArray());
             byte[] ChallengeBytes = Convert.FromBase64String(Challenge);
 
-            byte[] BodyBytes = Encoding.UTF8.GetBytes(Password);
-            byte[] FooterBytes = new byte[16];
-            ComputeHmacMd5(ChallengeBytes, BodyBytes, FooterBytes);
+            byte[] PasswordBytes = Encoding.UTF8.GetBytes(Password);
+            byte[] DigestBytes = new byte[16];
+            ComputeHmacMd5(ChallengeBytes, PasswordBytes, DigestBytes);
 
             StringBuilder HexBuilder = new StringBuilder();
             int ii;
-            for (ii = 0; ii < FooterBytes.Length; ii++)
+            for (ii = 0; ii < DigestBytes.Length; ii++)
             {
-                byte b = FooterBytes[ii];
+                byte b = DigestBytes[ii];
                 HexBuilder.Append(b.ToString(ResourceStrings.LookupString("", 61115)));
             }
 
-            string CramReply = String.Format(ResourceStrings.LookupString("", 63023), MailFrom, HexBuilder.ToString());
-            byte[] ChunkBytes = Encoding.UTF8.GetBytes(CramReply);
+            string CramReply = String.Format(ResourceStrings.LookupString("", 63023), UserName, HexBuilder.ToString());
+            byte[] CramReplyBytes = Encoding.UTF8.GetBytes(CramReply);
 
-            lastCommand = String.Format(ResourceStrings.LookupString("", 60920), Convert.ToBase64String(ChunkBytes));
+            lastCommand = String.Format(ResourceStrings.LookupString("", 60920), Convert.ToBase64String(CramReplyBytes));
             await SendTextAsync(lastCommand);
 
             Response = await ReadResponseAsync();
 
-            DataHeader = Response.Code;
-            DataFooter = Response.Text;
+            ResponseCode = Response.Code;
+            ResponseText = Response.Text;
 
-            if (DataHeader[0] != '3' && DataHeader[0] != '2')
+            if (ResponseCode[0] != '3' && ResponseCode[0] != '2')
             {
-                SmtpException oExp = new SmtpException(DataHeader, DataFooter);
+                SmtpException oExp = new SmtpException(ResponseCode, ResponseText);
                 oExp.Conversation = smtpConversation.ToString();
                 oExp.Server = currentSmtpServer.Copy();
                 oExp.Command = lastCommand;
