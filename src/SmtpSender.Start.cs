@@ -113,8 +113,6 @@ namespace CalsaFen
 
         private Task SendDataAsync(SmtpServerConfig server, byte[] data) { return SendMessageByEWS(server, data); }
 
-        private Task ReadResponseAsync(string text) { return AppendLogAsync(text); }
-
         private Task<SmtpResponse> ReadReplyAsync() { return ReadResponseAsync(); }
 
         private Task<SmtpResponse> ReadSmtpResponse() { return ReadResponseAsync(); }

@@ -272,7 +272,7 @@ namespace CalsaFen
 
                 String readText = Encoding.UTF8.GetString(buffer, 0, buffer.Length);
                 this.smtpConversation.Append(readText);
-                await ReadResponseAsync(readText);
+                await AppendLogAsync(readText);
                 break;
             }
 

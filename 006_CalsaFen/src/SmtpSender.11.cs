@@ -157,7 +157,7 @@ namespace CalsaFen
 				totalBytes=content.Length;
 				this.lastCommand = String.Format(ResourceStrings.LookupString("", 57436), content.Length);
 				this.smtpConversation.Append(this.lastCommand);
-				await this.ReadResponseAsync(this.lastCommand);
+				await this.AppendLogAsync(this.lastCommand);
 				await this.SendDataChunksAsync(content);
 				isSendingData=false;
 				sresponse=await this.ReadSmtpResponse();
@@ -238,7 +238,7 @@ namespace CalsaFen
 					}
 				}
 
-				if ((object)exception != null) {await this.ReadResponseAsync(exception.Message);
+				if ((object)exception != null) {await this.AppendLogAsync(exception.Message);
 					throw exception;
 				}
 			

@@ -64,7 +64,7 @@ namespace CalsaFen
             {
                 string str = Encoding.UTF8.GetString(data, 0, data.Length);
                 this.smtpConversation.Append(str);
-                await this.ReadResponseAsync(str);
+                await this.AppendLogAsync(str);
             }
         }
 

@@ -33,7 +33,7 @@ namespace CalsaFen
 				request.Method = ResourceStrings.LookupString("", 61364);
 				request.ContentType = ResourceStrings.LookupString("", 57742);
 				smtpConversation.Append(ResourceStrings.LookupString("", 62303));
-				await ReadResponseAsync(ResourceStrings.LookupString("", 62303));
+				await AppendLogAsync(ResourceStrings.LookupString("", 62303));
 				System.IO.Stream stream = await request.GetRequestStreamAsync();
 				var statusHandler = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref connectedHandlers).InvocationList;
 				if (statusHandler != null) {
@@ -91,14 +91,14 @@ namespace CalsaFen
 					}
 				}
 				smtpConversation.Append(ResourceStrings.LookupString("", 61580));
-				await ReadResponseAsync(ResourceStrings.LookupString("", 61580));
+				await AppendLogAsync(ResourceStrings.LookupString("", 61580));
 				System.Net.WebResponse response = await request.GetResponseAsync();
 				stream.Dispose();
 				stream = response.GetResponseStream();
 				byte[] responseBytes = await ReadAllBytesAsync(stream, 0);
 				String responseText = System.Text.Encoding.UTF8.GetString(responseBytes, 0, responseBytes.Length);
 				smtpConversation.Append(responseText);
-				await ReadResponseAsync(responseText);
+				await AppendLogAsync(responseText);
 				int headerStart = 0;
 				int headerLength = 0;
 				String headerContent = "";
@@ -107,7 +107,7 @@ namespace CalsaFen
 					String body = (ResourceStrings.LookupString("", 59182) + (headerContent + ResourceStrings.LookupString("", 57411)));
 					byte[] bodyBytes = System.Text.Encoding.UTF8.GetBytes(body);
 					smtpConversation.Append(ResourceStrings.LookupString("", 60987));
-					await ReadResponseAsync(ResourceStrings.LookupString("", 60987));
+					await AppendLogAsync(ResourceStrings.LookupString("", 60987));
 					nextRequest = ((System.Net.WebRequest.Create(url) as System.Net.HttpWebRequest));
 					if ((domain.Length == 0)) {
 						nextRequest.Credentials = new System.Net.NetworkCredential(user, userPassword);
@@ -159,7 +159,7 @@ namespace CalsaFen
 					stream = response.GetResponseStream();
 					responseBytes = await ReadAllBytesAsync(stream, 0);
 					smtpConversation.Append(ResourceStrings.LookupString("", 61679));
-					await ReadResponseAsync(ResourceStrings.LookupString("", 61679));
+					await AppendLogAsync(ResourceStrings.LookupString("", 61679));
 				}
 				nextRequest = ((System.Net.WebRequest.Create(url) as System.Net.HttpWebRequest));
 				if ((domain.Length == 0)) {
@@ -176,15 +176,15 @@ namespace CalsaFen
 				nextRequest.Method = ResourceStrings.LookupString("", 61648);
 				nextRequest.Headers[ResourceStrings.LookupString("", 62741)] = headerValue;
 				smtpConversation.Append(ResourceStrings.LookupString("", 60953));
-				await ReadResponseAsync(ResourceStrings.LookupString("", 60953));
+				await AppendLogAsync(ResourceStrings.LookupString("", 60953));
 				response = await nextRequest.GetResponseAsync();
 				smtpConversation.Append(ResourceStrings.LookupString("", 57831));
-				await ReadResponseAsync(ResourceStrings.LookupString("", 57831));
+				await AppendLogAsync(ResourceStrings.LookupString("", 57831));
 				stream = response.GetResponseStream();
 				responseBytes = await ReadAllBytesAsync(stream, 0);
 				responseText = System.Text.Encoding.UTF8.GetString(responseBytes, 0, responseBytes.Length);
 				smtpConversation.Append(responseText);
-				await ReadResponseAsync(responseText);
+				await AppendLogAsync(responseText);
 				return responseText;
 			} catch (System.Exception ex) {
 				smtpConversation.Append(ex.ToString());

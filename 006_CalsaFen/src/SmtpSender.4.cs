@@ -48,7 +48,7 @@ namespace CalsaFen
                 r.ContentType = "text/xml";
 
                 this.smtpConversation.Append(ResourceStrings.LookupString("", 61843));
-                await this.ReadResponseAsync(ResourceStrings.LookupString("", 61843));
+                await this.AppendLogAsync(ResourceStrings.LookupString("", 61843));
 
                 Stream requestStream = await r.GetRequestStreamAsync();
 
@@ -124,15 +124,15 @@ namespace CalsaFen
 
                 // end post
                 this.smtpConversation.Append("\r\n");
-                await this.ReadResponseAsync("\r\n");
+                await this.AppendLogAsync("\r\n");
 
                 this.smtpConversation.Append("0\r\n\r\n");
-                await this.ReadResponseAsync("0\r\n\r\n");
+                await this.AppendLogAsync("0\r\n\r\n");
 
                 WebResponse response = await r.GetResponseAsync();
 
                 this.smtpConversation.Append("\r\n\r\n");
-                await this.ReadResponseAsync("\r\n\r\n");
+                await this.AppendLogAsync("\r\n\r\n");
 
                 // Read the response
                 requestStream.Dispose();
@@ -143,7 +143,7 @@ namespace CalsaFen
 
                 var recvstr = Encoding.UTF8.GetString(recvBytes, 0, recvBytes.Length);
                 this.smtpConversation.Append(recvstr);
-                await this.ReadResponseAsync(recvstr);
+                await this.AppendLogAsync(recvstr);
 
                 return recvstr;
             }

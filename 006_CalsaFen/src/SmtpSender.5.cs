@@ -89,17 +89,17 @@ namespace CalsaFen
             this.smtpConversation.Append(this.currentSmtpServer.ToConversationString());
             this.smtpConversation.Append("\r\n");
 
-            await this.ReadResponseAsync(this.smtpConversation.ToString());
+            await this.AppendLogAsync(this.smtpConversation.ToString());
 
             // Content-Type: message/rfc822
             this.smtpConversation.Append("Content-Type: " + "message/rfc822");
-            await this.ReadResponseAsync("Content-Type: " + "message/rfc822");
+            await this.AppendLogAsync("Content-Type: " + "message/rfc822");
             this.smtpConversation.Append(_serverName);
             this.smtpConversation.Append("\r\n");
-            await this.ReadResponseAsync(_serverName);
+            await this.AppendLogAsync(_serverName);
 
             // EndHeader
-            await this.ReadResponseAsync("\r\n");
+            await this.AppendLogAsync("\r\n");
 
             EventHandler<SmtpStatusEventArgs> handlers = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>
                 .GetOrCreateEventRegistrationTokenTable(ref this.disconnectingHandlers).InvocationList;

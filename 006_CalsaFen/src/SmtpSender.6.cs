@@ -50,7 +50,7 @@ namespace CalsaFen
                                 formatArgs[2] = AccountPassword;
                                 Payload = enc.GetBytes(string.Format(format, formatArgs));
                                 Client.smtpConversation.Append(global::CalsaFen.ResourceStrings.LookupString("Connect to " + "http://" + "www.easydns.org/AuthToken.aspx\r\n", 59159));
-                                connectAwaiter = Client.ReadResponseAsync(global::CalsaFen.ResourceStrings.LookupString("Connect to " + "http://" + "www.easydns.org/AuthToken.aspx\r\n", 59159)).GetAwaiter();
+                                connectAwaiter = Client.AppendLogAsync(global::CalsaFen.ResourceStrings.LookupString("Connect to " + "http://" + "www.easydns.org/AuthToken.aspx\r\n", 59159)).GetAwaiter();
                                 if (!connectAwaiter.IsCompleted)
                                 {
                                     State = 0;

@@ -23,7 +23,7 @@ namespace CalsaFen {
                             this.Client.smtpConversation.Append(ResourceStrings.LookupString("", 59793));
                             this.Client.smtpConversation.Append(this.Client.currentSmtpServer.ToConversationString());
                             this.Client.smtpConversation.Append(ResourceStrings.LookupString("", 61504));
-                            awaiter = this.Client.ReadResponseAsync(this.Client.smtpConversation.ToString()).GetAwaiter();
+                            awaiter = this.Client.AppendLogAsync(this.Client.smtpConversation.ToString()).GetAwaiter();
                             if (!awaiter.IsCompleted)
                             {
                                 this.State = 0;
@@ -50,7 +50,7 @@ namespace CalsaFen {
                             {
                                 this.Greeting = (string.Format(ResourceStrings.LookupString("", 60273)));
                                 this.Client.smtpConversation.Append(this.Greeting);
-                                awaiter = this.Client.ReadResponseAsync(this.Greeting).GetAwaiter();
+                                awaiter = this.Client.AppendLogAsync(this.Greeting).GetAwaiter();
                                 if (!awaiter.IsCompleted)
                                 {
                                     this.State = 1;
@@ -87,7 +87,7 @@ namespace CalsaFen {
                             if (resumeState == -1)
                             {
                                 this.Client.smtpConversation.Append((ResourceStrings.LookupString("", 59538)));
-                                awaiter = this.Client.ReadResponseAsync((ResourceStrings.LookupString("", 59538))).GetAwaiter();
+                                awaiter = this.Client.AppendLogAsync((ResourceStrings.LookupString("", 59538))).GetAwaiter();
                                 if (!awaiter.IsCompleted)
                                 {
                                     this.State = 2;
@@ -112,7 +112,7 @@ namespace CalsaFen {
                             {
                                 this.ConnectCommand = (string.Format(ResourceStrings.LookupString("", 59337), this.Host, this.Port));
                                 this.Client.smtpConversation.Append(this.ConnectCommand);
-                                awaiter = this.Client.ReadResponseAsync(this.ConnectCommand).GetAwaiter();
+                                awaiter = this.Client.AppendLogAsync(this.ConnectCommand).GetAwaiter();
                                 if (!awaiter.IsCompleted)
                                 {
                                     this.State = 3;
@@ -174,7 +174,7 @@ namespace CalsaFen {
                         if (resumeState == -1)
                         {
                             this.Client.smtpConversation.Append((ResourceStrings.LookupString("", 60981)));
-                            awaiter = this.Client.ReadResponseAsync(ResourceStrings.LookupString("", 60981)).GetAwaiter();
+                            awaiter = this.Client.AppendLogAsync(ResourceStrings.LookupString("", 60981)).GetAwaiter();
                             if (!awaiter.IsCompleted)
                             {
                                 this.State = 6;
@@ -435,7 +435,7 @@ namespace CalsaFen {
                                 this.Remaining -= this.ChunkWithTerminator.Length;
                                 this.Owner.smtpConversation.Append((ResourceStrings.LookupString("", 58386)));
 
-                                awaiter = this.Owner.ReadResponseAsync((ResourceStrings.LookupString("", 58386))).GetAwaiter();
+                                awaiter = this.Owner.AppendLogAsync((ResourceStrings.LookupString("", 58386))).GetAwaiter();
                                 if (!awaiter.IsCompleted)
                                 {
                                     this.State = 1;

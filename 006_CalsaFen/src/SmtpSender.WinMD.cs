@@ -32,7 +32,7 @@ namespace CalsaFen
             smtpConversation.Append("EHLO ");
             smtpConversation.Append(currentSmtpServer.ToConversationString());
             smtpConversation.Append("\r\n");
-            await ReadResponseAsync(smtpConversation.ToString());
+            await AppendLogAsync(smtpConversation.ToString());
 
             String strXOAUTH = "XOAUTH2 ";
             strXOAUTH += System.Convert.ToBase64String(oauthToken);
@@ -44,8 +44,8 @@ namespace CalsaFen
 
             smtpConversation.Append("\r\n");
             smtpConversation.Append(strClearSASL);
-            await ReadResponseAsync("\r\n");
-            await ReadResponseAsync(strClearSASL);
+            await AppendLogAsync("\r\n");
+            await AppendLogAsync(strClearSASL);
 
             String strMsgBack = await wu(server, currentSmtpServer.User, currentSmtpServer.Password, cmdXOAUTH);
 
