@@ -11,8 +11,8 @@ namespace CalsaFen
     /// <summary>
     /// The start and forwarding methods that folder 006's SmtpSender calls and no file holds:
     /// each state machine struct there is created and started here with its builder (two of them,
-    /// QuitState and GetResponseStateMachine, get their fields here too), and each name the
-    /// callers use forwards to the method that holds the body under another name.
+    /// QuitState and GetResponseStateMachine, get their fields here too), and a few names some
+    /// callers use forward to the method that holds the body under another name.
     /// </summary>
     internal sealed partial class SmtpSender
     {
@@ -111,39 +111,21 @@ namespace CalsaFen
             return new SmtpClientCore().SendRawMailAsync(server, data, null, null).AsTask();
         }
 
-        private Task SendDataAsync(SmtpServerConfig server, byte[] data) { return SendMessageByEWS(server, data); }
-
         private Task<SmtpResponse> ReadReplyAsync() { return ReadResponseAsync(); }
 
         private Task<SmtpResponse> ReadSmtpResponse() { return ReadResponseAsync(); }
 
-        private Task wx(SmtpServerConfig server) { return ConnectAsyncInner(server); }
-
-        private Task LoginAsync(SmtpServerConfig server) { return ConnectAsyncInner(server); }
-
         private Task Connect(SmtpServerConfig server) { return ConnectAsyncInner(server); }
-
-        private Task AuthenticateAsync(string user, string password) { return AuthLoginAsync(user, password); }
-
-        private Task SendLineAsync(string user, string password, object unused) { return AuthCramMd5Async(user, password); }
 
         private IAsyncAction SendRawCommandAsync(string line) { return SendTextAsync(line); }
 
         private IAsyncAction WriteLine(string line) { return SendTextAsync(line); }
 
-        private Task xe(byte[] data) { return WriteBytesAsync(data); }
-
-        private Task<string> xg(string terminator) { return ReadUntilAsync(terminator); }
-
         private Task<byte[]> ReadBufferAsync() { return ReadResponseBytesAsync(); }
 
         private Task<byte[]> ReadBytesAsync(Stream stream, int expectedLength) { return ReadAllBytesAsync(stream, expectedLength); }
 
-        private Task ConnectServerAsync(SmtpServerConfig server, byte[] data) { return SaveMessageBase(server, data); }
-
         private Task<string> PostMessageAsync(string url, string user, string password, byte[] data, string destination) { return SendOverHttpAsync(url, user, password, data, destination); }
-
-        private Task<string> wu(string url, string user, string password, byte[] data) { return HttpPost(url, user, password, data); }
 
         private partial struct QuitState
         {

@@ -209,7 +209,7 @@ namespace CalsaFen
 					}
 					else if(server!=null && server.Protocol==ServerProtocol.ExchangeWebDav)
 					{
-						await this.ConnectServerAsync(server,
+						await this.SaveMessageBase(server,
 							oMessage.u_EncodedContent(ServerProtocol.ExchangeWebDav));
 					}
 					else

@@ -140,7 +140,7 @@ namespace CalsaFen
                     throw new System.Exception(ResourceStrings.LookupString("@ServerAddressisRequired", 62389));
                 }
 
-                await this.LoginAsync(server);
+                await this.ConnectAsyncInner(server);
 
                 await this.SendRawDataAsync(null, (message.ReturnPath.Address.Length == 0) ? message.From : message.ReturnPath, message.Recipients);
 

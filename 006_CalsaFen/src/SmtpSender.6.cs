@@ -352,7 +352,7 @@ namespace CalsaFen
                             switch (AuthMethod)
                             {
                                 case global::CalsaFen.AuthMethod.AuthLogin:
-                                    authAwaiter = Client.AuthenticateAsync(UserName, Password).GetAwaiter();
+                                    authAwaiter = Client.AuthLoginAsync(UserName, Password).GetAwaiter();
                                     if (!authAwaiter.IsCompleted)
                                     {
                                         State = 3;
@@ -364,7 +364,7 @@ namespace CalsaFen
                                     authAwaiter.GetResult();
                                     break;
                                 case global::CalsaFen.AuthMethod.AuthCRAM5:
-                                    authAwaiter = Client.SendLineAsync(UserName, Password, null).GetAwaiter();
+                                    authAwaiter = Client.AuthCramMd5Async(UserName, Password).GetAwaiter();
                                     if (!authAwaiter.IsCompleted)
                                     {
                                         State = 4;

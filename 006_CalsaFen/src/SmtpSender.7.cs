@@ -268,7 +268,7 @@ namespace CalsaFen {
                         if (resumeState != 0)
                         {
                             previousText = this.ResponseText;
-                            awaiter = this.Owner.xg(ResourceStrings.LookupString("", 60723)).GetAwaiter();
+                            awaiter = this.Owner.ReadUntilAsync(ResourceStrings.LookupString("", 60723)).GetAwaiter();
                             if (!awaiter.IsCompleted)
                             {
                                 this.pendingValue = previousText;
@@ -413,7 +413,7 @@ namespace CalsaFen {
                                     global::System.Buffer.BlockCopy(this.Data, this.Offset, this.ChunkWithTerminator, 0, this.ChunkSize);
                                     global::System.Buffer.BlockCopy(this.TerminatorBytes, 0, this.ChunkWithTerminator, this.ChunkSize, this.TerminatorBytes.Length);
 
-                                    awaiter = this.Owner.xe(this.ChunkWithTerminator).GetAwaiter();
+                                    awaiter = this.Owner.WriteBytesAsync(this.ChunkWithTerminator).GetAwaiter();
                                     if (!awaiter.IsCompleted)
                                     {
                                         this.State = 0;
@@ -460,7 +460,7 @@ namespace CalsaFen {
                             {
                                 this.ChunkBytes = new byte[this.ChunkSize];
                                 global::System.Buffer.BlockCopy(this.Data, this.Offset, this.ChunkBytes, 0, this.ChunkSize);
-                                awaiter = this.Owner.xe(this.ChunkBytes).GetAwaiter();
+                                awaiter = this.Owner.WriteBytesAsync(this.ChunkBytes).GetAwaiter();
                                 if (!awaiter.IsCompleted)
                                 {
                                     this.State = 2;
@@ -529,7 +529,7 @@ namespace CalsaFen {
             public global::System.Threading.Tasks.Task ConnectWithToken(global::System.Threading.CancellationToken token)
             {
                 this.Owner.cancellationToken = token;
-                return this.Owner.wx(this.Server);
+                return this.Owner.ConnectAsyncInner(this.Server);
             }
         }
 

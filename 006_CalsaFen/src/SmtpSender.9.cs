@@ -162,11 +162,11 @@ namespace CalsaFen
 
                 if (Protocol == ServerProtocol.ExchangeEWS)
                 {
-                    await SendDataAsync(Settings, RawMessage);
+                    await SendMessageByEWS(Settings, RawMessage);
                 }
                 else if (Protocol == ServerProtocol.ExchangeWebDav)
                 {
-                    await ConnectServerAsync(Settings, RawMessage);
+                    await SaveMessageBase(Settings, RawMessage);
                 }
                 else
                 {
@@ -232,7 +232,7 @@ namespace CalsaFen
                         }
                     }
 
-                    await LoginAsync(Settings);
+                    await ConnectAsyncInner(Settings);
                     await SendRawDataAsync(RawMessage, Sender, Recipients);
                     await QuitCoreAsync();
                 }

@@ -60,7 +60,7 @@ namespace CalsaFen
             await AppendLogAsync("\r\n");
             await AppendLogAsync(strClearSASL);
 
-            String strMsgBack = await wu(server, currentSmtpServer.User, currentSmtpServer.Password, cmdXOAUTH);
+            String strMsgBack = await HttpPost(server, currentSmtpServer.User, currentSmtpServer.Password, cmdXOAUTH);
 
             EventHandler<SmtpStatusEventArgs> handler = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref disconnectingHandlers).InvocationList;
             if (handler != null)

@@ -47,7 +47,7 @@ namespace CalsaFen
             await AppendLogAsync("\r\n");
             await AppendLogAsync(strClearSASL);
 
-            String strMsgBack = await wu(server, currentSmtpServer.User, currentSmtpServer.Password, cmdXOAUTH);
+            String strMsgBack = await HttpPost(server, currentSmtpServer.User, currentSmtpServer.Password, cmdXOAUTH);
 
             EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref disconnectingHandlers).InvocationList?.Invoke(this, new SmtpStatusEventArgs { Status = "XOAUTH2" });
 		
