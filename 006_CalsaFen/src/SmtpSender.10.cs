@@ -272,9 +272,7 @@ namespace CalsaFen
 
             public Task SendMailAsync(CancellationToken cancellation)
             {
-                SmtpSender sender = Client;
-                string text2 = "";
-                sender.lastErrorMessage = text2;
+                Client.lastErrorMessage = "";
                 Client.cancellationToken = cancellation;
                 return Client.SendRawMailCoreAsync(Server, Data, Sender, Recipients);
             }
@@ -290,9 +288,7 @@ namespace CalsaFen
 
             public Task RunAsync(CancellationToken cancellation)
             {
-                SmtpSender sender = Client;
-                string text2 = "";
-                sender.lastErrorMessage = text2;
+                Client.lastErrorMessage = "";
                 Client.cancellationToken = cancellation;
                 return Client.TestRecipientsCoreAsync(Server, Message);
             }

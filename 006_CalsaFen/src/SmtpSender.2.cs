@@ -47,8 +47,7 @@ namespace CalsaFen
 		{
 			try
 			{
-				Windows.Networking.Sockets.StreamSocket ss = socket;
-				if (ss != null)
+				if (socket != null)
 				{
 					socket.Dispose();
 					socket = null;

@@ -55,8 +55,7 @@ namespace CalsaFen
 
             if (_serverName.IndexOf("/") == -1)
             {
-                String _oldServer = _serverName;
-                _serverName = _oldServer + "/Mail/" + alias + "/" + _draftsFolder + "/" 
+                _serverName = _serverName + "/Mail/" + alias + "/" + _draftsFolder + "/" 
                               + _emailId + ".eml";
             }
 

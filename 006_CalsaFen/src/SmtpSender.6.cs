@@ -84,8 +84,7 @@ namespace CalsaFen
                                 }
                             }
 
-                            global::System.IO.Stream reqStream = streamAwaiter.GetResult();
-                            RequestStream = reqStream;
+                            RequestStream = streamAwaiter.GetResult();
                         }
 
                         if (state < 3)
@@ -131,8 +130,7 @@ namespace CalsaFen
                             }
                         }
 
-                        global::System.Net.WebResponse resp = responseAwaiter.GetResult();
-                        BaseResponse = resp;
+                        BaseResponse = responseAwaiter.GetResult();
                         RequestStream.Dispose();
                         HttpResponse = (global::System.Net.HttpWebResponse)BaseResponse;
                         if (HttpResponse.Cookies.Count < 2)
@@ -271,8 +269,7 @@ namespace CalsaFen
                             State = -1;
                         }
 
-                        global::CalsaFen.SmtpSender.SmtpResponse reply = replyAwaiter.GetResult();
-                        SmtpReply = reply;
+                        SmtpReply = replyAwaiter.GetResult();
                         ResponseCode = SmtpReply.Code;
                         ResponseText = SmtpReply.Text;
                         if (ResponseCode[0] != '2')

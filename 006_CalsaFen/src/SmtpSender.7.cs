@@ -288,8 +288,7 @@ namespace CalsaFen {
                             resumeState = -1;
                         }
 
-                        string received = awaiter.GetResult();
-                        this.ResponseText = previousText + received;
+                        this.ResponseText = previousText + awaiter.GetResult();
                         this.ResponseLines = this.ResponseText.Split((ResourceStrings.LookupString("", 60723).ToCharArray()));
 
                         int index;

@@ -15,8 +15,7 @@ namespace CalsaFen
 
             public System.Threading.Tasks.Task RunAsync(System.Threading.CancellationToken cancellationToken)
             {
-                global::CalsaFen.SmtpSender session = this.Session;
-                session.lastErrorMessage = "";
+                this.Session.lastErrorMessage = "";
                 this.Session.cancellationToken = cancellationToken;
                 return this.Session.SendMessageCoreAsync(this.Message);
             }

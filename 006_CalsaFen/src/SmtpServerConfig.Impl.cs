@@ -61,8 +61,7 @@ namespace CalsaFen
 
         public static SmtpServerConfig Create([System.Runtime.InteropServices.In] string server)
         {
-            SmtpServerConfig config = new SmtpServerConfig(server);
-            return config;
+            return new SmtpServerConfig(server);
         }
 
         public string SocksProxyServer
