@@ -11,8 +11,8 @@ namespace CalsaFen
     /// <summary>
     /// The start and forwarding methods that folder 006's SmtpSender calls and no file holds:
     /// each state machine struct there is created and started here with its builder (two of them,
-    /// QuitState and GetResponseStateMachine, get their fields here too), and each name the
-    /// callers use forwards to the method that holds the body under another name.
+    /// QuitState and GetResponseStateMachine, get their fields here too), and a few names some
+    /// callers use forward to the method that holds the body under another name.
     /// </summary>
     internal sealed partial class SmtpSender
     {
@@ -39,7 +39,7 @@ namespace CalsaFen
         }
 
         /// <summary>Opens the socket to host:port.</summary>
-        private Task SendCommandAsync(string host, int port)
+        private Task ConnectSocketAsync(string host, int port)
         {
             ConnectAndGreet stateMachine = new ConnectAndGreet();
             stateMachine.Client = this;
@@ -52,7 +52,7 @@ namespace CalsaFen
         }
 
         /// <summary>EHLO/HELO, then the sign-in when requiresAuth.</summary>
-        private Task StartTlsAsync(SmtpServerConfig server, bool requiresAuth)
+        private Task HelloAndAuthenticateAsync(SmtpServerConfig server, bool requiresAuth)
         {
             AuthenticateStateMachine stateMachine = new AuthenticateStateMachine();
             stateMachine.Client = this;
@@ -65,7 +65,7 @@ namespace CalsaFen
         }
 
         /// <summary>AUTH PLAIN.</summary>
-        private Task SendCommandAsync(string user, string password, object unused1, object unused2)
+        private Task AuthPlainAsync(string user, string password, object unused1, object unused2)
         {
             AuthenticateState stateMachine = new AuthenticateState();
             stateMachine.Owner = this;
@@ -78,7 +78,7 @@ namespace CalsaFen
         }
 
         /// <summary>Writes the message data in chunks, then the closing dot line.</summary>
-        private Task Write(byte[] data)
+        private Task SendDataChunksAsync(byte[] data)
         {
             SendDataChunks stateMachine = new SendDataChunks();
             stateMachine.Owner = this;
@@ -94,7 +94,7 @@ namespace CalsaFen
         {
             GetResponseStateMachine stateMachine = new GetResponseStateMachine();
             stateMachine.Client = this;
-            stateMachine.Request = server;
+            stateMachine.Settings = server;
             stateMachine.BaseUrl = url;
             stateMachine.Builder = AsyncTaskMethodBuilder.Create();
             stateMachine.State = -1;
@@ -111,48 +111,28 @@ namespace CalsaFen
             return new SmtpClientCore().SendRawMailAsync(server, data, null, null).AsTask();
         }
 
-        private Task SendDataAsync(SmtpServerConfig server, byte[] data) { return SendMessageByEWS(server, data); }
-
-        private Task ReadResponseAsync(string text) { return WriteLineAsyncEx(text); }
-
         private Task<SmtpResponse> ReadReplyAsync() { return ReadResponseAsync(); }
 
         private Task<SmtpResponse> ReadSmtpResponse() { return ReadResponseAsync(); }
 
-        private Task wx(SmtpServerConfig server) { return ConnectAsyncInner(server); }
-
-        private Task LoginAsync(SmtpServerConfig server) { return ConnectAsyncInner(server); }
-
         private Task Connect(SmtpServerConfig server) { return ConnectAsyncInner(server); }
-
-        private Task AuthenticateAsync(string user, string password) { return AuthLoginAsync(user, password); }
-
-        private Task SendLineAsync(string user, string password, object unused) { return AuthCramMd5Async(user, password); }
 
         private IAsyncAction SendRawCommandAsync(string line) { return SendTextAsync(line); }
 
         private IAsyncAction WriteLine(string line) { return SendTextAsync(line); }
 
-        private Task xe(byte[] data) { return WriteBytesAsync(data); }
-
-        private Task<string> xg(string terminator) { return ReadUntilAsync(terminator); }
-
         private Task<byte[]> ReadBufferAsync() { return ReadResponseBytesAsync(); }
 
         private Task<byte[]> ReadBytesAsync(Stream stream, int expectedLength) { return ReadAllBytesAsync(stream, expectedLength); }
 
-        private Task ConnectServerAsync(SmtpServerConfig server, byte[] data) { return SaveMessageBase(server, data); }
-
         private Task<string> PostMessageAsync(string url, string user, string password, byte[] data, string destination) { return SendOverHttpAsync(url, user, password, data, destination); }
-
-        private Task<string> wu(string url, string user, string password, byte[] data) { return HttpPost(url, user, password, data); }
 
         private partial struct QuitState
         {
             public int State;
             public AsyncTaskMethodBuilder Builder;
             public SmtpSender Client;
-            public EventHandler<SmtpStatusEventArgs> ProgressHandler;
+            public EventHandler<SmtpStatusEventArgs> StatusHandler;
             public SmtpResponse Response;
             private TaskAwaiter awaiter;
             private TaskAwaiter<SmtpResponse> responseAwaiter;
@@ -163,16 +143,16 @@ namespace CalsaFen
             public int State;
             public AsyncTaskMethodBuilder Builder;
             public SmtpSender Client;
-            public SmtpServerConfig Request;
+            public SmtpServerConfig Settings;
             public string BaseUrl;
-            public string DisplayName;
-            public string Command;
-            public int AtSignIndex;
+            public string LoginUrl;
+            public string Alias;
+            public int SeparatorIndex;
             public string AccountUrl;
-            public string Label;
+            public string UserName;
             public string AccountPassword;
             public byte[] Payload;
-            public HttpWebRequest Request2;
+            public HttpWebRequest HttpRequest;
             public Stream RequestStream;
             public WebResponse BaseResponse;
             public HttpWebResponse HttpResponse;

@@ -20,14 +20,14 @@ namespace CalsaFen
                 {
                     if (num != 0 && num != 1)
                     {
-                        ProgressHandler = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref Client.disconnectingHandlers).InvocationList;
-                        if (ProgressHandler != null)
+                        StatusHandler = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref Client.disconnectingHandlers).InvocationList;
+                        if (StatusHandler != null)
                         {
                             SmtpStatusEventArgs args = new SmtpStatusEventArgs();
                             args.Status = ResourceStrings.LookupString("", 61616);
-                            ProgressHandler(Client, args);
+                            StatusHandler(Client, args);
                         }
-                        Client.localHostName = ResourceStrings.LookupString("", 61450);
+                        Client.lastCommand = ResourceStrings.LookupString("", 61450);
                     }
                     try
                     {
@@ -43,7 +43,7 @@ namespace CalsaFen
                             }
                             else
                             {
-                                sendAwaiter = Client.SendTextAsync(Client.localHostName).GetAwaiter();
+                                sendAwaiter = Client.SendTextAsync(Client.lastCommand).GetAwaiter();
                                 if (!sendAwaiter.IsCompleted)
                                 {
                                     num = (State = 0);
@@ -140,8 +140,8 @@ namespace CalsaFen
                         }
                         else
                         {
-                            Owner.localHostName = ResourceStrings.LookupString("Str_C", 60711);
-                            sendAwaiter = Owner.SendTextAsync(Owner.localHostName).GetAwaiter();
+                            Owner.lastCommand = ResourceStrings.LookupString("Str_C", 60711);
+                            sendAwaiter = Owner.SendTextAsync(Owner.lastCommand).GetAwaiter();
                             if (!sendAwaiter.IsCompleted)
                             {
                                 num = (State = 0);
@@ -182,7 +182,7 @@ namespace CalsaFen
                             {
                                 Conversation = Owner.smtpConversation.ToString(),
                                 Server = Owner.currentSmtpServer.Copy(),
-                                Command = Owner.localHostName
+                                Command = Owner.lastCommand
                             };
                         }
                         UserNameBytes = Encoding.UTF8.GetBytes(UserName);
@@ -191,8 +191,8 @@ namespace CalsaFen
                         Buffer.BlockCopy(UserNameBytes, 0, CredentialBytes, 1, UserNameBytes.Length);
                         Buffer.BlockCopy(PasswordBytes, 0, CredentialBytes, 1 + UserNameBytes.Length + 1, PasswordBytes.Length);
                         EncodedCredentials = Convert.ToBase64String(CredentialBytes);
-                        Owner.localHostName = string.Format(ResourceStrings.LookupString("Str_D", 60920), EncodedCredentials);
-                        sendAwaiter = Owner.SendTextAsync(Owner.localHostName).GetAwaiter();
+                        Owner.lastCommand = string.Format(ResourceStrings.LookupString("Str_D", 60920), EncodedCredentials);
+                        sendAwaiter = Owner.SendTextAsync(Owner.lastCommand).GetAwaiter();
                         if (!sendAwaiter.IsCompleted)
                         {
                             num = (State = 2);
@@ -237,7 +237,7 @@ namespace CalsaFen
                         SmtpException exception = new SmtpException(ResponseCode, ResponseText);
                         exception.Conversation = Owner.smtpConversation.ToString();
                         exception.Server = Owner.currentSmtpServer.Copy();
-                        exception.Command = Owner.localHostName;
+                        exception.Command = Owner.lastCommand;
                         throw exception;
                     }
                 }
@@ -272,9 +272,7 @@ namespace CalsaFen
 
             public Task SendMailAsync(CancellationToken cancellation)
             {
-                SmtpSender sender = Client;
-                string text2 = "";
-                sender.lastErrorMessage = text2;
+                Client.lastErrorMessage = "";
                 Client.cancellationToken = cancellation;
                 return Client.SendRawMailCoreAsync(Server, Data, Sender, Recipients);
             }
@@ -288,11 +286,9 @@ namespace CalsaFen
 
             public MailMessage Message;
 
-            public Task SendCommandAsync(CancellationToken cancellation)
+            public Task RunAsync(CancellationToken cancellation)
             {
-                SmtpSender sender = Client;
-                string text2 = "";
-                sender.lastErrorMessage = text2;
+                Client.lastErrorMessage = "";
                 Client.cancellationToken = cancellation;
                 return Client.TestRecipientsCoreAsync(Server, Message);
             }

@@ -60,11 +60,11 @@ namespace CalsaFen
                 throw new System.Exception(ResourceStrings.LookupString("@WriteNetworkStreamFailed", 58396));
             }
 
-            if (!this.isConnected)
+            if (!this.isSendingData)
             {
                 string str = Encoding.UTF8.GetString(data, 0, data.Length);
                 this.smtpConversation.Append(str);
-                await this.ReadResponseAsync(str);
+                await this.AppendLogAsync(str);
             }
         }
 
@@ -140,7 +140,7 @@ namespace CalsaFen
                     throw new System.Exception(ResourceStrings.LookupString("@ServerAddressisRequired", 62389));
                 }
 
-                await this.LoginAsync(server);
+                await this.ConnectAsyncInner(server);
 
                 await this.SendRawDataAsync(null, (message.ReturnPath.Address.Length == 0) ? message.From : message.ReturnPath, message.Recipients);
 

@@ -22,16 +22,16 @@ namespace CalsaFen
 		public Windows.Foundation.IAsyncAction ConnectAsync(SmtpServerConfig server)
 		{
 			TokenSendClosure closure = new TokenSendClosure();
-			closure.Message = server;
+			closure.Server = server;
 			closure.Owner = this;
-			return System.Runtime.InteropServices.WindowsRuntime.AsyncInfo.Run(new Func<CancellationToken, Task>(closure.SendWithToken));
+			return System.Runtime.InteropServices.WindowsRuntime.AsyncInfo.Run(new Func<CancellationToken, Task>(closure.ConnectWithToken));
 		}
 
 		public void Close()
 		{
 			try
 			{
-				isAuthenticated = false;
+				isSslConnection = false;
 				if (socket != null)
 				{
 					socket.Dispose();
@@ -47,8 +47,7 @@ namespace CalsaFen
 		{
 			try
 			{
-				Windows.Networking.Sockets.StreamSocket ss = socket;
-				if (ss != null)
+				if (socket != null)
 				{
 					socket.Dispose();
 					socket = null;
@@ -72,7 +71,7 @@ namespace CalsaFen
 			return QuitCoreAsync();
 		}
 
-		private async Task WriteLineAsyncEx(string content)
+		private async Task AppendLogAsync(string content)
 		{
 			if ((logFileName == null) || (logFileName.Length == 0))
 			{

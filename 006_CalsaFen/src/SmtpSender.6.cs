@@ -22,35 +22,35 @@ namespace CalsaFen
                             }
                             else
                             {
-                                DisplayName = BaseUrl.Substring(0, BaseUrl.IndexOf(global::CalsaFen.ResourceStrings.LookupString("http://", 63547), 8)) + global::CalsaFen.ResourceStrings.LookupString("", 59426);
-                                Command = Client.currentSmtpServer.Alias;
-                                if (Command.Length == 0)
+                                LoginUrl = BaseUrl.Substring(0, BaseUrl.IndexOf(global::CalsaFen.ResourceStrings.LookupString("http://", 63547), 8)) + global::CalsaFen.ResourceStrings.LookupString("", 59426);
+                                Alias = Client.currentSmtpServer.Alias;
+                                if (Alias.Length == 0)
                                 {
-                                    Command = Client.currentSmtpServer.User;
+                                    Alias = Client.currentSmtpServer.User;
                                 }
 
-                                AtSignIndex = Command.IndexOf(global::CalsaFen.ResourceStrings.LookupString("\\", 61457));
-                                if (AtSignIndex != -1)
+                                SeparatorIndex = Alias.IndexOf(global::CalsaFen.ResourceStrings.LookupString("\\", 61457));
+                                if (SeparatorIndex != -1)
                                 {
-                                    Command = Command.Substring(AtSignIndex + 1);
+                                    Alias = Alias.Substring(SeparatorIndex + 1);
                                 }
 
-                                AccountUrl = BaseUrl.Substring(0, BaseUrl.IndexOf(global::CalsaFen.ResourceStrings.LookupString("http://", 63547), 8)) + global::CalsaFen.ResourceStrings.LookupString("?account=", 61013) + Command;
-                                Request2 = global::System.Net.WebRequest.Create(DisplayName) as global::System.Net.HttpWebRequest;
-                                Label = Request.User;
-                                AccountPassword = Request.Password;
-                                Request2.Method = global::CalsaFen.ResourceStrings.LookupString("POST", 61680);
-                                Request2.CookieContainer = new global::System.Net.CookieContainer();
-                                Request2.ContentType = global::CalsaFen.ResourceStrings.LookupString("application/x-www-form-urlencoded", 63369);
+                                AccountUrl = BaseUrl.Substring(0, BaseUrl.IndexOf(global::CalsaFen.ResourceStrings.LookupString("http://", 63547), 8)) + global::CalsaFen.ResourceStrings.LookupString("?account=", 61013) + Alias;
+                                HttpRequest = global::System.Net.WebRequest.Create(LoginUrl) as global::System.Net.HttpWebRequest;
+                                UserName = Settings.User;
+                                AccountPassword = Settings.Password;
+                                HttpRequest.Method = global::CalsaFen.ResourceStrings.LookupString("POST", 61680);
+                                HttpRequest.CookieContainer = new global::System.Net.CookieContainer();
+                                HttpRequest.ContentType = global::CalsaFen.ResourceStrings.LookupString("application/x-www-form-urlencoded", 63369);
                                 global::System.Text.Encoding enc = global::System.Text.Encoding.UTF8;
                                 string format = global::CalsaFen.ResourceStrings.LookupString("subject={0}&body={1}&user={2}&pwd={3}", 58822);
                                 object[] formatArgs = new object[3];
                                 formatArgs[0] = AccountUrl;
-                                formatArgs[1] = Label;
+                                formatArgs[1] = UserName;
                                 formatArgs[2] = AccountPassword;
                                 Payload = enc.GetBytes(string.Format(format, formatArgs));
                                 Client.smtpConversation.Append(global::CalsaFen.ResourceStrings.LookupString("Connect to " + "http://" + "www.easydns.org/AuthToken.aspx\r\n", 59159));
-                                connectAwaiter = Client.ReadResponseAsync(global::CalsaFen.ResourceStrings.LookupString("Connect to " + "http://" + "www.easydns.org/AuthToken.aspx\r\n", 59159)).GetAwaiter();
+                                connectAwaiter = Client.AppendLogAsync(global::CalsaFen.ResourceStrings.LookupString("Connect to " + "http://" + "www.easydns.org/AuthToken.aspx\r\n", 59159)).GetAwaiter();
                                 if (!connectAwaiter.IsCompleted)
                                 {
                                     State = 0;
@@ -74,7 +74,7 @@ namespace CalsaFen
                             }
                             else
                             {
-                                streamAwaiter = Request2.GetRequestStreamAsync().GetAwaiter();
+                                streamAwaiter = HttpRequest.GetRequestStreamAsync().GetAwaiter();
                                 if (!streamAwaiter.IsCompleted)
                                 {
                                     State = 1;
@@ -84,8 +84,7 @@ namespace CalsaFen
                                 }
                             }
 
-                            global::System.IO.Stream reqStream = streamAwaiter.GetResult();
-                            RequestStream = reqStream;
+                            RequestStream = streamAwaiter.GetResult();
                         }
 
                         if (state < 3)
@@ -121,7 +120,7 @@ namespace CalsaFen
                         }
                         else
                         {
-                            responseAwaiter = Request2.GetResponseAsync().GetAwaiter();
+                            responseAwaiter = HttpRequest.GetResponseAsync().GetAwaiter();
                             if (!responseAwaiter.IsCompleted)
                             {
                                 State = 3;
@@ -131,8 +130,7 @@ namespace CalsaFen
                             }
                         }
 
-                        global::System.Net.WebResponse resp = responseAwaiter.GetResult();
-                        BaseResponse = resp;
+                        BaseResponse = responseAwaiter.GetResult();
                         RequestStream.Dispose();
                         HttpResponse = (global::System.Net.HttpWebResponse)BaseResponse;
                         if (HttpResponse.Cookies.Count < 2)
@@ -271,15 +269,14 @@ namespace CalsaFen
                             State = -1;
                         }
 
-                        global::CalsaFen.SmtpSender.SmtpResponse reply = replyAwaiter.GetResult();
-                        SmtpReply = reply;
+                        SmtpReply = replyAwaiter.GetResult();
                         ResponseCode = SmtpReply.Code;
                         ResponseText = SmtpReply.Text;
                         if (ResponseCode[0] != '2')
                         {
                             throw new global::CalsaFen.SmtpException(ResponseCode, ResponseText) {
                                 Conversation = Client.smtpConversation.ToString(), Server = Client.currentSmtpServer.Copy(),
-                                Command = Client.localHostName
+                                Command = Client.lastCommand
                             };
                         }
 
@@ -301,7 +298,7 @@ namespace CalsaFen
                                                                                         "Server doesn\'t support Authentication.",
                                                                                         62925)) {
                                         Conversation = Client.smtpConversation.ToString(),
-                                        Server = Client.currentSmtpServer.Copy(), Command = Client.localHostName
+                                        Server = Client.currentSmtpServer.Copy(), Command = Client.lastCommand
                                     };
                                 }
                             }
@@ -352,7 +349,7 @@ namespace CalsaFen
                             switch (AuthMethod)
                             {
                                 case global::CalsaFen.AuthMethod.AuthLogin:
-                                    authAwaiter = Client.AuthenticateAsync(UserName, Password).GetAwaiter();
+                                    authAwaiter = Client.AuthLoginAsync(UserName, Password).GetAwaiter();
                                     if (!authAwaiter.IsCompleted)
                                     {
                                         State = 3;
@@ -364,7 +361,7 @@ namespace CalsaFen
                                     authAwaiter.GetResult();
                                     break;
                                 case global::CalsaFen.AuthMethod.AuthCRAM5:
-                                    authAwaiter = Client.SendLineAsync(UserName, Password, null).GetAwaiter();
+                                    authAwaiter = Client.AuthCramMd5Async(UserName, Password).GetAwaiter();
                                     if (!authAwaiter.IsCompleted)
                                     {
                                         State = 4;
@@ -376,7 +373,7 @@ namespace CalsaFen
                                     authAwaiter.GetResult();
                                     break;
                                 case global::CalsaFen.AuthMethod.AuthPlain:
-                                    authAwaiter = Client.SendCommandAsync(UserName, Password, null, null).GetAwaiter();
+                                    authAwaiter = Client.AuthPlainAsync(UserName, Password, null, null).GetAwaiter();
                                     if (!authAwaiter.IsCompleted)
                                     {
                                         State = 5;

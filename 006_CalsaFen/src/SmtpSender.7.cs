@@ -18,12 +18,12 @@ namespace CalsaFen {
                         {
                             this.Client.Close();
                             this.Client.smtpConversation.Remove(0, this.Client.smtpConversation.Length);
-                            this.Client.localHostName = "";
+                            this.Client.lastCommand = "";
                             this.Client.recipientsFailed.Clear();
                             this.Client.smtpConversation.Append(ResourceStrings.LookupString("", 59793));
                             this.Client.smtpConversation.Append(this.Client.currentSmtpServer.ToConversationString());
                             this.Client.smtpConversation.Append(ResourceStrings.LookupString("", 61504));
-                            awaiter = this.Client.ReadResponseAsync(this.Client.smtpConversation.ToString()).GetAwaiter();
+                            awaiter = this.Client.AppendLogAsync(this.Client.smtpConversation.ToString()).GetAwaiter();
                             if (!awaiter.IsCompleted)
                             {
                                 this.State = 0;
@@ -50,7 +50,7 @@ namespace CalsaFen {
                             {
                                 this.Greeting = (string.Format(ResourceStrings.LookupString("", 60273)));
                                 this.Client.smtpConversation.Append(this.Greeting);
-                                awaiter = this.Client.ReadResponseAsync(this.Greeting).GetAwaiter();
+                                awaiter = this.Client.AppendLogAsync(this.Greeting).GetAwaiter();
                                 if (!awaiter.IsCompleted)
                                 {
                                     this.State = 1;
@@ -69,12 +69,12 @@ namespace CalsaFen {
                             awaiter.GetResult();
                             this.Client.socket = new global::Windows.Networking.Sockets.StreamSocket();
                         }
-                        catch (System.Exception v)
+                        catch (System.Exception ex)
                         {
-                            string message = (string.Format(ResourceStrings.LookupString("", 60920), v.Message));
+                            string message = (string.Format(ResourceStrings.LookupString("", 60920), ex.Message));
                             this.Client.smtpConversation.Append(message);
                             
-                            throw v;
+                            throw ex;
                         }
                         
                         this.ConnectCancellation = new global::System.Threading.CancellationTokenSource();
@@ -87,7 +87,7 @@ namespace CalsaFen {
                             if (resumeState == -1)
                             {
                                 this.Client.smtpConversation.Append((ResourceStrings.LookupString("", 59538)));
-                                awaiter = this.Client.ReadResponseAsync((ResourceStrings.LookupString("", 59538))).GetAwaiter();
+                                awaiter = this.Client.AppendLogAsync((ResourceStrings.LookupString("", 59538))).GetAwaiter();
                                 if (!awaiter.IsCompleted)
                                 {
                                     this.State = 2;
@@ -112,7 +112,7 @@ namespace CalsaFen {
                             {
                                 this.ConnectCommand = (string.Format(ResourceStrings.LookupString("", 59337), this.Host, this.Port));
                                 this.Client.smtpConversation.Append(this.ConnectCommand);
-                                awaiter = this.Client.ReadResponseAsync(this.ConnectCommand).GetAwaiter();
+                                awaiter = this.Client.AppendLogAsync(this.ConnectCommand).GetAwaiter();
                                 if (!awaiter.IsCompleted)
                                 {
                                     this.State = 3;
@@ -174,7 +174,7 @@ namespace CalsaFen {
                         if (resumeState == -1)
                         {
                             this.Client.smtpConversation.Append((ResourceStrings.LookupString("", 60981)));
-                            awaiter = this.Client.ReadResponseAsync(ResourceStrings.LookupString("", 60981)).GetAwaiter();
+                            awaiter = this.Client.AppendLogAsync(ResourceStrings.LookupString("", 60981)).GetAwaiter();
                             if (!awaiter.IsCompleted)
                             {
                                 this.State = 6;
@@ -203,13 +203,13 @@ namespace CalsaFen {
                         throw new System.Exception(ResourceStrings.LookupString("", 63099));
                     }
 
-                    catch (System.Exception by)
+                    catch (System.Exception ex)
                     {
-                        string message = (string.Format(ResourceStrings.LookupString("", 60920), by.Message));
+                        string message = (string.Format(ResourceStrings.LookupString("", 60920), ex.Message));
 
                         this.Client.smtpConversation.Append(message);
 
-                        throw by;
+                        throw ex;
                     }
                     
                     this.StatusHandler = global::System.Runtime.InteropServices.WindowsRuntime.EventRegistrationTokenTable<global::System.EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref this.Client.connectedHandlers).InvocationList;
@@ -268,7 +268,7 @@ namespace CalsaFen {
                         if (resumeState != 0)
                         {
                             previousText = this.ResponseText;
-                            awaiter = this.Owner.xg(ResourceStrings.LookupString("", 60723)).GetAwaiter();
+                            awaiter = this.Owner.ReadUntilAsync(ResourceStrings.LookupString("", 60723)).GetAwaiter();
                             if (!awaiter.IsCompleted)
                             {
                                 this.pendingValue = previousText;
@@ -288,8 +288,7 @@ namespace CalsaFen {
                             resumeState = -1;
                         }
 
-                        string received = awaiter.GetResult();
-                        this.ResponseText = previousText + received;
+                        this.ResponseText = previousText + awaiter.GetResult();
                         this.ResponseLines = this.ResponseText.Split((ResourceStrings.LookupString("", 60723).ToCharArray()));
 
                         int index;
@@ -394,7 +393,7 @@ namespace CalsaFen {
                                 this.ChunkSize = this.Remaining;
                             }
 
-                            lastChunk = this.Owner.isConnected && this.Remaining <= this.ChunkSize;
+                            lastChunk = this.Owner.isSendingData && this.Remaining <= this.ChunkSize;
                         }
                         else
                         {
@@ -413,7 +412,7 @@ namespace CalsaFen {
                                     global::System.Buffer.BlockCopy(this.Data, this.Offset, this.ChunkWithTerminator, 0, this.ChunkSize);
                                     global::System.Buffer.BlockCopy(this.TerminatorBytes, 0, this.ChunkWithTerminator, this.ChunkSize, this.TerminatorBytes.Length);
 
-                                    awaiter = this.Owner.xe(this.ChunkWithTerminator).GetAwaiter();
+                                    awaiter = this.Owner.WriteBytesAsync(this.ChunkWithTerminator).GetAwaiter();
                                     if (!awaiter.IsCompleted)
                                     {
                                         this.State = 0;
@@ -435,7 +434,7 @@ namespace CalsaFen {
                                 this.Remaining -= this.ChunkWithTerminator.Length;
                                 this.Owner.smtpConversation.Append((ResourceStrings.LookupString("", 58386)));
 
-                                awaiter = this.Owner.ReadResponseAsync((ResourceStrings.LookupString("", 58386))).GetAwaiter();
+                                awaiter = this.Owner.AppendLogAsync((ResourceStrings.LookupString("", 58386))).GetAwaiter();
                                 if (!awaiter.IsCompleted)
                                 {
                                     this.State = 1;
@@ -460,7 +459,7 @@ namespace CalsaFen {
                             {
                                 this.ChunkBytes = new byte[this.ChunkSize];
                                 global::System.Buffer.BlockCopy(this.Data, this.Offset, this.ChunkBytes, 0, this.ChunkSize);
-                                awaiter = this.Owner.xe(this.ChunkBytes).GetAwaiter();
+                                awaiter = this.Owner.WriteBytesAsync(this.ChunkBytes).GetAwaiter();
                                 if (!awaiter.IsCompleted)
                                 {
                                     this.State = 2;
@@ -482,23 +481,23 @@ namespace CalsaFen {
                             this.Remaining -= this.ChunkBytes.Length;
                         }
 
-                        if (!this.Owner.isConnected)
+                        if (!this.Owner.isSendingData)
                         {
                             continue;
                         }
 
-                        this.Owner.port += this.ChunkSize;
-                        if (this.Owner.port >= this.Owner.authMethod)
+                        this.Owner.bytesSent += this.ChunkSize;
+                        if (this.Owner.bytesSent >= this.Owner.totalBytes)
                         {
-                            this.Owner.port = this.Owner.authMethod;
+                            this.Owner.bytesSent = this.Owner.totalBytes;
                         }
 
                         global::System.EventHandler<SmtpDataStreamProgressArgs> handler = global::System.Runtime.InteropServices.WindowsRuntime.EventRegistrationTokenTable<global::System.EventHandler<SmtpDataStreamProgressArgs>>.GetOrCreateEventRegistrationTokenTable(ref this.Owner.sendingDataStreamHandlers).InvocationList;
                         if (handler != null)
                         {
                             SmtpDataStreamProgressArgs args = new SmtpDataStreamProgressArgs();
-                            args.Sent = this.Owner.port;
-                            args.Total = this.Owner.authMethod;
+                            args.Sent = this.Owner.bytesSent;
+                            args.Total = this.Owner.totalBytes;
                             handler(this.Owner, args);
                         }
                     }
@@ -524,12 +523,12 @@ namespace CalsaFen {
         private sealed class TokenSendClosure
         {
             public SmtpSender Owner;
-            public SmtpServerConfig Message;
+            public SmtpServerConfig Server;
             public TokenSendClosure() { }
-            public global::System.Threading.Tasks.Task SendWithToken(global::System.Threading.CancellationToken v)
+            public global::System.Threading.Tasks.Task ConnectWithToken(global::System.Threading.CancellationToken token)
             {
-                this.Owner.cancellationToken = v;
-                return this.Owner.wx(this.Message);
+                this.Owner.cancellationToken = token;
+                return this.Owner.ConnectAsyncInner(this.Server);
             }
         }
 

@@ -15,49 +15,48 @@ namespace CalsaFen
 
             public System.Threading.Tasks.Task RunAsync(System.Threading.CancellationToken cancellationToken)
             {
-                global::CalsaFen.SmtpSender session = this.Session;
-                session.lastErrorMessage = "";
+                this.Session.lastErrorMessage = "";
                 this.Session.cancellationToken = cancellationToken;
                 return this.Session.SendMessageCoreAsync(this.Message);
             }
         }
 
-        async System.Threading.Tasks.Task ConnectAsyncInner(global::CalsaFen.SmtpServerConfig Message)
+        async System.Threading.Tasks.Task ConnectAsyncInner(global::CalsaFen.SmtpServerConfig Settings)
         {
             try
             {
-                global::CalsaFen.ServerProtocol Options = global::CalsaFen.ServerProtocol.SMTP;
-                if (Message != null)
+                global::CalsaFen.ServerProtocol Protocol = global::CalsaFen.ServerProtocol.SMTP;
+                if (Settings != null)
                 {
-                    Options = Message.Protocol;
+                    Protocol = Settings.Protocol;
                 }
 
-                if (Options == global::CalsaFen.ServerProtocol.ExchangeEWS)
+                if (Protocol == global::CalsaFen.ServerProtocol.ExchangeEWS)
                 {
                     throw new Exception("Please invoke EWSClient.ConnectAsync.");
                 }
-                else if (Options == global::CalsaFen.ServerProtocol.ExchangeWebDav)
+                else if (Protocol == global::CalsaFen.ServerProtocol.ExchangeWebDav)
                 {
                     throw new Exception("Please invoke WebDavClient.ConnectAsync.");
                 }
 
-                this.currentSmtpServer = Message.Copy();
-                this.isConnected = false;
-                await this.SendCommandAsync(this.currentSmtpServer.Server, this.currentSmtpServer.Port);
+                this.currentSmtpServer = Settings.Copy();
+                this.isSendingData = false;
+                await this.ConnectSocketAsync(this.currentSmtpServer.Server, this.currentSmtpServer.Port);
 
-                global::CalsaFen.ConnectionType Context = this.currentSmtpServer.ConnectType;
-                if (Context == global::CalsaFen.ConnectionType.ConnectNormal)
+                global::CalsaFen.ConnectionType ConnectMode = this.currentSmtpServer.ConnectType;
+                if (ConnectMode == global::CalsaFen.ConnectionType.ConnectNormal)
                 {
-                    await this.FlushAsync();
-                    await this.StartTlsAsync(this.currentSmtpServer, true);
+                    await this.ReadGreetingAsync();
+                    await this.HelloAndAuthenticateAsync(this.currentSmtpServer, true);
                 }
-                else if (Context == global::CalsaFen.ConnectionType.ConnectSSLAuto)
+                else if (ConnectMode == global::CalsaFen.ConnectionType.ConnectSSLAuto)
                 {
-                    Context = ((this.currentSmtpServer.Port == 25) || (this.currentSmtpServer.Port == 587)) ? global::CalsaFen.ConnectionType.ConnectSTARTTLS : global::CalsaFen.ConnectionType.ConnectDirectSSL;
+                    ConnectMode = ((this.currentSmtpServer.Port == 25) || (this.currentSmtpServer.Port == 587)) ? global::CalsaFen.ConnectionType.ConnectSTARTTLS : global::CalsaFen.ConnectionType.ConnectDirectSSL;
                 }
 
 
-                if (Context == global::CalsaFen.ConnectionType.ConnectDirectSSL)
+                if (ConnectMode == global::CalsaFen.ConnectionType.ConnectDirectSSL)
                 {
                     EventHandler<SmtpStatusEventArgs> StatusHandlers = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref this.securingHandlers).InvocationList;
                     if (StatusHandlers != null)
@@ -91,28 +90,28 @@ namespace CalsaFen
                         throw new Exception("User cancelled.");
                     }
 
-                    this.isAuthenticated = true;
-                    await this.FlushAsync();
-                    await this.StartTlsAsync(this.currentSmtpServer, true);
+                    this.isSslConnection = true;
+                    await this.ReadGreetingAsync();
+                    await this.HelloAndAuthenticateAsync(this.currentSmtpServer, true);
                 }
-                else if (Context == global::CalsaFen.ConnectionType.ConnectSTARTTLS)
+                else if (ConnectMode == global::CalsaFen.ConnectionType.ConnectSTARTTLS)
                 {
-                    await this.FlushAsync();
+                    await this.ReadGreetingAsync();
                     this.currentSmtpServer.EHLO = true;
-                    await this.StartTlsAsync(this.currentSmtpServer, false);
+                    await this.HelloAndAuthenticateAsync(this.currentSmtpServer, false);
 
-                    string Host = "";
-                    string Domain = "";
+                    string ReplyCode = "";
+                    string ReplyText = "";
                     await this.SendTextAsync(global::CalsaFen.ResourceStrings.LookupString("", 60052));
                     SmtpResponse LastResponse = await this.ReadResponseAsync();
-                    Host = LastResponse.Code;
-                    Domain = LastResponse.Text;
-                    if (Host[0] != '2')
+                    ReplyCode = LastResponse.Code;
+                    ReplyText = LastResponse.Text;
+                    if (ReplyCode[0] != '2')
                     {
-                        SmtpException ex = new SmtpException(Host, Domain);
+                        SmtpException ex = new SmtpException(ReplyCode, ReplyText);
                         ex.Conversation = this.smtpConversation.ToString();
                         ex.Server = this.currentSmtpServer.Copy();
-                        ex.Command = this.localHostName;
+                        ex.Command = this.lastCommand;
                         throw ex;
                     }
 
@@ -148,8 +147,8 @@ namespace CalsaFen
                         throw new Exception("User cancelled.");
                     }
 
-                    this.isAuthenticated = true;
-                    await this.StartTlsAsync(this.currentSmtpServer, true);
+                    this.isSslConnection = true;
+                    await this.HelloAndAuthenticateAsync(this.currentSmtpServer, true);
                 }
             }
             catch (Exception ex)
@@ -159,7 +158,7 @@ namespace CalsaFen
             }
         }
 
-        async System.Threading.Tasks.Task FlushAsync()
+        async System.Threading.Tasks.Task ReadGreetingAsync()
         {
             string ReplyCode = "";
             string ReplyText = "";
@@ -171,7 +170,7 @@ namespace CalsaFen
                 SmtpException ex = new SmtpException(ReplyCode, ReplyText);
                 ex.Conversation = this.smtpConversation.ToString();
                 ex.Server = this.currentSmtpServer.Copy();
-                ex.Command = this.localHostName;
+                ex.Command = this.lastCommand;
                 throw ex;
             }
         }

@@ -13,64 +13,64 @@ namespace CalsaFen
     /// </summary>
     internal sealed partial class SmtpSender : ISmtpClientClass
     {
-        private async Task AuthCramMd5Async(string MailFrom, string Password)
+        private async Task AuthCramMd5Async(string UserName, string Password)
         {
-            string DataHeader;
-            string DataFooter;
+            string ResponseCode;
+            string ResponseText;
             SmtpResponse Response;
-            int Offset;
+            int SpaceIndex;
 
-            localHostName = ResourceStrings.LookupString("", 63274);
-            await SendTextAsync(localHostName);
+            lastCommand = ResourceStrings.LookupString("", 63274);
+            await SendTextAsync(lastCommand);
 
-            DataHeader = "";
-            DataFooter = "";
+            ResponseCode = "";
+            ResponseText = "";
 
             Response = await ReadResponseAsync();
 
-            DataHeader = Response.Code;
-            DataFooter = Response.Text;
+            ResponseCode = Response.Code;
+            ResponseText = Response.Text;
 
-            if (DataHeader[0] != '3' && DataHeader[0] != '2')
-                throw new SmtpException(DataHeader, DataFooter) { Conversation = smtpConversation.ToString(), Server = currentSmtpServer.Copy(), Command = localHostName };
+            if (ResponseCode[0] != '3' && ResponseCode[0] != '2')
+                throw new SmtpException(ResponseCode, ResponseText) { Conversation = smtpConversation.ToString(), Server = currentSmtpServer.Copy(), Command = lastCommand };
 
-            Offset = DataFooter.IndexOf(' ');
+            SpaceIndex = ResponseText.IndexOf(' ');
 
-            if (Offset == -1)
-                throw new SmtpException(DataHeader, DataFooter) { Conversation = smtpConversation.ToString(), Server = currentSmtpServer.Copy(), Command = localHostName };
+            if (SpaceIndex == -1)
+                throw new SmtpException(ResponseCode, ResponseText) { Conversation = smtpConversation.ToString(), Server = currentSmtpServer.Copy(), Command = lastCommand };
 
-            string Challenge = DataFooter.Substring(Offset + 1).Trim(ResourceStrings.LookupString("", 59149).ToCharArray());
+            string Challenge = ResponseText.Substring(SpaceIndex + 1).Trim(ResourceStrings.LookupString("", 59149).ToCharArray());
             byte[] ChallengeBytes = Convert.FromBase64String(Challenge);
 
-            byte[] BodyBytes = Encoding.UTF8.GetBytes(Password);
-            byte[] FooterBytes = new byte[16];
-            ComputeHmacMd5(ChallengeBytes, BodyBytes, FooterBytes);
+            byte[] PasswordBytes = Encoding.UTF8.GetBytes(Password);
+            byte[] DigestBytes = new byte[16];
+            ComputeHmacMd5(ChallengeBytes, PasswordBytes, DigestBytes);
 
             StringBuilder HexBuilder = new StringBuilder();
             int ii;
-            for (ii = 0; ii < FooterBytes.Length; ii++)
+            for (ii = 0; ii < DigestBytes.Length; ii++)
             {
-                byte b = FooterBytes[ii];
+                byte b = DigestBytes[ii];
                 HexBuilder.Append(b.ToString(ResourceStrings.LookupString("", 61115)));
             }
 
-            string CramReply = String.Format(ResourceStrings.LookupString("", 63023), MailFrom, HexBuilder.ToString());
-            byte[] ChunkBytes = Encoding.UTF8.GetBytes(CramReply);
+            string CramReply = String.Format(ResourceStrings.LookupString("", 63023), UserName, HexBuilder.ToString());
+            byte[] CramReplyBytes = Encoding.UTF8.GetBytes(CramReply);
 
-            localHostName = String.Format(ResourceStrings.LookupString("", 60920), Convert.ToBase64String(ChunkBytes));
-            await SendTextAsync(localHostName);
+            lastCommand = String.Format(ResourceStrings.LookupString("", 60920), Convert.ToBase64String(CramReplyBytes));
+            await SendTextAsync(lastCommand);
 
             Response = await ReadResponseAsync();
 
-            DataHeader = Response.Code;
-            DataFooter = Response.Text;
+            ResponseCode = Response.Code;
+            ResponseText = Response.Text;
 
-            if (DataHeader[0] != '3' && DataHeader[0] != '2')
+            if (ResponseCode[0] != '3' && ResponseCode[0] != '2')
             {
-                SmtpException oExp = new SmtpException(DataHeader, DataFooter);
+                SmtpException oExp = new SmtpException(ResponseCode, ResponseText);
                 oExp.Conversation = smtpConversation.ToString();
                 oExp.Server = currentSmtpServer.Copy();
-                oExp.Command = localHostName;
+                oExp.Command = lastCommand;
                 throw oExp;
             }
         }
@@ -84,8 +84,8 @@ namespace CalsaFen
             byte[] UserNameBytes;
             byte[] PasswordBytes;
 
-            localHostName = ResourceStrings.LookupString("", 61522);
-            await SendTextAsync(localHostName);
+            lastCommand = ResourceStrings.LookupString("", 61522);
+            await SendTextAsync(lastCommand);
 
             ResponseCode = "";
             ResponseText = "";
@@ -100,7 +100,7 @@ namespace CalsaFen
                 SmtpException oExp = new SmtpException(ResponseCode, ResponseText);
                 oExp.Conversation = smtpConversation.ToString();
                 oExp.Server = currentSmtpServer.Copy();
-                oExp.Command = localHostName;
+                oExp.Command = lastCommand;
                 throw oExp;
             }
 
@@ -119,13 +119,13 @@ namespace CalsaFen
                 SmtpException oExp = new SmtpException(ResponseCode, ResponseText);
                 oExp.Conversation = smtpConversation.ToString();
                 oExp.Server = currentSmtpServer.Copy();
-                oExp.Command = localHostName;
+                oExp.Command = lastCommand;
                 throw oExp;
             }
 
-            localHostName = String.Format(ResourceStrings.LookupString("", 60920), Convert.ToBase64String(PasswordBytes));
+            lastCommand = String.Format(ResourceStrings.LookupString("", 60920), Convert.ToBase64String(PasswordBytes));
 
-            await SendTextAsync(localHostName);
+            await SendTextAsync(lastCommand);
             Response = await ReadResponseAsync();
 
             ResponseCode = Response.Code;
@@ -136,7 +136,7 @@ namespace CalsaFen
                 SmtpException oExp = new SmtpException(ResponseCode, ResponseText);
                 oExp.Conversation = smtpConversation.ToString();
                 oExp.Server = currentSmtpServer.Copy();
-                oExp.Command = localHostName;
+                oExp.Command = lastCommand;
                 throw oExp;
             }
         }
@@ -162,11 +162,11 @@ namespace CalsaFen
 
                 if (Protocol == ServerProtocol.ExchangeEWS)
                 {
-                    await SendDataAsync(Settings, RawMessage);
+                    await SendMessageByEWS(Settings, RawMessage);
                 }
                 else if (Protocol == ServerProtocol.ExchangeWebDav)
                 {
-                    await ConnectServerAsync(Settings, RawMessage);
+                    await SaveMessageBase(Settings, RawMessage);
                 }
                 else
                 {
@@ -232,7 +232,7 @@ namespace CalsaFen
                         }
                     }
 
-                    await LoginAsync(Settings);
+                    await ConnectAsyncInner(Settings);
                     await SendRawDataAsync(RawMessage, Sender, Recipients);
                     await QuitCoreAsync();
                 }
@@ -253,9 +253,9 @@ namespace CalsaFen
             string ResponseText;
             try
             {
-                localHostName = ResourceStrings.LookupString("", 63147);
+                lastCommand = ResourceStrings.LookupString("", 63147);
 
-                await SendTextAsync(localHostName);
+                await SendTextAsync(lastCommand);
 
                 ResponseCode = "";
                 ResponseText = "";
@@ -270,7 +270,7 @@ namespace CalsaFen
                     SmtpException sExp = new SmtpException(ResponseCode, ResponseText);
                     sExp.Conversation = smtpConversation.ToString();
                     sExp.Server = currentSmtpServer.Copy();
-                    sExp.Command = localHostName;
+                    sExp.Command = lastCommand;
                     throw sExp;
                 }
             }

@@ -39,13 +39,13 @@ namespace CalsaFen
                     server = "smtp://" + server;
             }
             smtpConversation.Remove(0, smtpConversation.Length);
-            localHostName = "";
+            lastCommand = "";
             recipientsFailed.Clear();
 
             smtpConversation.Append("EHLO ");
             smtpConversation.Append(currentSmtpServer.ToConversationString());
             smtpConversation.Append("\r\n");
-            await ReadResponseAsync(smtpConversation.ToString());
+            await AppendLogAsync(smtpConversation.ToString());
 
             String strXOAUTH = "XOAUTH2 ";
             strXOAUTH += System.Convert.ToBase64String(oauthToken);
@@ -57,10 +57,10 @@ namespace CalsaFen
 
             smtpConversation.Append("\r\n");
             smtpConversation.Append(strClearSASL);
-            await ReadResponseAsync("\r\n");
-            await ReadResponseAsync(strClearSASL);
+            await AppendLogAsync("\r\n");
+            await AppendLogAsync(strClearSASL);
 
-            String strMsgBack = await wu(server, currentSmtpServer.User, currentSmtpServer.Password, cmdXOAUTH);
+            String strMsgBack = await HttpPost(server, currentSmtpServer.User, currentSmtpServer.Password, cmdXOAUTH);
 
             EventHandler<SmtpStatusEventArgs> handler = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref disconnectingHandlers).InvocationList;
             if (handler != null)
