@@ -4,50 +4,45 @@ namespace CalsaFen
 {
     /// <summary>
     /// A growable text buffer for building encoded lines (folder 006's quoted-printable encoder
-    /// in ContentLoader). The members carry the short names its callers use.
+    /// in ContentLoader and MailMessage's line-break normaliser). Each member is named by the
+    /// work it does.
     /// </summary>
     internal class LineBuffer
     {
         private readonly StringBuilder text = new StringBuilder();
 
         /// <summary>Reserves room for at least capacity characters.</summary>
-        public void hi(int capacity)
+        public void EnsureCapacity(int capacity)
         {
             text.EnsureCapacity(capacity);
         }
 
         /// <summary>Empties the buffer.</summary>
-        public void hd()
+        public void Clear()
         {
             text.Clear();
         }
 
         /// <summary>The number of characters held.</summary>
-        public int hc()
+        public int GetLength()
         {
             return text.Length;
         }
 
         /// <summary>The character at index.</summary>
-        public char hr(int index)
-        {
-            return text[index];
-        }
-
-        /// <summary>The character at index.</summary>
-        public char hs(int index)
+        public char CharAt(int index)
         {
             return text[index];
         }
 
         /// <summary>Appends a string.</summary>
-        public void hn(string value)
+        public void Append(string value)
         {
             text.Append(value);
         }
 
         /// <summary>Appends one character.</summary>
-        public void hp(char value)
+        public void Append(char value)
         {
             text.Append(value);
         }
@@ -59,25 +54,25 @@ namespace CalsaFen
         }
 
         /// <summary>Appends one byte as the character of the same code.</summary>
-        public void hq(byte value)
+        public void AppendByte(byte value)
         {
             text.Append((char)value);
         }
 
         /// <summary>Inserts value at index.</summary>
-        public void hf(int index, string value)
+        public void Insert(int index, string value)
         {
             text.Insert(index, value);
         }
 
         /// <summary>Removes length characters from start.</summary>
-        public void he(int start, int length)
+        public void Remove(int start, int length)
         {
             text.Remove(start, length);
         }
 
         /// <summary>A new buffer holding length characters from start.</summary>
-        public LineBuffer hj(int start, int length)
+        public LineBuffer Slice(int start, int length)
         {
             LineBuffer part = new LineBuffer();
             part.text.Append(text.ToString(start, length));
@@ -85,19 +80,19 @@ namespace CalsaFen
         }
 
         /// <summary>length characters from start, as a string.</summary>
-        public string hl(int start, int length)
+        public string Substring(int start, int length)
         {
             return text.ToString(start, length);
         }
 
         /// <summary>The characters from start to the end, as a string.</summary>
-        public string hm(int start)
+        public string Substring(int start)
         {
             return text.ToString(start, text.Length - start);
         }
 
         /// <summary>The index of the first c, or -1.</summary>
-        public int gy(char c)
+        public int IndexOf(char c)
         {
             for (int i = 0; i < text.Length; i++)
             {
@@ -110,7 +105,7 @@ namespace CalsaFen
         }
 
         /// <summary>The index of the last c, or -1.</summary>
-        public int ha(char c)
+        public int LastIndexOf(char c)
         {
             for (int i = text.Length - 1; i >= 0; i--)
             {

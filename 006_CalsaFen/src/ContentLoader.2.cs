@@ -606,13 +606,13 @@ namespace CalsaFen
         }
         private static bool FoldQuotedPrintableLine(ref LineBuffer line, int maxLength, ref int breakPosition, bool softBreak)
         {
-            if (line.hc() == 0)
+            if (line.GetLength() == 0)
             {
                 breakPosition = 0;
                 return true;
             }
 
-            char lastChar = line.hr(line.hc() - 1);
+            char lastChar = line.CharAt(line.GetLength() - 1);
             switch (lastChar)
             {
                 case ' ':
@@ -620,58 +620,58 @@ namespace CalsaFen
                 case '\t':
                     if (!softBreak)
                     {
-                        if (line.hc() <= maxLength - 2)
+                        if (line.GetLength() <= maxLength - 2)
                         {
                             byte code = Convert.ToByte(lastChar);
                             string escaped = string.Format("={0}", code.ToString("X"));
-                            breakPosition = line.hc();
-                            line = line.hj(0, line.hc() - 1);
-                            line.hn(escaped);
+                            breakPosition = line.GetLength();
+                            line = line.Slice(0, line.GetLength() - 1);
+                            line.Append(escaped);
                             return true;
                         }
 
-                        line = line.hj(0, line.hc() - 1);
+                        line = line.Slice(0, line.GetLength() - 1);
                         return false;
                     }
 
-                    if (line.hc() <= maxLength - 1)
+                    if (line.GetLength() <= maxLength - 1)
                     {
-                        breakPosition = line.hc();
+                        breakPosition = line.GetLength();
                         return true;
                     }
 
-                    line = line.hj(0, line.hc() - 1);
+                    line = line.Slice(0, line.GetLength() - 1);
                     return false;
                 default:
                     if (lastChar == '=')
                     {
-                        line = line.hj(0, line.hc() - 1);
+                        line = line.Slice(0, line.GetLength() - 1);
                         return false;
                     }
 
-                    if (line.hc() > 1)
+                    if (line.GetLength() > 1)
                     {
-                        char previousChar = line.hr(line.hc() - 2);
+                        char previousChar = line.CharAt(line.GetLength() - 2);
                         if (previousChar == '=')
                         {
-                            line = line.hj(0, line.hc() - 2);
+                            line = line.Slice(0, line.GetLength() - 2);
                             return false;
                         }
                     }
 
                     if (!softBreak)
                     {
-                        breakPosition = line.hc();
+                        breakPosition = line.GetLength();
                         return true;
                     }
 
-                    if (line.hc() > maxLength - 1)
+                    if (line.GetLength() > maxLength - 1)
                     {
-                        line = line.hj(0, line.hc() - 1);
+                        line = line.Slice(0, line.GetLength() - 1);
                         return false;
                     }
 
-                    breakPosition = line.hc();
+                    breakPosition = line.GetLength();
                     return true;
             }
         }

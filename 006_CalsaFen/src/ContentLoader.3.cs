@@ -15,7 +15,7 @@ namespace CalsaFen
 			}
 			int count = data.Length;
 			LineBuffer encoded = new LineBuffer();
-			encoded.hi(count * 3);
+			encoded.EnsureCapacity(count * 3);
 			string escaped;
 			byte current;
 			for (int index = 0; index < count; index++)
@@ -27,7 +27,7 @@ namespace CalsaFen
 					{
 						current.ToString(ResourceStrings.LookupString("", 59837))
 					});
-					encoded.hn(escaped);
+					encoded.Append(escaped);
 				}
 				else if (current == 63 && kind == ContentEncodingKind.EncodingHeader)
 				{
@@ -35,98 +35,98 @@ namespace CalsaFen
 					{
 						current.ToString(ResourceStrings.LookupString("", 59837))
 					});
-					encoded.hn(escaped);
+					encoded.Append(escaped);
 				}
 				else if ((current == 13 || current == 10) && index > 0 && index < count - 1 && data[index + 1] == 46)
 				{
-					encoded.hq(data[index]);
+					encoded.AppendByte(data[index]);
 					index++;
 					escaped = string.Format(ResourceStrings.LookupString("", 62148), new object[]
 					{
 						data[index].ToString(ResourceStrings.LookupString("", 59837))
 					});
-					encoded.hn(escaped);
+					encoded.Append(escaped);
 				}
 				else
 				{
-					encoded.hq(data[index]);
+					encoded.AppendByte(data[index]);
 				}
 			}
 			if (kind == ContentEncodingKind.EncodingHeader)
 			{
-				return encoded.hm(0);
+				return encoded.Substring(0);
 			}
 			LineBuffer line = new LineBuffer();
 			LineBuffer result = new LineBuffer();
-			line.hi(lineLength + breakText.Length + 1);
-			int remaining = encoded.hc();
+			line.EnsureCapacity(lineLength + breakText.Length + 1);
+			int remaining = encoded.GetLength();
 			int position = 0;
 			int available = remaining;
 			int breakLength = breakText.Length;
 			while (remaining > 0)
 			{
-				line.hd();
-				available = encoded.hc() - position;
+				line.Clear();
+				available = encoded.GetLength() - position;
 				int take = remaining >= lineLength ? lineLength : available;
-				if (encoded.hs(position) == 46)
+				if (encoded.CharAt(position) == 46)
 				{
-					encoded.he(position, 1);
-					encoded.hf(position, ResourceStrings.LookupString("", 62611));
+					encoded.Remove(position, 1);
+					encoded.Insert(position, ResourceStrings.LookupString("", 62611));
 					remaining += 2;
 					continue;
 				}
-				line.hn(encoded.hl(position, take));
-				if (line.hc() < lineLength)
+				line.Append(encoded.Substring(position, take));
+				if (line.GetLength() < lineLength)
 				{
-					result.hn(encoded.hm(position));
-					line.hd();
+					result.Append(encoded.Substring(position));
+					line.Clear();
 				}
-				if (line.hc() == 0)
+				if (line.GetLength() == 0)
 				{
-					result.hn(breakText);
+					result.Append(breakText);
 					break;
 				}
 				while (true)
 				{
-					int crIndex = line.gy('\r');
-					if (crIndex == breakLength + lineLength - 1 && line.hs(crIndex) == 13)
+					int crIndex = line.IndexOf('\r');
+					if (crIndex == breakLength + lineLength - 1 && line.CharAt(crIndex) == 13)
 					{
-						line.he(crIndex, 1);
+						line.Remove(crIndex, 1);
 						crIndex = -1;
 					}
 					if (crIndex == -1)
 					{
-						if (line.hc() == breakLength + lineLength)
+						if (line.GetLength() == breakLength + lineLength)
 						{
-							line = line.hj(0, line.hc() - breakLength);
+							line = line.Slice(0, line.GetLength() - breakLength);
 						}
-						int spaceIndex = line.ha(' ');
+						int spaceIndex = line.LastIndexOf(' ');
 						if (spaceIndex == -1)
 						{
 							if (!FoldQuotedPrintableLine(ref line, lineLength, ref take, true))
 							{
 								continue;
 							}
-							result.hn(line.hm(0));
-							result.hn(ResourceStrings.LookupString("", 59887));
-							result.hn(breakText);
+							result.Append(line.Substring(0));
+							result.Append(ResourceStrings.LookupString("", 59887));
+							result.Append(breakText);
 							remaining -= take;
 							position += take;
 							break;
 						}
 						else
 						{
-							line = line.hj(0, spaceIndex + 1);
-							if (line.hc() >= lineLength)
+							line = line.Slice(0, spaceIndex + 1);
+							if (line.GetLength() >= lineLength)
 							{
-								line = line.hj(0, line.hc() - 1);
+								line = line.Slice(0, line.GetLength() - 1);
 								continue;
 							}
-							result.hn(line.hm(0));
-							result.hn(ResourceStrings.LookupString("", 59887));
-							result.hn(breakText);
-							remaining -= line.hc();
-							position += line.hc();
+							result.Append(line.Substring(0));
+							result.Append(ResourceStrings.LookupString("", 59887));
+							result.Append(breakText);
+							remaining -= line.GetLength();
+							position += line.GetLength();
 							break;
 						}
 					}
@@ -134,16 +134,16 @@ namespace CalsaFen
 					{
 						if (crIndex == 0)
 						{
-							result.hn(breakText);
+							result.Append(breakText);
 							remaining -= breakText.Length;
 							position += breakText.Length;
 							break;
 						}
-						line = line.hj(0, crIndex);
+						line = line.Slice(0, crIndex);
 						if (FoldQuotedPrintableLine(ref line, lineLength, ref take, false))
 						{
-							result.hn(line.hm(0));
-							result.hn(breakText);
+							result.Append(line.Substring(0));
+							result.Append(breakText);
 							remaining -= take + breakText.Length;
 							position += take + breakText.Length;
 							break;
@@ -151,9 +151,9 @@ namespace CalsaFen
 					}
 				}
 			}
-			line.hd();
-			encoded.hd();
-			return result.hm(0);
+			line.Clear();
+			encoded.Clear();
+			return result.Substring(0);
 		}
 
 		public static string EmptyValue()

@@ -1207,10 +1207,10 @@ namespace CalsaFen
 					i++;
 					if (i == length)
 					{
-						buffer.hn(ResourceStrings.LookupString("", 61504));
+						buffer.Append(ResourceStrings.LookupString("", 61504));
 						break;
 					}
-					buffer.hn(ResourceStrings.LookupString("", 61504));
+					buffer.Append(ResourceStrings.LookupString("", 61504));
 					if (text[i] == '\n')
 					{
 						i++;
@@ -1220,25 +1220,25 @@ namespace CalsaFen
 				{
 					if (i == 0)
 					{
-						buffer.hn(ResourceStrings.LookupString("", 61504));
+						buffer.Append(ResourceStrings.LookupString("", 61504));
 						i++;
 					}
 					else
 					{
 						if (text[i - 1] != '\r')
 						{
-							buffer.hn(ResourceStrings.LookupString("", 61504));
+							buffer.Append(ResourceStrings.LookupString("", 61504));
 						}
 						else
 						{
-							buffer.hn(ResourceStrings.LookupString("", 60723));
+							buffer.Append(ResourceStrings.LookupString("", 60723));
 						}
 						i++;
 					}
 				}
 				else
 				{
-					buffer.hp(c);
+					buffer.Append(c);
 					i++;
 				}
 			}
