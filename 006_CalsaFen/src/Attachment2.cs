@@ -256,7 +256,7 @@ namespace CalsaFen
                 switch (TransferEncoding)
                 {
                     case BodyEncoding.EncodingQuotedPrintable:
-                        encodedText = ContentLoader.EncodeFolded(m_bodyBlob, ContentLoader.ErrorCode, ContentLoader.ProductName, ContentEncodingKind.EncodingText);
+                        encodedText = ContentLoader.EncodeQuotedPrintable(m_bodyBlob, ContentLoader.LineLength, ContentLoader.ProductName, ContentEncodingKind.EncodingText);
                         break;
                     case BodyEncoding.Encoding8bitNoWrap:
                         encodedContent = m_bodyBlob;
@@ -270,7 +270,7 @@ namespace CalsaFen
 
                 if (TransferEncoding == BodyEncoding.EncodingBase64)
                 {
-                    encodedContent = ContentLoader.EncodeBase64(m_bodyBlob, ContentLoader.ErrorCode, ContentLoader.ProductName);
+                    encodedContent = ContentLoader.EncodeBase64(m_bodyBlob, ContentLoader.LineLength, ContentLoader.ProductName);
                     return encodedContent;
                 }
 

@@ -32,7 +32,7 @@ namespace CalsaFen
             ret = String.Format("{0:x}.{1}.{2}", (UInt32)mydate.Ticks, index.ToString("x"), domain);
             return ret;
         }
-        public static string BuildContentType(string text, string charset)
+        public static string BuildEncodedWord(string text, string charset)
         {
             int mark = text.IndexOf("=?");
             char[] charsArray;
@@ -243,7 +243,7 @@ namespace CalsaFen
                         bytes[i] = 95;
                     }
                 }
-                string value = EncodeFolded(bytes, ErrorCode, LineBreak, ContentEncodingKind.EncodingHeader);
+                string value = EncodeQuotedPrintable(bytes, LineLength, LineBreak, ContentEncodingKind.EncodingHeader);
                 value = value.Trim(" ".ToCharArray());
                 result += string.Format("=?{0}?Q?{1}?=", charset, value);
             }
@@ -583,12 +583,12 @@ namespace CalsaFen
             try
             {
                 extension = fileName.Substring(index);
-                int length = DecodedPairs.GetLength(0);
+                int length = MimeTypes.GetLength(0);
                 for (int i = 0; i < length; i++)
                 {
-                    if (string.Compare(extension, DecodedPairs[i, 0], StringComparison.OrdinalIgnoreCase) == 0)
+                    if (string.Compare(extension, MimeTypes[i, 0], StringComparison.OrdinalIgnoreCase) == 0)
                     {
-                        mimeType = DecodedPairs[i, 1];
+                        mimeType = MimeTypes[i, 1];
                         break;
                     }
                 }

@@ -2,7 +2,7 @@ namespace CalsaFen
 {
 	internal partial class ContentLoader
 	{
-		public static string EncodeFolded(byte[] data, int lineLength, string lineBreak, ContentEncodingKind kind)
+		public static string EncodeQuotedPrintable(byte[] data, int lineLength, string lineBreak, ContentEncodingKind kind)
 		{
 			if (data.Length == 0)
 			{
@@ -164,12 +164,12 @@ namespace CalsaFen
 		public static string GetNameByCode(int code)
 		{
 			string name = ResourceStrings.LookupString("", 62847);
-			int rows = EncodedPairs.GetLength(0);
+			int rows = CodeNames.GetLength(0);
 			for (int index = 0; index < rows; index++)
 			{
-				if (code == int.Parse(EncodedPairs[index, 1]))
+				if (code == int.Parse(CodeNames[index, 1]))
 				{
-					name = EncodedPairs[index, 0];
+					name = CodeNames[index, 0];
 					break;
 				}
 			}

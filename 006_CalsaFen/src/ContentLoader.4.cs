@@ -6,13 +6,13 @@ namespace CalsaFen
 	{
 		static ContentLoader()
 		{
-			ErrorCode = 76;
+			LineLength = 76;
 			ProductName = ResourceStrings.LookupString("тѨ藧迼ᩋ刈ᩙ嬔楬ᩇ%&㤢囪䣭ᙆ卍㬿ഊḊ器爘匾?㨋始ㄆ」㜊醊⧪ת㈸˪渙ᄠ傤밦᱘刈\t%㤢囪䣭ᙆ卍攬喀夦ൢᙱ嘜㠈網妜촰Ὠ≪᥈咄䌰ⵐ㫟伸ᝩਂ흘獨ꑌ㲘劈ᙞꅌ봄訋긬挀\r䌰ⵐ㫟⥬딀ヸ纲癐ↀᩐǆ\t㩥㙠倸Ὲ敤䌰\bㅐ儐", 61504);
 			LineBreak = ResourceStrings.LookupString("", 63478);
 			Base64Alphabet = Encoding.UTF8.GetBytes(ResourceStrings.LookupString("&", 57470));
 			LicenseSalt = DecodeBase64Text(ResourceStrings.LookupString("Ṭ⢎㹨ᙆ\u0e42媠倘Ὲ唲⯴ᝩਂԈ汖㴜䕎㌦៶䴐ᩩٖ劈ᙞ㱠①悒佞ỐԶ㉒䱘倸Ὲ唲⯴ᝩਂ졀㤤⎖⻺묓ঢא婆ଽ䤐换ⷠ⻚厈㼶ᩐł@䕎㌦㱨䶄ᱰԈ呞ὼꡟ㡚Ӗ䎰䥎ậ妌⒘Ṉぐ㦢䣛靀", 61988));
 			DefaultSalt = DecodeBase64Text(ResourceStrings.LookupString("ṲЀՖݰᵲᨒଢד劈ᙞ냰㑀쑀Ừנ咄㨫匪⮱कๆ$ٲ厈Փꉤ嬆ᩉٲ⌞Ὢᡉㅬ妀前ỨѰק㨺䝢⡐嵖㠺᭒㋠挀䎐ア和㡦ਢᡉѬ圀⳧ㄚ汆唌ᬀただ㯪ᙚ汌㤪晞Ԭ嶎ᑊ$ֺॴᝉ차ᑐѬ⪀", 63132));
-			string[,] encodedPairs = new string[48, 2]
+			string[,] codeNames = new string[48, 2]
 			{
 				{
 					ResourceStrings.LookupString("㜲箘᭓⽚嶠㱚៼삸匂頸ꥌꕺ \ua944檾밨ꩾૢ捘椑∺牅櫠㾏힨헦", 57732),
@@ -207,8 +207,8 @@ namespace CalsaFen
 					ResourceStrings.LookupString("匼头㡲蕩࿃Ⱒ诖딠磀츪ᭌ꧰״䐠ᩂ慯\uf899", 62494)
 				}
 			};
-			EncodedPairs = encodedPairs;
-			string[,] decodedPairs = new string[370, 2]
+			CodeNames = codeNames;
+			string[,] mimeTypes = new string[370, 2]
 			{
 				{
 					ResourceStrings.LookupString("㜲箘᭓˚櫠㾏힨وز捘", 60142),
@@ -1691,7 +1691,7 @@ namespace CalsaFen
 					ResourceStrings.LookupString("", 63490)
 				}
 			};
-			DecodedPairs = decodedPairs;
+			MimeTypes = mimeTypes;
 		}
 	}
 }

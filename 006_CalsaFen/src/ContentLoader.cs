@@ -9,14 +9,14 @@ namespace CalsaFen
 {
     internal partial class ContentLoader
     {
-        public static int ErrorCode;
+        public static int LineLength;
         public static String ProductName;
         public static String LineBreak;
         protected static byte[] Base64Alphabet;
         private static String LicenseSalt;
         private static String DefaultSalt;
-        protected static String[,] EncodedPairs;
-        protected static String[,] DecodedPairs;
+        protected static String[,] CodeNames;
+        protected static String[,] MimeTypes;
 
         public ContentLoader() { }
 
@@ -920,10 +920,10 @@ namespace CalsaFen
             return stringbuffer.ToString();
         }
 
-        public static Task<String> DecodeTextAsync(String v, Encoding s)
+        public static Task<String> EncodeBase64TextAsync(String text, Encoding encoding)
         {
             return Task<String>.Factory.StartNew(()
-                => Convert.ToBase64String(s.GetBytes(v)));
+                => Convert.ToBase64String(encoding.GetBytes(text)));
         }
 
         public static String GenerateMessageId(String _reghost_, MailStyle _ostemplate_, long _ltime_, int _sequence_)

@@ -1622,11 +1622,11 @@ namespace CalsaFen
 				return empty;
 			}
 			string path = href.Trim(ResourceStrings.LookupString("", 57911).ToCharArray());
-			string fullPath = ContentLoader.BuildContentType(path, basePath);
+			string fullPath = ContentLoader.BuildEncodedWord(path, basePath);
 			string css = "";
 			try
 			{
-				css = await ContentLoader.DecodeTextAsync(fullPath, Encoding.GetEncoding(this.charset));
+				css = await ContentLoader.EncodeBase64TextAsync(fullPath, Encoding.GetEncoding(this.charset));
 				css = ResourceStrings.LookupString("", 57900) + css + ResourceStrings.LookupString("", 60781);
 			}
 			catch (Exception)
@@ -1741,7 +1741,7 @@ namespace CalsaFen
 				path = path.Replace(ResourceStrings.LookupString("", 63547), ResourceStrings.LookupString("", 61457));
 			}
 			bool import = true;
-			string fullPath = ContentLoader.BuildContentType(path, basePath);
+			string fullPath = ContentLoader.BuildEncodedWord(path, basePath);
 			if ((options & HtmlImportOptions.ImportHttpPictures) != HtmlImportOptions.ImportHttpPictures && string.Compare(fullPath, 0, httpPrefix, 0, httpPrefix.Length, StringComparison.OrdinalIgnoreCase) == 0)
 			{
 				import = false;
@@ -2605,7 +2605,7 @@ namespace CalsaFen
 			try
 			{
 				Encoding encoding = Encoding.GetEncoding(this.charset);
-				this.textBody = await ContentLoader.DecodeTextAsync(fileName, encoding);
+				this.textBody = await ContentLoader.EncodeBase64TextAsync(fileName, encoding);
 				if ((options & HtmlConvertOptions.ConvertHtmlToText) == HtmlConvertOptions.ConvertHtmlToText)
 				{
 					this.textBody = this.HtmlToText(this.textBody);
@@ -2632,7 +2632,7 @@ namespace CalsaFen
 			try
 			{
 				Encoding encoding = Encoding.GetEncoding(this.charset);
-				string html = await ContentLoader.DecodeTextAsync(fileName, encoding);
+				string html = await ContentLoader.EncodeBase64TextAsync(fileName, encoding);
 				string httpPrefix = ResourceStrings.LookupString("", 59324);
 				string basePath = "";
 				char[] separators = new char[2];

@@ -281,14 +281,14 @@ namespace CalsaFen
 				{
 					case TransferEncoding.Encoding7bit:
 						text = encoding.GetString(unencodedContent, 0, unencodedContent.Length);
-						encoded = ContentLoader.WrapString(text, ContentLoader.ErrorCode, ContentLoader.ProductName);
+						encoded = ContentLoader.WrapString(text, ContentLoader.LineLength, ContentLoader.ProductName);
 						break;
 					case TransferEncoding.EncodingQuotedPrintable:
-						encoded = ContentLoader.EncodeFolded(unencodedContent, ContentLoader.ErrorCode, ContentLoader.ProductName, ContentEncodingKind.EncodingText);
+						encoded = ContentLoader.EncodeQuotedPrintable(unencodedContent, ContentLoader.LineLength, ContentLoader.ProductName, ContentEncodingKind.EncodingText);
 						break;
 					case TransferEncoding.Encoding8bit:
 						text = encoding.GetString(unencodedContent, 0, unencodedContent.Length);
-						encoded = ContentLoader.WrapString(text, ContentLoader.ErrorCode, ContentLoader.ProductName);
+						encoded = ContentLoader.WrapString(text, ContentLoader.LineLength, ContentLoader.ProductName);
 						break;
 					case TransferEncoding.Encoding8bitNoWrap:
 						encodedContent = unencodedContent;
@@ -296,7 +296,7 @@ namespace CalsaFen
 				}
 				if (TransferEncoding == TransferEncoding.EncodingBase64)
 				{
-					encodedContent = ContentLoader.EncodeBase64(unencodedContent, ContentLoader.ErrorCode, ContentLoader.ProductName);
+					encodedContent = ContentLoader.EncodeBase64(unencodedContent, ContentLoader.LineLength, ContentLoader.ProductName);
 					return encodedContent;
 				}
 				encodedContent = encoding.GetBytes(encoded);
