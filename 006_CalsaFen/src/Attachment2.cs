@@ -124,8 +124,8 @@ namespace CalsaFen
                     int index = m_MimeHeader.SearchKey("Content-Disposition");
                     if (index != -1)
                     {
-                        HeaderItem2 fieldValue = m_MimeHeader[index];
-                        m_strName = fieldValue.SubValue("filename");
+                        HeaderItem2 dispositionHeader = m_MimeHeader[index];
+                        m_strName = dispositionHeader.SubValue("filename");
                     }
 
                     if (m_strName.Length == 0)
@@ -133,8 +133,8 @@ namespace CalsaFen
                         index = m_MimeHeader.SearchKey("Content-Type");
                         if (index != -1)
                         {
-                            HeaderItem2 cp_ct = m_MimeHeader[index];
-                            m_strName = cp_ct.SubValue("name");
+                            HeaderItem2 contentTypeHeader = m_MimeHeader[index];
+                            m_strName = contentTypeHeader.SubValue("name");
                         }
 
                         if (m_strName.Length == 0)
@@ -142,8 +142,8 @@ namespace CalsaFen
                             index = m_MimeHeader.SearchKey("Content-ID");
                             if (index != -1)
                             {
-                                HeaderItem2 cpCid = m_MimeHeader[index];
-                                m_strName = cpCid.SubValue(null);
+                                HeaderItem2 contentIdHeader = m_MimeHeader[index];
+                                m_strName = contentIdHeader.SubValue(null);
                             }
                         }
 
@@ -178,13 +178,13 @@ namespace CalsaFen
                 else
                     m_strName = value.Substring(pos + 1).Trim();
 
-                string strName = global::CalsaFen.ContentLoader.GetMimeType(m_strName);   
+                string strMimeType = global::CalsaFen.ContentLoader.GetMimeType(m_strName);   
                 
-                string strName2 = global::CalsaFen.ContentLoader.EncodeHeader(m_strName, Charset, this.m_HeaderEncoding);
+                string strEncodedName = global::CalsaFen.ContentLoader.EncodeHeader(m_strName, Charset, this.m_HeaderEncoding);
 
-                string strContentType = string.Format("Content-Type: {0}; name=\"{1}{2}{1}\"", strName, ContentLoader.LineBreak, strName2);
+                string strContentType = string.Format("Content-Type: {0}; name=\"{1}{2}{1}\"", strMimeType, ContentLoader.LineBreak, strEncodedName);
                 
-                string strContentDisposition = string.Format(ResourceStrings.LookupString("", 61430), ResourceStrings.LookupString("", 60193), ContentLoader.LineBreak, strName2);
+                string strContentDisposition = string.Format(ResourceStrings.LookupString("", 61430), ResourceStrings.LookupString("", 60193), ContentLoader.LineBreak, strEncodedName);
                 Headers.ReplaceHeader(new HeaderItem2("Content-Type", strContentType));
 
                 if (Headers.GetValueOfKey("Content-ID").Length == 0)
@@ -614,33 +614,33 @@ namespace CalsaFen
                 if (m_reportType.Length > 0)
                     strContentType = string.Format("; report-type={0}", m_reportType);
 
-                int nMimeCount = 0;
-                int transportCount = MimeParts.Count;
+                int partIndex = 0;
+                int partCount = MimeParts.Count;
 
-                if (transportCount == 0)
+                if (partCount == 0)
                     return;
 
-                for (nMimeCount = 0; nMimeCount < transportCount; nMimeCount++)
+                for (partIndex = 0; partIndex < partCount; partIndex++)
                 {
-                    IMimePartPtr transport = MimeParts[nMimeCount];
+                    IMimePartPtr part = MimeParts[partIndex];
 
-                    string contentType = ((HeaderCollection2)transport.Headers).GetValueOfKey("Content-Type").ToLower();
+                    string contentType = ((HeaderCollection2)part.Headers).GetValueOfKey("Content-Type").ToLower();
                     if (contentType.IndexOf("multipart/report") != -1)
                     {
                         strContentType = "multipart/report";
                         break;
                     }
-                    else if (((HeaderCollection2)transport.Headers).GetValueOfKey("Content-ID").Trim().Length > 0)
+                    else if (((HeaderCollection2)part.Headers).GetValueOfKey("Content-ID").Trim().Length > 0)
                     {
                         strContentType = "multipart/related";
                         break;
                     }
-                    else if (contentType.IndexOf("text/plain") != -1 && nMimeCount < transportCount - 1)
+                    else if (contentType.IndexOf("text/plain") != -1 && partIndex < partCount - 1)
                     {
-                        for (int i = nMimeCount + 1; i < transportCount; i++)
+                        for (int i = partIndex + 1; i < partCount; i++)
                         {
-                            IMimePartPtr transport2 = MimeParts[i];
-                            string contentType2 = ((HeaderCollection2)transport2.Headers).GetValueOfKey("Content-Type").ToLower();
+                            IMimePartPtr laterPart = MimeParts[i];
+                            string contentType2 = ((HeaderCollection2)laterPart.Headers).GetValueOfKey("Content-Type").ToLower();
                             if (contentType2.IndexOf("text/html") != -1 || contentType2.IndexOf("multipart/") != -1)
                             {
                                 strContentType = "multipart/alternative";
@@ -649,12 +649,12 @@ namespace CalsaFen
                         }
 
                     }
-                    else if (contentType.IndexOf("text/html") != -1 && nMimeCount < transportCount - 1)
+                    else if (contentType.IndexOf("text/html") != -1 && partIndex < partCount - 1)
                     {
-                        for (int i = nMimeCount + 1; i < transportCount; i++)
+                        for (int i = partIndex + 1; i < partCount; i++)
                         {
-                            IMimePartPtr transport2 = MimeParts[i];
-                            string contentType2 = ((HeaderCollection2)transport2.Headers).GetValueOfKey("Content-Type").ToLower();
+                            IMimePartPtr laterPart = MimeParts[i];
+                            string contentType2 = ((HeaderCollection2)laterPart.Headers).GetValueOfKey("Content-Type").ToLower();
                             if (contentType2.IndexOf("multipart/") != -1)
                             {
                                 strContentType = "multipart/alternative";

@@ -134,24 +134,24 @@ namespace CalsaFen
         public static string EncodeHeader(string text, string charset, TextEncodingMode mode)
         {
             string result = "";
-            TextEncodingMode flag = TextEncodingMode.EncodingNone;
+            TextEncodingMode selectedMode = TextEncodingMode.EncodingNone;
             if (mode == default(TextEncodingMode))
             {
                 if (RequiresEncoding(text, charset))
                 {
-                    flag = TextEncodingMode.EncodingBase64;
+                    selectedMode = TextEncodingMode.EncodingBase64;
                 }
                 else
                 {
-                    flag = TextEncodingMode.EncodingNone;
+                    selectedMode = TextEncodingMode.EncodingNone;
                 }
             }
             else
             {
-                flag = mode;
+                selectedMode = mode;
             }
 
-            if (flag == TextEncodingMode.EncodingNone)
+            if (selectedMode == TextEncodingMode.EncodingNone)
             {
                 return text;
             }
@@ -159,7 +159,7 @@ namespace CalsaFen
             bool isUtf8 = string.Compare(charset, "utf-8", StringComparison.OrdinalIgnoreCase) == 0;
             Encoding encoding = Encoding.GetEncoding(charset);
             byte[] bytes = encoding.GetBytes(text);
-            if (flag == TextEncodingMode.EncodingBase64)
+            if (selectedMode == TextEncodingMode.EncodingBase64)
             {
                 string value = "";
                 Encoding chunkEncoding = Encoding.GetEncoding(charset);

@@ -361,24 +361,24 @@ namespace CalsaFen
                 }
             }
 
-            Encoding _gtemp_ = null;
+            Encoding textEncoding = null;
             try
             {
-                _gtemp_ = Encoding.GetEncoding(charSet);
+                textEncoding = Encoding.GetEncoding(charSet);
             }
             catch (Exception)
             {
             }
 
-            if (_gtemp_ == null)
+            if (textEncoding == null)
             {
-                _gtemp_ = Encoding.UTF8;
+                textEncoding = Encoding.UTF8;
             }
 
             // rfc 2047 decode
             if (!encoded)
             {
-                return _gtemp_.GetString(bytes, 0, count);
+                return textEncoding.GetString(bytes, 0, count);
             }
 
             if (count < bytes.Length)
@@ -396,10 +396,10 @@ namespace CalsaFen
             // offset of "=?"
             while ((cursor = ByteCursor.SeekString(rest, ResourceStrings.LookupString("", 60136))) != null)
             {
-                int _t_offset = cursor - rest;
-                if (_t_offset > 0)
+                int plainLength = cursor - rest;
+                if (plainLength > 0)
                 {
-                    resultsb.Append(_gtemp_.GetString(rest.Data, rest.Position, _t_offset));
+                    resultsb.Append(textEncoding.GetString(rest.Data, rest.Position, plainLength));
                 }
 
                 cursor += ResourceStrings.LookupString("", 60136).Length;
@@ -409,20 +409,20 @@ namespace CalsaFen
                     break;
                 }
 
-                string _enc = _gtemp_.GetString(cursor.Data, cursor.Position, _temp - cursor);
+                string _enc = textEncoding.GetString(cursor.Data, cursor.Position, _temp - cursor);
                 _temp++;
 
                 try
                 {
-                    _gtemp_ = Encoding.GetEncoding(_enc);
+                    textEncoding = Encoding.GetEncoding(_enc);
                 }
                 catch (Exception)
                 {
                 }
 
-                if (_gtemp_ == null)
+                if (textEncoding == null)
                 {
-                    _gtemp_ = Encoding.UTF8;
+                    textEncoding = Encoding.UTF8;
                 }
 
                 bool _qp = false;
@@ -476,7 +476,7 @@ namespace CalsaFen
                         int _l = DecodeQuotedPrintable(encodedBytes, ref decodedBytes);
                         decodedBytes = new byte[_l];
                         DecodeQuotedPrintable(encodedBytes, ref decodedBytes);
-                        resultsb.Append(_gtemp_.GetString(decodedBytes, 0, decodedBytes.Length));
+                        resultsb.Append(textEncoding.GetString(decodedBytes, 0, decodedBytes.Length));
                     }
                     else
                     {
@@ -484,7 +484,7 @@ namespace CalsaFen
                         int _ll = DecodeBase64Bytes(encodedBytes, ref decodedBytes);
                         decodedBytes = new byte[_ll];
                         DecodeBase64Bytes(encodedBytes, ref decodedBytes);
-                        resultsb.Append(_gtemp_.GetString(decodedBytes, 0, decodedBytes.Length));
+                        resultsb.Append(textEncoding.GetString(decodedBytes, 0, decodedBytes.Length));
                     }
                 }
 
@@ -494,21 +494,21 @@ namespace CalsaFen
 
             if (!rest.AtEnd)
             {
-                resultsb.Append(_gtemp_.GetString(rest.Data,
+                resultsb.Append(textEncoding.GetString(rest.Data,
                     rest.Position, rest.Remaining));
             }
 
             return resultsb.ToString();
         }
 
-        public static int CountBase64Bytes(byte[] v, ref byte[] s)
+        public static int CountBase64Bytes(byte[] source, ref byte[] output)
         {
-            int u = v.Length;
+            int length = source.Length;
 
             int j = 0;
-            for (int i = 0; i < u; i++)
+            for (int i = 0; i < length; i++)
             {
-                switch ((byte)v[i])
+                switch ((byte)source[i])
                 {
                     case 61:        // '='
                     case 43:        // '+'
@@ -575,9 +575,9 @@ namespace CalsaFen
                     case 120:       // 'x'
                     case 121:       // 'y'
                     case 122:       // 'z'
-                        if (s != null)
+                        if (output != null)
                         {
-                            s[j] = v[i];
+                            output[j] = source[i];
                         }
 
                         j++;
@@ -661,98 +661,98 @@ namespace CalsaFen
             return total;
         }
 
-        public static int DecodeBase64Bytes(byte[] v, ref byte[] s)
+        public static int DecodeBase64Bytes(byte[] source, ref byte[] output)
         {
-            if (v.Length < 3)
+            if (source.Length < 3)
             {
                 return 0;
             }
 
-            byte[] ab1 = null;
-            int l1 = CountBase64Bytes(v, ref ab1);
-            if (l1 < 3)
+            byte[] chars = null;
+            int charCount = CountBase64Bytes(source, ref chars);
+            if (charCount < 3)
             {
                 return 0;
             }
 
-            ab1 = new byte[l1];
-            l1 = CountBase64Bytes(v, ref ab1);
+            chars = new byte[charCount];
+            charCount = CountBase64Bytes(source, ref chars);
 
-            int k1 = 0;
-            while (ab1[l1 - k1 - 1] == '=')
+            int padding = 0;
+            while (chars[charCount - padding - 1] == '=')
             {
-                k1++;
+                padding++;
             }
 
-            int j1 = l1 * 3 / 4 - k1;
-            if (s == null)
+            int decodedLength = charCount * 3 / 4 - padding;
+            if (output == null)
             {
-                return j1;
+                return decodedLength;
             }
 
-            int v1 = 0;
+            int readOffset = 0;
             int j = 0;
             byte[] quad = { 0, 0, 0, 0 };
             byte[] triple = { 0, 0, 0 };
 
-            int i1 = 0;
-            while (i1 < l1 / 4 - 1)
+            int index = 0;
+            while (index < charCount / 4 - 1)
             {
-                Buffer.BlockCopy(ab1, v1, quad, 0, 4);
+                Buffer.BlockCopy(chars, readOffset, quad, 0, 4);
                 DecodeBase64Block(quad, triple);
-                v1 += 4;
-                Buffer.BlockCopy(triple, 0, s, j, 3);
+                readOffset += 4;
+                Buffer.BlockCopy(triple, 0, output, j, 3);
                 j += 3;
-                i1++;
+                index++;
             }
 
             quad = new byte[] { 0, 0, 0, 0 };
-            Buffer.BlockCopy(ab1, v1, quad, 0, 4);
+            Buffer.BlockCopy(chars, readOffset, quad, 0, 4);
             DecodeBase64Block(quad, triple);
-            i1 = 0;
-            while (i1 < 3 - k1)
+            index = 0;
+            while (index < 3 - padding)
             {
-                s[i1 + j] = triple[i1];
-                i1++;
+                output[index + j] = triple[index];
+                index++;
             }
 
-            return j1;
+            return decodedLength;
         }
 
-        private static void DecodeBase64Block(byte[] v, byte[] s)
+        private static void DecodeBase64Block(byte[] quad, byte[] triple)
         {
             uint j = 0;
             int k;
             for (k = 0; k < 4; ++k)
             {
                 j = j << 6;
-                if (v[k] >= 65 && v[k] <= 90)
+                if (quad[k] >= 65 && quad[k] <= 90)
                 {
-                    j += (uint) (v[k] - 65);
+                    j += (uint) (quad[k] - 65);
                 }
-                else if (v[k] >= 97 && v[k] <= 122)
+                else if (quad[k] >= 97 && quad[k] <= 122)
                 {
-                    j += (uint) (v[k] - 97 + 26);
+                    j += (uint) (quad[k] - 97 + 26);
                 }
-                else if (v[k] >= 48 && v[k] <= 57)
+                else if (quad[k] >= 48 && quad[k] <= 57)
                 {
-                    j += (uint) (v[k] - 48 + 52);
+                    j += (uint) (quad[k] - 48 + 52);
                 }
-                else if (v[k] == 43)
+                else if (quad[k] == 43)
                 {
                     j += 62;
                 }
-                else if (v[k] == 47)
+                else if (quad[k] == 47)
                 {
                     j += 63;
                 }
             }
 
-            s[2] = (byte) (j & 0xFF);
+            triple[2] = (byte) (j & 0xFF);
             j >>= 8;
-            s[1] = (byte) (j & 0xFF);
+            triple[1] = (byte) (j & 0xFF);
             j >>= 8;
-            s[0] = (byte) (j & 0xFF);
+            triple[0] = (byte) (j & 0xFF);
         }
 
         public static String EncodeHeaderChars(String v)
@@ -926,30 +926,30 @@ namespace CalsaFen
                 => Convert.ToBase64String(encoding.GetBytes(text)));
         }
 
-        public static String GenerateMessageId(String _reghost_, MailStyle _ostemplate_, long _ltime_, int _sequence_)
+        public static String GenerateMessageId(String domainOrAddress, MailStyle style, long ticks, int seed)
         {
-            String _csmac_ = String.Format(ResourceStrings.LookupString("", 59348), _ltime_, _sequence_);
-            Byte[] data = System.Text.Encoding.UTF8.GetBytes(_csmac_);
-            HashAlgorithmProvider _md5_ = HashAlgorithmProvider.OpenAlgorithm(HashAlgorithmNames.Md5);
-            CryptographicHash _md5Hasher_ = _md5_.CreateHash();
-            _md5Hasher_.Append(CryptographicBuffer.CreateFromByteArray(data));
-            Byte[] _muidTmp_ = null;
-            CryptographicBuffer.CopyToByteArray(_md5Hasher_.GetValueAndReset(), out _muidTmp_);
+            String hashInput = String.Format(ResourceStrings.LookupString("", 59348), ticks, seed);
+            Byte[] data = System.Text.Encoding.UTF8.GetBytes(hashInput);
+            HashAlgorithmProvider md5 = HashAlgorithmProvider.OpenAlgorithm(HashAlgorithmNames.Md5);
+            CryptographicHash hasher = md5.CreateHash();
+            hasher.Append(CryptographicBuffer.CreateFromByteArray(data));
+            Byte[] hash = null;
+            CryptographicBuffer.CopyToByteArray(hasher.GetValueAndReset(), out hash);
             StringBuilder hex = new StringBuilder();
-            foreach (var item in _muidTmp_)
+            foreach (var item in hash)
             {
                 hex.Append(item.ToString(ResourceStrings.LookupString("", 61115)));
             }
-            String _csid_ = _sequence_.ToString(ResourceStrings.LookupString("", 61798));
+            String seedText = seed.ToString(ResourceStrings.LookupString("", 61798));
             hex.Remove(24, 3);
-            hex.Insert(24, _csid_);
-            String _muid_;
-            switch (_ostemplate_)
+            hex.Insert(24, seedText);
+            String id;
+            switch (style)
             {
                 case (MailStyle)0: // the first style; MailStyle has no member "Sender"
                     {
-                        _muid_ = hex.ToString();
-                        return String.Format(ResourceStrings.LookupString("", 59658), _muid_, _reghost_);
+                        id = hex.ToString();
+                        return String.Format(ResourceStrings.LookupString("", 59658), id, domainOrAddress);
                     }
                 case MailStyle.OutlookExpressStyle:
                     {
@@ -960,9 +960,9 @@ namespace CalsaFen
                         hex[22] = '0';
                         hex[23] = '0';
                         hex.Remove(30, hex.Length - 30);
-                        _muid_ = hex.ToString();
+                        id = hex.ToString();
                         return String.Format(ResourceStrings.LookupString("", 59658),
-                            _muid_, _reghost_);
+                            id, domainOrAddress);
                     }
                 case MailStyle.OutlookStyle:
                     hex.Remove(28, hex.Length - 28);
@@ -977,9 +977,9 @@ namespace CalsaFen
                         }
                         hex.Append(Convert.ToChar(s16ch));
                     }
-                    _muid_ = hex.ToString();
+                    id = hex.ToString();
                     return String.Format(ResourceStrings.LookupString("", 59977),
-                        _muid_.ToUpper(), _reghost_);
+                        id.ToUpper(), domainOrAddress);
             }
             return "";
         }
