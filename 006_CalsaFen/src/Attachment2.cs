@@ -397,9 +397,7 @@ namespace CalsaFen
             WebRequest request = WebRequest.Create(fileName);
             WebResponse response = await request.GetResponseAsync();
             Stream stream = response.GetResponseStream();
-            byte[] buffer = await ReadStreamAsync(stream, 0);
-
-            this.m_bodyBlob = buffer;
+            this.m_bodyBlob = await ReadStreamAsync(stream, 0);
             this.encodedContent = null;
             stream.Dispose();
             this.Name = fileName;
@@ -624,13 +622,13 @@ namespace CalsaFen
                 {
                     IMimePartPtr part = MimeParts[partIndex];
 
-                    string contentType = ((HeaderCollection2)part.Headers).GetValueOfKey("Content-Type").ToLower();
+                    string contentType = part.Headers.GetValueOfKey("Content-Type").ToLower();
                     if (contentType.IndexOf("multipart/report") != -1)
                     {
                         strContentType = "multipart/report";
                         break;
                     }
-                    else if (((HeaderCollection2)part.Headers).GetValueOfKey("Content-ID").Trim().Length > 0)
+                    else if (part.Headers.GetValueOfKey("Content-ID").Trim().Length > 0)
                     {
                         strContentType = "multipart/related";
                         break;
@@ -640,7 +638,7 @@ namespace CalsaFen
                         for (int i = partIndex + 1; i < partCount; i++)
                         {
                             IMimePartPtr laterPart = MimeParts[i];
-                            string contentType2 = ((HeaderCollection2)laterPart.Headers).GetValueOfKey("Content-Type").ToLower();
+                            string contentType2 = laterPart.Headers.GetValueOfKey("Content-Type").ToLower();
                             if (contentType2.IndexOf("text/html") != -1 || contentType2.IndexOf("multipart/") != -1)
                             {
                                 strContentType = "multipart/alternative";
@@ -654,7 +652,7 @@ namespace CalsaFen
                         for (int i = partIndex + 1; i < partCount; i++)
                         {
                             IMimePartPtr laterPart = MimeParts[i];
-                            string contentType2 = ((HeaderCollection2)laterPart.Headers).GetValueOfKey("Content-Type").ToLower();
+                            string contentType2 = laterPart.Headers.GetValueOfKey("Content-Type").ToLower();
                             if (contentType2.IndexOf("multipart/") != -1)
                             {
                                 strContentType = "multipart/alternative";

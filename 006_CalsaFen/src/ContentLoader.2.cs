@@ -27,10 +27,7 @@ namespace CalsaFen
         }
         public static string BuildMessageId(string domain, MailStyle style, int index)
         {
-            string ret;
-            DateTime mydate = DateTime.Now;
-            ret = String.Format("{0:x}.{1}.{2}", (UInt32)mydate.Ticks, index.ToString("x"), domain);
-            return ret;
+            return String.Format("{0:x}.{1}.{2}", (UInt32)DateTime.Now.Ticks, index.ToString("x"), domain);
         }
         public static string BuildEncodedWord(string text, string charset)
         {
@@ -40,8 +37,7 @@ namespace CalsaFen
             {
                 return text;
             }
-            string str = "\t\t\r\n ";
-            charsArray = str.ToCharArray();
+            charsArray = "\t\t\r\n ".ToCharArray();
             string newCharSet = charset.TrimEnd(charsArray);
             if (text.IndexOfAny(charsArray) == 0)
             {

@@ -17,7 +17,6 @@ namespace CalsaFen
             WebResponse response;
             Stream responseStream;
             byte[] content = null;
-            string text;
             bool isAppPackageUri;
             StorageFile storageFile;
             IBuffer buffer;
@@ -63,9 +62,7 @@ namespace CalsaFen
             reader.ReadBytes(content);
             reader.Dispose();
 
-            text = encoding.GetString(content, 0, content.Length);
-
-            return text;
+            return encoding.GetString(content, 0, content.Length);
         }
     }    
 }

@@ -508,7 +508,7 @@ namespace CalsaFen
             int j = 0;
             for (int i = 0; i < length; i++)
             {
-                switch ((byte)source[i])
+                switch (source[i])
                 {
                     case 61:        // '='
                     case 43:        // '+'
@@ -869,7 +869,7 @@ namespace CalsaFen
         }
         private static byte HexDigitValue(byte v)
         {
-            byte j = (byte) v;
+            byte j = v;
             const byte _C_ZERO_ = 48;
             const byte _C_NINE_ = 57; // '9';
             if (j >= _C_ZERO_ && j <= _C_NINE_)
@@ -877,14 +877,14 @@ namespace CalsaFen
                 return ((byte) (v - _C_ZERO_));
             }
 
-            byte byte1 = (byte) v;
+            byte byte1 = v;
             if (byte1 >= 65 /*'A' */
                 && byte1 <= 70 /*'F' */)
             {
                 return ((byte) (v - 65 /*'A' */ + 10));
             }
 
-            byte byte2 = (byte) v;
+            byte byte2 = v;
             if (byte2 >= 97 /*'a' */
                 && byte2 <= 102 /*'f' */)
             {

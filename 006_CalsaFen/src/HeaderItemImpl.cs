@@ -52,8 +52,7 @@ namespace CalsaFen
 
         public static HeaderItemImpl FromString(string v)
         {
-            CalsaFen.HeaderItemImpl item = new CalsaFen.HeaderItemImpl(v);
-            return (HeaderItemImpl)item;
+            return new HeaderItemImpl(v);
         }
 
         string m_key;
@@ -141,8 +140,7 @@ namespace CalsaFen
         /// </summary>
         public HeaderItemImpl Copy()
         {
-            HeaderItemImpl item = new HeaderItemImpl(HeaderKey, HeaderValue, ShowAnyway);
-            return item;
+            return new HeaderItemImpl(HeaderKey, HeaderValue, ShowAnyway);
         }
 
     }

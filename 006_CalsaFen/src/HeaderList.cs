@@ -23,14 +23,12 @@ namespace CalsaFen
 
 		public void Add(string keyvalue)
 		{
-			HeaderItemImpl item = new HeaderItemImpl(keyvalue);
-			m_headerItems.Add(item);
+			m_headerItems.Add(new HeaderItemImpl(keyvalue));
 		}
 
 		public void Add(string headerKey, string headerValue)
 		{
-			HeaderItemImpl item = new HeaderItemImpl(headerKey, headerValue);
-			m_headerItems.Add(item);
+			m_headerItems.Add(new HeaderItemImpl(headerKey, headerValue));
 		}
 
 
@@ -66,11 +64,11 @@ namespace CalsaFen
 		{
 			get
 			{
-				return (HeaderItemImpl)m_headerItems[index];
+				return m_headerItems[index];
 			}
 			set
 			{
-				m_headerItems[index] = (HeaderItemImpl)value;
+				m_headerItems[index] = value;
 			}
 		}
 
@@ -130,7 +128,7 @@ namespace CalsaFen
 		/// </summary>
 		public bool Contains(HeaderItemImpl item)
 		{
-			return m_headerItems.Contains((HeaderItemImpl)item);
+			return m_headerItems.Contains(item);
 		}
 
 		public void CopyTo(HeaderItemImpl[] array, int arrayIndex)
@@ -199,8 +197,7 @@ namespace CalsaFen
 
 			for(int i=0; i<nCount; i++)
 			{
-				HeaderItemImpl item = m_headerItems[i];
-				headerItems.Add(item.Copy());
+				headerItems.Add(m_headerItems[i].Copy());
 			}
 
 			return headerItems;
@@ -258,7 +255,7 @@ namespace CalsaFen
 			HeaderItemImpl item ;
 			for(int i = 0; i < m_headerItems.Count; i++)
 			{
-				item = (HeaderItemImpl)m_headerItems[i];
+				item = m_headerItems[i];
 				if(string.Compare(item.HeaderKey, headerKey, StringComparison.OrdinalIgnoreCase) == 0)
 				{
 					return i;
@@ -291,8 +288,7 @@ namespace CalsaFen
 			if(nIndex == -1)
 				return strValue;
 
-			HeaderItemImpl item = (HeaderItemImpl)m_headerItems[nIndex];
-			strValue = item.HeaderValue;
+			strValue = m_headerItems[nIndex].HeaderValue;
 			return strValue;
 		}
 #endregion

@@ -2147,13 +2147,11 @@ namespace CalsaFen
 			}
 			if (copy.GetValueOfKey(ResourceStrings.LookupString("", 58022)).Length == 0)
 			{
-				string subjectText = this.Subject;
-				copy.ReplaceHeader(new HeaderItemImpl(ResourceStrings.LookupString("", 58022), ContentLoader.EncodeHeader(subjectText, this.charset, this.HeaderEncoding)));
+				copy.ReplaceHeader(new HeaderItemImpl(ResourceStrings.LookupString("", 58022), ContentLoader.EncodeHeader(this.Subject, this.charset, this.HeaderEncoding)));
 			}
 			if (copy.GetValueOfKey(ResourceStrings.LookupString("", 61247)).Length == 0)
 			{
-				string messageId = this.MessageID;
-				copy.ReplaceHeader(ResourceStrings.LookupString("", 61247), messageId);
+				copy.ReplaceHeader(ResourceStrings.LookupString("", 61247), this.MessageID);
 			}
 			if (copy.GetValueOfKey(ResourceStrings.LookupString("", 57794)).Length == 0)
 			{
