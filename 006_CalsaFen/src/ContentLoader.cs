@@ -946,7 +946,7 @@ namespace CalsaFen
             String id;
             switch (style)
             {
-                case (MailStyle)0: // the first style; MailStyle has no member "Sender"
+                case MailStyle.EASendMailStyle: // the first style; MailStyle has no member "Sender"
                     {
                         id = hex.ToString();
                         return String.Format(ResourceStrings.LookupString("", 59658), id, domainOrAddress);

@@ -26,7 +26,7 @@ namespace CalsaFen
     }
 
     /// <summary>
-    /// Load Mail File Options
+    /// Options for importing a text body from a file (whether HTML is converted to text)
     /// </summary>
     [Windows.Foundation.Metadata.Version(117440515u)]
     internal enum HtmlConvertOptions
@@ -36,7 +36,7 @@ namespace CalsaFen
     }
 
     /// <summary>
-    /// GetMailAddress Options
+    /// The format a message is written in (headers, message ID, boundaries)
     /// </summary>
     [Windows.Foundation.Metadata.Version(117440515u)]
     internal enum MailStyle
