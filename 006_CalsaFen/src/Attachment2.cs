@@ -124,8 +124,8 @@ namespace CalsaFen
                     int index = m_MimeHeader.SearchKey("Content-Disposition");
                     if (index != -1)
                     {
-                        HeaderItem2 fieldValue = m_MimeHeader[index];
-                        m_strName = fieldValue.SubValue("filename");
+                        HeaderItem2 dispositionHeader = m_MimeHeader[index];
+                        m_strName = dispositionHeader.SubValue("filename");
                     }
 
                     if (m_strName.Length == 0)
@@ -133,8 +133,8 @@ namespace CalsaFen
                         index = m_MimeHeader.SearchKey("Content-Type");
                         if (index != -1)
                         {
-                            HeaderItem2 cp_ct = m_MimeHeader[index];
-                            m_strName = cp_ct.SubValue("name");
+                            HeaderItem2 contentTypeHeader = m_MimeHeader[index];
+                            m_strName = contentTypeHeader.SubValue("name");
                         }
 
                         if (m_strName.Length == 0)
@@ -142,8 +142,8 @@ namespace CalsaFen
                             index = m_MimeHeader.SearchKey("Content-ID");
                             if (index != -1)
                             {
-                                HeaderItem2 cpCid = m_MimeHeader[index];
-                                m_strName = cpCid.SubValue(null);
+                                HeaderItem2 contentIdHeader = m_MimeHeader[index];
+                                m_strName = contentIdHeader.SubValue(null);
                             }
                         }
 
@@ -178,13 +178,13 @@ namespace CalsaFen
                 else
                     m_strName = value.Substring(pos + 1).Trim();
 
-                string strName = global::CalsaFen.ContentLoader.GetMimeType(m_strName);   
+                string strMimeType = global::CalsaFen.ContentLoader.GetMimeType(m_strName);   
                 
-                string strName2 = global::CalsaFen.ContentLoader.EncodeHeader(m_strName, Charset, this.m_HeaderEncoding);
+                string strEncodedName = global::CalsaFen.ContentLoader.EncodeHeader(m_strName, Charset, this.m_HeaderEncoding);
 
-                string strContentType = string.Format("Content-Type: {0}; name=\"{1}{2}{1}\"", strName, ContentLoader.LineBreak, strName2);
+                string strContentType = string.Format("Content-Type: {0}; name=\"{1}{2}{1}\"", strMimeType, ContentLoader.LineBreak, strEncodedName);
                 
-                string strContentDisposition = string.Format(ResourceStrings.LookupString("", 61430), ResourceStrings.LookupString("", 60193), ContentLoader.LineBreak, strName2);
+                string strContentDisposition = string.Format(ResourceStrings.LookupString("", 61430), ResourceStrings.LookupString("", 60193), ContentLoader.LineBreak, strEncodedName);
                 Headers.ReplaceHeader(new HeaderItem2("Content-Type", strContentType));
 
                 if (Headers.GetValueOfKey("Content-ID").Length == 0)
@@ -256,7 +256,7 @@ namespace CalsaFen
                 switch (TransferEncoding)
                 {
                     case BodyEncoding.EncodingQuotedPrintable:
-                        encodedText = ContentLoader.EncodeFolded(m_bodyBlob, ContentLoader.ErrorCode, ContentLoader.ProductName, ContentEncodingKind.EncodingText);
+                        encodedText = ContentLoader.EncodeQuotedPrintable(m_bodyBlob, ContentLoader.LineLength, ContentLoader.ProductName, ContentEncodingKind.EncodingText);
                         break;
                     case BodyEncoding.Encoding8bitNoWrap:
                         encodedContent = m_bodyBlob;
@@ -270,7 +270,7 @@ namespace CalsaFen
 
                 if (TransferEncoding == BodyEncoding.EncodingBase64)
                 {
-                    encodedContent = ContentLoader.EncodeBase64(m_bodyBlob, ContentLoader.ErrorCode, ContentLoader.ProductName);
+                    encodedContent = ContentLoader.EncodeBase64(m_bodyBlob, ContentLoader.LineLength, ContentLoader.ProductName);
                     return encodedContent;
                 }
 
@@ -397,9 +397,7 @@ namespace CalsaFen
             WebRequest request = WebRequest.Create(fileName);
             WebResponse response = await request.GetResponseAsync();
             Stream stream = response.GetResponseStream();
-            byte[] buffer = await ReadStreamAsync(stream, 0);
-
-            this.m_bodyBlob = buffer;
+            this.m_bodyBlob = await ReadStreamAsync(stream, 0);
             this.encodedContent = null;
             stream.Dispose();
             this.Name = fileName;
@@ -614,33 +612,33 @@ namespace CalsaFen
                 if (m_reportType.Length > 0)
                     strContentType = string.Format("; report-type={0}", m_reportType);
 
-                int nMimeCount = 0;
-                int transportCount = MimeParts.Count;
+                int partIndex = 0;
+                int partCount = MimeParts.Count;
 
-                if (transportCount == 0)
+                if (partCount == 0)
                     return;
 
-                for (nMimeCount = 0; nMimeCount < transportCount; nMimeCount++)
+                for (partIndex = 0; partIndex < partCount; partIndex++)
                 {
-                    IMimePartPtr transport = MimeParts[nMimeCount];
+                    IMimePartPtr part = MimeParts[partIndex];
 
-                    string contentType = ((HeaderCollection2)transport.Headers).GetValueOfKey("Content-Type").ToLower();
+                    string contentType = part.Headers.GetValueOfKey("Content-Type").ToLower();
                     if (contentType.IndexOf("multipart/report") != -1)
                     {
                         strContentType = "multipart/report";
                         break;
                     }
-                    else if (((HeaderCollection2)transport.Headers).GetValueOfKey("Content-ID").Trim().Length > 0)
+                    else if (part.Headers.GetValueOfKey("Content-ID").Trim().Length > 0)
                     {
                         strContentType = "multipart/related";
                         break;
                     }
-                    else if (contentType.IndexOf("text/plain") != -1 && nMimeCount < transportCount - 1)
+                    else if (contentType.IndexOf("text/plain") != -1 && partIndex < partCount - 1)
                     {
-                        for (int i = nMimeCount + 1; i < transportCount; i++)
+                        for (int i = partIndex + 1; i < partCount; i++)
                         {
-                            IMimePartPtr transport2 = MimeParts[i];
-                            string contentType2 = ((HeaderCollection2)transport2.Headers).GetValueOfKey("Content-Type").ToLower();
+                            IMimePartPtr laterPart = MimeParts[i];
+                            string contentType2 = laterPart.Headers.GetValueOfKey("Content-Type").ToLower();
                             if (contentType2.IndexOf("text/html") != -1 || contentType2.IndexOf("multipart/") != -1)
                             {
                                 strContentType = "multipart/alternative";
@@ -649,12 +647,12 @@ namespace CalsaFen
                         }
 
                     }
-                    else if (contentType.IndexOf("text/html") != -1 && nMimeCount < transportCount - 1)
+                    else if (contentType.IndexOf("text/html") != -1 && partIndex < partCount - 1)
                     {
-                        for (int i = nMimeCount + 1; i < transportCount; i++)
+                        for (int i = partIndex + 1; i < partCount; i++)
                         {
-                            IMimePartPtr transport2 = MimeParts[i];
-                            string contentType2 = ((HeaderCollection2)transport2.Headers).GetValueOfKey("Content-Type").ToLower();
+                            IMimePartPtr laterPart = MimeParts[i];
+                            string contentType2 = laterPart.Headers.GetValueOfKey("Content-Type").ToLower();
                             if (contentType2.IndexOf("multipart/") != -1)
                             {
                                 strContentType = "multipart/alternative";

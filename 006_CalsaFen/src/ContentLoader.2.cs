@@ -27,12 +27,9 @@ namespace CalsaFen
         }
         public static string BuildMessageId(string domain, MailStyle style, int index)
         {
-            string ret;
-            DateTime mydate = DateTime.Now;
-            ret = String.Format("{0:x}.{1}.{2}", (UInt32)mydate.Ticks, index.ToString("x"), domain);
-            return ret;
+            return String.Format("{0:x}.{1}.{2}", (UInt32)DateTime.Now.Ticks, index.ToString("x"), domain);
         }
-        public static string BuildContentType(string text, string charset)
+        public static string BuildEncodedWord(string text, string charset)
         {
             int mark = text.IndexOf("=?");
             char[] charsArray;
@@ -40,8 +37,7 @@ namespace CalsaFen
             {
                 return text;
             }
-            string str = "\t\t\r\n ";
-            charsArray = str.ToCharArray();
+            charsArray = "\t\t\r\n ".ToCharArray();
             string newCharSet = charset.TrimEnd(charsArray);
             if (text.IndexOfAny(charsArray) == 0)
             {
@@ -134,24 +130,24 @@ namespace CalsaFen
         public static string EncodeHeader(string text, string charset, TextEncodingMode mode)
         {
             string result = "";
-            TextEncodingMode flag = TextEncodingMode.EncodingNone;
+            TextEncodingMode selectedMode = TextEncodingMode.EncodingNone;
             if (mode == default(TextEncodingMode))
             {
                 if (RequiresEncoding(text, charset))
                 {
-                    flag = TextEncodingMode.EncodingBase64;
+                    selectedMode = TextEncodingMode.EncodingBase64;
                 }
                 else
                 {
-                    flag = TextEncodingMode.EncodingNone;
+                    selectedMode = TextEncodingMode.EncodingNone;
                 }
             }
             else
             {
-                flag = mode;
+                selectedMode = mode;
             }
 
-            if (flag == TextEncodingMode.EncodingNone)
+            if (selectedMode == TextEncodingMode.EncodingNone)
             {
                 return text;
             }
@@ -159,7 +155,7 @@ namespace CalsaFen
             bool isUtf8 = string.Compare(charset, "utf-8", StringComparison.OrdinalIgnoreCase) == 0;
             Encoding encoding = Encoding.GetEncoding(charset);
             byte[] bytes = encoding.GetBytes(text);
-            if (flag == TextEncodingMode.EncodingBase64)
+            if (selectedMode == TextEncodingMode.EncodingBase64)
             {
                 string value = "";
                 Encoding chunkEncoding = Encoding.GetEncoding(charset);
@@ -243,7 +239,7 @@ namespace CalsaFen
                         bytes[i] = 95;
                     }
                 }
-                string value = EncodeFolded(bytes, ErrorCode, LineBreak, ContentEncodingKind.EncodingHeader);
+                string value = EncodeQuotedPrintable(bytes, LineLength, LineBreak, ContentEncodingKind.EncodingHeader);
                 value = value.Trim(" ".ToCharArray());
                 result += string.Format("=?{0}?Q?{1}?=", charset, value);
             }
@@ -583,12 +579,12 @@ namespace CalsaFen
             try
             {
                 extension = fileName.Substring(index);
-                int length = DecodedPairs.GetLength(0);
+                int length = MimeTypes.GetLength(0);
                 for (int i = 0; i < length; i++)
                 {
-                    if (string.Compare(extension, DecodedPairs[i, 0], StringComparison.OrdinalIgnoreCase) == 0)
+                    if (string.Compare(extension, MimeTypes[i, 0], StringComparison.OrdinalIgnoreCase) == 0)
                     {
-                        mimeType = DecodedPairs[i, 1];
+                        mimeType = MimeTypes[i, 1];
                         break;
                     }
                 }
@@ -606,13 +602,13 @@ namespace CalsaFen
         }
         private static bool FoldQuotedPrintableLine(ref LineBuffer line, int maxLength, ref int breakPosition, bool softBreak)
         {
-            if (line.hc() == 0)
+            if (line.GetLength() == 0)
             {
                 breakPosition = 0;
                 return true;
             }
 
-            char lastChar = line.hr(line.hc() - 1);
+            char lastChar = line.CharAt(line.GetLength() - 1);
             switch (lastChar)
             {
                 case ' ':
@@ -620,58 +616,58 @@ namespace CalsaFen
                 case '\t':
                     if (!softBreak)
                     {
-                        if (line.hc() <= maxLength - 2)
+                        if (line.GetLength() <= maxLength - 2)
                         {
                             byte code = Convert.ToByte(lastChar);
                             string escaped = string.Format("={0}", code.ToString("X"));
-                            breakPosition = line.hc();
-                            line = line.hj(0, line.hc() - 1);
-                            line.hn(escaped);
+                            breakPosition = line.GetLength();
+                            line = line.Slice(0, line.GetLength() - 1);
+                            line.Append(escaped);
                             return true;
                         }
 
-                        line = line.hj(0, line.hc() - 1);
+                        line = line.Slice(0, line.GetLength() - 1);
                         return false;
                     }
 
-                    if (line.hc() <= maxLength - 1)
+                    if (line.GetLength() <= maxLength - 1)
                     {
-                        breakPosition = line.hc();
+                        breakPosition = line.GetLength();
                         return true;
                     }
 
-                    line = line.hj(0, line.hc() - 1);
+                    line = line.Slice(0, line.GetLength() - 1);
                     return false;
                 default:
                     if (lastChar == '=')
                     {
-                        line = line.hj(0, line.hc() - 1);
+                        line = line.Slice(0, line.GetLength() - 1);
                         return false;
                     }
 
-                    if (line.hc() > 1)
+                    if (line.GetLength() > 1)
                     {
-                        char previousChar = line.hr(line.hc() - 2);
+                        char previousChar = line.CharAt(line.GetLength() - 2);
                         if (previousChar == '=')
                         {
-                            line = line.hj(0, line.hc() - 2);
+                            line = line.Slice(0, line.GetLength() - 2);
                             return false;
                         }
                     }
 
                     if (!softBreak)
                     {
-                        breakPosition = line.hc();
+                        breakPosition = line.GetLength();
                         return true;
                     }
 
-                    if (line.hc() > maxLength - 1)
+                    if (line.GetLength() > maxLength - 1)
                     {
-                        line = line.hj(0, line.hc() - 1);
+                        line = line.Slice(0, line.GetLength() - 1);
                         return false;
                     }
 
-                    breakPosition = line.hc();
+                    breakPosition = line.GetLength();
                     return true;
             }
         }

@@ -1207,10 +1207,10 @@ namespace CalsaFen
 					i++;
 					if (i == length)
 					{
-						buffer.hn(ResourceStrings.LookupString("", 61504));
+						buffer.Append(ResourceStrings.LookupString("", 61504));
 						break;
 					}
-					buffer.hn(ResourceStrings.LookupString("", 61504));
+					buffer.Append(ResourceStrings.LookupString("", 61504));
 					if (text[i] == '\n')
 					{
 						i++;
@@ -1220,25 +1220,25 @@ namespace CalsaFen
 				{
 					if (i == 0)
 					{
-						buffer.hn(ResourceStrings.LookupString("", 61504));
+						buffer.Append(ResourceStrings.LookupString("", 61504));
 						i++;
 					}
 					else
 					{
 						if (text[i - 1] != '\r')
 						{
-							buffer.hn(ResourceStrings.LookupString("", 61504));
+							buffer.Append(ResourceStrings.LookupString("", 61504));
 						}
 						else
 						{
-							buffer.hn(ResourceStrings.LookupString("", 60723));
+							buffer.Append(ResourceStrings.LookupString("", 60723));
 						}
 						i++;
 					}
 				}
 				else
 				{
-					buffer.hp(c);
+					buffer.Append(c);
 					i++;
 				}
 			}
@@ -1622,11 +1622,11 @@ namespace CalsaFen
 				return empty;
 			}
 			string path = href.Trim(ResourceStrings.LookupString("", 57911).ToCharArray());
-			string fullPath = ContentLoader.BuildContentType(path, basePath);
+			string fullPath = ContentLoader.BuildEncodedWord(path, basePath);
 			string css = "";
 			try
 			{
-				css = await ContentLoader.DecodeTextAsync(fullPath, Encoding.GetEncoding(this.charset));
+				css = await ContentLoader.EncodeBase64TextAsync(fullPath, Encoding.GetEncoding(this.charset));
 				css = ResourceStrings.LookupString("", 57900) + css + ResourceStrings.LookupString("", 60781);
 			}
 			catch (Exception)
@@ -1741,7 +1741,7 @@ namespace CalsaFen
 				path = path.Replace(ResourceStrings.LookupString("", 63547), ResourceStrings.LookupString("", 61457));
 			}
 			bool import = true;
-			string fullPath = ContentLoader.BuildContentType(path, basePath);
+			string fullPath = ContentLoader.BuildEncodedWord(path, basePath);
 			if ((options & HtmlImportOptions.ImportHttpPictures) != HtmlImportOptions.ImportHttpPictures && string.Compare(fullPath, 0, httpPrefix, 0, httpPrefix.Length, StringComparison.OrdinalIgnoreCase) == 0)
 			{
 				import = false;
@@ -2147,13 +2147,11 @@ namespace CalsaFen
 			}
 			if (copy.GetValueOfKey(ResourceStrings.LookupString("", 58022)).Length == 0)
 			{
-				string subjectText = this.Subject;
-				copy.ReplaceHeader(new HeaderItemImpl(ResourceStrings.LookupString("", 58022), ContentLoader.EncodeHeader(subjectText, this.charset, this.HeaderEncoding)));
+				copy.ReplaceHeader(new HeaderItemImpl(ResourceStrings.LookupString("", 58022), ContentLoader.EncodeHeader(this.Subject, this.charset, this.HeaderEncoding)));
 			}
 			if (copy.GetValueOfKey(ResourceStrings.LookupString("", 61247)).Length == 0)
 			{
-				string messageId = this.MessageID;
-				copy.ReplaceHeader(ResourceStrings.LookupString("", 61247), messageId);
+				copy.ReplaceHeader(ResourceStrings.LookupString("", 61247), this.MessageID);
 			}
 			if (copy.GetValueOfKey(ResourceStrings.LookupString("", 57794)).Length == 0)
 			{
@@ -2605,7 +2603,7 @@ namespace CalsaFen
 			try
 			{
 				Encoding encoding = Encoding.GetEncoding(this.charset);
-				this.textBody = await ContentLoader.DecodeTextAsync(fileName, encoding);
+				this.textBody = await ContentLoader.EncodeBase64TextAsync(fileName, encoding);
 				if ((options & HtmlConvertOptions.ConvertHtmlToText) == HtmlConvertOptions.ConvertHtmlToText)
 				{
 					this.textBody = this.HtmlToText(this.textBody);
@@ -2632,7 +2630,7 @@ namespace CalsaFen
 			try
 			{
 				Encoding encoding = Encoding.GetEncoding(this.charset);
-				string html = await ContentLoader.DecodeTextAsync(fileName, encoding);
+				string html = await ContentLoader.EncodeBase64TextAsync(fileName, encoding);
 				string httpPrefix = ResourceStrings.LookupString("", 59324);
 				string basePath = "";
 				char[] separators = new char[2];
