@@ -444,7 +444,7 @@ namespace CalsaFen
         private MimePart2 ParseUuencoded(ByteCursor oData, Exception oException, ref bool bFound)
         {
             MimePart2 oRoot = new MimePart2();
-            ByteCursor oHeaderEnd = oData.FindNextLineStart();
+            ByteCursor oHeaderEnd = oData.FindHeaderEnd();
             bFound = false;
 
             if (oHeaderEnd == null)
@@ -452,7 +452,7 @@ namespace CalsaFen
                 return oRoot;
             }
 
-            ByteCursor oBody = oData.FindNextLineStartCompact();
+            ByteCursor oBody = oData.FindBodyStart();
             if (oBody == null)
             {
                 return oRoot;
@@ -486,7 +486,7 @@ namespace CalsaFen
                     oStart++;
                 }
 
-                oPos = oStart.FindString(" \t\n");
+                oPos = oStart.FindAnyOf(" \t\n");
                 if (oPos != null && oPos.Current != 'n')
                 {
                     oStart = oPos.Clone();
@@ -558,7 +558,7 @@ namespace CalsaFen
             ByteCursor oCursor = (ByteCursor)data;
             oCursor = oCursor + nOffset;
 
-            ByteCursor oBody = oCursor.FindNextLineStartCompact();
+            ByteCursor oBody = oCursor.FindBodyStart();
             byte[] buffer = null;
             // Header parsing reads at most 1 MB (1048576 bytes). Anything beyond that is ignored.
             int nMaxLen = 1048576;
@@ -1242,7 +1242,7 @@ namespace CalsaFen
                 oResult.Headers.ReplaceHeader("Content-Transfer-Encoding", sValue);
             }
 
-            ByteCursor oBody = oPart.FindNextLineStartCompact();
+            ByteCursor oBody = oPart.FindBodyStart();
             byte[] content = null;
             int nLen = oPart.Remaining;
 
@@ -1334,7 +1334,7 @@ namespace CalsaFen
                 oResult.TransferEncoding = BodyEncoding.Encoding8bitNoWrap;
             }
 
-            ByteCursor oBody = oPart.FindNextLineStartCompact();
+            ByteCursor oBody = oPart.FindBodyStart();
             byte[] content = null;
             int nLen = oPart.Remaining;
 

@@ -257,16 +257,16 @@ namespace CalsaFen
         public byte[] TakeBytes(int len)
 
         {
-			int big_length = len;
+			int copy_length = len;
 			int buffer_left = this.Data.Length - this.Position;
 			if (len > buffer_left)
 			{
-				big_length = this.Data.Length - this.Position;
+				copy_length = this.Data.Length - this.Position;
 			}
 
-            byte[] buffer = new byte[big_length];
+            byte[] buffer = new byte[copy_length];
 
-            Buffer.BlockCopy(this.Data, this.Position, buffer, 0, big_length );
+            Buffer.BlockCopy(this.Data, this.Position, buffer, 0, copy_length );
 
             return buffer;        
         }
@@ -275,13 +275,13 @@ namespace CalsaFen
         public byte[] TakeRemainingBytes()
 
         {
-			int big_length;
+			int copy_length;
 			
-            big_length = this.Data.Length - this.Position;
+            copy_length = this.Data.Length - this.Position;
 
-            byte[] buffer = new byte[big_length];
+            byte[] buffer = new byte[copy_length];
 
-            Buffer.BlockCopy(this.Data, this.Position, buffer, 0, big_length );
+            Buffer.BlockCopy(this.Data, this.Position, buffer, 0, copy_length );
 
             return buffer;        
         }
@@ -369,7 +369,7 @@ namespace CalsaFen
 
         
 
-        public ByteCursor CloneAdvanced( int left )
+        public ByteCursor CloneAdvanced( int offset )
 
         {
 
@@ -377,7 +377,7 @@ namespace CalsaFen
 
             nPtr.Data = this.Data;
 
-            nPtr.Position = this.Position + left;
+            nPtr.Position = this.Position + offset;
 
             return nPtr;
 
@@ -552,10 +552,10 @@ namespace CalsaFen
 
 
         /// <summary>
-        /// Finds any single byte of the encoded string, not the whole sequence. FindString("\r\n")
+        /// Finds any single byte of the encoded string, not the whole sequence. FindAnyOf("\r\n")
         /// stops at the first CR or the first LF.
         /// </summary>
-        public ByteCursor FindString( string buffer )
+        public ByteCursor FindAnyOf( string buffer )
 
         {            
 
@@ -575,7 +575,7 @@ namespace CalsaFen
 
         {            
 
-            ByteCursor pInd = FindString( "\r\n" );
+            ByteCursor pInd = FindAnyOf( "\r\n" );
 
             if( pInd == null ) return null;
 
@@ -599,7 +599,7 @@ namespace CalsaFen
 
         {
 
-            ByteCursor pInd = FindString( "\r\n" );
+            ByteCursor pInd = FindAnyOf( "\r\n" );
 
             return pInd;
 
@@ -611,7 +611,7 @@ namespace CalsaFen
 		/// Returns the start of the first blank line, meaning a break followed straight away by CR
 		/// or LF. In "a\r\n\r\nb" that is offset 3.
 		/// </summary>
-		public ByteCursor FindNextLineStart()
+		public ByteCursor FindHeaderEnd()
 
         {            
 
@@ -646,10 +646,10 @@ namespace CalsaFen
 
 
 		/// <summary>
-		/// Like FindNextLineStart, but also steps over the blank line's own break. In "a\r\n\r\nb"
+		/// Like FindHeaderEnd, but also steps over the blank line's own break. In "a\r\n\r\nb"
 		/// it returns offset 5, where "b" starts.
 		/// </summary>
-		public ByteCursor FindNextLineStartCompact()
+		public ByteCursor FindBodyStart()
 
         {            
 

@@ -248,13 +248,13 @@ namespace CalsaFen
 		private MimePart2 ParseUuencodedParts(ByteCursor data, Exception error, ref bool found)
 		{
 			MimePart2 result = new MimePart2();
-			ByteCursor marker = data.FindNextLineStart();
+			ByteCursor marker = data.FindHeaderEnd();
 			found = false;
 			if (marker == null)
 			{
 				return result;
 			}
-			ByteCursor bodyStart = data.FindNextLineStartCompact();
+			ByteCursor bodyStart = data.FindBodyStart();
 			if (bodyStart == null)
 			{
 				return result;
@@ -280,7 +280,7 @@ namespace CalsaFen
 				{
 					pos++;
 				}
-				ByteCursor next = pos.FindString(ResourceStrings.LookupString("", 63441));
+				ByteCursor next = pos.FindAnyOf(ResourceStrings.LookupString("", 63441));
 				if (next != null && next.Current != 110)
 				{
 					pos = next.Clone();
@@ -333,7 +333,7 @@ namespace CalsaFen
 			HeaderList result = new HeaderList();
 			ByteCursor start = (ByteCursor)data;
 			start = start + offset;
-			ByteCursor bodyStart = start.FindNextLineStartCompact();
+			ByteCursor bodyStart = start.FindBodyStart();
 			byte[] copy = null;
 			int maxLength = 1048576;
 			if (bodyStart != null)
@@ -918,7 +918,7 @@ namespace CalsaFen
 			{
 				part.Headers.ReplaceHeader(ResourceStrings.LookupString("", 60229), value);
 			}
-			ByteCursor body = data.FindNextLineStartCompact();
+			ByteCursor body = data.FindBodyStart();
 			byte[] content = null;
 			int size = data.Remaining;
 			if (body != null)
@@ -986,7 +986,7 @@ namespace CalsaFen
 			{
 				attachment.TransferEncoding = BodyEncoding.Encoding8bitNoWrap;
 			}
-			ByteCursor body = data.FindNextLineStartCompact();
+			ByteCursor body = data.FindBodyStart();
 			byte[] content = null;
 			int size = data.Remaining;
 			if (body != null)
