@@ -221,7 +221,7 @@ namespace CalsaFen
         /// one spare byte after a write. The capacity doubles up to 10485760 bytes and then grows
         /// by that amount each time.
         /// </summary>
-        private void ExtendPackedTo(int n)
+        private void EnsureCapacity(int n)
 
         {            
 
@@ -294,9 +294,7 @@ namespace CalsaFen
 
         {            
 
-            int n = count;                        
-
-            ExtendPackedTo(n );
+            EnsureCapacity(count);
 
 
 
@@ -329,11 +327,7 @@ namespace CalsaFen
 
         {
 
-            ByteBuffer ptr = this;
-
-                        
-
-            ptr.packedEnd = 0;            
+            packedEnd = 0;            
 
             Storage = null;
 
