@@ -261,9 +261,7 @@ namespace CalsaFen
 		/// </param>
 		public void Write(byte[] v, int index, int count)
 		{
-			int cnt = count;
-
-			this.EnsureCapacity(cnt);
+			this.EnsureCapacity(count);
 
 			System.Buffer.BlockCopy(v, index, this.storage, this.size, count);
 			this.size += count;
@@ -302,8 +300,7 @@ namespace CalsaFen
 		{
 			// 256 for an empty array. Above 10 MiB the capacity grows by 10 MiB; otherwise it
 			// doubles.
-			int len = this.storage.Length;
-			if (len <= 0)
+			if (this.storage.Length <= 0)
 				return 256;
 
 			// 10M
@@ -353,10 +350,7 @@ namespace CalsaFen
 		{
 			for (int i = 0; i < this.size; i++)
 			{
-				byte src = this.storage[i];
-				byte c = v;
-
-				if (src == c)
+				if (this.storage[i] == v)
 					return i;
 			}
 
@@ -500,10 +494,7 @@ namespace CalsaFen
 		{
 			for (int i = this.size - 1; i >= 0; i--)
 			{
-				byte src = this.storage[i];
-				byte c = v;
-
-				if (src == c)
+				if (this.storage[i] == v)
 					return i;
 			}
 
@@ -513,8 +504,7 @@ namespace CalsaFen
 		public override string ToString()
 		{
 			// Decodes only the counted bytes, not the spare capacity.
-			string retVal = System.Text.Encoding.UTF8.GetString(this.storage, 0, this.size);
-			return retVal;
+			return System.Text.Encoding.UTF8.GetString(this.storage, 0, this.size);
 		}
 	}
 }
