@@ -27,8 +27,7 @@ namespace CalsaFen
             // trim the special characters
             s = s.Trim("\r\n\t ".ToCharArray());
 
-            int len = s.Length;
-            if (len == 0)
+            if (s.Length == 0)
             {
                 return new string[0];
             }
@@ -77,7 +76,7 @@ namespace CalsaFen
 
                 if (c == '{')
                 {
-                    i = SkipBrancket(ref s, '{', '}', i);
+                    i = SkipBracket(ref s, '{', '}', i);
                     if (i == -1)
                         break;
                     continue;
@@ -85,7 +84,7 @@ namespace CalsaFen
 
                 if (c == '[')
                 {
-                    i = SkipBrancket(ref s, '[', ']', i);
+                    i = SkipBracket(ref s, '[', ']', i);
                     if (i == -1)
                         break;
                     continue;
@@ -111,16 +110,16 @@ namespace CalsaFen
             }
 
             // add the last part
-            string invalidstr = s.Substring(lasti);
+            string lastPart = s.Substring(lasti);
             // trim them
-            invalidstr = invalidstr.Trim("\r\n\t ".ToCharArray());
+            lastPart = lastPart.Trim("\r\n\t ".ToCharArray());
 
             // remove the ','
-            if (invalidstr.Length > 0)
+            if (lastPart.Length > 0)
             {
-                if (invalidstr[invalidstr.Length - 1] == ',')
-                    invalidstr = invalidstr.Substring(0, invalidstr.Length - 1);
-                matches.Add(invalidstr);
+                if (lastPart[lastPart.Length - 1] == ',')
+                    lastPart = lastPart.Substring(0, lastPart.Length - 1);
+                matches.Add(lastPart);
             }
 
             string[] valueArray = new string[matches.Count];
@@ -148,11 +147,11 @@ namespace CalsaFen
                 if (subkey.Length == 0)
                     return "";
 
-                bool isArray = false;
-                // isArray is set only when the key was found; a miss returns "" at once.
-                string subvalue = _TraceJsonValue(s, subkey, ref isArray).Trim(" \t\r\n".ToCharArray());
+                bool found = false;
+                // found is set only when the key matches; a miss returns "" at once.
+                string subvalue = _TraceJsonValue(s, subkey, ref found).Trim(" \t\r\n".ToCharArray());
 
-                if (!isArray)
+                if (!found)
                     return subvalue;
 
                 s = subvalue;
@@ -178,9 +177,8 @@ namespace CalsaFen
                 if (subkey.Length == 0)
                     return "";
 
-                bool isArray = false;
-                string subvalue = _TraceJsonValue(s, subkey, ref isArray).Trim(" \t\r\n".ToCharArray());
-                return subvalue;
+                bool found = false;
+                return _TraceJsonValue(s, subkey, ref found).Trim(" \t\r\n".ToCharArray());
             }
 
             return "";
@@ -189,16 +187,15 @@ namespace CalsaFen
         /// <summary>
         /// Parse the json string for special key "value" 
         /// </summary>
-        private static string _TraceJsonValue(string s, string v, ref bool isArray)
+        private static string _TraceJsonValue(string s, string searchKey, ref bool found)
         {
-            isArray = false;
+            found = false;
 
             // trim the special characters
             s = s.Trim("\r\n\t ".ToCharArray());
 
             // if bad json string format, return empty string
-            int len = s.Length;
-            if (len == 0)
+            if (s.Length == 0)
             {
                 return "";
             }
@@ -248,7 +245,7 @@ namespace CalsaFen
 
                 if (c == '{')
                 {
-                    i = SkipBrancket(ref s, '{', '}', i);
+                    i = SkipBracket(ref s, '{', '}', i);
                     if (i == -1)
                         break;
                     continue;
@@ -256,7 +253,7 @@ namespace CalsaFen
 
                 if (c == '[')
                 {
-                    i = SkipBrancket(ref s, '[', ']', i);
+                    i = SkipBracket(ref s, '[', ']', i);
                     if (i == -1)
                         break;
                     continue;
@@ -287,34 +284,34 @@ namespace CalsaFen
                 if (ExtractJsonNameValue(subs, ref key, ref value))
                 {
                     // if key is matched
-                    if (String.Compare(key, v, StringComparison.OrdinalIgnoreCase) == 0)
+                    if (String.Compare(key, searchKey, StringComparison.OrdinalIgnoreCase) == 0)
                     {
-                        isArray = true;
+                        found = true;
                         return value;
                     }
                 }
             }
 
             // the last part
-            string invalidstr = s.Substring(lasti);
+            string lastPart = s.Substring(lasti);
             // trim them
-            invalidstr = invalidstr.Trim("\r\n\t ".ToCharArray());
+            lastPart = lastPart.Trim("\r\n\t ".ToCharArray());
 
             // remove the ','
-            if (invalidstr.Length > 0)
+            if (lastPart.Length > 0)
             {
-                if (invalidstr[invalidstr.Length - 1] == ',')
-                    invalidstr = invalidstr.Substring(0, invalidstr.Length - 1);
+                if (lastPart[lastPart.Length - 1] == ',')
+                    lastPart = lastPart.Substring(0, lastPart.Length - 1);
             }
 
             string key2 = "";
             string value2 = "";
             // The last pair has no following ',' and is handled here.
-            if (ExtractJsonNameValue(invalidstr, ref key2, ref value2))
+            if (ExtractJsonNameValue(lastPart, ref key2, ref value2))
             {
-                if (String.Compare(key2, v, StringComparison.OrdinalIgnoreCase) == 0)
+                if (String.Compare(key2, searchKey, StringComparison.OrdinalIgnoreCase) == 0)
                 {
-                    isArray = true;
+                    found = true;
                     return value2;
                 }
             }
@@ -329,8 +326,7 @@ namespace CalsaFen
         /// </summary>
         private static bool ExtractJsonNameValue(string s, ref string name, ref string value)
         {
-            int slen = s.Length;
-            if (slen == 0)
+            if (s.Length == 0)
                 return false;
 
             char[] patternchars = "\":".ToCharArray();
@@ -364,7 +360,7 @@ namespace CalsaFen
         /// Returns the index just past the matching closing bracket, starting after the opening
         /// one, or -1 when unbalanced; quotes inside are skipped.
         /// </summary>
-        private static int SkipBrancket(ref string s, char delimiter, char delimiter2, int offset)
+        private static int SkipBracket(ref string s, char delimiter, char delimiter2, int offset)
         {
             char[] patternchars = new char[3];
             patternchars[0] = delimiter;
@@ -389,7 +385,7 @@ namespace CalsaFen
                 else
                 {
                     // A nested opening bracket recurses, so "[[1],2]" pairs up correctly.
-                    offset = SkipBrancket(ref s, delimiter, delimiter2, offset);
+                    offset = SkipBracket(ref s, delimiter, delimiter2, offset);
                 }
 
                 if (offset == -1)
