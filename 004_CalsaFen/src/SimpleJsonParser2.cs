@@ -195,7 +195,7 @@ namespace CalsaFen
       /// Searches only the top level of one object, and the first matching name wins if names
       /// repeat. Returns the raw value text with found true, or "" with found false.
       /// </summary>
-      private static string __GetValue(string s, string v, ref bool found)
+      private static string __GetValue(string s, string key, ref bool found)
       {
          found = false;
          s = s.Trim("\x0D\x0A\x09\x20".ToCharArray());
@@ -262,15 +262,15 @@ namespace CalsaFen
                if(segment[segment.Length-1] == ',') {
                   segment = segment.Substring(0,segment.Length-1);
                }
-               string s1 = "";
-               string s2 = "";
-               if (__GetNameValue(segment, ref s1, ref s2))
+               string name = "";
+               string value = "";
+               if (__GetNameValue(segment, ref name, ref value))
                {
                   // The comparison is ordinal and case-insensitive, so "Name" matches "name".
-                  if (string.Compare(s1, v, StringComparison.OrdinalIgnoreCase) == 0)
+                  if (string.Compare(name, key, StringComparison.OrdinalIgnoreCase) == 0)
                   {
                      found = true;
-                     return s2;
+                     return value;
                   }
                }
             }
@@ -288,14 +288,14 @@ namespace CalsaFen
                last_segment = last_segment.Substring(0, last_segment.Length - 1);
             }
 
-            string last_s1 = "";
-            string last_s2 = "";
-            if (__GetNameValue(last_segment, ref last_s1, ref last_s2))
+            string last_name = "";
+            string last_value = "";
+            if (__GetNameValue(last_segment, ref last_name, ref last_value))
             {
-               if (string.Compare(last_s1, v, StringComparison.OrdinalIgnoreCase) == 0)
+               if (string.Compare(last_name, key, StringComparison.OrdinalIgnoreCase) == 0)
                {
                   found = true;
-                  return last_s2;
+                  return last_value;
                }
             }
          }
@@ -304,10 +304,10 @@ namespace CalsaFen
       }
       /// <summary>
       /// Splits at the first colon outside a quoted string, so a colon inside a quoted name does
-      /// not split. v gets the name without quotes; unparsed_s gets the value text untrimmed.
+      /// not split. name gets the name without quotes; unparsed_s gets the value text untrimmed.
       /// Returns false when there is no such colon or a string is unterminated.
       /// </summary>
-      private static bool __GetNameValue(string s, ref string v, ref string unparsed_s)
+      private static bool __GetNameValue(string s, ref string name, ref string unparsed_s)
       {
          if (s.Length == 0)
          {
@@ -328,8 +328,8 @@ namespace CalsaFen
                continue;
             }
 
-            v = s.Substring(0, token);
-            v = v.Trim("\"\x09\x20".ToCharArray());
+            name = s.Substring(0, token);
+            name = name.Trim("\"\x09\x20".ToCharArray());
             unparsed_s = s.Substring(token + 1);
             return true;
          }
