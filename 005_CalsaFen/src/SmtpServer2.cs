@@ -58,21 +58,21 @@ namespace CalsaFen
             this.socksProxyPassword = "";
 
 			// LastIndexOf throws on a null argument, so this constructor needs a non-null string.
-			int num = server.LastIndexOf(" ");
-			if (num == -1)
+			int lastSpace = server.LastIndexOf(" ");
+			if (lastSpace == -1)
 			{
 				this.Server = server;
 				return;
 			}
 			// Trim drops extra spaces around the host, for example "host  25" still gives "host".
-			this.Server = server.Substring(0, num).Trim();
+			this.Server = server.Substring(0, lastSpace).Trim();
 			// A text after the last space that is not a number leaves Port at 25 instead of
 			// failing. Because the split is on the last space, "my host" also ends up with Server
 			// "my" and Port 25.
 			try
 			{
 				// Going through the Port setter means a parsed 0 falls back to 25.
-				this.Port = (int.Parse(server.Substring(num + 1).Trim()));
+				this.Port = (int.Parse(server.Substring(lastSpace + 1).Trim()));
 			}
 			catch (Exception)
 			{
@@ -107,8 +107,7 @@ namespace CalsaFen
         /// </summary>
         public static SmtpServer2 FromString([In] string v)
         {
-            SmtpServer2 result = new SmtpServer2(v);
-            return result;
+            return new SmtpServer2(v);
         }
 
         public string SocksProxyServer
@@ -326,28 +325,28 @@ namespace CalsaFen
 		{
             // Constructing from Server alone would parse a space in the host name as a port, but
             // Port is set again just below, so the copied port wins.
-            SmtpServer2 SmtpServer = new SmtpServer2(this.Server);
-            SmtpServer.User = this.User;
-            SmtpServer.Port = this.Port;
-            SmtpServer.Password = this.Password;
-            SmtpServer.MailFrom = this.MailFrom;
-            SmtpServer.ConnectType = this.ConnectType;
-            SmtpServer.AuthType = this.AuthType;
-            SmtpServer.EHLO = this.EHLO;
-            SmtpServer.MXPreference = this.MXPreference;
-            SmtpServer.HeloDomain = this.HeloDomain;
-            SmtpServer.SocksProxyServer = this.SocksProxyServer;
-            SmtpServer.SocksProxyPort = this.SocksProxyPort;
-            SmtpServer.SocksProxyUser = this.SocksProxyUser;
-            SmtpServer.SocksProxyPassword = this.SocksProxyPassword;
-            SmtpServer.ProxyProtocol = this.ProxyProtocol;
-            SmtpServer.DeliveryNotification = this.DeliveryNotification;
-            SmtpServer.Protocol = this.Protocol;
-            SmtpServer.Alias = this.Alias;
-            SmtpServer.Drafts = this.Drafts;
-            SmtpServer.PIPELINING = this.PIPELINING;
-            SmtpServer.IgnoreDeliveryNotificationError = this.IgnoreDeliveryNotificationError;
-            return SmtpServer;
+            SmtpServer2 copy = new SmtpServer2(this.Server);
+            copy.User = this.User;
+            copy.Port = this.Port;
+            copy.Password = this.Password;
+            copy.MailFrom = this.MailFrom;
+            copy.ConnectType = this.ConnectType;
+            copy.AuthType = this.AuthType;
+            copy.EHLO = this.EHLO;
+            copy.MXPreference = this.MXPreference;
+            copy.HeloDomain = this.HeloDomain;
+            copy.SocksProxyServer = this.SocksProxyServer;
+            copy.SocksProxyPort = this.SocksProxyPort;
+            copy.SocksProxyUser = this.SocksProxyUser;
+            copy.SocksProxyPassword = this.SocksProxyPassword;
+            copy.ProxyProtocol = this.ProxyProtocol;
+            copy.DeliveryNotification = this.DeliveryNotification;
+            copy.Protocol = this.Protocol;
+            copy.Alias = this.Alias;
+            copy.Drafts = this.Drafts;
+            copy.PIPELINING = this.PIPELINING;
+            copy.IgnoreDeliveryNotificationError = this.IgnoreDeliveryNotificationError;
+            return copy;
         }
 
         public ServerProtocol Protocol
