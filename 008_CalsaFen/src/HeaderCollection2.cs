@@ -15,14 +15,12 @@ namespace CalsaFen
 
         public void Add(string keyvalue)
         {
-            HeaderItem2 newval = new HeaderItem2(keyvalue);
-            fHeaderList.Add(newval);
+            fHeaderList.Add(new HeaderItem2(keyvalue));
         }
 
         public void Add(string headerKey, string headerValue)
         {
-            HeaderItem2 newval = new HeaderItem2(headerKey, headerValue);
-            fHeaderList.Add(newval);
+            fHeaderList.Add(new HeaderItem2(headerKey, headerValue));
         }
         
         [Windows.Foundation.Metadata.DefaultOverload]
@@ -152,8 +150,7 @@ namespace CalsaFen
 
             for (int i = 0; i < nSum; i++)
             {
-                HeaderItem2 node1 = fHeaderList[i];
-                newHeaderColl.Add(node1.Copy());
+                newHeaderColl.Add(fHeaderList[i].Copy());
             }
 
             return newHeaderColl;
@@ -217,18 +214,18 @@ namespace CalsaFen
         /// </summary>
         public int SearchKey(string headerKey)
         {
-            int ionode = -1;
+            int index = -1;
             int nsum = fHeaderList.Count;
             for (int i = 0; i < nsum; i++)
             {
                 HeaderItem2 node1 = fHeaderList[i];
                 if (String.Compare(node1.HeaderKey, headerKey, StringComparison.OrdinalIgnoreCase) == 0)
                 {
-                    ionode = i;
+                    index = i;
                     break;
                 }
             }
-            return ionode;
+            return index;
         }
 
         /// <summary>
@@ -236,10 +233,10 @@ namespace CalsaFen
         /// </summary>
         public void RemoveKey(string headerKey)
         {
-            int ionode = SearchKey(headerKey);
-            if (ionode != -1)
+            int index = SearchKey(headerKey);
+            if (index != -1)
             {
-                fHeaderList.RemoveAt(ionode);
+                fHeaderList.RemoveAt(index);
             }
         }
 
@@ -250,12 +247,11 @@ namespace CalsaFen
         public string GetValueOfKey(string headerKey)
         {
             string result = "";
-            int ionode = SearchKey(headerKey);
+            int index = SearchKey(headerKey);
 
-            if (ionode != -1)
+            if (index != -1)
             {
-                HeaderItem2 node1 = fHeaderList[ionode];
-                result = node1.HeaderValue;
+                result = fHeaderList[index].HeaderValue;
             }
 
             return result;
