@@ -56,8 +56,7 @@ namespace CalsaFen
 
         public static HeaderEntry FromString([In] string v)
         {
-            HeaderEntry item = new HeaderEntry(v);
-            return item;
+            return new HeaderEntry(v);
         }
 
         public string HeaderKey
@@ -173,8 +172,7 @@ namespace CalsaFen
                 
         public HeaderEntry Copy()
         {
-            HeaderEntry item = new HeaderEntry(HeaderKey, HeaderValue, m_ShowAnyway);
-            return item;
+            return new HeaderEntry(HeaderKey, HeaderValue, m_ShowAnyway);
         }        
     }
    

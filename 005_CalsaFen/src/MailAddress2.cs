@@ -68,8 +68,7 @@ namespace CalsaFen
         /// </summary>
         public static MailAddress2 FromString(string v)
         {
-            MailAddress2 ret = new MailAddress2(v);
-            return ret;
+            return new MailAddress2(v);
         }
 
         /// <summary>

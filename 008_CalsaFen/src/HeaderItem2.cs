@@ -46,8 +46,7 @@ namespace CalsaFen
 
 		public static HeaderItem2 Create([In]string str)
 		{
-			HeaderItem2 item =new HeaderItem2(str);
-			return item;
+			return new HeaderItem2(str);
 		}
 
 		public string HeaderKey
@@ -123,8 +122,7 @@ namespace CalsaFen
 
 		public HeaderItem2 Copy()
 		{
-			HeaderItem2 i = new HeaderItem2( HeaderKey,HeaderValue,showAnyway);
-			return i;
+			return new HeaderItem2( HeaderKey,HeaderValue,showAnyway);
 		}
 
 	}
