@@ -503,7 +503,7 @@ internal sealed class MimePart : CalsaFen.IMimePartPtr, CalsaFen.IAttachmentClas
     }
 
     /// <summary>
-    ///	   Get MIME HeaderStorage
+    ///	   The headers of this MIME part, as a HeaderCollection2
     /// </summary>
     public HeaderCollection2 Headers
     {

@@ -22,7 +22,7 @@ namespace CalsaFen
     }
 
     /// <summary>
-    ///  SmptClient exception
+    ///  SmtpClient exception
     /// </summary>
     internal sealed class SmtpException : Exception
     {
@@ -37,7 +37,7 @@ namespace CalsaFen
         private string m_sContext = "";
 
         /// <summary>
-        ///  SmptClient exception
+        ///  SmtpClient exception
         /// </summary>
         public SmtpException(string s, string v)
         {

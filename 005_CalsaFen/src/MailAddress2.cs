@@ -242,7 +242,7 @@ namespace CalsaFen
         /// <summary>
         /// Convert Name string to encoded string
         /// </summary>
-        /// <returns>encoded string like "=?gb23121?B?XXX?="</returns>
+        /// <returns>encoded string like "=?gb2312?B?XXX?="</returns>
         public string ToEncodedString(TransferEncoding encodingType, string charset)
         {
             if (m_strName.Length != 0)
