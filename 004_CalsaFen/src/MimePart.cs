@@ -197,9 +197,9 @@ internal sealed class MimePart : CalsaFen.IMimePartPtr, CalsaFen.IAttachmentClas
                 name = value.Substring(pos + 1).Trim();
             }
 
-            string valName = MimeHelper.GetMimeType(name);
+            string mimeType = MimeHelper.GetMimeType(name);
             string enName = MimeHelper.EncodeMimeHeader(name, Charset, headerEncodingFlag);
-            string cttName = $"{valName};{MimeHelper.FoldSeparator}name=\"{enName}\"";
+            string cttName = $"{mimeType};{MimeHelper.FoldSeparator}name=\"{enName}\"";
             string ctdName = $"attachment;{MimeHelper.FoldSeparator}filename=\"{enName}\"";
 
             Headers.ReplaceHeader(new HeaderItem2("Content-Type", cttName));
@@ -541,8 +541,8 @@ internal sealed class MimePart : CalsaFen.IMimePartPtr, CalsaFen.IAttachmentClas
             // decoded bytes using the updated encodeflag.
             if ((unencodecontent == null || unencodecontent.Length == 0) && EncodedBytes != null)
             {
-                string body = Headers.GetValueOfKey("Content-Transfer-Encoding").Trim();
-                if (string.Compare(body, 0, "base64", 0, "base64".Length, StringComparison.OrdinalIgnoreCase) == 0)
+                string encodingName = Headers.GetValueOfKey("Content-Transfer-Encoding").Trim();
+                if (string.Compare(encodingName, 0, "base64", 0, "base64".Length, StringComparison.OrdinalIgnoreCase) == 0)
                 {
                     encodeflag = BodyEncoding.EncodingBase64;
                     byte [] outbuf = null;
@@ -552,7 +552,7 @@ internal sealed class MimePart : CalsaFen.IMimePartPtr, CalsaFen.IAttachmentClas
                     MimeHelper.DecodeBase64Bytes(EncodedBytes, ref outbuf);
                     unencodecontent = outbuf;
                 }
-                else if (string.Compare(body, 0, "quoted-printable", 0, ("quoted-printable").Length, StringComparison.OrdinalIgnoreCase) == 0)
+                else if (string.Compare(encodingName, 0, "quoted-printable", 0, ("quoted-printable").Length, StringComparison.OrdinalIgnoreCase) == 0)
                 {
                     encodeflag = BodyEncoding.EncodingQuotedPrintable;
                     byte[] outbuf = null;
@@ -560,7 +560,7 @@ internal sealed class MimePart : CalsaFen.IMimePartPtr, CalsaFen.IAttachmentClas
                     MimeHelper.DecodeQuotedPrintable(EncodedBytes, ref outbuf);
                     unencodecontent = outbuf;
                 }
-                else if (string.Compare(body, 0, "7bit", 0, ("7bit").Length, StringComparison.OrdinalIgnoreCase) == 0)
+                else if (string.Compare(encodingName, 0, "7bit", 0, ("7bit").Length, StringComparison.OrdinalIgnoreCase) == 0)
                 {
                     encodeflag = BodyEncoding.Encoding7bit;
                     unencodecontent = EncodedBytes;
@@ -642,38 +642,38 @@ internal sealed class MimePart : CalsaFen.IMimePartPtr, CalsaFen.IAttachmentClas
             for (p = 0; p < count; p++)
             {
                 IMimePartPtr mpobj = MimeParts[p];
-                string appType = ((HeaderCollection2)mpobj.Headers).GetValueOfKey("Content-Type").ToLower();
+                string contentType = mpobj.Headers.GetValueOfKey("Content-Type").ToLower();
 
-                if (appType.IndexOf("application/x-pkcs7-signature") != -1)
+                if (contentType.IndexOf("application/x-pkcs7-signature") != -1)
                 {
                     msgMainType = "multipart/signed;\r\n\tprotocol=\"application/x-pkcs7-signature\";\r\n\tmicalg=SHA1";
                     break;
                 }
-                else if (((HeaderCollection2)mpobj.Headers).GetValueOfKey("Content-ID").Trim().Length > 0)
+                else if (mpobj.Headers.GetValueOfKey("Content-ID").Trim().Length > 0)
                 {
                     msgMainType = "multipart/related";
                     break;
                 }
-                else if (appType.IndexOf("text/plain") != -1 && p < count - 1)
+                else if (contentType.IndexOf("text/plain") != -1 && p < count - 1)
                 {
                     //if next part is html or calendar part, then the message is alternative mime
                     for (int n = p + 1; n < count; n++)
                     {
-                        string nextAppType = ((HeaderCollection2)MimeParts[n].Headers).GetValueOfKey("Content-Type").ToLower();
-                        if (nextAppType.IndexOf("text/html") != -1 || nextAppType.IndexOf("text/calendar") != -1)
+                        string nextContentType = MimeParts[n].Headers.GetValueOfKey("Content-Type").ToLower();
+                        if (nextContentType.IndexOf("text/html") != -1 || nextContentType.IndexOf("text/calendar") != -1)
                         {
                             msgMainType = "multipart/alternative";
                             break;
                         }
                     }
                 }
-                else if (appType.IndexOf("text/html") != -1 && p < count - 1)
+                else if (contentType.IndexOf("text/html") != -1 && p < count - 1)
                 {
                     //if next part is calendar part, then the message is alternative mime
                     for (int n = p + 1; n < count; n++)
                     {
-                        string nextAppType = ((HeaderCollection2)MimeParts[n].Headers).GetValueOfKey("Content-Type").ToLower();
-                        if (nextAppType.IndexOf("text/calendar") != -1)
+                        string nextContentType = MimeParts[n].Headers.GetValueOfKey("Content-Type").ToLower();
+                        if (nextContentType.IndexOf("text/calendar") != -1)
                         {
                             msgMainType = "multipart/alternative";
                             break;
@@ -715,12 +715,12 @@ internal sealed class MimePart : CalsaFen.IMimePartPtr, CalsaFen.IAttachmentClas
             (bOverwrite ? CreationCollisionOption.ReplaceExisting : CreationCollisionOption.FailIfExists));
 
 
-        var fileSteam = await file.OpenStreamForWriteAsync();
+        var fileStream = await file.OpenStreamForWriteAsync();
         // UnencodeContent may decode parsed encoded bytes on first access, so the saved file holds
         // the decoded content.
         byte[] content = UnencodeContent;
-        fileSteam.Write(content, 0, content.Length);
-        fileSteam.Dispose();
+        fileStream.Write(content, 0, content.Length);
+        fileStream.Dispose();
     }
 }
 }

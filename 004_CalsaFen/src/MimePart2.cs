@@ -146,7 +146,7 @@ namespace CalsaFen
                 {
                     IMimePartPtr mimePart = MimeParts[nCounter];
 
-                    string sCType = ((HeaderCollection2)mimePart.Headers).GetValueOfKey("Content-Type").ToLower();
+                    string sCType = mimePart.Headers.GetValueOfKey("Content-Type").ToLower();
 
                     if (sCType.IndexOf("application/x-pkcs7-signature") != -1)
                     {
@@ -154,7 +154,7 @@ namespace CalsaFen
                         break;
                     }
 
-                    if (((HeaderCollection2)mimePart.Headers).GetValueOfKey("Content-ID").Trim().Length > 0)
+                    if (mimePart.Headers.GetValueOfKey("Content-ID").Trim().Length > 0)
                     {
                         sContentType = "multipart/related";
                         break;
@@ -168,7 +168,7 @@ namespace CalsaFen
                         for (int nPart = nCounter + 1; nPart < nCount; nPart++)
                         {
                             IMimePartPtr nextPart = MimeParts[nPart];
-                            string sNextCType = ((HeaderCollection2)nextPart.Headers).GetValueOfKey("Content-Type").ToLower();
+                            string sNextCType = nextPart.Headers.GetValueOfKey("Content-Type").ToLower();
 
                             if ((sNextCType.IndexOf("text/html") != -1 && nextPart.IsBodyText) ||
                                 sNextCType.IndexOf("text/calendar") != -1)
@@ -184,7 +184,7 @@ namespace CalsaFen
                         for (int nPart = nCounter + 1; nPart < nCount; nPart++)
                         {
                             IMimePartPtr nextPart = MimeParts[nPart];
-                            string sNextCType = ((HeaderCollection2)nextPart.Headers).GetValueOfKey("Content-Type").ToLower();
+                            string sNextCType = nextPart.Headers.GetValueOfKey("Content-Type").ToLower();
 
                             if (sNextCType.IndexOf("text/calendar") != -1)
                             {
@@ -284,9 +284,9 @@ namespace CalsaFen
         {
             get
             {
-                // force to generate encodedBytes and content length
-                byte[] tmp = this.EncodedContent;
-                return tmp.Length;
+                // reading EncodedContent forces the encoded bytes to be generated; their length is
+                // returned
+                return this.EncodedContent.Length;
             }
         }
 
