@@ -138,7 +138,7 @@ namespace CalsaFen
                     int nHeader = m_headers.SearchKey("Content-Disposition");
                     if (nHeader != -1)
                     {
-                        HeaderItem2 hi = (HeaderItem2)m_headers[nHeader];
+                        HeaderItem2 hi = m_headers[nHeader];
                         m_strFileName = hi.SubValue("filename");
                     }
 
@@ -147,7 +147,7 @@ namespace CalsaFen
                         nHeader = m_headers.SearchKey("Content-Type");
                         if (nHeader != -1)
                         {
-                            HeaderItem2 hi = (HeaderItem2)m_headers[nHeader];
+                            HeaderItem2 hi = m_headers[nHeader];
                             m_strFileName = hi.SubValue("name");
                         }
 
@@ -156,7 +156,7 @@ namespace CalsaFen
                             nHeader = m_headers.SearchKey("Content-Location");
                             if (nHeader != -1)
                             {
-                                HeaderItem2 hi = (HeaderItem2)m_headers[nHeader];
+                                HeaderItem2 hi = m_headers[nHeader];
                                 m_strFileName = hi.SubValue(null);
                             }
                         }
@@ -216,13 +216,13 @@ namespace CalsaFen
                 // GetMimeType returns for it, with the encoded name added as a parameter.
                 string strContentType = MimeHelper.GetMimeType(m_strFileName);
                 string szName = MimeHelper.EncodeMimeHeader(m_strFileName, Charset, m_NameEncoding);
-                string strName = strContentType + ";" + MimeHelper.FoldSeparator
+                string strTypeValue = strContentType + ";" + MimeHelper.FoldSeparator
                         + "name=\"" + szName + "\"";
 
                 string strDisposition = "attachment" + ";" + MimeHelper.FoldSeparator
                         + "filename=\"" + szName + "\"";
 
-                Headers.ReplaceHeader(new HeaderItem2("Content-Type", strName));
+                Headers.ReplaceHeader(new HeaderItem2("Content-Type", strTypeValue));
 
                 // For inline objects, we assume that you intend
                 // for the object to be displayed within the
@@ -449,7 +449,7 @@ namespace CalsaFen
             }
 
             var someBuffer = await FileIO.ReadBufferAsync(storageFile);
-            IBuffer readIBuffer = someBuffer as IBuffer;
+            IBuffer readIBuffer = someBuffer;
             DataReader someBufferReader = Windows.Storage.Streams.DataReader.FromBuffer(readIBuffer);
             m_binDecodedContent = new byte[readIBuffer.Length];
             someBufferReader.ReadBytes(m_binDecodedContent);
@@ -650,24 +650,24 @@ namespace CalsaFen
 
         private void InitHeader()
         {
-            HeaderItem2 i = null;
+            HeaderItem2 header = null;
 
             // Adds the five content headers with empty values. The setters later fill them through
             // ReplaceHeader.
-            i = new HeaderItem2("Content-Type", "");
-            m_headers.Add(i);
+            header = new HeaderItem2("Content-Type", "");
+            m_headers.Add(header);
 
-            i = new HeaderItem2("Content-Transfer-Encoding", "");
-            m_headers.Add(i);
+            header = new HeaderItem2("Content-Transfer-Encoding", "");
+            m_headers.Add(header);
 
-            i = new HeaderItem2("Content-Disposition", "");
-            m_headers.Add(i);
+            header = new HeaderItem2("Content-Disposition", "");
+            m_headers.Add(header);
 
-            i = new HeaderItem2("Content-ID", "");
-            m_headers.Add(i);
+            header = new HeaderItem2("Content-ID", "");
+            m_headers.Add(header);
 
-            i = new HeaderItem2("Content-Location", "");
-            m_headers.Add(i);
+            header = new HeaderItem2("Content-Location", "");
+            m_headers.Add(header);
 
         }
 
@@ -864,7 +864,7 @@ namespace CalsaFen
                     // followed later by text/html or text/calendar, or a text/html followed later
                     // by text/calendar.
                     IMimePartPtr mimePart = this.MimeParts[i];
-                    string strContentType1 = (mimePart.Headers as HeaderCollection2).GetValueOfKey("Content-Type").ToLower();
+                    string strContentType1 = mimePart.Headers.GetValueOfKey("Content-Type").ToLower();
                     if (strContentType1.IndexOf("application/x-pkcs7-signature") != -1)
                     {
                         // in signed mail
@@ -874,7 +874,7 @@ namespace CalsaFen
                         break;
                     }
                     // detect multipart/related
-                    else if ((mimePart.Headers as HeaderCollection2).GetValueOfKey("Content-ID").Trim().Length > 0)
+                    else if (mimePart.Headers.GetValueOfKey("Content-ID").Trim().Length > 0)
                     {
                         strContentType = "multipart/related";
                         break;
@@ -885,7 +885,7 @@ namespace CalsaFen
                         for (int j = i + 1; j < nCount; j++)
                         {
                             IMimePartPtr mimePart2 = this.MimeParts[j];
-                            string strContentType2 = (mimePart2.Headers as HeaderCollection2).GetValueOfKey("Content-Type").ToLower();
+                            string strContentType2 = mimePart2.Headers.GetValueOfKey("Content-Type").ToLower();
                             if (strContentType2.IndexOf("text/html") != -1
                                 || strContentType2.IndexOf("text/calendar") != -1)
                             {
@@ -900,7 +900,7 @@ namespace CalsaFen
                         for (int j = i + 1; j < nCount; j++)
                         {
                             IMimePartPtr mimePart2 = this.MimeParts[j];
-                            string strContentType2 = (mimePart2.Headers as HeaderCollection2).GetValueOfKey("Content-Type").ToLower();
+                            string strContentType2 = mimePart2.Headers.GetValueOfKey("Content-Type").ToLower();
                             if (strContentType2.IndexOf("text/calendar") != -1)
                             {
                                 strContentType = "multipart/alternative";
@@ -919,10 +919,10 @@ namespace CalsaFen
 
                 // The boundary is written in quotes, after the fold separator, as a Content-Type
                 // parameter.
-                String strBody = strContentType + ";" + MimeHelper.FoldSeparator
+                String strTypeValue = strContentType + ";" + MimeHelper.FoldSeparator
                   + "boundary=\"" + m_strBoundary + "\"";
 
-                Headers.ReplaceHeader(new HeaderItem2("Content-Type", strBody));
+                Headers.ReplaceHeader(new HeaderItem2("Content-Type", strTypeValue));
             }
         }
     }
