@@ -14,21 +14,21 @@ namespace EASendMailSvcAgent
     {
         public void Send(String instance, Byte[] data)
         {
-            PipeClient n = new PipeClient();
+            PipeClient pipe = new PipeClient();
               // Open smtp service pipe
-            n.Connect();
+            pipe.Connect();
             try
             {
-                PipeClient.PipeMessage desitem;
+                PipeClient.PipeMessage reply;
                 // The service speaks first; its greeting must be consumed before any request is
                 // written.
-                desitem = n.ReadResponse();
+                reply = pipe.ReadResponse();
                 if (instance != null && instance.Length > 0)
                 {
-                    n.SendInstance(instance);
-                    desitem = n.ReadResponse();
+                    pipe.SendInstance(instance);
+                    reply = pipe.ReadResponse();
 
-                    string txtContent = desitem.data;
+                    string txtContent = reply.data;
                     // The service answers the instance request with text; a reply containing ": no"
                     // means the instance was refused.
                     if (txtContent.IndexOf(": no") != -1)
@@ -37,19 +37,19 @@ namespace EASendMailSvcAgent
                     }
                 }
 
-                n.SendData(data);
+                pipe.SendData(data);
 
                 // Wait for reply
-                desitem = n.ReadResponse();
+                reply = pipe.ReadResponse();
 
                 // Reuses the reply message as the closing response, changing only its type before
                 // echoing it back.
-                desitem.Header.Type = PipeClient.MessageType.Code5;
-                n.SendResponse(desitem);
+                reply.Header.Type = PipeClient.MessageType.Code5;
+                pipe.SendResponse(reply);
             }
             finally
             {
-                n.Disconnect();
+                pipe.Disconnect();
             }
         }
 
@@ -174,7 +174,7 @@ namespace EASendMailSvcAgent
             int j;
             int k;
             Byte[] base64char = new Byte[4];
-            Byte[] sixbituint = new Byte[3];
+            Byte[] decodedBytes = new Byte[3];
             j = 0;
             k = 0;
 
@@ -183,22 +183,22 @@ namespace EASendMailSvcAgent
             for (int i = 0; i < nlen / 4 - 1; i++)
             {
                 Buffer.BlockCopy(pChars, j, base64char, 0, 4);
-                Base64CharToDecodedUInt(base64char, sixbituint);
+                Base64CharToDecodedUInt(base64char, decodedBytes);
                 j = j + 4;
-                Buffer.BlockCopy(sixbituint, 0, pbuffer, k, 3);
+                Buffer.BlockCopy(decodedBytes, 0, pbuffer, k, 3);
                 k = k + 3;
             }
 
             base64char = new Byte[4];
             Buffer.BlockCopy(pChars, j, base64char, 0, 4);
-            Base64CharToDecodedUInt(base64char, sixbituint);
+            Base64CharToDecodedUInt(base64char, decodedBytes);
 
             // Only the bytes not covered by padding are written; one '=' keeps 2 bytes, two keep
             // 1.
             for (int i = 0; i < 3 - extracnt; i++)
             {
 
-                pbuffer[i + k] = sixbituint[i];
+                pbuffer[i + k] = decodedBytes[i];
             }
 
 
@@ -206,7 +206,7 @@ namespace EASendMailSvcAgent
         }
 
         //Convert 4 Base 64 Chars into 3 bytes binary array
-        private static void Base64CharToDecodedUInt(Byte[] base64char, Byte[] sixbituint)
+        private static void Base64CharToDecodedUInt(Byte[] base64char, Byte[] decodedBytes)
         {
             uint value;
             value = 0;
@@ -265,13 +265,13 @@ namespace EASendMailSvcAgent
             }
 
             //byte[2] is the lowest position
-            sixbituint[2] = (byte)(value & 0xFF);
+            decodedBytes[2] = (byte)(value & 0xFF);
             value >>= 8;
             //byte[1] is the middle position
-            sixbituint[1] = (byte)(value & 0xFF);
+            decodedBytes[1] = (byte)(value & 0xFF);
             value >>= 8;
             //byte[0] is the highest position
-            sixbituint[0] = (byte)(value & 0xFF);
+            decodedBytes[0] = (byte)(value & 0xFF);
             value >>= 8;
 
         } // end of Base64CharToDecodedUInt
@@ -344,7 +344,7 @@ namespace EASendMailSvcAgent
 	    [DllImport( "Kernel32.dll", EntryPoint="SetNamedPipeHandleState", CharSet=CharSet.Ansi, SetLastError=true)]
 	    static extern bool SetNamedPipeHandleState( IntPtr pipe, ref uint mode, IntPtr unused1, IntPtr unused2 );
 
-        IntPtr pipeHandle = new IntPtr(-1);
+        IntPtr pipeHandle = invalidHandleValue;
 
         public PipeClient()
         {
@@ -395,9 +395,9 @@ namespace EASendMailSvcAgent
 	
         public PipeMessage ReadResponse()
         {
-            PipeMessage desitem;	
+            PipeMessage message;	
 
-            desitem = new PipeMessage();
+            message = new PipeMessage();
 
             int headsize = messageHeadLength;
             Byte[] data = new Byte[headsize];
@@ -407,26 +407,26 @@ namespace EASendMailSvcAgent
             Marshal.Copy(data, 0, unmanagedPointer, headsize);
 
             // Header fields arrive in network byte order and are converted to host order below.
-            int nh1 = System.Runtime.InteropServices.Marshal.ReadInt32(unmanagedPointer);
+            int rawMagic = System.Runtime.InteropServices.Marshal.ReadInt32(unmanagedPointer);
 
-            int nh2 = System.Runtime.InteropServices.Marshal.ReadInt32(AddPtr(unmanagedPointer, 4));
-            int nh3 = System.Runtime.InteropServices.Marshal.ReadInt32(AddPtr(unmanagedPointer, 8));
+            int rawType = System.Runtime.InteropServices.Marshal.ReadInt32(AddPtr(unmanagedPointer, 4));
+            int rawLength = System.Runtime.InteropServices.Marshal.ReadInt32(AddPtr(unmanagedPointer, 8));
 
-                desitem.Header.Magic = IPAddress.NetworkToHostOrder(nh1);
-                desitem.Header.Type = (MessageType)IPAddress.NetworkToHostOrder(nh2);
-                desitem.Header.Length = IPAddress.NetworkToHostOrder(nh3);
+                message.Header.Magic = IPAddress.NetworkToHostOrder(rawMagic);
+                message.Header.Type = (MessageType)IPAddress.NetworkToHostOrder(rawType);
+                message.Header.Length = IPAddress.NetworkToHostOrder(rawLength);
 
                 Marshal.FreeHGlobal(unmanagedPointer);
 
                 // Body starts with a 4-byte length that is skipped; the text after it is decoded
                 // with the system ANSI code page.
-                data = new Byte[desitem.Header.Length];
-                ReadBytes(data, 0, desitem.Header.Length);
-                desitem.PayloadLength = desitem.Header.Length - 4;
+                data = new Byte[message.Header.Length];
+                ReadBytes(data, 0, message.Header.Length);
+                message.PayloadLength = message.Header.Length - 4;
 
-                desitem.data = System.Text.Encoding.Default.GetString(data, 4, desitem.PayloadLength);
+                message.data = System.Text.Encoding.Default.GetString(data, 4, message.PayloadLength);
 
-            return desitem;
+            return message;
         }
 		
 	    /// <summary>
@@ -458,7 +458,7 @@ namespace EASendMailSvcAgent
         /// </summary>
         public void SendInstance(string instance)
         {
-            int command = IPAddress.HostToNetworkOrder(Signature);
+            int magic = IPAddress.HostToNetworkOrder(Signature);
             int itemType = IPAddress.HostToNetworkOrder((int)MessageType.Instance);
             string text = String.Format("inst: {0}\r\n", instance);
             Byte[] textData = Encoding.Default.GetBytes(text);
@@ -469,7 +469,7 @@ namespace EASendMailSvcAgent
             int chdata = IPAddress.HostToNetworkOrder(chardatalen);
 
             IntPtr unmanagedPointer = Marshal.AllocHGlobal(messageHeadLength + 4);
-            Marshal.WriteInt32(unmanagedPointer, command);
+            Marshal.WriteInt32(unmanagedPointer, magic);
             Marshal.WriteInt32(AddPtr(unmanagedPointer, 4), itemType);
             Marshal.WriteInt32(AddPtr(unmanagedPointer, 8), cbdata);
             Marshal.WriteInt32(AddPtr(unmanagedPointer, 12), chdata);
@@ -490,20 +490,19 @@ namespace EASendMailSvcAgent
         {
 
             // writing head structure
-            int command = IPAddress.HostToNetworkOrder(Signature);
+            int magic = IPAddress.HostToNetworkOrder(Signature);
             int itemType = IPAddress.HostToNetworkOrder((int)MessageType.Data);
             int chardatalen = data.Length;
             int cbdata = IPAddress.HostToNetworkOrder(4 + chardatalen);
             int chdata = IPAddress.HostToNetworkOrder(chardatalen);
 
             IntPtr unmanagedPointer = Marshal.AllocHGlobal(messageHeadLength + 4);
-            Marshal.WriteInt32(unmanagedPointer, command);
+            Marshal.WriteInt32(unmanagedPointer, magic);
             Marshal.WriteInt32(AddPtr(unmanagedPointer, 4), itemType);
             Marshal.WriteInt32(AddPtr(unmanagedPointer, 8), cbdata);
             Marshal.WriteInt32(AddPtr(unmanagedPointer, 12), chdata);
 
-            int buffersize = messageHeadLength + 4;
-            Byte[] byData = new Byte[buffersize];
+            Byte[] byData = new Byte[messageHeadLength + 4];
             Marshal.Copy(unmanagedPointer, byData, 0, messageHeadLength + 4);
             Marshal.FreeHGlobal(unmanagedPointer);
             WriteBytes(byData, 0, byData.Length);
@@ -515,17 +514,17 @@ namespace EASendMailSvcAgent
         /// <summary>
         /// Magic is always reset to the signature; the length fields are sent as they were read.
         /// </summary>
-        public void SendResponse(PipeMessage desitem)
+        public void SendResponse(PipeMessage message)
         {
-            desitem.Header.Magic = Signature;
+            message.Header.Magic = Signature;
 
-            int command  = IPAddress.HostToNetworkOrder(desitem.Header.Magic);
-            int itemType = IPAddress.HostToNetworkOrder((int)desitem.Header.Type);
-            int cbdata   = IPAddress.HostToNetworkOrder((int)desitem.Header.Length);
-            int ch = IPAddress.HostToNetworkOrder((int)desitem.PayloadLength);
+            int magic    = IPAddress.HostToNetworkOrder(message.Header.Magic);
+            int itemType = IPAddress.HostToNetworkOrder((int)message.Header.Type);
+            int cbdata   = IPAddress.HostToNetworkOrder(message.Header.Length);
+            int ch = IPAddress.HostToNetworkOrder(message.PayloadLength);
 
             IntPtr unmanagedPointer = Marshal.AllocHGlobal(messageHeadLength + 4);
-            Marshal.WriteInt32(unmanagedPointer, command);
+            Marshal.WriteInt32(unmanagedPointer, magic);
             Marshal.WriteInt32(AddPtr(unmanagedPointer, 4), itemType);
             Marshal.WriteInt32(AddPtr(unmanagedPointer, 8), cbdata);
             Marshal.WriteInt32(AddPtr(unmanagedPointer, 12), ch);
@@ -535,9 +534,9 @@ namespace EASendMailSvcAgent
             Marshal.FreeHGlobal(unmanagedPointer);
             // Text is re-encoded with the ANSI code page, the same one used in ReadResponse, so
             // the byte count matches the received length.
-            Byte[] b1 = Encoding.Default.GetBytes(desitem.data);
+            Byte[] textBytes = Encoding.Default.GetBytes(message.data);
             WriteBytes(byData, 0, byData.Length);
-            WriteBytes(b1, 0, b1.Length);
+            WriteBytes(textBytes, 0, textBytes.Length);
         }
 	
         public void WriteBytes(byte[] bytes, int startIndex, int length)
@@ -615,7 +614,7 @@ namespace EASendMailSvcAgent
             if (pipeHandle != invalidHandleValue)
             {
                 CloseHandle(pipeHandle);
-                pipeHandle = new IntPtr(-1);
+                pipeHandle = invalidHandleValue;
             }
 
         }
