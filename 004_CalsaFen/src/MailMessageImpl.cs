@@ -63,7 +63,7 @@ namespace CalsaFen
         /// Mailer programm's user agent string
         /// </summary>
         private string m_sMailer = "";
-        private string m_sMailSplitor = AssignEscapeString(ReplyQuoteStyle.EASendMailStyle);
+        private string m_sMailSplitor = CreateMimeSplitor(ReplyQuoteStyle.EASendMailStyle);
         private string m_sReportType = "";
         private bool m_bAutoTextBody = true;
         private string m_sLicense = "";
@@ -1507,7 +1507,7 @@ namespace CalsaFen
         /// <summary>
         /// Generate default MIME separator format.
         /// </summary>
-        private static string AssignEscapeString(ReplyQuoteStyle style)
+        private static string CreateMimeSplitor(ReplyQuoteStyle style)
         {
             StringBuilder oBuilder = new StringBuilder();
 
@@ -1519,12 +1519,12 @@ namespace CalsaFen
 
             if (style == ReplyQuoteStyle.EASendMailStyle)
             {
-                int iPlus = sHostOrEmail.LastIndexOf('@');
-                if (iPlus != -1)
+                int iAt = sHostOrEmail.LastIndexOf('@');
+                if (iAt != -1)
                 {
                     // The text up to just before the last "@" is kept, less one more character,
                     // and "{0}" is appended so a part index can be formatted in.
-                    oBuilder.Append(sHostOrEmail.Substring(0, iPlus - 1));
+                    oBuilder.Append(sHostOrEmail.Substring(0, iAt - 1));
                 }
                 else
                 {
@@ -1893,7 +1893,7 @@ namespace CalsaFen
                 ResetHeaders(m_eStyle, null);
                 // The splitter format follows the style, so any custom MimeSplitor must be set
                 // again after Style changes.
-                m_sMailSplitor = AssignEscapeString(m_eStyle);
+                m_sMailSplitor = CreateMimeSplitor(m_eStyle);
             }
         }
 
@@ -2810,22 +2810,22 @@ namespace CalsaFen
             iDstOffset = iDstOffset + data.Length;
         }
 
-        private void AddHeaders(IMimePartPtr mime, bool bRoot, ref byte[] dst_buffer, ref int iDstOffset)
+        private void WriteMimePart(IMimePartPtr mime, bool bRoot, ref byte[] dst_buffer, ref int iDstOffset)
         {
             // All header text is written in the message charset, but boundary lines are always
             // written as UTF-8.
             Encoding coder = Encoding.GetEncoding(m_charset);
             int nPos = -1;
-            HeaderCollection2 header = null;
+            HeaderCollection2 messageHeaders = null;
 
             if (bRoot)
             {
-                header = GetCopyHeaders();
-                nPos = header.SearchKey("Content-Type");
+                messageHeaders = GetCopyHeaders();
+                nPos = messageHeaders.SearchKey("Content-Type");
 
                 if (nPos == -1)
                 {
-                    AppendBytes(coder.GetBytes(header.ToString()), ref dst_buffer, ref iDstOffset);
+                    AppendBytes(coder.GetBytes(messageHeaders.ToString()), ref dst_buffer, ref iDstOffset);
                 }
                 else
                 {
@@ -2833,7 +2833,7 @@ namespace CalsaFen
                     // its Content-Type. Then come the part's headers, which carry the real
                     // Content-Type. Last come the root headers after Content-Type. This keeps the
                     // header order stable.
-                    AppendBytes(coder.GetBytes(header.ToString(0, nPos)), ref dst_buffer, ref iDstOffset);
+                    AppendBytes(coder.GetBytes(messageHeaders.ToString(0, nPos)), ref dst_buffer, ref iDstOffset);
                 }
             }
 
@@ -2842,14 +2842,14 @@ namespace CalsaFen
             if (nPos != -1)
             {
                 //write other of content-type
-                AppendBytes(coder.GetBytes(header.ToString(nPos + 1, header.Count)), ref dst_buffer, ref iDstOffset);
+                AppendBytes(coder.GetBytes(messageHeaders.ToString(nPos + 1, messageHeaders.Count)), ref dst_buffer, ref iDstOffset);
             }
 
             AppendBytes(coder.GetBytes(MimeHelper.NewLine), ref dst_buffer, ref iDstOffset);
 
-            MimePartCollection2 mimePart = mime.MimeParts;
+            MimePartCollection2 subParts = mime.MimeParts;
 
-            if (mimePart.Count == 0)
+            if (subParts.Count == 0)
             {
                 AppendBytes(mime.EncodedContent, ref dst_buffer, ref iDstOffset);
                 return;
@@ -2862,12 +2862,12 @@ namespace CalsaFen
 
             AppendBytes(coder.GetBytes(MimeHelper.NewLine), ref dst_buffer, ref iDstOffset);
 
-            int nLen = mimePart.Count;
+            int nLen = subParts.Count;
             for (int i = 0; i < nLen; i++)
             {
                 AppendBytes(Encoding.UTF8.GetBytes(string.Format("--{0}{1}", mime.Boundary, MimeHelper.NewLine)), ref dst_buffer, ref iDstOffset);
 
-                AddHeaders(mimePart[i], false, ref dst_buffer, ref iDstOffset);
+                WriteMimePart(subParts[i], false, ref dst_buffer, ref iDstOffset);
 
                 AppendBytes(coder.GetBytes(MimeHelper.NewLine), ref dst_buffer, ref iDstOffset);
             }
@@ -2949,45 +2949,45 @@ namespace CalsaFen
             return headers;
         }
 
-        private int SearchHeadersLength(IMimePartPtr mime, bool bRoot)
+        private int GetMimePartSize(IMimePartPtr mime, bool bRoot)
         {
             Encoding coder = Encoding.GetEncoding(m_charset);
             int iHeadersLen = 0;
             int nPos = -1;
-            HeaderCollection2 header = null;
+            HeaderCollection2 messageHeaders = null;
 
             if (bRoot)
             {
-                header = GetCopyHeaders();
-                nPos = header.SearchKey("Content-Type");
+                messageHeaders = GetCopyHeaders();
+                nPos = messageHeaders.SearchKey("Content-Type");
                 if (nPos == -1)
                 {
-                    iHeadersLen = iHeadersLen + coder.GetBytes(header.ToString()).Length;
+                    iHeadersLen = iHeadersLen + coder.GetBytes(messageHeaders.ToString()).Length;
                 }
                 else
                 {
-                    iHeadersLen = iHeadersLen + coder.GetBytes(header.ToString(0, nPos)).Length;
+                    iHeadersLen = iHeadersLen + coder.GetBytes(messageHeaders.ToString(0, nPos)).Length;
                 }
             }
 
-            // This adds the character count, while AddHeaders writes encoded bytes. With a
+            // This adds the character count, while WriteMimePart writes encoded bytes. With a
             // multi-byte charset the estimate can come out short, and AppendBytes then grows the
             // buffer.
             iHeadersLen = iHeadersLen + mime.Headers.ToString().Length;
 
-            // The length counts must follow AddHeaders step by step. If they drift, the final
+            // The length counts must follow WriteMimePart step by step. If they drift, the final
             // array is sized wrongly: AppendBytes grows it when the count is short, and trailing
             // zero bytes are left when the count is long.
             if (nPos != -1)
             {
-                iHeadersLen = iHeadersLen + header.ToString(nPos + 1, header.Count).Length;
+                iHeadersLen = iHeadersLen + messageHeaders.ToString(nPos + 1, messageHeaders.Count).Length;
             }
 
             iHeadersLen = iHeadersLen + MimeHelper.NewLine.Length;
 
-            MimePartCollection2 mimePart = mime.MimeParts;
+            MimePartCollection2 subParts = mime.MimeParts;
 
-            if (mimePart.Count == 0)
+            if (subParts.Count == 0)
             {
                 iHeadersLen = iHeadersLen + mime.EncodedLength;
                 return iHeadersLen;
@@ -3000,13 +3000,13 @@ namespace CalsaFen
 
             iHeadersLen = iHeadersLen + MimeHelper.NewLine.Length;
 
-            int counts = mimePart.Count;
+            int counts = subParts.Count;
             for (int i = 0; i < counts; i++)
             {
                 iHeadersLen = iHeadersLen + "--".Length;
                 iHeadersLen = iHeadersLen + mime.Boundary.Length;
                 iHeadersLen = iHeadersLen + MimeHelper.NewLine.Length;
-                iHeadersLen = iHeadersLen + SearchHeadersLength(mimePart[i], false);
+                iHeadersLen = iHeadersLen + GetMimePartSize(subParts[i], false);
                 iHeadersLen = iHeadersLen + MimeHelper.NewLine.Length;
             }
 
@@ -3295,16 +3295,16 @@ namespace CalsaFen
                 IMimePartPtr oMime = BuildMime();
 
                 // The size is computed first so that the buffer is usually allocated only once.
-                int nMemSize = SearchHeadersLength(oMime, true);
+                int nMemSize = GetMimePartSize(oMime, true);
 
-                byte[] encoding_string = null;
+                byte[] encodedBytes = null;
 
-                encoding_string = new byte[nMemSize];
+                encodedBytes = new byte[nMemSize];
                 int index = 0;
 
-                AddHeaders(oMime, true, ref encoding_string, ref index);
+                WriteMimePart(oMime, true, ref encodedBytes, ref index);
 
-                return encoding_string;
+                return encodedBytes;
             }
         }
 
