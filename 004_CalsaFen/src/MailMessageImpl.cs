@@ -2029,7 +2029,7 @@ namespace CalsaFen
         /// Imports css file referenced by a link tag. 
         /// </summary>
         /// <returns>css text</returns>
-        private async Task<string> loadCss(string sSource, string sBaseFolder, HtmlImportOptions styles)
+        private async Task<string> loadCss(string sSource, string sBaseFolder, HtmlImportOptions options)
         {
             string attr = "";
             int posStart = 0, posEnd = 0;
@@ -2076,19 +2076,19 @@ namespace CalsaFen
 
             attr = attr.Trim(" \"".ToCharArray());
 
-            string strBack = attr;
-            string string1 = "http";
-            string sLocalPath = strBack;
+            string sSrc = attr;
+            string sHttpPrefix = "http";
+            string sLocalPath = sSrc;
             MimePart oAttachment = null;
 
-            if (string.Compare(strBack, 0, "data:", 0, "data:".Length, StringComparison.OrdinalIgnoreCase) == 0)
+            if (string.Compare(sSrc, 0, "data:", 0, "data:".Length, StringComparison.OrdinalIgnoreCase) == 0)
             {
                 if ((option & HtmlImportOptions.ImportLocalPictures) != HtmlImportOptions.ImportLocalPictures)
                 {
                     return szSOut;
                 }
 
-                string sImage = strBack.Substring("data:".Length);
+                string sImage = sSrc.Substring("data:".Length);
                 int firstPos = sImage.IndexOf(';');
 
                 if (firstPos != -1)
@@ -2121,28 +2121,28 @@ namespace CalsaFen
                         }
 
                         string sFileName = "";
-                        string temp_string1 = "";
+                        string sAlt = "";
                         int alt_index = 0, alt_pos2 = 0;
-                        if (SearchStringWithValue(sSource, "alt", ref temp_string1, ref alt_index, ref alt_pos2))
+                        if (SearchStringWithValue(sSource, "alt", ref sAlt, ref alt_index, ref alt_pos2))
                         {
-                            temp_string1 = temp_string1.Trim("\" \t".ToCharArray());
-                            firstPos = temp_string1.LastIndexOfAny("/\\".ToCharArray());
+                            sAlt = sAlt.Trim("\" \t".ToCharArray());
+                            firstPos = sAlt.LastIndexOfAny("/\\".ToCharArray());
 
                             if (firstPos != -1)
                             {
-                                temp_string1 = temp_string1.Substring(firstPos + 1);
+                                sAlt = sAlt.Substring(firstPos + 1);
                             }
 
-                            temp_string1 = temp_string1.Trim(". \t".ToCharArray());
+                            sAlt = sAlt.Trim(". \t".ToCharArray());
                             // The alt text is used as the file name. The image extension is
                             // appended when the name has no dot or is shorter than the extension:
                             // for "logo" with png, the result is "logo.png".
-                            if (temp_string1.Length < sImageType2.Length || temp_string1.IndexOf('.') == -1)
+                            if (sAlt.Length < sImageType2.Length || sAlt.IndexOf('.') == -1)
                             {
-                                temp_string1 = temp_string1 + "." + sImageType2;
+                                sAlt = sAlt + "." + sImageType2;
                             }
 
-                            sFileName = temp_string1;
+                            sFileName = sAlt;
                         }
                         else
                         {
@@ -2179,7 +2179,7 @@ namespace CalsaFen
                 return szSOut;
             }
 
-            string sSafeName = MimeHelper.CheckFileSecurity(strBack);
+            string sSafeName = MimeHelper.CheckFileSecurity(sSrc);
 
             if (string.Compare(sLocalPath, 0, "file://", 0, "file://".Length, StringComparison.OrdinalIgnoreCase) == 0)
             {
@@ -2208,12 +2208,12 @@ namespace CalsaFen
 
             // Paths starting with "http" count as remote pictures and all others as local. Each
             // kind is imported only when its option flag is set.
-            if ((option & HtmlImportOptions.ImportHttpPictures) != HtmlImportOptions.ImportHttpPictures && string.Compare(sPath, 0, string1, 0, string1.Length, StringComparison.OrdinalIgnoreCase) == 0)
+            if ((option & HtmlImportOptions.ImportHttpPictures) != HtmlImportOptions.ImportHttpPictures && string.Compare(sPath, 0, sHttpPrefix, 0, sHttpPrefix.Length, StringComparison.OrdinalIgnoreCase) == 0)
             {
                 bPicture = false;
             }
 
-            if ((option & HtmlImportOptions.ImportLocalPictures) != HtmlImportOptions.ImportLocalPictures && string.Compare(sPath, 0, string1, 0, string1.Length, StringComparison.OrdinalIgnoreCase) != 0)
+            if ((option & HtmlImportOptions.ImportLocalPictures) != HtmlImportOptions.ImportLocalPictures && string.Compare(sPath, 0, sHttpPrefix, 0, sHttpPrefix.Length, StringComparison.OrdinalIgnoreCase) != 0)
             {
                 bPicture = false;
             }
@@ -2225,7 +2225,7 @@ namespace CalsaFen
 
             string picPath = sPath.Replace("&amp;", "&");
 
-            if (string.Compare(sPath, 0, string1, 0, string1.Length, StringComparison.OrdinalIgnoreCase) != 0 && sPath.IndexOf("%20") != -1)
+            if (string.Compare(sPath, 0, sHttpPrefix, 0, sHttpPrefix.Length, StringComparison.OrdinalIgnoreCase) != 0 && sPath.IndexOf("%20") != -1)
             {
                 picPath = picPath.Replace("%20", " ");
             }
@@ -2234,9 +2234,9 @@ namespace CalsaFen
 
             // A picture already loaded from the same source is reused, so repeated references
             // share one part and one Content-ID.
-            int rep1 = MimeParts.ExistSource(picPath);
+            int nExisting = MimeParts.ExistSource(picPath);
 
-            if (rep1 == -1)
+            if (nExisting == -1)
             {
                 oAttachment = new MimePart();
                 oAttachment.HeaderEncoding = m_oAttachmentHeaderEncoding;
@@ -2257,7 +2257,7 @@ namespace CalsaFen
                 }
 
                 string sNameOut = sSafeName;
-                int nRep_value1 = 1;
+                int nCounter = 1;
 
                 // Name clashes get a counter before the extension: "a.png", then "a(1).png", then
                 // "a(2).png". Names without an extension become "a(1)".
@@ -2272,14 +2272,14 @@ namespace CalsaFen
                         sMainName2 = sSafeName.Substring(0, nPos);
                         sSubName2 = sSafeName.Substring(nPos + 1);
 
-                        sNameOut = string.Format("{0}({1}).{2}", sMainName2, nRep_value1, sSubName2);
+                        sNameOut = string.Format("{0}({1}).{2}", sMainName2, nCounter, sSubName2);
                     }
                     else
                     {
-                        sNameOut = string.Format("{0}({1})", sSafeName, nRep_value1);
+                        sNameOut = string.Format("{0}({1})", sSafeName, nCounter);
                     }
 
-                    nRep_value1++;
+                    nCounter++;
                 }
 
                 oAttachment.Name = sNameOut;
@@ -2287,7 +2287,7 @@ namespace CalsaFen
             }
             else
             {
-                oAttachment = MimeParts[rep1] as MimePart;
+                oAttachment = MimeParts[nExisting] as MimePart;
             }
 
             if (oAttachment.ContentID.Length == 0)
@@ -2321,23 +2321,23 @@ namespace CalsaFen
             return AsyncInfo.Run(taskProvider);
         }
 
-        private async Task ImportHtmlAsync_Task(string source, string sBasePath, HtmlImportOptions styles)
+        private async Task ImportHtmlAsync_Task(string source, string sBasePath, HtmlImportOptions options)
         {
             try
             {
                 bool bImportPicture = false;
                 bool bImportCss = false;
 
-                if ((styles & HtmlImportOptions.ImportLocalPictures) == HtmlImportOptions.ImportLocalPictures)
+                if ((options & HtmlImportOptions.ImportLocalPictures) == HtmlImportOptions.ImportLocalPictures)
                 {
                     bImportPicture = true;
                 }
-                else if ((styles & HtmlImportOptions.ImportHttpPictures) == HtmlImportOptions.ImportHttpPictures)
+                else if ((options & HtmlImportOptions.ImportHttpPictures) == HtmlImportOptions.ImportHttpPictures)
                 {
                     bImportPicture = true;
                 }
 
-                if ((styles & HtmlImportOptions.ImportCss) == HtmlImportOptions.ImportCss)
+                if ((options & HtmlImportOptions.ImportCss) == HtmlImportOptions.ImportCss)
                 {
                     bImportCss = true;
                 }
@@ -2373,7 +2373,7 @@ namespace CalsaFen
                         string sTag = html.Substring(start, posEnd - start);
                         tagstart = posEnd;
 
-                        string sTemp = await importPicture(sTag, sBasePath, styles, nImageIndex);
+                        string sTemp = await importPicture(sTag, sBasePath, options, nImageIndex);
                         if (sTemp.Length == 0)
                         {
                             continue;
@@ -2401,7 +2401,7 @@ namespace CalsaFen
                         string sTag = html.Substring(start, posEnd - start);
                         tagstart = posEnd;
 
-                        string sTemp = await importPicture(sTag, sBasePath, styles, nImageIndex);
+                        string sTemp = await importPicture(sTag, sBasePath, options, nImageIndex);
                         if (sTemp.Length == 0)
                         {
                             continue;
@@ -2425,7 +2425,7 @@ namespace CalsaFen
                         string sTag = html.Substring(start, posEnd - start);
                         tagstart = posEnd;
 
-                        string temp = await loadCss(sTag, sBasePath, styles);
+                        string temp = await loadCss(sTag, sBasePath, options);
                         if (temp.Length == 0)
                         {
                             continue;
@@ -2483,10 +2483,10 @@ namespace CalsaFen
                 sTextOut = sTextOut.Substring(startPos);
             }
 
-            int tag = SearchString(sTextOut, "</body");
-            if (tag != -1)
+            int endPos = SearchString(sTextOut, "</body");
+            if (endPos != -1)
             {
-                sTextOut = sTextOut.Substring(0, tag);
+                sTextOut = sTextOut.Substring(0, endPos);
             }
 
             // Tags are stripped and only &nbsp; is decoded. Other entities stay as they are.
@@ -2513,28 +2513,28 @@ namespace CalsaFen
             }
 
             char c = sInput[0];
-            char[] pos = null;
+            char[] chars = null;
 
             if (char.IsLetter(c))
             {
-                pos = new char[2];
+                chars = new char[2];
                 // For a letter, both cases of the first character are searched. The full match is
                 // then confirmed case-insensitively.
-                char cLow = char.IsLower(c) ? char.ToUpper(c) : char.ToLower(c);
-                pos[0] = c;
-                pos[1] = cLow;
+                char cOther = char.IsLower(c) ? char.ToUpper(c) : char.ToLower(c);
+                chars[0] = c;
+                chars[1] = cOther;
             }
             else
             {
-                pos = new char[1];
-                pos[0] = c;
+                chars = new char[1];
+                chars[0] = c;
             }
 
             int posFinal = 0;
 
             while (posFinal >= 0)
             {
-                posFinal = sSource.IndexOfAny(pos, posFinal);
+                posFinal = sSource.IndexOfAny(chars, posFinal);
                 if (posFinal < 0 || string.Compare(sSource, posFinal, sInput, 0, sInput.Length, StringComparison.OrdinalIgnoreCase) == 0)
                 {
                     break;
@@ -3591,7 +3591,7 @@ namespace CalsaFen
                 string sBaseHtml = await MimeHelper.DownloadTextAsync(fileName, coder);
 
                 //insert base to head in the first of html body tag.
-                string searchB = "http";
+                string sHttpPrefix = "http";
                 string sBasePath = "";
                 char[] separators = new char[] { '\\', '/' };
 
@@ -3610,7 +3610,7 @@ namespace CalsaFen
                     sBasePath = fileName.Substring(0, nIndex);
                 }
 
-                if (string.Compare(fileName, 0, searchB, 0, searchB.Length, StringComparison.OrdinalIgnoreCase) == 0)
+                if (string.Compare(fileName, 0, sHttpPrefix, 0, sHttpPrefix.Length, StringComparison.OrdinalIgnoreCase) == 0)
                 {
                     // For remote files, a base tag is put in front so relative links resolve
                     // against the source folder.
