@@ -1611,8 +1611,7 @@ namespace CalsaFen
         public void ResetMessageID()
         {
             // The Message-ID uses the ticks of the current Date together with the seed.
-            long curdate = m_oDate.Ticks;
-            this.m_ticks = curdate;
+            this.m_ticks = m_oDate.Ticks;
 
             Type sType = typeof(MailMessageImpl);
 
@@ -2882,9 +2881,7 @@ namespace CalsaFen
 
             // Only blank headers are filled from the properties. A value stored directly in
             // Headers wins over the matching property.
-            int nLen = headers.GetValueOfKey("From").Length;
-
-            if (nLen == 0)
+            if (headers.GetValueOfKey("From").Length == 0)
             {
                 headers.ReplaceHeader(new HeaderItem2("From", From.ToEncodedString(HeaderEncoding, m_charset)));
             }
@@ -2911,14 +2908,12 @@ namespace CalsaFen
 
             if (headers.GetValueOfKey("Subject").Length == 0)
             {
-                string sSubject = Subject;
-                headers.ReplaceHeader(new HeaderItem2("Subject", MimeHelper.EncodeMimeHeader(sSubject, m_charset, HeaderEncoding)));
+                headers.ReplaceHeader(new HeaderItem2("Subject", MimeHelper.EncodeMimeHeader(Subject, m_charset, HeaderEncoding)));
             }
 
             if (headers.GetValueOfKey("Message-ID").Length == 0)
             {
-                string Messageid = MessageID;
-                headers.ReplaceHeader("Message-ID", Messageid);
+                headers.ReplaceHeader("Message-ID", MessageID);
             }
 
             // required
