@@ -63,7 +63,7 @@ namespace CalsaFen
         /// Mailer programm's user agent string
         /// </summary>
         private string m_sMailer = "";
-        private string m_sMailSplitor = AssignEscapeString(ReplyQuoteStyle.EASendMailStyle);
+        private string m_sMailSplitor = CreateMimeSplitor(ReplyQuoteStyle.EASendMailStyle);
         private string m_sReportType = "";
         private bool m_bAutoTextBody = true;
         private string m_sLicense = "";
@@ -444,7 +444,7 @@ namespace CalsaFen
         private MimePart2 ParseUuencoded(ByteCursor oData, Exception oException, ref bool bFound)
         {
             MimePart2 oRoot = new MimePart2();
-            ByteCursor oHeaderEnd = oData.FindNextLineStart();
+            ByteCursor oHeaderEnd = oData.FindHeaderEnd();
             bFound = false;
 
             if (oHeaderEnd == null)
@@ -452,7 +452,7 @@ namespace CalsaFen
                 return oRoot;
             }
 
-            ByteCursor oBody = oData.FindNextLineStartCompact();
+            ByteCursor oBody = oData.FindBodyStart();
             if (oBody == null)
             {
                 return oRoot;
@@ -486,7 +486,7 @@ namespace CalsaFen
                     oStart++;
                 }
 
-                oPos = oStart.FindString(" \t\n");
+                oPos = oStart.FindAnyOf(" \t\n");
                 if (oPos != null && oPos.Current != 'n')
                 {
                     oStart = oPos.Clone();
@@ -558,7 +558,7 @@ namespace CalsaFen
             ByteCursor oCursor = (ByteCursor)data;
             oCursor = oCursor + nOffset;
 
-            ByteCursor oBody = oCursor.FindNextLineStartCompact();
+            ByteCursor oBody = oCursor.FindBodyStart();
             byte[] buffer = null;
             // Header parsing reads at most 1 MB (1048576 bytes). Anything beyond that is ignored.
             int nMaxLen = 1048576;
@@ -1242,7 +1242,7 @@ namespace CalsaFen
                 oResult.Headers.ReplaceHeader("Content-Transfer-Encoding", sValue);
             }
 
-            ByteCursor oBody = oPart.FindNextLineStartCompact();
+            ByteCursor oBody = oPart.FindBodyStart();
             byte[] content = null;
             int nLen = oPart.Remaining;
 
@@ -1334,7 +1334,7 @@ namespace CalsaFen
                 oResult.TransferEncoding = BodyEncoding.Encoding8bitNoWrap;
             }
 
-            ByteCursor oBody = oPart.FindNextLineStartCompact();
+            ByteCursor oBody = oPart.FindBodyStart();
             byte[] content = null;
             int nLen = oPart.Remaining;
 
@@ -1507,7 +1507,7 @@ namespace CalsaFen
         /// <summary>
         /// Generate default MIME separator format.
         /// </summary>
-        private static string AssignEscapeString(ReplyQuoteStyle style)
+        private static string CreateMimeSplitor(ReplyQuoteStyle style)
         {
             StringBuilder oBuilder = new StringBuilder();
 
@@ -1519,12 +1519,12 @@ namespace CalsaFen
 
             if (style == ReplyQuoteStyle.EASendMailStyle)
             {
-                int iPlus = sHostOrEmail.LastIndexOf('@');
-                if (iPlus != -1)
+                int iAt = sHostOrEmail.LastIndexOf('@');
+                if (iAt != -1)
                 {
                     // The text up to just before the last "@" is kept, less one more character,
                     // and "{0}" is appended so a part index can be formatted in.
-                    oBuilder.Append(sHostOrEmail.Substring(0, iPlus - 1));
+                    oBuilder.Append(sHostOrEmail.Substring(0, iAt - 1));
                 }
                 else
                 {
@@ -1611,8 +1611,7 @@ namespace CalsaFen
         public void ResetMessageID()
         {
             // The Message-ID uses the ticks of the current Date together with the seed.
-            long curdate = m_oDate.Ticks;
-            this.m_ticks = curdate;
+            this.m_ticks = m_oDate.Ticks;
 
             Type sType = typeof(MailMessageImpl);
 
@@ -1893,7 +1892,7 @@ namespace CalsaFen
                 ResetHeaders(m_eStyle, null);
                 // The splitter format follows the style, so any custom MimeSplitor must be set
                 // again after Style changes.
-                m_sMailSplitor = AssignEscapeString(m_eStyle);
+                m_sMailSplitor = CreateMimeSplitor(m_eStyle);
             }
         }
 
@@ -2029,7 +2028,7 @@ namespace CalsaFen
         /// Imports css file referenced by a link tag. 
         /// </summary>
         /// <returns>css text</returns>
-        private async Task<string> loadCss(string sSource, string sBaseFolder, HtmlImportOptions styles)
+        private async Task<string> loadCss(string sSource, string sBaseFolder, HtmlImportOptions options)
         {
             string attr = "";
             int posStart = 0, posEnd = 0;
@@ -2076,19 +2075,19 @@ namespace CalsaFen
 
             attr = attr.Trim(" \"".ToCharArray());
 
-            string strBack = attr;
-            string string1 = "http";
-            string sLocalPath = strBack;
+            string sSrc = attr;
+            string sHttpPrefix = "http";
+            string sLocalPath = sSrc;
             MimePart oAttachment = null;
 
-            if (string.Compare(strBack, 0, "data:", 0, "data:".Length, StringComparison.OrdinalIgnoreCase) == 0)
+            if (string.Compare(sSrc, 0, "data:", 0, "data:".Length, StringComparison.OrdinalIgnoreCase) == 0)
             {
                 if ((option & HtmlImportOptions.ImportLocalPictures) != HtmlImportOptions.ImportLocalPictures)
                 {
                     return szSOut;
                 }
 
-                string sImage = strBack.Substring("data:".Length);
+                string sImage = sSrc.Substring("data:".Length);
                 int firstPos = sImage.IndexOf(';');
 
                 if (firstPos != -1)
@@ -2121,28 +2120,28 @@ namespace CalsaFen
                         }
 
                         string sFileName = "";
-                        string temp_string1 = "";
+                        string sAlt = "";
                         int alt_index = 0, alt_pos2 = 0;
-                        if (SearchStringWithValue(sSource, "alt", ref temp_string1, ref alt_index, ref alt_pos2))
+                        if (SearchStringWithValue(sSource, "alt", ref sAlt, ref alt_index, ref alt_pos2))
                         {
-                            temp_string1 = temp_string1.Trim("\" \t".ToCharArray());
-                            firstPos = temp_string1.LastIndexOfAny("/\\".ToCharArray());
+                            sAlt = sAlt.Trim("\" \t".ToCharArray());
+                            firstPos = sAlt.LastIndexOfAny("/\\".ToCharArray());
 
                             if (firstPos != -1)
                             {
-                                temp_string1 = temp_string1.Substring(firstPos + 1);
+                                sAlt = sAlt.Substring(firstPos + 1);
                             }
 
-                            temp_string1 = temp_string1.Trim(". \t".ToCharArray());
+                            sAlt = sAlt.Trim(". \t".ToCharArray());
                             // The alt text is used as the file name. The image extension is
                             // appended when the name has no dot or is shorter than the extension:
                             // for "logo" with png, the result is "logo.png".
-                            if (temp_string1.Length < sImageType2.Length || temp_string1.IndexOf('.') == -1)
+                            if (sAlt.Length < sImageType2.Length || sAlt.IndexOf('.') == -1)
                             {
-                                temp_string1 = temp_string1 + "." + sImageType2;
+                                sAlt = sAlt + "." + sImageType2;
                             }
 
-                            sFileName = temp_string1;
+                            sFileName = sAlt;
                         }
                         else
                         {
@@ -2179,7 +2178,7 @@ namespace CalsaFen
                 return szSOut;
             }
 
-            string sSafeName = MimeHelper.CheckFileSecurity(strBack);
+            string sSafeName = MimeHelper.CheckFileSecurity(sSrc);
 
             if (string.Compare(sLocalPath, 0, "file://", 0, "file://".Length, StringComparison.OrdinalIgnoreCase) == 0)
             {
@@ -2208,12 +2207,12 @@ namespace CalsaFen
 
             // Paths starting with "http" count as remote pictures and all others as local. Each
             // kind is imported only when its option flag is set.
-            if ((option & HtmlImportOptions.ImportHttpPictures) != HtmlImportOptions.ImportHttpPictures && string.Compare(sPath, 0, string1, 0, string1.Length, StringComparison.OrdinalIgnoreCase) == 0)
+            if ((option & HtmlImportOptions.ImportHttpPictures) != HtmlImportOptions.ImportHttpPictures && string.Compare(sPath, 0, sHttpPrefix, 0, sHttpPrefix.Length, StringComparison.OrdinalIgnoreCase) == 0)
             {
                 bPicture = false;
             }
 
-            if ((option & HtmlImportOptions.ImportLocalPictures) != HtmlImportOptions.ImportLocalPictures && string.Compare(sPath, 0, string1, 0, string1.Length, StringComparison.OrdinalIgnoreCase) != 0)
+            if ((option & HtmlImportOptions.ImportLocalPictures) != HtmlImportOptions.ImportLocalPictures && string.Compare(sPath, 0, sHttpPrefix, 0, sHttpPrefix.Length, StringComparison.OrdinalIgnoreCase) != 0)
             {
                 bPicture = false;
             }
@@ -2225,7 +2224,7 @@ namespace CalsaFen
 
             string picPath = sPath.Replace("&amp;", "&");
 
-            if (string.Compare(sPath, 0, string1, 0, string1.Length, StringComparison.OrdinalIgnoreCase) != 0 && sPath.IndexOf("%20") != -1)
+            if (string.Compare(sPath, 0, sHttpPrefix, 0, sHttpPrefix.Length, StringComparison.OrdinalIgnoreCase) != 0 && sPath.IndexOf("%20") != -1)
             {
                 picPath = picPath.Replace("%20", " ");
             }
@@ -2234,9 +2233,9 @@ namespace CalsaFen
 
             // A picture already loaded from the same source is reused, so repeated references
             // share one part and one Content-ID.
-            int rep1 = MimeParts.ExistSource(picPath);
+            int nExisting = MimeParts.ExistSource(picPath);
 
-            if (rep1 == -1)
+            if (nExisting == -1)
             {
                 oAttachment = new MimePart();
                 oAttachment.HeaderEncoding = m_oAttachmentHeaderEncoding;
@@ -2257,7 +2256,7 @@ namespace CalsaFen
                 }
 
                 string sNameOut = sSafeName;
-                int nRep_value1 = 1;
+                int nCounter = 1;
 
                 // Name clashes get a counter before the extension: "a.png", then "a(1).png", then
                 // "a(2).png". Names without an extension become "a(1)".
@@ -2272,14 +2271,14 @@ namespace CalsaFen
                         sMainName2 = sSafeName.Substring(0, nPos);
                         sSubName2 = sSafeName.Substring(nPos + 1);
 
-                        sNameOut = string.Format("{0}({1}).{2}", sMainName2, nRep_value1, sSubName2);
+                        sNameOut = string.Format("{0}({1}).{2}", sMainName2, nCounter, sSubName2);
                     }
                     else
                     {
-                        sNameOut = string.Format("{0}({1})", sSafeName, nRep_value1);
+                        sNameOut = string.Format("{0}({1})", sSafeName, nCounter);
                     }
 
-                    nRep_value1++;
+                    nCounter++;
                 }
 
                 oAttachment.Name = sNameOut;
@@ -2287,7 +2286,7 @@ namespace CalsaFen
             }
             else
             {
-                oAttachment = MimeParts[rep1] as MimePart;
+                oAttachment = MimeParts[nExisting] as MimePart;
             }
 
             if (oAttachment.ContentID.Length == 0)
@@ -2321,23 +2320,23 @@ namespace CalsaFen
             return AsyncInfo.Run(taskProvider);
         }
 
-        private async Task ImportHtmlAsync_Task(string source, string sBasePath, HtmlImportOptions styles)
+        private async Task ImportHtmlAsync_Task(string source, string sBasePath, HtmlImportOptions options)
         {
             try
             {
                 bool bImportPicture = false;
                 bool bImportCss = false;
 
-                if ((styles & HtmlImportOptions.ImportLocalPictures) == HtmlImportOptions.ImportLocalPictures)
+                if ((options & HtmlImportOptions.ImportLocalPictures) == HtmlImportOptions.ImportLocalPictures)
                 {
                     bImportPicture = true;
                 }
-                else if ((styles & HtmlImportOptions.ImportHttpPictures) == HtmlImportOptions.ImportHttpPictures)
+                else if ((options & HtmlImportOptions.ImportHttpPictures) == HtmlImportOptions.ImportHttpPictures)
                 {
                     bImportPicture = true;
                 }
 
-                if ((styles & HtmlImportOptions.ImportCss) == HtmlImportOptions.ImportCss)
+                if ((options & HtmlImportOptions.ImportCss) == HtmlImportOptions.ImportCss)
                 {
                     bImportCss = true;
                 }
@@ -2373,7 +2372,7 @@ namespace CalsaFen
                         string sTag = html.Substring(start, posEnd - start);
                         tagstart = posEnd;
 
-                        string sTemp = await importPicture(sTag, sBasePath, styles, nImageIndex);
+                        string sTemp = await importPicture(sTag, sBasePath, options, nImageIndex);
                         if (sTemp.Length == 0)
                         {
                             continue;
@@ -2401,7 +2400,7 @@ namespace CalsaFen
                         string sTag = html.Substring(start, posEnd - start);
                         tagstart = posEnd;
 
-                        string sTemp = await importPicture(sTag, sBasePath, styles, nImageIndex);
+                        string sTemp = await importPicture(sTag, sBasePath, options, nImageIndex);
                         if (sTemp.Length == 0)
                         {
                             continue;
@@ -2425,7 +2424,7 @@ namespace CalsaFen
                         string sTag = html.Substring(start, posEnd - start);
                         tagstart = posEnd;
 
-                        string temp = await loadCss(sTag, sBasePath, styles);
+                        string temp = await loadCss(sTag, sBasePath, options);
                         if (temp.Length == 0)
                         {
                             continue;
@@ -2483,10 +2482,10 @@ namespace CalsaFen
                 sTextOut = sTextOut.Substring(startPos);
             }
 
-            int tag = SearchString(sTextOut, "</body");
-            if (tag != -1)
+            int endPos = SearchString(sTextOut, "</body");
+            if (endPos != -1)
             {
-                sTextOut = sTextOut.Substring(0, tag);
+                sTextOut = sTextOut.Substring(0, endPos);
             }
 
             // Tags are stripped and only &nbsp; is decoded. Other entities stay as they are.
@@ -2513,28 +2512,28 @@ namespace CalsaFen
             }
 
             char c = sInput[0];
-            char[] pos = null;
+            char[] chars = null;
 
             if (char.IsLetter(c))
             {
-                pos = new char[2];
+                chars = new char[2];
                 // For a letter, both cases of the first character are searched. The full match is
                 // then confirmed case-insensitively.
-                char cLow = char.IsLower(c) ? char.ToUpper(c) : char.ToLower(c);
-                pos[0] = c;
-                pos[1] = cLow;
+                char cOther = char.IsLower(c) ? char.ToUpper(c) : char.ToLower(c);
+                chars[0] = c;
+                chars[1] = cOther;
             }
             else
             {
-                pos = new char[1];
-                pos[0] = c;
+                chars = new char[1];
+                chars[0] = c;
             }
 
             int posFinal = 0;
 
             while (posFinal >= 0)
             {
-                posFinal = sSource.IndexOfAny(pos, posFinal);
+                posFinal = sSource.IndexOfAny(chars, posFinal);
                 if (posFinal < 0 || string.Compare(sSource, posFinal, sInput, 0, sInput.Length, StringComparison.OrdinalIgnoreCase) == 0)
                 {
                     break;
@@ -2810,22 +2809,22 @@ namespace CalsaFen
             iDstOffset = iDstOffset + data.Length;
         }
 
-        private void AddHeaders(IMimePartPtr mime, bool bRoot, ref byte[] dst_buffer, ref int iDstOffset)
+        private void WriteMimePart(IMimePartPtr mime, bool bRoot, ref byte[] dst_buffer, ref int iDstOffset)
         {
             // All header text is written in the message charset, but boundary lines are always
             // written as UTF-8.
             Encoding coder = Encoding.GetEncoding(m_charset);
             int nPos = -1;
-            HeaderCollection2 header = null;
+            HeaderCollection2 messageHeaders = null;
 
             if (bRoot)
             {
-                header = GetCopyHeaders();
-                nPos = header.SearchKey("Content-Type");
+                messageHeaders = GetCopyHeaders();
+                nPos = messageHeaders.SearchKey("Content-Type");
 
                 if (nPos == -1)
                 {
-                    AppendBytes(coder.GetBytes(header.ToString()), ref dst_buffer, ref iDstOffset);
+                    AppendBytes(coder.GetBytes(messageHeaders.ToString()), ref dst_buffer, ref iDstOffset);
                 }
                 else
                 {
@@ -2833,7 +2832,7 @@ namespace CalsaFen
                     // its Content-Type. Then come the part's headers, which carry the real
                     // Content-Type. Last come the root headers after Content-Type. This keeps the
                     // header order stable.
-                    AppendBytes(coder.GetBytes(header.ToString(0, nPos)), ref dst_buffer, ref iDstOffset);
+                    AppendBytes(coder.GetBytes(messageHeaders.ToString(0, nPos)), ref dst_buffer, ref iDstOffset);
                 }
             }
 
@@ -2842,14 +2841,14 @@ namespace CalsaFen
             if (nPos != -1)
             {
                 //write other of content-type
-                AppendBytes(coder.GetBytes(header.ToString(nPos + 1, header.Count)), ref dst_buffer, ref iDstOffset);
+                AppendBytes(coder.GetBytes(messageHeaders.ToString(nPos + 1, messageHeaders.Count)), ref dst_buffer, ref iDstOffset);
             }
 
             AppendBytes(coder.GetBytes(MimeHelper.NewLine), ref dst_buffer, ref iDstOffset);
 
-            MimePartCollection2 mimePart = mime.MimeParts;
+            MimePartCollection2 subParts = mime.MimeParts;
 
-            if (mimePart.Count == 0)
+            if (subParts.Count == 0)
             {
                 AppendBytes(mime.EncodedContent, ref dst_buffer, ref iDstOffset);
                 return;
@@ -2862,12 +2861,12 @@ namespace CalsaFen
 
             AppendBytes(coder.GetBytes(MimeHelper.NewLine), ref dst_buffer, ref iDstOffset);
 
-            int nLen = mimePart.Count;
+            int nLen = subParts.Count;
             for (int i = 0; i < nLen; i++)
             {
                 AppendBytes(Encoding.UTF8.GetBytes(string.Format("--{0}{1}", mime.Boundary, MimeHelper.NewLine)), ref dst_buffer, ref iDstOffset);
 
-                AddHeaders(mimePart[i], false, ref dst_buffer, ref iDstOffset);
+                WriteMimePart(subParts[i], false, ref dst_buffer, ref iDstOffset);
 
                 AppendBytes(coder.GetBytes(MimeHelper.NewLine), ref dst_buffer, ref iDstOffset);
             }
@@ -2882,9 +2881,7 @@ namespace CalsaFen
 
             // Only blank headers are filled from the properties. A value stored directly in
             // Headers wins over the matching property.
-            int nLen = headers.GetValueOfKey("From").Length;
-
-            if (nLen == 0)
+            if (headers.GetValueOfKey("From").Length == 0)
             {
                 headers.ReplaceHeader(new HeaderItem2("From", From.ToEncodedString(HeaderEncoding, m_charset)));
             }
@@ -2911,14 +2908,12 @@ namespace CalsaFen
 
             if (headers.GetValueOfKey("Subject").Length == 0)
             {
-                string sSubject = Subject;
-                headers.ReplaceHeader(new HeaderItem2("Subject", MimeHelper.EncodeMimeHeader(sSubject, m_charset, HeaderEncoding)));
+                headers.ReplaceHeader(new HeaderItem2("Subject", MimeHelper.EncodeMimeHeader(Subject, m_charset, HeaderEncoding)));
             }
 
             if (headers.GetValueOfKey("Message-ID").Length == 0)
             {
-                string Messageid = MessageID;
-                headers.ReplaceHeader("Message-ID", Messageid);
+                headers.ReplaceHeader("Message-ID", MessageID);
             }
 
             // required
@@ -2949,45 +2944,45 @@ namespace CalsaFen
             return headers;
         }
 
-        private int SearchHeadersLength(IMimePartPtr mime, bool bRoot)
+        private int GetMimePartSize(IMimePartPtr mime, bool bRoot)
         {
             Encoding coder = Encoding.GetEncoding(m_charset);
             int iHeadersLen = 0;
             int nPos = -1;
-            HeaderCollection2 header = null;
+            HeaderCollection2 messageHeaders = null;
 
             if (bRoot)
             {
-                header = GetCopyHeaders();
-                nPos = header.SearchKey("Content-Type");
+                messageHeaders = GetCopyHeaders();
+                nPos = messageHeaders.SearchKey("Content-Type");
                 if (nPos == -1)
                 {
-                    iHeadersLen = iHeadersLen + coder.GetBytes(header.ToString()).Length;
+                    iHeadersLen = iHeadersLen + coder.GetBytes(messageHeaders.ToString()).Length;
                 }
                 else
                 {
-                    iHeadersLen = iHeadersLen + coder.GetBytes(header.ToString(0, nPos)).Length;
+                    iHeadersLen = iHeadersLen + coder.GetBytes(messageHeaders.ToString(0, nPos)).Length;
                 }
             }
 
-            // This adds the character count, while AddHeaders writes encoded bytes. With a
+            // This adds the character count, while WriteMimePart writes encoded bytes. With a
             // multi-byte charset the estimate can come out short, and AppendBytes then grows the
             // buffer.
             iHeadersLen = iHeadersLen + mime.Headers.ToString().Length;
 
-            // The length counts must follow AddHeaders step by step. If they drift, the final
+            // The length counts must follow WriteMimePart step by step. If they drift, the final
             // array is sized wrongly: AppendBytes grows it when the count is short, and trailing
             // zero bytes are left when the count is long.
             if (nPos != -1)
             {
-                iHeadersLen = iHeadersLen + header.ToString(nPos + 1, header.Count).Length;
+                iHeadersLen = iHeadersLen + messageHeaders.ToString(nPos + 1, messageHeaders.Count).Length;
             }
 
             iHeadersLen = iHeadersLen + MimeHelper.NewLine.Length;
 
-            MimePartCollection2 mimePart = mime.MimeParts;
+            MimePartCollection2 subParts = mime.MimeParts;
 
-            if (mimePart.Count == 0)
+            if (subParts.Count == 0)
             {
                 iHeadersLen = iHeadersLen + mime.EncodedLength;
                 return iHeadersLen;
@@ -3000,13 +2995,13 @@ namespace CalsaFen
 
             iHeadersLen = iHeadersLen + MimeHelper.NewLine.Length;
 
-            int counts = mimePart.Count;
+            int counts = subParts.Count;
             for (int i = 0; i < counts; i++)
             {
                 iHeadersLen = iHeadersLen + "--".Length;
                 iHeadersLen = iHeadersLen + mime.Boundary.Length;
                 iHeadersLen = iHeadersLen + MimeHelper.NewLine.Length;
-                iHeadersLen = iHeadersLen + SearchHeadersLength(mimePart[i], false);
+                iHeadersLen = iHeadersLen + GetMimePartSize(subParts[i], false);
                 iHeadersLen = iHeadersLen + MimeHelper.NewLine.Length;
             }
 
@@ -3295,16 +3290,16 @@ namespace CalsaFen
                 IMimePartPtr oMime = BuildMime();
 
                 // The size is computed first so that the buffer is usually allocated only once.
-                int nMemSize = SearchHeadersLength(oMime, true);
+                int nMemSize = GetMimePartSize(oMime, true);
 
-                byte[] encoding_string = null;
+                byte[] encodedBytes = null;
 
-                encoding_string = new byte[nMemSize];
+                encodedBytes = new byte[nMemSize];
                 int index = 0;
 
-                AddHeaders(oMime, true, ref encoding_string, ref index);
+                WriteMimePart(oMime, true, ref encodedBytes, ref index);
 
-                return encoding_string;
+                return encodedBytes;
             }
         }
 
@@ -3591,7 +3586,7 @@ namespace CalsaFen
                 string sBaseHtml = await MimeHelper.DownloadTextAsync(fileName, coder);
 
                 //insert base to head in the first of html body tag.
-                string searchB = "http";
+                string sHttpPrefix = "http";
                 string sBasePath = "";
                 char[] separators = new char[] { '\\', '/' };
 
@@ -3610,7 +3605,7 @@ namespace CalsaFen
                     sBasePath = fileName.Substring(0, nIndex);
                 }
 
-                if (string.Compare(fileName, 0, searchB, 0, searchB.Length, StringComparison.OrdinalIgnoreCase) == 0)
+                if (string.Compare(fileName, 0, sHttpPrefix, 0, sHttpPrefix.Length, StringComparison.OrdinalIgnoreCase) == 0)
                 {
                     // For remote files, a base tag is put in front so relative links resolve
                     // against the source folder.

@@ -68,8 +68,7 @@ namespace CalsaFen
         /// </summary>
         public static MailAddress2 FromString(string v)
         {
-            MailAddress2 ret = new MailAddress2(v);
-            return ret;
+            return new MailAddress2(v);
         }
 
         /// <summary>
@@ -243,7 +242,7 @@ namespace CalsaFen
         /// <summary>
         /// Convert Name string to encoded string
         /// </summary>
-        /// <returns>encoded string like "=?gb23121?B?XXX?="</returns>
+        /// <returns>encoded string like "=?gb2312?B?XXX?="</returns>
         public string ToEncodedString(TransferEncoding encodingType, string charset)
         {
             if (m_strName.Length != 0)
