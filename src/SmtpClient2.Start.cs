@@ -8,9 +8,9 @@ namespace CalsaFen
 {
     /// <summary>
     /// The start methods and the small classes that folder 008's SmtpClient2 calls and no file
-    /// holds: each state machine struct of SmtpClient2.9.cs is created and started here under the
-    /// name its callers use, in the style of the kick-offs in SmtpClient2.2.cs; AuthenticateState
-    /// gets the fields its MoveNext reads.
+    /// holds: each state machine struct of SmtpClient2.StateMachines.cs is created and started
+    /// here under the name its callers use, in the style of the kick-offs in
+    /// SmtpClient2.Connection.cs; AuthenticateState gets the fields its MoveNext reads.
     /// </summary>
     internal sealed partial class SmtpClient2
     {
