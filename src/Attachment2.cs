@@ -182,7 +182,7 @@ namespace CalsaFen
                 
                 string strEncodedName = global::CalsaFen.ContentLoader.EncodeHeader(m_strName, Charset, this.m_HeaderEncoding);
 
-                string strContentType = string.Format("Content-Type: {0}; name=\"{1}{2}{1}\"", strMimeType, ContentLoader.LineBreak, strEncodedName);
+                string strContentType = string.Format("{0};{1}\tname=\"{2}\"", strMimeType, ContentLoader.LineBreak, strEncodedName);
                 
                 string strContentDisposition = string.Format(ResourceStrings.LookupString("", 61430), ResourceStrings.LookupString("", 60193), ContentLoader.LineBreak, strEncodedName);
                 Headers.ReplaceHeader(new HeaderItem2("Content-Type", strContentType));
@@ -300,8 +300,8 @@ namespace CalsaFen
         private async Task LoadFileAsync(string fileName)
         {
             encodedContent = null;
-            string https = "https://";
-            if (string.Compare(fileName, 0, https, 0, https.Length, System.StringComparison.OrdinalIgnoreCase) == 0)
+            string http = "http";
+            if (string.Compare(fileName, 0, http, 0, http.Length, System.StringComparison.OrdinalIgnoreCase) == 0)
             {            
                 await LoadHttpAsync(fileName);
                 m_source = fileName;
@@ -321,10 +321,10 @@ namespace CalsaFen
             }
 
             m_bLoaded = false;
-            string http = "http://";
-            bool bHttp = (string.Compare(fileName, 0, http, 0, http.Length, System.StringComparison.OrdinalIgnoreCase) == 0);
+            string appUri = "ms-";
+            bool bAppUri = (string.Compare(fileName, 0, appUri, 0, appUri.Length, System.StringComparison.OrdinalIgnoreCase) == 0);
             Windows.Storage.StorageFile fileToRead = null;
-            if (bHttp)
+            if (bAppUri)
             {
                 fileName = fileName.Replace('\\', '/');
                 fileToRead = await Windows.Storage.StorageFile.GetFileFromApplicationUriAsync(new Uri(fileName));
@@ -610,7 +610,7 @@ namespace CalsaFen
 
                 m_reportType = m_reportType.Trim();
                 if (m_reportType.Length > 0)
-                    strContentType = string.Format("; report-type={0}", m_reportType);
+                    strContentType = string.Format("multipart/report; report-type={0}", m_reportType);
 
                 int partIndex = 0;
                 int partCount = MimeParts.Count;
