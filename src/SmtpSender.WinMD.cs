@@ -49,7 +49,7 @@ namespace CalsaFen
 
             String strMsgBack = await HttpPost(server, currentSmtpServer.User, currentSmtpServer.Password, cmdXOAUTH);
 
-            EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref disconnectingHandlers).InvocationList?.Invoke(this, new SmtpStatusEventArgs { Status = "XOAUTH2" });
+            EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref authorizedHandlers).InvocationList?.Invoke(this, new SmtpStatusEventArgs { Status = "XOAUTH2" });
 		
             XmlDocument xdoc = new XmlDocument();
             xdoc.LoadXml(strMsgBack);

@@ -62,7 +62,7 @@ namespace CalsaFen
 
             String strMsgBack = await HttpPost(server, currentSmtpServer.User, currentSmtpServer.Password, cmdXOAUTH);
 
-            EventHandler<SmtpStatusEventArgs> handler = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref disconnectingHandlers).InvocationList;
+            EventHandler<SmtpStatusEventArgs> handler = EventRegistrationTokenTable<EventHandler<SmtpStatusEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref authorizedHandlers).InvocationList;
             if (handler != null)
             {
                 handler(this, new SmtpStatusEventArgs { Status = "XOAUTH2" });
