@@ -214,7 +214,7 @@ namespace CalsaFen
 
                         stringBuilder.Append(ch);
                     }
-                    while (size < 36);
+                    while (size < 36 || char.IsHighSurrogate(decoded[position - 1]));
                     if (stringBuilder.Length > 0)
                     {
                         string chunk = stringBuilder.ToString();
@@ -321,24 +321,27 @@ namespace CalsaFen
                     break;
                 }
 
-                string line = encoding.GetString(data, position, width);
+                char[] window = new char[width];
+                string line = new string(window, 0, encoding.GetDecoder().GetChars(data, position, width, window, 0, false));
+                int windowStart = position;
                 int index = -1;
                 while ((index = line.IndexOf("\n")) != -1)
                 {
                     stringBuilder.Append(line.Substring(0, index + 1));
+                    position += encoding.GetByteCount(line.Substring(0, index + 1));
                     line = line.Substring(index + 1);
-                    position += index + 1;
                 }
 
-                if (line.Length < width)
+                if (position > windowStart)
                 {
                     continue;
                 }
 
-                if (position + line.Length < data.Length - 1 && (data[position + line.Length + 1] == 13 || data[position + line.Length + 1] == 10))
+                int lineBytes = encoding.GetByteCount(line);
+                if (position + lineBytes < data.Length - 1 && (data[position + lineBytes + 1] == 13 || data[position + lineBytes + 1] == 10))
                 {
                     stringBuilder.Append(line);
-                    position += line.Length;
+                    position += lineBytes;
                     continue;
                 }
 
@@ -347,13 +350,13 @@ namespace CalsaFen
                 {
                     stringBuilder.Append(line.Substring(0, index + 1));
                     stringBuilder.Append(lineBreak);
-                    position += index + 1;
+                    position += encoding.GetByteCount(line.Substring(0, index + 1));
                     continue;
                 }
 
                 stringBuilder.Append(line);
                 stringBuilder.Append(lineBreak);
-                position += line.Length;
+                position += lineBytes;
             }
 
             return stringBuilder.ToString();

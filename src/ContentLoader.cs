@@ -621,7 +621,10 @@ namespace CalsaFen
                     }
                     else if (value == 13 || value == 10)
                     {
-                        cursor++;
+                        if (value == 13 && cursor.PeekByte() == 10)
+                        {
+                            cursor++;
+                        }
                         if (cursor.PeekByte() == 0)
                         {
                             break;
@@ -770,7 +773,7 @@ namespace CalsaFen
                     continue;
                 }
 
-                short s16ch = System.Convert.ToInt16(c);
+                ushort s16ch = System.Convert.ToUInt16(c);
                 resultSb.Append(s16ch.ToString(ResourceStrings.LookupString("", 59459)));
             }
 
