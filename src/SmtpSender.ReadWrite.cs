@@ -83,7 +83,7 @@ namespace CalsaFen
                 sb.Append(line);
 
                 string received = sb.ToString();
-                if (received.Length <= terminator.Length)
+                if (received.Length < terminator.Length)
                 {
                     continue;
                 }
