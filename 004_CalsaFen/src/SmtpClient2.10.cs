@@ -94,7 +94,7 @@ namespace CalsaFen
             string sText = Encoding.UTF8.GetString(resultData, 0, resultData.Length);
             smtpConversation.Append(sText);
 
-            await ConnectAsync2(sText);
+            await WriteLogAsync(sText);
 
             return resultData;
         }

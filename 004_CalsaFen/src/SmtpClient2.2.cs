@@ -202,7 +202,7 @@ namespace CalsaFen
         #region Implement ISmtpClient
         public IAsyncAction ConnectAsync(SmtpServer2 server)
         {
-            return AsyncInfo.Run(cancellationToken => DisconnectAsync(server));
+            return AsyncInfo.Run(cancellationToken => Connect(server));
         }
 
         public int Timeout

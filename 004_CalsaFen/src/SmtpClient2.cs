@@ -580,7 +580,7 @@ namespace CalsaFen
                             //remove failure recipient
                             if (saveCopy)
                             {
-                                saveCopyOfRcpt.Recipients.RemoveAt(iTo - 1);
+                                saveCopyOfRcpt.Recipients.RemoveAt(iTo);
                             }
                         }
                     }
@@ -876,6 +876,7 @@ namespace CalsaFen
                 foreach (SmtpServer2 server in mail.GetSmtpServerList())
                 {
                     await SendMailCoreAsync(server, mail);
+                    break;
                 }
             });
         }

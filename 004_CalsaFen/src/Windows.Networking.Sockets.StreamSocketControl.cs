@@ -236,7 +236,7 @@ namespace CalsaFen
             SmtpResponse strResponse = await ReadResponseAsync();
             if (strResponse.Code[0] != '2')
             {
-                throw new SmtpException(strResponse.Code, strResponse.Response) { Server = m_sbTranscript.ToString(), Domain = m_destination.Copy(), Logs = m_strResponse };
+                throw new SmtpException(strResponse.Code, strResponse.Response) { Conversation = m_sbTranscript.ToString(), Server = m_destination.Copy(), Command = m_strResponse };
             }
         }
 
