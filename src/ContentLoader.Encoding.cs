@@ -313,6 +313,7 @@ namespace CalsaFen
             };
             Encoding encoding = Encoding.GetEncoding(charset);
             int position = 0;
+            char[] window = new char[width];
             while (position < data.Length)
             {
                 if (data.Length - position < width)
@@ -321,14 +322,14 @@ namespace CalsaFen
                     break;
                 }
 
-                char[] window = new char[width];
                 string line = new string(window, 0, encoding.GetDecoder().GetChars(data, position, width, window, 0, false));
                 int windowStart = position;
                 int index = -1;
                 while ((index = line.IndexOf("\n")) != -1)
                 {
-                    stringBuilder.Append(line.Substring(0, index + 1));
-                    position += encoding.GetByteCount(line.Substring(0, index + 1));
+                    string head = line.Substring(0, index + 1);
+                    stringBuilder.Append(head);
+                    position += encoding.GetByteCount(head);
                     line = line.Substring(index + 1);
                 }
 
@@ -348,9 +349,10 @@ namespace CalsaFen
                 index = line.LastIndexOfAny(breakChars);
                 if (index != -1)
                 {
-                    stringBuilder.Append(line.Substring(0, index + 1));
+                    string head = line.Substring(0, index + 1);
+                    stringBuilder.Append(head);
                     stringBuilder.Append(lineBreak);
-                    position += encoding.GetByteCount(line.Substring(0, index + 1));
+                    position += encoding.GetByteCount(head);
                     continue;
                 }
 
